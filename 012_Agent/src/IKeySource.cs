@@ -1,0 +1,7 @@
+internal interface IKeySource
+{
+	/// <summary>
+	/// Each call returns a probe for checking status.
+	/// </summary>
+	IStatusProbe CreateProbe();
+}

@@ -1,0 +1,6 @@
+using System.Security.Cryptography;
+
+internal interface IKeyProvider
+{
+	ICipherStatus GetKeyStatus();
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Security;
+using System.Threading;
+
+internal sealed class DesFileCipher : LegacyCipherBase, IFileCipher
+{
+	private ProgressHandler progressHandler;
+
+	private ProgressEventArgs progressArgs = new ProgressEventArgs();
+
+	public DesFileCipher()
+	{
+		cu();
+	}
+
+	public void AddProgress(ProgressHandler value)
+	{
+		ProgressHandler progressChangedEventHandler = progressHandler;
+		ProgressHandler progressChangedEventHandler2;
+		do
+		{
+			progressChangedEventHandler2 = progressChangedEventHandler;
+			ProgressHandler value2 = (ProgressHandler)Delegate.Combine(progressChangedEventHandler2, value);
+			progressChangedEventHandler = Interlocked.CompareExchange(ref progressHandler, value2, progressChangedEventHandler2);
+		}
+		while (progressChangedEventHandler != progressChangedEventHandler2);
+	}
+
+	public void RemoveProgress(ProgressHandler value)
+	{
+		ProgressHandler progressChangedEventHandler = progressHandler;
+		ProgressHandler progressChangedEventHandler2;
+		do
+		{
+			progressChangedEventHandler2 = progressChangedEventHandler;
+			ProgressHandler value2 = (ProgressHandler)Delegate.Remove(progressChangedEventHandler2, value);
+			progressChangedEventHandler = Interlocked.CompareExchange(ref progressHandler, value2, progressChangedEventHandler2);
+		}
+		while (progressChangedEventHandler != progressChangedEventHandler2);
+	}
+
+	public void EncryptFile(string inputFile, string outputFile, string key)
+	{
+		FileStream fileStream = null;
+		FileStream fileStream2 = null;
+		try
+		{
+			fileStream = new FileStream(inputFile, FileMode.Open);
+			fileStream2 = new FileStream(outputFile, FileMode.Create);
+			byte[] array = new byte[fileStream.Length];
+			fileStream.Read(array, 0, array.Length);
+			byte[] array2 = Encrypt(array, key);
+			fileStream2.Write(array2, 0, array2.Length);
+		}
+		finally
+		{
+			if (fileStream != null)
+			{
+				fileStream.Close();
+			}
+			if (fileStream2 != null)
+			{
+				fileStream2.Close();
+			}
+			if (progressArgs.Cancel)
+			{
+				File.Delete(outputFile);
+			}
+		}
+	}
+
+	public void DecryptFile(string inputFile, string outputFile, string key)
+	{
+		FileStream fileStream = null;
+		FileStream fileStream2 = null;
+		try
+		{
+			fileStream = new FileStream(inputFile, FileMode.Open);
+			fileStream2 = new FileStream(outputFile, FileMode.Create);
+			byte[] array = new byte[fileStream.Length];
+			fileStream.Read(array, 0, array.Length);
+			byte[] array2 = Decrypt(array, key);
+			fileStream2.Write(array2, 0, array2.Length);
+		}
+		finally
+		{
+			if (fileStream != null)
+			{
+				fileStream.Close();
+			}
+			if (fileStream2 != null)
+			{
+				fileStream2.Close();
+			}
+			if (progressArgs.Cancel)
+			{
+				File.Delete(outputFile);
+			}
+		}
+	}
+
+	public byte[] Encrypt(byte[] bytesToEncrypt, string encryptionKey)
+	{
+		if (cs != encryptionKey)
+		{
+			cu(encryptionKey);
+		}
+		progressArgs.Cancel = false;
+		byte[] array = new byte[8];
+		byte[] array2 = new byte[8];
+		byte[] array3 = new byte[bytesToEncrypt.Length + ((bytesToEncrypt.Length % 8 != 0) ? (8 - bytesToEncrypt.Length % 8) : 0)];
+		int num = bytesToEncrypt.Length / 8;
+		for (int i = 0; i < num; i++)
+		{
+			Array.Copy(bytesToEncrypt, i * 8, array, 0, 8);
+			cu(new BitArray(array)).CopyTo(array2, 0);
+			Array.Copy(array2, 0, array3, i * 8, 8);
+			int num2 = i * 100 / num;
+			if (progressArgs.Percent != num2 && progressHandler != null)
+			{
+				progressArgs.Percent = num2;
+				progressHandler(this, progressArgs);
+				if (progressArgs.Cancel)
+				{
+					break;
+				}
+			}
+		}
+		int num3 = bytesToEncrypt.Length % 8;
+		if (num3 > 0)
+		{
+			array = new byte[8];
+			Array.Copy(bytesToEncrypt, bytesToEncrypt.Length - num3, array, 0, num3);
+			cu(new BitArray(array)).CopyTo(array2, 0);
+			Array.Copy(array2, 0, array3, array3.Length - 8, 8);
+		}
+		progressArgs.Percent = 100;
+		if (progressHandler != null)
+		{
+			progressHandler(this, progressArgs);
+		}
+		return array3;
+	}
+
+	public byte[] Decrypt(byte[] bytesToDecrypt, string encryptionKey)
+	{
+		if (cs != encryptionKey)
+		{
+			cu(encryptionKey);
+		}
+		progressArgs.Cancel = false;
+		byte[] array = new byte[8];
+		byte[] array2 = new byte[8];
+		byte[] array3 = new byte[bytesToDecrypt.Length + ((bytesToDecrypt.Length % 8 != 0) ? (8 - bytesToDecrypt.Length % 8) : 0)];
+		int num = bytesToDecrypt.Length / 8;
+		for (int i = 0; i < num; i++)
+		{
+			Array.Copy(bytesToDecrypt, i * 8, array, 0, 8);
+			cv(new BitArray(array)).CopyTo(array2, 0);
+			Array.Copy(array2, 0, array3, i * 8, 8);
+			int num2 = i * 100 / num;
+			if (progressArgs.Percent != num2 && progressHandler != null)
+			{
+				progressArgs.Percent = num2;
+				progressHandler(this, progressArgs);
+				if (progressArgs.Cancel)
+				{
+					break;
+				}
+			}
+		}
+		int num3 = bytesToDecrypt.Length % 8;
+		if (num3 > 0)
+		{
+			array = new byte[8];
+			Array.Copy(bytesToDecrypt, bytesToDecrypt.Length - num3, array, 0, num3);
+			cv(new BitArray(array)).CopyTo(array2, 0);
+			Array.Copy(array2, 0, array3, array3.Length - 8, 8);
+		}
+		progressArgs.Percent = 100;
+		if (progressHandler != null)
+		{
+			progressHandler(this, progressArgs);
+		}
+		return array3;
+	}
+}

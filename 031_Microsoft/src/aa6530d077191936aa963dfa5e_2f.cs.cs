@@ -1,0 +1,8 @@
+internal interface ICipherStatus
+{
+	bool IsReady();
+
+	object GetState();
+
+	void Release();
+}

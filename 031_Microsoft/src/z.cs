@@ -1,0 +1,3 @@
+using System.Runtime.CompilerServices;
+
+internal delegate void ProgressHandler(object sender, ProgressEventArgs e);

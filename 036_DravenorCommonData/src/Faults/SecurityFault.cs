@@ -1,0 +1,15 @@
+using System.Runtime.Serialization;
+
+namespace Dravenor.Common.Data.Faults
+{
+	/// <summary>
+	/// The fault detail for security errors, and one of the standard faults added to contracts.
+	/// </summary>
+	[DataContract]
+	public sealed class SecurityFault : BaseFaultInformation
+	{
+		public SecurityFault()
+		{
+		}
+	}
+}

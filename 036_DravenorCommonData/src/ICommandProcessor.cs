@@ -1,0 +1,7 @@
+namespace Dravenor.Common.Data
+{
+    public interface ICommandProcessor
+    {
+        void Process();
+    }
+}

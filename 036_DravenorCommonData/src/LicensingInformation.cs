@@ -1,0 +1,16 @@
+namespace Dravenor.Common.Data
+{
+    using System.Runtime.Serialization;
+
+    using Dravenor.Common.Data.Monitoring;
+
+    using RegistrationType = Dravenor.Vuem.Common.Libraries.RegistrationType;
+
+    /// <summary>
+    /// Declares no data members, so it serializes as an empty contract.
+    /// </summary>
+    [DataContract]
+    public class LicensingInformation : ILicensingInformation
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace Dravenor.Common.Data
+{
+	/// <summary>
+	/// Defines registy access types that need to be executed with UAC elevated
+	/// state with the current process owner account.
+	/// </summary>
+	public enum PrivilegedRegistryAction
+	{
+		/// <summary>
+		/// Members are unnumbered, so reordering them changes their integer values.
+		/// </summary>
+		Create,
+		Remove,
+	}
+}

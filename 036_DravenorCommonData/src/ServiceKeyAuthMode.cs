@@ -1,0 +1,21 @@
+namespace Dravenor.Common.Data
+{
+	/// <summary>
+	/// Describes the available options for service key verification.
+	/// </summary>
+	public enum ServiceKeyAuthMode
+	{
+		/// <summary>
+		/// Service key verification disabled, all traffic to WCF is allowed.
+		/// </summary>
+		None,
+		/// <summary>
+		/// Only Vuem Connector can communicate with our services
+		/// </summary>
+		Connector,
+		/// <summary>
+		/// Version !=  5.3
+		/// </summary>
+		FMATrust
+	}
+}

@@ -1,0 +1,22 @@
+using Dravenor.Vuem.Common.Libraries;
+using System.Runtime.Serialization;
+
+namespace Dravenor.Common.Data.Tasks.Special
+{
+    /// <summary>
+    /// Special task carrying only its special task type; it adds no fields of its own at all.
+    /// </summary>
+    [DataContract]
+    public class RefreshProfileContainerMonitoringStatusTask : SpecialTask
+    {
+        public RefreshProfileContainerMonitoringStatusTask(SpecialTaskType specialTaskType)
+            : base(specialTaskType)
+        {
+        }
+
+        public RefreshProfileContainerMonitoringStatusTask(long id, long revisionId, string name, string description, SpecialTaskType specialTaskType)
+            : base(id, revisionId, name, description, specialTaskType)
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace Dravenor.Common.Data
+{
+	/// <summary>
+	/// Describes the policy json action to execute
+	/// </summary>
+	public enum TransformerPolicyAction
+	{
+		/// <summary>
+		/// Each restriction has one enable member and one disable member.
+		/// </summary>
+		EnableCmdRestriction,
+		DisableCmdRestriction,
+		EnableTaskManagerRestriction,
+		DisableTaskManagerRestriction
+	}
+}

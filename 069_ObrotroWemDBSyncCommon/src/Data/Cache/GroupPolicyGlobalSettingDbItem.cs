@@ -1,0 +1,19 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Obrotro.Wem.DBSync.Common.Data.Cache
+{
+    /// <summary>
+    /// Named group policy setting for a site.
+    /// </summary>
+    public class GroupPolicyGlobalSettingDbItem
+    {
+		[Key]
+        public long IdSetting { get; set; }
+        public long IdSite { get; set; }
+        public string Name { get; set; }
+        public string Value { get; set; }
+        public int State { get; set; }
+        public long RevisionId { get; set; }
+        public string Reserved01 { get; set; }
+    }
+}

@@ -1,0 +1,51 @@
+namespace Obrotro.Wem.DBSync.Common;
+
+using System;
+using System.Data.Common;
+
+/// <summary>
+/// SQLCipher helpers for keying and checking an encrypted local database.
+/// </summary>
+public static class SqlcipherExtension
+{
+    /// <summary>
+    /// Opens the connection itself, so it must be passed closed; calling it on an open connection
+    /// throws.
+    /// </summary>
+    public static void SetDatabaseKey(this DbConnection connection, string key)
+    {
+        connection.Open();
+        string base64key;
+        using (DbCommand command = connection.CreateCommand())
+        {
+            command.CommandText = "SELECT quote(@password)";
+            DbParameter parameter = command.CreateParameter();
+            parameter.ParameterName = "@password";
+            parameter.Value = key;
+            parameter.DbType = System.Data.DbType.String;
+            command.Parameters.Add(parameter);
+            base64key = (string) command.ExecuteScalar();
+        }
+
+        using (DbCommand command = connection.CreateCommand())
+        {
+            // The quoted literal from above is spliced in here; passing the raw key instead would
+            // break on quotes in it.
+            command.CommandText = "PRAGMA key = " + base64key;
+            command.ExecuteNonQuery();
+        }
+    }
+
+    /// <summary>
+    /// Reading sqlite_master fails when the key set earlier is wrong, so a throw here means the key
+    /// does not open the database.
+    /// </summary>
+    public static void TestDatabaseKey(this DbConnection connection)
+    {
+        using (DbCommand command = connection.CreateCommand())
+        {
+            command.CommandText = "SELECT count(*) FROM sqlite_master";
+            command.ExecuteScalar();
+        }
+    }
+}

@@ -1,0 +1,43 @@
+namespace Obrotro.Wem.DBSync.Common
+{
+    /// <summary>
+    /// Enumerates the status of the last or of the current replication.
+    /// </summary>
+    public enum SyncError
+    {
+        /// <summary>
+        /// First member, so it is also the default value of an uninitialized SyncError.
+        /// </summary>
+        NoError,
+
+        /// <summary>
+        /// Sync failed
+        /// </summary>
+        SyncFailed,
+
+        /// <summary>
+        /// Access denied (e.g. no SignedOn user)
+        /// </summary>
+        AccessDenied,
+
+        /// <summary>
+        /// invalid Options are in the Database, specially: Source or Target are not available
+        /// </summary>
+        InvalidOptions,
+
+        /// <summary>
+        /// Sync could not start because there is already a sync in progress on
+        /// the machine.
+        /// A scheduler should retry later.
+        /// This error is also triggered when a DBSyncer instance is already running on that machine.
+        /// </summary>
+        AnotherSyncInProgress,
+
+        /// <summary>
+        /// This error occurs when the DBSyncer was started with replication settings
+        /// not supported by the method that was called. As example, this error can appear
+        /// when the InitializeTarget() is called to prepare a target database for event replication.
+        /// </summary>
+        SyncNotSupported
+    }
+}

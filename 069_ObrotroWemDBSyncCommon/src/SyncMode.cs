@@ -1,0 +1,23 @@
+namespace Obrotro.Wem.DBSync.Common
+{
+    /// <summary>
+    ///     Describes what type of synchronization is pending/being
+    ///     executed.
+    /// </summary>
+    public enum SyncMode
+    {
+        /// <summary>
+        /// The sync is not supported
+        /// </summary>
+        SyncNotSupported,
+        /// <summary>
+        ///     A complete re-initialization is being done.
+        /// </summary>
+        Reinitialization,
+
+        /// <summary>
+        ///     Process only modified data.
+        /// </summary>
+        Normal
+    };
+}

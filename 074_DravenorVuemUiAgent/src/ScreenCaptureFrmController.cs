@@ -1,0 +1,143 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using Dravenor.Agents.Configuration;
+using Dravenor.Common.Forms.Agent;
+using Dravenor.Utilities.Common;
+using Dravenor.Utilities.Utils;
+using Dravenor.Vuem.Agent.Libraries;
+using Dravenor.Vuem.Common.Ui;
+
+namespace Dravenor.Vuem.UiAgent
+{
+    /// <summary>
+    /// Keeps at most one screen capture form open at a time; a second Show request while one is
+    /// open does nothing.
+    /// </summary>
+    public class ScreenCaptureFrmController : IScreenCaptureFrmController
+    {
+        private readonly object _lock = new object();
+        private ScreenCaptureFrm _screenCapture;
+
+        private readonly ILogger _logger;
+        private readonly IAgentSettings _agentSettings;
+        private readonly IAgentApplicationContext _uiContext;
+
+        private bool _isSaveButtonDisabled;
+        private bool _inSeparateThread;
+
+        // Constructor
+        public ScreenCaptureFrmController(ILogger logger, IAgentSettings agentSettings, IAgentApplicationContext uiContext)
+        {
+            _logger = logger;
+            _agentSettings = agentSettings;
+            _uiContext = uiContext;
+        }
+
+        public void ShowInCallerThread()
+        {
+            lock (_lock)
+            {
+                if (_screenCapture != null && !_screenCapture.IsDisposed)
+                {
+                    return;
+                }
+
+                // In the caller thread the form runs non-modally on the caller's message loop, and
+                // its save button is disabled.
+                _isSaveButtonDisabled = true;
+                _inSeparateThread = false;
+                StartScreenCaptureInternal();
+            }
+        }
+
+        public void ShowInStaThread()
+        {
+            lock (_lock)
+            {
+                if (_screenCapture != null && !_screenCapture.IsDisposed)
+                {
+                    return;
+                }
+
+                _isSaveButtonDisabled = false;
+                _inSeparateThread = true;
+                // The form gets its own STA thread because Windows Forms needs one, and ShowDialog
+                // keeps that thread alive until the form closes.
+                var th = new Thread(StartScreenCaptureInternal);
+                th.SetApartmentState(ApartmentState.STA);
+                th.Start();
+            }
+        }
+
+        public void Close()
+        {
+            lock (_lock)
+            {
+                if (_screenCapture == null ||
+                    _screenCapture.IsDisposed)
+                {
+                    return;
+                }
+
+                // Closing fires FormClosing, which disposes the form and clears the field.
+                _screenCapture.Close();
+                _isSaveButtonDisabled = false;
+            }
+        }
+
+        /// <summary>
+        /// Runs on whichever thread the Show method picked; exceptions are logged and not rethrown,
+        /// so a failure never takes down the dedicated thread.
+        /// </summary>
+        protected void StartScreenCaptureInternal()
+        {
+            try
+            {
+                CreateNewFormInstance();
+                if (_inSeparateThread)
+                {
+                    // A new thread does not take the theme applied on the main thread, so it is
+                    // applied again here before the form is shown.
+                    DevExpressHelper.ApplyThemeFromRegistry();
+                    _screenCapture.ShowDialog();
+                }
+                else
+                {
+                    _screenCapture.Show();
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.AddException(MiscUtils.GetCodePath(), ex.Message);
+            }
+        }
+
+        protected void CreateNewFormInstance()
+        {
+            _screenCapture = new ScreenCaptureFrm(_logger, _agentSettings)
+            {
+                SaveButtonDisabled = _isSaveButtonDisabled
+            };
+            _screenCapture.FormClosing += OnScreenCaptureShownFormClosing;
+            _screenCapture.Shown += OnScreenCaptureShown;
+        }
+
+        private void OnScreenCaptureShown(object sender, EventArgs e)
+        {
+            _screenCapture.BringToFront();
+        }
+
+        private void OnScreenCaptureShownFormClosing(object sender, FormClosingEventArgs e)
+        {
+            // The field may already be null if Close raced with this handler; the check stops a
+            // second Dispose.
+            if (_screenCapture != null && !_screenCapture.IsDisposed)
+            {
+                _screenCapture.Dispose();
+                _screenCapture = null;
+            }
+            _uiContext.MinimizeUsedMemory();
+        }
+    }
+}

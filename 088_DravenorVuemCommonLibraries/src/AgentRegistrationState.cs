@@ -1,0 +1,13 @@
+namespace Dravenor.Vuem.Common.Libraries
+{
+    /// <summary>
+    /// Zero is Unknown, so a default-initialised value reads as not yet determined rather than
+    /// unregistered.
+    /// </summary>
+    public enum AgentRegistrationState
+    {
+        Unknown = 0,
+        Unregistered = 1,
+        Registered = 2
+    }
+}

@@ -1,0 +1,10 @@
+using System.Runtime.Serialization;
+
+namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
+{
+    [DataContract]
+    public partial class PathCondition : ConditionBase, System.ICloneable, IBulkDataProviderBase<PathCondition>
+    {
+    }
+
+}

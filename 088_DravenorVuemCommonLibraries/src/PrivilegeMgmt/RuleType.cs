@@ -1,0 +1,16 @@
+namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt
+{
+    public enum RuleType : int
+    {
+        File = 0,
+        Publisher = 1,
+        Hash = 2,
+
+        /// <summary>
+        /// Self-elevation kinds start at 3 so 0 to 2 keep the shared File, Publisher and Hash
+        /// numbering.
+        /// </summary>
+        SelfElevationAllow = 3,
+        SelfElevationDeny = 4,
+    }
+}

@@ -1,0 +1,21 @@
+namespace Dravenor.Vuem.Common.Libraries
+{
+    /// <summary>
+    /// Zero is success; Unknown is -1 so it is never confused with a real result.
+    /// </summary>
+    public enum ExecutableTaskErrorCode : int
+    {
+        UNKNOWN = -1,
+        SUCCESS = 0,
+        FAILE = 1
+    }
+
+    /// <summary>
+    /// POWERSHELL is 0, so an unset task type defaults to it rather than to UNKNOWN.
+    /// </summary>
+    public enum ExecutableTaskType
+    {
+        POWERSHELL = 0,
+        UNKNOWN = 1
+    }
+}

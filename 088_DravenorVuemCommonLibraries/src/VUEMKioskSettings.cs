@@ -1,0 +1,44 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Dravenor.Vuem.Common.Libraries
+{
+    /// <summary>
+    /// Data-contract record for one kiosk setting as a typed name and value pair.
+    /// </summary>
+    [Serializable]
+    [DataContractAttribute]
+    public struct VUEMKioskSettings : ICloneable
+    {
+        [DataMemberAttribute]
+        public int State { get; set; }
+
+        [DataMemberAttribute]
+        public int Type { get; set; }
+
+        [DataMemberAttribute]
+        public long IdItem { get; set; }
+
+        [DataMemberAttribute]
+        public long IdSite { get; set; }
+
+        [DataMemberAttribute]
+        public long RevisionId { get; set; }
+
+        [DataMemberAttribute]
+        public string Name { get; set; }
+
+        [DataMemberAttribute]
+        public string Value { get; set; }
+
+        [DataMemberAttribute]
+        public string Reserved01 { get; set; }
+
+        public object Clone()
+        {
+            // Every member is a value type or a string, so the copy shares nothing that can be
+            // changed in place.
+            return MemberwiseClone();
+        }
+    }
+}
