@@ -30,6 +30,11 @@ internal sealed class ChunkPartitioner<T0> : OrderablePartitioner<T0>
     this.nextChunkSize = nextChunkSize;
   }
 
+  public ChunkPartitioner(IEnumerable<T0> source, int chunkSize)
+    : this(source, chunkSize, chunkSize)
+  {
+  }
+
   public ChunkPartitioner(IEnumerable<T0> source, int minChunkSize, int maxChunkSize)
     : this(source, ChunkPartitioner<T0>.CreateChunkSizeFunction(minChunkSize, maxChunkSize))
   {

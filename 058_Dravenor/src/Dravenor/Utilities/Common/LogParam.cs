@@ -20,7 +20,36 @@ namespace Dravenor.Utilities.Common
             Warning,
             Exception,
             Verbose,
-            Extra
+            Extra,
+            LineBreak,
+            // The loggers name the same three levels in several ways.
+            Info = Event,
+            Normal = Event,
+            CodeEvent = Event,
+            CodeWarning = Warning,
+            Error = Exception,
+            ERROR = Exception,
+            CodeException = Exception
         }
+
+        public LogParam(LogType ltype, string msg, string codePath)
+        {
+            Ltype = ltype;
+            Msg = msg;
+            Obj = codePath;
+        }
+
+        public LogType Ltype { get; set; }
+
+        public LogType LogLevel => Ltype;
+
+        public string Msg { get; set; }
+
+        /// <summary>
+        /// The code path the entry comes from.
+        /// </summary>
+        public string Obj { get; set; }
+
+        public object ExtraInfo { get; set; }
     }
 }

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 namespace Dravenor.Utilities.Utils { 
-    public static class MiscUtils {
+    public static partial class MiscUtils {
 		/// <summary>
 		/// End date comes first; equal dates yield one item.
 		/// </summary>

@@ -7,7 +7,7 @@ namespace Dravenor.Utilities.Utils
     /// <summary>
     /// Additional helper utility class
     /// </summary>
-    public static class MiscUtils
+    public static partial class MiscUtils
     {
         /// <summary>
         /// Enumerates the dates between the start and end dates passed in

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+namespace Dravenor.Utilities.Extensions
+{
+    public static class EnumerableExtensions
+    {
+        /// <summary>
+        /// Splits the items, in order, into lists of at most size items.
+        /// </summary>
+        public static IEnumerable<List<T>> Partition<T>(this IEnumerable<T> items, int size)
+        {
+            var partition = new List<T>(size);
+            foreach (var item in items)
+            {
+                partition.Add(item);
+                if (partition.Count < size) continue;
+                yield return partition;
+                partition = new List<T>(size);
+            }
+
+            if (partition.Count > 0) yield return partition;
+        }
+
+    }
+}
