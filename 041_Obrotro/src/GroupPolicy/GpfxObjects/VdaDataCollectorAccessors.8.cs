@@ -8,7 +8,7 @@ namespace Obrotro.GroupPolicy.GpfxObjects
     /// property reads the "Properties" value under its own key. If the setting is absent it falls
     /// back to an empty list, not null.
     /// </summary>
-    public class VdaDataCollectorAccessors : PolicySettingsBase
+    public partial class VdaDataCollectorAccessors : PolicySettingsBase
     {
         /// <summary>
         /// FindSetting is keyed by nameof of the property itself, so renaming the property keeps
