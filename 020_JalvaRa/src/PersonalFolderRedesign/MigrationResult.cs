@@ -1,6 +1,4 @@
 using System;
-using System.AddIn;
-using System.AddIn.Contract;
 
 
 namespace JalvaRa.PersonalFolderRedesign

@@ -15,12 +15,10 @@ using System.Net.NetworkInformation;
 using Microsoft.Win32;
 using JalvaRa.Diagnostics;
 using JalvaRa.Interop.Windows;
-using JalvaRa.Plugins;
 using JalvaRa.MacDefaults;
 using JalvaRa.Policies;
 using System.Text;
 using System.Threading;
-using JalvaRa.FileHash;
 using ThreadState = System.Threading.ThreadState;
 using System.Security.Cryptography;
 
