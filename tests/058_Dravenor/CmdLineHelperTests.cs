@@ -1,7 +1,7 @@
 using Dravenor.Utilities.Utils.CmdLineHelper;
 using Xunit;
 
-namespace Tests.Dravenor
+namespace Tests.Dravenor058
 {
     public class CmdLineHelperTests
     {

@@ -7,7 +7,7 @@ using Dravenor.Utilities.Extensions.Threading;
 using Dravenor.Utilities.Utils;
 using Xunit;
 
-namespace Tests.Dravenor
+namespace Tests.Dravenor058
 {
     public class UtilsTests
     {

@@ -3,7 +3,7 @@ using System.Threading;
 using Dravenor.Utilities.Common;
 using Xunit;
 
-namespace Tests.Dravenor
+namespace Tests.Dravenor058
 {
     public class WorkerTests
     {

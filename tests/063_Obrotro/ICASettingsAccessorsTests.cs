@@ -4,7 +4,7 @@ using Obrotro;
 using Obrotro.GroupPolicy.Accessors;
 using Xunit;
 
-namespace Tests.Obrotro
+namespace Tests.Obrotro063
 {
     public class ICASettingsAccessorsTests
     {
