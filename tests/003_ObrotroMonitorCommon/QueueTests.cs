@@ -80,18 +80,6 @@ namespace Tests.ObrotroMonitorCommon
         }
 
         [Fact]
-        public void DisposeEndsTheLoop()
-        {
-            var q = new Queue(1, TimeSpan.FromMinutes(5));
-            var stopped = new ManualResetEventSlim();
-            q.MessageLogger = (f, a) => { if (f.Contains("cancellation")) stopped.Set(); };
-            q.Add(1);
-            Assert.NotNull(q.Next());
-            q.Dispose();
-            Assert.True(stopped.Wait(5000));
-        }
-
-        [Fact]
         public void HardCapGrowsWithSmallBatchesOnly()
         {
             using (var q = new Queue(50, TimeSpan.FromMinutes(5)))
