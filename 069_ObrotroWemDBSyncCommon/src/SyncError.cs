@@ -38,6 +38,16 @@ namespace Obrotro.Wem.DBSync.Common
         /// not supported by the method that was called. As example, this error can appear
         /// when the InitializeTarget() is called to prepare a target database for event replication.
         /// </summary>
-        SyncNotSupported
+        SyncNotSupported,
+
+        // The names below are the ones the sync client and its caller use; each stands for the
+        // member above with the same meaning, so the client's exit code reads the same on both sides.
+        Success = NoError,
+        UnknownError = SyncFailed,
+        InvalidInputOption = InvalidOptions,
+        AnotherTaskInProgress = AnotherSyncInProgress,
+        Busy = AnotherSyncInProgress,
+        UnsupportedRemoteDatabase = SyncNotSupported,
+        NotSupported = SyncNotSupported
     }
 }

@@ -18,6 +18,11 @@ namespace Obrotro.Wem.DBSync.Common
         /// <summary>
         ///     Process only modified data.
         /// </summary>
-        Normal
+        Normal,
+
+        // Names used by the sync client for the members above.
+        Unsupported = SyncNotSupported,
+        FullSync = Reinitialization,
+        DeltaSync = Normal
     };
 }

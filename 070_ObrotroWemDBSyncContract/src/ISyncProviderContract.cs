@@ -5,7 +5,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using Dotmim.Sync.Messages;
 using Dotmim.Sync.Enumerations;
-using Dotmim.Sync.Providers;
 
 namespace Obrotro.Wem.DBSync.Contract
 {

@@ -16,7 +16,10 @@ namespace Obrotro.Wem.DBSync.Contract
         ApplyChanges,
         GetLocalTimestamp,
         WriteScopes,
-        EndSession
+        EndSession,
+
+        // Name used by the sync client for EnsureScopes.
+        EnsureScope = EnsureScopes
     }
 
     [Serializable]

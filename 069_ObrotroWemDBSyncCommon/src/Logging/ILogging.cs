@@ -36,7 +36,17 @@ namespace Obrotro.Wem.DBSync.Common.Logging
         /// </summary>
         Debug,
 
+        /// <summary>
+        /// Progress steps of a running task.
+        /// </summary>
+        Progress,
+
         Info,
+
+        /// <summary>
+        /// Milestones of a task, such as its start and its end.
+        /// </summary>
+        Important,
 
         Warning,
 

@@ -1,0 +1,25 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Obrotro.Wem.DBSync.Common.Data.Cache
+{
+    /// <summary>
+    /// Cache row for a system monitoring setting of a site, a name and value pair.
+    /// </summary>
+    public class VUEMSystemMonitoringSettingDbItem
+    {
+        [Key]
+        public long IdItem { get; set; }
+
+        public long IdSite { get; set; }
+
+        public string Name { get; set; }
+
+        public string Value { get; set; }
+
+        public int State { get; set; }
+
+        public long RevisionId { get; set; }
+
+        public string Reserved01 { get; set; }
+    }
+}
