@@ -13,6 +13,7 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using Trace = Obrotro.Diagnostics.Trace;
+using Obrotro.Cds.CdsUtilities.EventLogManagement;
 
 namespace Obrotro.Cds.CdsUtilities
 {

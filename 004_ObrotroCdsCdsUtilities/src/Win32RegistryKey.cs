@@ -103,7 +103,7 @@ namespace Obrotro.Cds.CdsUtilities
                 /// </summary>
                 public UInt32 RegNotifyChangeKeyValue(Boolean watchSubtree, RegistryNotifyFilters notifyFilter, WaitHandle eventHandle, Boolean asynchronous)
                 {
-                    return RegNotifyChangeKeyValue(this, watchSubtree, notifyFilter, eventHandle.SafeWaitHandle, asynchronous);
+                    return NativeMethods.RegNotifyChangeKeyValue(this, watchSubtree, notifyFilter, eventHandle.SafeWaitHandle, asynchronous);
                 }
             }
         }

@@ -6,7 +6,7 @@ namespace Obrotro.Cds.CdsUtilities.EventLogManagement
     /// <summary>
     /// Contains throttling data or structures to support efficient throttling in the EventLogStatisticsManager.
     /// </summary>
-    internal class EventLogGroup
+    public class EventLogGroup
     {
         private readonly string m_Id;
         private readonly IThrottlingBehaviour[] m_ThrottlingBehaviours;
@@ -29,7 +29,7 @@ namespace Obrotro.Cds.CdsUtilities.EventLogManagement
             get { return m_ThrottlingBehaviours; }
         }
 
-        internal EventLogGroup(string id, IThrottlingBehaviour[] throttlingBehaviours)
+        public EventLogGroup(string id, IThrottlingBehaviour[] throttlingBehaviours)
         {
             m_Id = id;
             m_ThrottlingBehaviours = throttlingBehaviours;
