@@ -492,7 +492,7 @@ namespace Obrotro.GroupPolicy.Utilities
         private static bool WindowsEditionMatches(VersionTokenWindowsEdition windowsEdition, string[] sub, bool wildcard)
         {
             // A missing edition field or "*" matches every edition.
-            return (wildcard || (sub.Length < 4) || (sub[3] == "*") || windowsEdition.Equals(new VersionTokenWindowsEdition(sub[3])));
+            return (wildcard || (sub.Length < 4) || (sub[3] == "*") || windowsEdition.Type == new VersionTokenWindowsEdition(sub[3]).Type);
         }
 
 
