@@ -874,6 +874,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService
 
                 AzureSasCredential sasToken = null;
                 IDataStoreClient cloudDataStore = null;
+                var serviceCommand = CdfCaptureService.ServiceCommands.None;
 
                 do
                 {
@@ -927,7 +928,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                         {
                             // Captured before the scan so the loop below can tell whether a Stop
                             // command arrived during this pass.
-                            var serviceCommand = _cdfCaptureService.ServiceCommand;
+                            serviceCommand = _cdfCaptureService.ServiceCommand;
 
                             foreach (var filePathname in Directory.EnumerateFiles(folder,
                                          $"{baseFilenameNoExt}.????-??-??.??.??.*.zip",

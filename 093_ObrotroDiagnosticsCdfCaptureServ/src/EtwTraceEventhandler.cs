@@ -141,9 +141,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                         {
                             var edgeNumber = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Obrotro\CloudServices\AgentFoundation", @"EdgeServerId", null) as string;
                             var entropyStrings = edgeNumber != null ? new[] { this.TenantIdValue, edgeNumber } : new[] { this.TenantIdValue };
-                            var dataProtector = new DpapiDataProtector("CdfCaptureService", this.ControlPlaneIdValue, entropyStrings);
-                            
-                            using (var dataStream = new MemoryStream(dataProtector.Unprotect(dataBin)))
+                            using (var dataStream = new MemoryStream(Unprotect(this.ControlPlaneIdValue, entropyStrings, dataBin)))
                             {
                                 splunkConfig = (SplunkConfig)new DataContractJsonSerializer(typeof(SplunkConfig)).ReadObject(dataStream);
                             }
@@ -361,9 +359,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                 {
                     var edgeNumber = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Obrotro\CloudServices\AgentFoundation", @"EdgeServerId", null) as string;
                     var entropyStrings = edgeNumber != null ? new[] { this.TenantIdValue, edgeNumber } : new[] { this.TenantIdValue };
-                    var dataProtector = new DpapiDataProtector("CdfCaptureService", this.ControlPlaneIdValue, entropyStrings);
-
-                    using (var dataStream = new MemoryStream(dataProtector.Unprotect(dataBin)))
+                    using (var dataStream = new MemoryStream(Unprotect(this.ControlPlaneIdValue, entropyStrings, dataBin)))
                     {
                         return (AzureConfig)new DataContractJsonSerializer(typeof(AzureConfig)).ReadObject(dataStream);
                     }
@@ -377,6 +373,16 @@ namespace Obrotro.Diagnostics.CdfCaptureService
             return null;
         }
         
+        /// <summary>
+        /// DPAPI exists on Windows only; kept in its own method so that elsewhere the type is not
+        /// needed to run the callers.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static byte[] Unprotect(string controlPlaneId, string[] entropyStrings, byte[] dataBin)
+        {
+            return new DpapiDataProtector("CdfCaptureService", controlPlaneId, entropyStrings).Unprotect(dataBin);
+        }
+
         private static void ConfigWebProxy()
         {
             bool useWebProxy;

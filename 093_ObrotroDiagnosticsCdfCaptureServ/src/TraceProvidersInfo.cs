@@ -130,7 +130,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                 }
                 catch (System.Security.SecurityException ex)
                 {
-                    CdfCaptureService.Tracing.Log.Default.TraceError(new TC(151, "ReadTraceProvidersJson", "C:\\tc\\work\\b04f2232c79479fb\\Cloud\\CdfCaptureService\\Components\\CdfCaptureService\\TraceProvidersInfo.cs"),
+                    Tracing.Log.Default.TraceError(new TC(151, "ReadTraceProvidersJson", "C:\\tc\\work\\b04f2232c79479fb\\Cloud\\CdfCaptureService\\Components\\CdfCaptureService\\TraceProvidersInfo.cs"),
                         "Failed to read trace modules from registry. Error: {0}", ex);
                 }
             }
@@ -219,16 +219,16 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                         ));
                     }
                 }
-                CdfCaptureService.Tracing.Log.Default.TraceWarning(new TC(215, "ReadTraceProvidersJson", "C:\\tc\\work\\b04f2232c79479fb\\Cloud\\CdfCaptureService\\Components\\CdfCaptureService\\TraceProvidersInfo.cs"),
+                Tracing.Log.Default.TraceWarning(new TC(215, "ReadTraceProvidersJson", "C:\\tc\\work\\b04f2232c79479fb\\Cloud\\CdfCaptureService\\Components\\CdfCaptureService\\TraceProvidersInfo.cs"),
                     "TraceProviders.json and TraceProviders.new.json have no providers. Will capture all {0} providers from the registry.", traceProviderInfosByName.Count);
             }
             else
             {
-                CdfCaptureService.Tracing.Log.Default.TraceWarning(new TC(219, "ReadTraceProvidersJson", "C:\\tc\\work\\b04f2232c79479fb\\Cloud\\CdfCaptureService\\Components\\CdfCaptureService\\TraceProvidersInfo.cs"),
+                Tracing.Log.Default.TraceWarning(new TC(219, "ReadTraceProvidersJson", "C:\\tc\\work\\b04f2232c79479fb\\Cloud\\CdfCaptureService\\Components\\CdfCaptureService\\TraceProvidersInfo.cs"),
                     "TraceProviders.json and TraceProviders.new.json have no providers, and there are no providers from the registry.");
-                traceProviderInfosByName[CdfCaptureService.Tracing.Log.CdfModuleName] = new TraceProviderInfo
+                traceProviderInfosByName[Tracing.Log.CdfModuleName] = new TraceProviderInfo
                 (
-                    Guid.Parse(CdfCaptureService.Tracing.Log.CdfModuleGuid),
+                    Guid.Parse(Tracing.Log.CdfModuleGuid),
                     cdfClass: CdfClass.MaxClass,
                     level: CdfLevel.MaxLevel
                 );

@@ -223,7 +223,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
                 // Avoid throw past ETW callback, instead trace error message to in-memory ring
                 try
                 {
-                    CdfCaptureService.Tracing.Log.Default.TraceError(new TC(241, "Dispatch", "C:\\tc\\work\\b04f2232c79479fb\\Cloud\\CdfCaptureService\\Components\\CdfCaptureService\\Utils\\CdfNetTraceEventParser.cs"),
+                    Tracing.Log.Default.TraceError(new TC(241, "Dispatch", "C:\\tc\\work\\b04f2232c79479fb\\Cloud\\CdfCaptureService\\Components\\CdfCaptureService\\Utils\\CdfNetTraceEventParser.cs"),
                         "CdfNetTraceEvent.Dispatch - Error: {0}", ex);
                     // Flush in-memory ring to file to preserve data
                     InMemoryTracing.Flush(2, null);

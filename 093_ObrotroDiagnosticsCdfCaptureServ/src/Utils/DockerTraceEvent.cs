@@ -40,6 +40,14 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
         private int _line;
         private TraceContextMetadata _metadata;
         private readonly TextProvider _dumpWriter;
+
+        internal DockerTraceEvent(Action<DockerTraceEvent> action)
+            : base(DockerEventId, 0, null, Guid.Empty, DockerOpcode, null, ProviderGuid, ProviderName)
+        {
+            Action = action;
+            _fields = new string[14];
+            _sb = new StringBuilder();
+        }
         #region ICdfTraceRecord
         long ICdfTraceRecord.TraceNumber
         {

@@ -74,11 +74,11 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
             Boolean boolValue;
             // Install and Uninstall take a boolean value, while the other switches are bare
             // keywords. Setting both install flags is not rejected here.
-            if (CommandLineHelper.TryGetBooleanSwitchValue(nakedArg, "Install", 1, out boolValue))
+            if (CommandLineHelper.TryGetBooleanSwitchValue(nakedArg, "Install", 1, out boolValue, false))
             {
                 IsInstall = boolValue;
             }
-            else if (CommandLineHelper.TryGetBooleanSwitchValue(nakedArg, "Uninstall", 1, out boolValue))
+            else if (CommandLineHelper.TryGetBooleanSwitchValue(nakedArg, "Uninstall", 1, out boolValue, false))
             {
                 IsUninstall = boolValue;
             }

@@ -7,9 +7,26 @@ using Microsoft.Win32;
 
 namespace Obrotro.Diagnostics.Tracing
 {
+    public enum CdfCaptureFileMode
+    {
+        /// <summary>A new numbered file "{name}-{n}{ext}" whenever the file reaches MaximumFileSize.</summary>
+        NewFile,
+    }
+
     public class CdfCaptureOptions
     {
         public ICdfCaptureTraceRecordHandler TraceRecordHandler { get; set; }
+
+        /// <summary>With no TraceRecordHandler, the session writes its records (as CSV lines) to files of this name.</summary>
+        public string LogFileName { get; set; }
+
+        public CdfCaptureFileMode FileMode { get; set; }
+
+        /// <summary>In MB.</summary>
+        public int MaximumFileSize { get; set; }
+
+        /// <summary>Seconds between flushes of the file.</summary>
+        public int FlushTimer { get; set; }
     }
 
     /// <summary>
@@ -26,13 +43,36 @@ namespace Obrotro.Diagnostics.Tracing
 
         private Dictionary<Guid, KeyValuePair<int, int>> _modules = new Dictionary<Guid, KeyValuePair<int, int>>();
 
+        private LogFileSession _logFile;
+        private System.Threading.Timer _flushTimer;
+
         private CdfCapture(string sessionName, CdfCaptureOptions options)
         {
             SessionName = sessionName;
             TraceRecordHandler = options?.TraceRecordHandler;
+            if (TraceRecordHandler == null && !String.IsNullOrEmpty(options?.LogFileName))
+            {
+                TraceRecordHandler = _logFile = new LogFileSession(sessionName, options.LogFileName, options.MaximumFileSize);
+            }
+            SetFlushInterval(options?.FlushTimer ?? 0);
         }
 
         public string SessionName { get; }
+
+        /// <summary>Seconds between flushes; 0 or less flushes only on request.</summary>
+        public int FlushInterval { get; private set; }
+
+        private void SetFlushInterval(int seconds)
+        {
+            FlushInterval = seconds;
+            _flushTimer?.Dispose();
+            _flushTimer = seconds > 0 ? new System.Threading.Timer(_ => Flush(), null, seconds * 1000L, seconds * 1000L) : null;
+        }
+
+        public static void SetFlushInterval(string sessionName, int seconds)
+        {
+            TryGetSession(sessionName)?.SetFlushInterval(seconds);
+        }
 
         public ICdfCaptureTraceRecordHandler TraceRecordHandler { get; set; }
 
@@ -91,9 +131,10 @@ namespace Obrotro.Diagnostics.Tracing
             }
         }
 
-        /// <summary>Records reach the handler as they are written, so nothing waits in the session.</summary>
+        /// <summary>Records reach the handler as they are written; only a session's own file has buffered lines.</summary>
         public void Flush()
         {
+            _logFile?.Flush();
         }
 
         public static void Flush(string sessionName)
@@ -112,6 +153,9 @@ namespace Obrotro.Diagnostics.Tracing
                     s_running = s_sessions.Values.ToArray();
                 }
             }
+            _flushTimer?.Dispose();
+            _flushTimer = null;
+            _logFile?.Dispose();
         }
 
         public void Dispose()
@@ -125,7 +169,7 @@ namespace Obrotro.Diagnostics.Tracing
             return _modules.TryGetValue(moduleGuid, out enabled) && (enabled.Key & (int)cdfClass) != 0 && level <= enabled.Value;
         }
 
-        internal static bool IsEnabled(Guid moduleGuid, CdfClass cdfClass, int level)
+        public static bool IsEnabled(Guid moduleGuid, CdfClass cdfClass, int level)
         {
             foreach (var capture in s_running)
             {
@@ -149,6 +193,61 @@ namespace Obrotro.Diagnostics.Tracing
                     {
                         // A failing handler must not fail the code that traces.
                     }
+                }
+            }
+        }
+
+        /// <summary>Writes a session's records to "{name}-{n}{ext}", starting the next n when a file reaches the size.</summary>
+        private sealed class LogFileSession : ICdfCaptureTraceRecordHandler, IDisposable
+        {
+            private readonly object _lock = new object();
+            private readonly string _sessionName;
+            private readonly string _logFileName;
+            private readonly long _maximumBytes;
+            private CsvProvider _file;
+            private int _index;
+
+            public LogFileSession(string sessionName, string logFileName, int maximumFileSizeMB)
+            {
+                _sessionName = sessionName;
+                _logFileName = logFileName;
+                _maximumBytes = maximumFileSizeMB * 1024L * 1024L;
+            }
+
+            public void OnHandleRecord(ICdfTraceRecord traceRecord)
+            {
+                lock (_lock)
+                {
+                    if (_file == null || (_maximumBytes > 0 && File.Exists(_file.FilePathName) && new FileInfo(_file.FilePathName).Length >= _maximumBytes))
+                    {
+                        _file?.Dispose();
+                        string fileName;
+                        do
+                        {
+                            fileName = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(_logFileName)),
+                                Path.GetFileNameWithoutExtension(_logFileName) + "-" + (++_index) + Path.GetExtension(_logFileName));
+                        }
+                        while (File.Exists(fileName));
+                        _file = CsvProvider.Create(_sessionName, fileName, appendMode: false, sizeLimit: 0, trailCount: 0, processSafe: false);
+                    }
+                    _file.WriteRecord(traceRecord);
+                }
+            }
+
+            public void Flush()
+            {
+                lock (_lock)
+                {
+                    _file?.Flush();
+                }
+            }
+
+            public void Dispose()
+            {
+                lock (_lock)
+                {
+                    _file?.Dispose();
+                    _file = null;
                 }
             }
         }

@@ -26,6 +26,12 @@ namespace Obrotro.Diagnostics.Tracing
         MaxClass = 0x7FFFFFFF,
     }
 
+    /// <summary>Trace levels as capture filters hold them; MaxLevel lets every level through.</summary>
+    public static class CdfLevel
+    {
+        public const int MaxLevel = 255;
+    }
+
     /// <summary>
     /// Category that record readers map a CdfClass onto.
     /// </summary>

@@ -22,6 +22,8 @@ namespace Obrotro.Diagnostics.Tracing
         string File { get; }
         int Line { get; }
         string Comment { get; }
+        /// <summary>The key/value metadata of Comment.</summary>
+        TraceContextMetadata Metadata { get; }
         ICdfTraceRecord Clone();
     }
 
@@ -74,6 +76,14 @@ namespace Obrotro.Diagnostics.Tracing
         public string File { get; }
         public int Line { get; }
         public string Comment { get; }
+
+        private TraceContextMetadata _metadata;
+
+        /// <summary>Read from Comment on first use; each record, and so each copy, has its own.</summary>
+        public TraceContextMetadata Metadata
+        {
+            get { return _metadata ?? (_metadata = new TraceContextMetadata(Comment ?? String.Empty, shouldEscape: false)); }
+        }
 
         public ICdfTraceRecord Clone()
         {

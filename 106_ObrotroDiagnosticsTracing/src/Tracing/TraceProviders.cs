@@ -19,7 +19,8 @@ namespace Obrotro.Diagnostics.Tracing
     /// ".AppendMode", ".SizeLimit", ".TrailCount" and ".processSafe" fill what Create is not given.
     /// Process-safe mode opens and closes the file for each record; otherwise the file stays open
     /// and Flush writes out what is buffered. When the file reaches SizeLimit bytes it is renamed
-    /// to "{base}.{yyyy-MM-dd.HH.mm.ss.fff}{ext}" and only the newest TrailCount renamed files stay.
+    /// to "{base}.{yyyy-MM-dd.HH.mm.ss.fff}{ext}" (a TimestampedFiles provider just starts a new such
+    /// file) and only the newest TrailCount finished files stay.
     /// </summary>
     public class LogFileProvider : ITraceProvider
     {
@@ -34,26 +35,33 @@ namespace Obrotro.Diagnostics.Tracing
 
         public string Name { get; }
 
-        public string FilePathName { get; private set; }
+        /// <summary>The file being written: BaseFilePathName, or for a provider with TimestampedFiles its own "{base}.{time}{ext}".</summary>
+        public string FilePathName { get; protected set; }
 
-        public string BaseFilePathName
-        {
-            get { return FilePathName; }
-        }
+        public string BaseFilePathName { get; private set; }
 
         public string FolderPath
         {
-            get { return Path.GetDirectoryName(Path.GetFullPath(FilePathName)); }
+            get { return Path.GetDirectoryName(Path.GetFullPath(BaseFilePathName)); }
         }
 
         public string BaseFileNameWithoutExtension
         {
-            get { return Path.GetFileNameWithoutExtension(FilePathName); }
+            get { return Path.GetFileNameWithoutExtension(BaseFilePathName); }
         }
 
         public string FileExtension
         {
-            get { return Path.GetExtension(FilePathName); }
+            get { return Path.GetExtension(BaseFilePathName); }
+        }
+
+        /// <summary>
+        /// Each file is written under its own "{base}.{yyyy-MM-dd.HH.mm.ss.fff}{ext}" name from the
+        /// start, so archiving it needs no rename.
+        /// </summary>
+        protected virtual bool TimestampedFiles
+        {
+            get { return false; }
         }
 
         public bool AppendMode { get; private set; }
@@ -62,7 +70,7 @@ namespace Obrotro.Diagnostics.Tracing
 
         public int SizeLimit { get; private set; }
 
-        public int TrailCount { get; private set; }
+        public int TrailCount { get; set; }
 
         protected virtual string DefaultFileExtension
         {
@@ -81,12 +89,13 @@ namespace Obrotro.Diagnostics.Tracing
             var getter = settingGetter ?? TraceProviderFactory.SettingGetter;
             Func<string, string> setting = key => getter(name, "TraceProvider." + name + "." + key);
             T provider = factory();
-            provider.FilePathName = baseFileName ?? setting("BaseFilename")
+            provider.BaseFilePathName = baseFileName ?? setting("BaseFilename")
                 ?? Path.Combine(Path.GetTempPath(), name + provider.DefaultFileExtension);
             provider.AppendMode = appendMode ?? ParseBool(setting("AppendMode"), true);
             provider.SizeLimit = sizeLimit ?? ParseInt(setting("SizeLimit"));
             provider.TrailCount = trailCount ?? ParseInt(setting("TrailCount"));
             provider.ProcessSafe = processSafe ?? ParseBool(setting("processSafe"), true);
+            provider.FilePathName = provider.TimestampedFiles ? provider.NewTimestampedFilePathName() : provider.BaseFilePathName;
             return provider;
         }
 
@@ -144,16 +153,85 @@ namespace Obrotro.Diagnostics.Tracing
         private void Rotate()
         {
             CloseWriter();
-            var folder = FolderPath;
-            var baseName = BaseFileNameWithoutExtension;
-            var extension = FileExtension;
-            File.Move(FilePathName, Path.Combine(folder, baseName + "." + DateTime.Now.ToString("yyyy-MM-dd.HH.mm.ss.fff", CultureInfo.InvariantCulture) + extension));
+            if (TimestampedFiles)
+            {
+                OnArchiveFile();
+                FilePathName = NewTimestampedFilePathName();
+            }
+            else
+            {
+                File.Move(FilePathName, NewTimestampedFilePathName());
+            }
+            DeleteOldTrail();
+        }
+
+        private string NewTimestampedFilePathName()
+        {
+            return Path.Combine(FolderPath, BaseFileNameWithoutExtension + "." + DateTime.Now.ToString("yyyy-MM-dd.HH.mm.ss.fff", CultureInfo.InvariantCulture) + FileExtension);
+        }
+
+        /// <summary>The finished files of the trail (the one being written excepted), newest first.</summary>
+        protected virtual string[] GetTrailFiles()
+        {
+            return Directory.GetFiles(FolderPath, BaseFileNameWithoutExtension + ".????-??-??.??.??.*" + FileExtension)
+                .Where(f => !String.Equals(Path.GetFullPath(f), Path.GetFullPath(FilePathName), StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(f => f, StringComparer.Ordinal).ToArray();
+        }
+
+        private void DeleteOldTrail()
+        {
             if (TrailCount > 0)
             {
-                foreach (var old in Directory.GetFiles(folder, baseName + ".????-??-??.??.??.*" + extension).OrderByDescending(f => f, StringComparer.Ordinal).Skip(TrailCount))
+                foreach (var old in GetTrailFiles().Skip(TrailCount))
                 {
                     File.Delete(old);
                 }
+            }
+        }
+
+        /// <summary>Called with the file closed, before the provider moves on to a new file.</summary>
+        protected virtual void OnArchiveFile()
+        {
+        }
+
+        /// <summary>
+        /// Closes the file and runs action, which may copy or move it; when action returns true the
+        /// same file is reopened, else the file is archived and a new one is started.
+        /// </summary>
+        public void CloseAndReopen(Func<bool> action)
+        {
+            lock (SyncRoot)
+            {
+                CloseWriter();
+                if (!action())
+                {
+                    if (TimestampedFiles)
+                    {
+                        OnArchiveFile();
+                        FilePathName = NewTimestampedFilePathName();
+                    }
+                    DeleteOldTrail();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Lowers TrailCount when the trail of files of trailFileSize bytes (SizeLimit when 0) would
+        /// not fit in the free space of the drive together with the files kept now; true if lowered.
+        /// </summary>
+        public bool CheckAvailableFreeSpace(long trailFileSize)
+        {
+            var fileSize = trailFileSize > 0 ? trailFileSize : SizeLimit;
+            if (TrailCount <= 0 || fileSize <= 0) return false;
+            lock (SyncRoot)
+            {
+                Directory.CreateDirectory(FolderPath);
+                var available = new DriveInfo(Path.GetPathRoot(FolderPath)).AvailableFreeSpace
+                    + GetTrailFiles().Sum(f => new FileInfo(f).Length);
+                var fitting = (int)Math.Max(1, Math.Min(Int32.MaxValue, available / fileSize));
+                if (fitting >= TrailCount) return false;
+                TrailCount = fitting;
+                return true;
             }
         }
 
@@ -207,6 +285,31 @@ namespace Obrotro.Diagnostics.Tracing
         protected override string DefaultFileExtension
         {
             get { return ".csv"; }
+        }
+
+        /// <summary>A CSV file trail (SizeLimit or TrailCount set) writes each file under its own time.</summary>
+        protected override bool TimestampedFiles
+        {
+            get { return SizeLimit > 0 || TrailCount > 0; }
+        }
+
+        /// <summary>Extension of the archives made from finished files (such as ".zip"); they count in the trail.</summary>
+        public string ArchiveExtension { get; set; }
+
+        /// <summary>Raised with the finished file closed (FilePathName) before a new file is started.</summary>
+        public event EventHandler ArchiveFile;
+
+        protected override void OnArchiveFile()
+        {
+            ArchiveFile?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected override string[] GetTrailFiles()
+        {
+            var files = base.GetTrailFiles();
+            if (String.IsNullOrEmpty(ArchiveExtension)) return files;
+            return files.Concat(Directory.GetFiles(FolderPath, BaseFileNameWithoutExtension + ".????-??-??.??.??.*" + ArchiveExtension))
+                .Distinct(StringComparer.OrdinalIgnoreCase).OrderByDescending(f => Path.GetFileName(f), StringComparer.Ordinal).ToArray();
         }
 
         public static new CsvProvider Create(string name, string baseFileName = null, bool? appendMode = null, int? sizeLimit = null,
