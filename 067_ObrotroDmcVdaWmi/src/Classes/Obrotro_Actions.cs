@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Management.Instrumentation;
-using Obrotro.Dmc.Vda.Wmi.Instance.VDA;
 using Obrotro.Dmc.Vda;
 using Obrotro.Dmc.Vda.Common;
 
@@ -57,7 +56,7 @@ namespace Obrotro.Dmc.Vda.Wmi.Classes
             {
                 // if we attempt to call Session::EndProcess (which calls NtTerminateProcess) on a process in another session, we don't do anything
                 // instead, call it on the correct session
-                UInt32 sessionId = (UInt32)SessionUtil.ProcessIdToSessionId(processId);
+                UInt32 sessionId = (UInt32)Obrotro_Process.ProcessIdToSessionId(processId);
                 // Session 0 is refused here, so processes in that session are never ended by this
                 // method. The refusal is reported as access denied.
                 if (sessionId == 0)

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.InteropServices;
 
-using Obrotro.Dmc.Vda.Wmi.Instance.FMAD;
-using Obrotro.Dmc.Vda.Wmi.Instance.VDA;
 using Obrotro.Dmc.Vda.Common;
 
 namespace Obrotro.Dmc.Vda.Wmi.Provider
@@ -12,7 +10,7 @@ namespace Obrotro.Dmc.Vda.Wmi.Provider
     /// <summary>
     /// Class representing the IWbemProviderInit interface.
     /// </summary>
-    [ComVisible(true), ClassInterface(ClassInterfaceType.None)]
+    [ComVisible(true), ClassInterface(ClassInterfaceType.None), Guid("7B6807B1-1FBB-4FBD-8DD8-E17498EC13B8")]
     public class WmiProvider : IWbemProviderInit, IWbemServices, IWbemShutdown
     {
         #region Private Members
