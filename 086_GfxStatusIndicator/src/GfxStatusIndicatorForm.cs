@@ -8,15 +8,11 @@ using Microsoft.Win32;
 using Obrotro.GroupPolicy;
 using Obrotro.GroupPolicy.GpfxObjects;
 using GfxStatusIndicator.ImageQuality;
-using GfxStatusIndicator.ContxView;
-using GfxStatusIndicator.VirtualDisplay;
 using GfxStatusIndicator.CdfModules;
 using System.Runtime.InteropServices;
 using System.Threading;
 using GfxStatusIndicator.Policies;
 using System.Diagnostics;
-using GfxStatusIndicator.ContxView.UIs;
-using GfxStatusIndicator.ScreenShare;
 
 namespace GfxStatusIndicator
 {
