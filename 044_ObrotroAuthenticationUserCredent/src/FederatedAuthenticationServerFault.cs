@@ -20,7 +20,18 @@ namespace Obrotro.Authentication.UserCredentialServices
             UnsupportedOperation,
             LogonEvidenceTooStale,
             LogonEvidenceRejected,
-            Unknown
+            Unknown,
+            CredentialMappingError,
+            ClientNotEnrolled
+        }
+
+        /// <summary>
+        /// The reason codes as int constants, so a switch on Reason can name them.
+        /// </summary>
+        public static class FaultReason
+        {
+            public const int CredentialMappingError = (int)ReasonCode.CredentialMappingError;
+            public const int ClientNotEnrolled = (int)ReasonCode.ClientNotEnrolled;
         }
 
         private int _reasonCode;
@@ -48,7 +59,7 @@ namespace Obrotro.Authentication.UserCredentialServices
         public FaultException<FederatedAuthenticationServerFault> ToFaultException()
         {
             // The FaultCode name is the number of the reason, not the enum name.
-            return new FaultException<FederatedAuthenticationServerFault>(this, new FaultReason(Details), new FaultCode(Reason.ToString()));
+            return new FaultException<FederatedAuthenticationServerFault>(this, new System.ServiceModel.FaultReason(Details), new FaultCode(Reason.ToString()));
         }
     }
 }

@@ -9,6 +9,18 @@ namespace Obrotro.Authentication.UserCredentialServices
     /// </summary>
     public abstract class NamedPipeMessage
     {
+        /// <summary>
+        /// The message ids as int constants, so a switch on MessageNumber can name them.
+        /// </summary>
+        public static class NamedPipeMessageId
+        {
+            public const int KeepAlive = NopMessage.MessageId;
+            public const int InitializeSmartcardSession = InitializeSmartcardSessionMessage.MessageId;
+            public const int GetSmartcardCertificate = GetSmartcardCertificateMessage.MessageId;
+            public const int PerformSmartcardSign = PerformSmartcardSignMessage.MessageId;
+            public const int PerformSmartcardDecrypt = PerformSmartcardDecryptMessage.MessageId;
+        }
+
         public int MessageNumber { get; protected set; }
 
         public abstract void Serialize(Stream stream);
