@@ -284,7 +284,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
         {
             switch (componentType)
             {  
-                case ComponentType.CVAD_VDA:
+                case ComponentType.VDA:
                     return new CvadUpdateConfig();
                 default :
                     return new VusUpdateConfig();

@@ -74,7 +74,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
 
             // Started from a console, it runs the service inline for debugging; under the service
             // control manager it runs as a normal service.
-            if (Environment.UserInteractive)
+            if (Environment.UserInteractive || Array.IndexOf(Environment.GetCommandLineArgs(), "/console") > 0)
             {
                 RunInteractive(services);
             }

@@ -1,5 +1,4 @@
 using Obrotro.UpdateServices.UpdateAgent.Model;
-using Obrotro.Xaxd.Api.Utils;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -201,7 +200,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
                     config = componentConfig;
                     switch (config.CheckType)
                     {
-                        case CheckType.MsiUpgradeCode:
+                        case CheckType.Msi:
                             // With several products sharing the upgrade code, the last product
                             // whose name contains the config Name wins. With none matching, the
                             // version stays empty and the component is skipped.
@@ -223,7 +222,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
                                 versionNumber = relatedProducts.First().ProductVersion;
                             }
                             break;
-                        case CheckType.RegistryKey:
+                        case CheckType.Registry:
                             versionNumber = VersionHelper.GetStringRegistryKeyValue(config.RegKey, config.ValueName);
                             break;
                         default:
@@ -331,7 +330,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
                                         EventIds.MetadataInvalid, Utility.GetMemberName(this, nameof(RunUpdater)), "Metadata validation failed, packageReleaseName: " + upgradeInfo.ReleaseVersion);
 
                                     State = UpdateAgentState.Idle.ToString();
-                                    ReportStatus(upgradeInfo.UpgradeId, MachineScheduleState.Rejected, "Metadata validation failed");
+                                    ReportStatus(upgradeInfo.UpgradeId, MachineScheduleState.UpgradeValidationFailed, "Metadata validation failed");
                                     return;
                                 }
                             }
@@ -342,7 +341,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
                             State = UpdateAgentState.Idle.ToString();
                             CustomLogger.EventLogManager.DetectedWarning("Obrotro VDA Upgrade Agent Service",
                                 EventIds.CertInvalid, Utility.GetMemberName(this, nameof(RunUpdater)), "Public Key Certificate Validation has failed");
-                            ReportStatus(upgradeInfo.UpgradeId, MachineScheduleState.Rejected, "Public Key Certificate Validation has failed");
+                            ReportStatus(upgradeInfo.UpgradeId, MachineScheduleState.UpgradeValidationFailed, "Public Key Certificate Validation has failed");
                             return;
                         }
                     }
@@ -375,7 +374,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
 
                         if (installMgr.State == InstallManager.InstallManagerState.Done)
                         {
-                            ReportStatus(upgradeInfo.UpgradeId, MachineScheduleState.Completed,
+                            ReportStatus(upgradeInfo.UpgradeId, MachineScheduleState.UpgradeSuccess,
                                 "Upgrade completed successfully or is already up to date");
 
                             if (installMgr.UpgradeInfo.ComponentType == ComponentType.VDA)
@@ -383,7 +382,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
                                 CustomLogger.EventLogManager.DetectedInfo("Obrotro VDA Upgrade Agent Service",
                                     EventIds.SuccessfulVDAUpgrade, installMgr.UpgradeInfo.ReleaseVersion);
                             }
-                            else if (installMgr.UpgradeInfo.ComponentType == ComponentType.Prereq)
+                            else if (installMgr.UpgradeInfo.ComponentType == ComponentType.VUS)
                             {
                                 CustomLogger.EventLogManager.DetectedInfo("Obrotro VDA Upgrade Agent Service",
                                     EventIds.SuccessfulPrereqUpgrade, installMgr.UpgradeInfo.ReleaseVersion);
@@ -406,7 +405,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
                                 EventIds.FailedVDAUpgrade, Utility.GetMemberName(this, nameof(RunUpdater)), "Machine ID: " + MachineId
                                     + " Upgrade ID: " + upgradeInfo.UpgradeId + " Error Log: " + errorLog);
                             }
-                            else if (installMgr.UpgradeInfo.ComponentType == ComponentType.Prereq)
+                            else if (installMgr.UpgradeInfo.ComponentType == ComponentType.VUS)
                             {
                                 errorLog = installMgr.State.ToString();
                                 CustomLogger.EventLogManager.DetectedError("Obrotro VDA Upgrade Agent Service",
@@ -417,7 +416,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
 
                             CustomLogger.TraceInfo("Machine ID: " + MachineId + " Upgrade ID: " + upgradeInfo.UpgradeId + " Error Log: " + errorLog);
 
-                            ReportStatus(upgradeInfo.UpgradeId, MachineScheduleState.Failure, "Upgrade failed: " + errorLog);
+                            ReportStatus(upgradeInfo.UpgradeId, MachineScheduleState.UpgradeFailed, "Upgrade failed: " + errorLog);
                             installMgr.Reset();
                             ResetAgentConfigs();
                         }
@@ -427,7 +426,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
                         if (installMgr.State == InstallManager.InstallManagerState.DownloadFailure ||
                             installMgr.State == InstallManager.InstallManagerState.ValidationFailure)
                         {
-                            string errorLog = installMgr.Error.ToString();
+                            string errorLog = installMgr.Error ?? installMgr.State.ToString();
                             CustomLogger.TraceInfo("Machine ID: " + MachineId + " Upgrade ID: " + upgradeInfo.UpgradeId + " Error Log: " + errorLog);
 
                             if (installMgr.UpgradeInfo.ComponentType == ComponentType.VDA)
@@ -436,14 +435,14 @@ namespace Obrotro.UpdateServices.UpdateAgent
                                     EventIds.MsiPkgValidationFail, Utility.GetMemberName(this, nameof(RunUpdater)), "Machine ID: " + MachineId
                                     + " Upgrade ID: " + upgradeInfo.UpgradeId + " Error Log: " + errorLog);
                             }
-                            else if (installMgr.UpgradeInfo.ComponentType == ComponentType.Prereq)
+                            else if (installMgr.UpgradeInfo.ComponentType == ComponentType.VUS)
                             {
                                 CustomLogger.EventLogManager.DetectedWarning("Obrotro VDA Upgrade Agent Service",
                                     EventIds.PrereqPkgValidationFail, Utility.GetMemberName(this, nameof(RunUpdater)), "Machine ID: " + MachineId
                                     + " Upgrade ID: " + upgradeInfo.UpgradeId + " Error Log: " + errorLog);
                             }
 
-                            ReportStatus(upgradeInfo.UpgradeId, MachineScheduleState.Failure, "Upgrade failed: " + errorLog);
+                            ReportStatus(upgradeInfo.UpgradeId, MachineScheduleState.UpgradeFailed, "Upgrade failed: " + errorLog);
                             installMgr.Reset();
                             ResetAgentConfigs();
                         }

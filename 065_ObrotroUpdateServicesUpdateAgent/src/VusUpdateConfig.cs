@@ -73,7 +73,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
                 if (patch.PackageName.Contains(".msi"))
                 {
                     //Get Product Version of the installed tools.
-                    var componentConfiguration = Model.ComponentConfiguration.GetAll().Where(s =>(s.ComponentType == Model.ComponentType.Tools)).Single();
+                    var componentConfiguration = Model.ComponentConfiguration.GetAll().Where(s =>(s.ComponentType == Model.ComponentType.VUS)).Single();
                     string installedVersion = MsiSupport.EnumRelatedProducts(componentConfiguration.UpgradeCode).First().ProductVersion;
 
                     //Compare Installed and Patch version

@@ -1,3 +1,4 @@
+using Obrotro.Cds.CdsUtilities.EventLogManagement;
 using System;
 using System.Runtime.CompilerServices;
 

@@ -1,3 +1,4 @@
+using Obrotro.Cds.CdsUtilities.EventLogManagement;
 namespace Obrotro.UpdateServices.EventLogManagement
 {
     /// <summary>

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Obrotro.UpdateServices.EventLogManagement;
+using Obrotro.Cds.CdsUtilities.EventLogManagement;
 
 namespace Obrotro.UpdateServices.UpdateAgent
 {

@@ -13,7 +13,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
    public class AppxPackageManifest : PackageManifest
     {
         private string m_appxFileLocation;
-        private XmlParser m_xmlParser;
+        protected XmlParser m_xmlParser;
         private Dictionary<string, string> m_appIdAndNames;
         private Dictionary<string, string> m_packageProperties;
 
@@ -39,7 +39,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
 
         private IEnumerable<ManifestApplication> m_richApplications = Enumerable.Empty<ManifestApplication>();
 
-        public AppxPackageManifest(String packageAppxFile, String appxManifestFileName = "AppxManifest.xml")
+        public AppxPackageManifest(String packageAppxFile, String appxManifestFileName = "AppxManifest.xml", AppVXmlType xmlType = AppVXmlType.AppxManifest)
         {          
             Logger.LogEntry();
             const string param = "packageAppxFile";
@@ -61,7 +61,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                     m_appxFileLocation = packageAppxFile;
                     using (Stream config = ZipExtractor.Extract(m_appxFileLocation, appxManifestFileName))
                     {
-                        m_xmlParser = new XmlParser(config, AppVXmlType.AppxManifest);
+                        m_xmlParser = new XmlParser(config, xmlType);
                         m_packageVersion = m_xmlParser.PackageVersion;
                         m_packagePublisher = m_xmlParser.PackagePublisher;
                         m_packageName = m_xmlParser.PackageName;
@@ -96,7 +96,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
             }
         }
 
-        public AppxPackageManifest(Stream xmlFileStream)
+        public AppxPackageManifest(Stream xmlFileStream, AppVXmlType xmlType = AppVXmlType.AppxManifest)
         {
             Logger.LogEntry();
             try
@@ -109,7 +109,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                 }
                 try
                 {
-                    m_xmlParser = new XmlParser(xmlFileStream, AppVXmlType.AppxManifest);
+                    m_xmlParser = new XmlParser(xmlFileStream, xmlType);
                     m_packageVersion = m_xmlParser.PackageVersion;
                     m_packagePublisher = m_xmlParser.PackagePublisher;
                     m_packageName = m_xmlParser.PackageName;

@@ -92,6 +92,18 @@ namespace Obrotro.VirtApp.Vda.Common
         }
 
         /// <summary>
+        /// A package found in the local package store, known only by its package and version folder
+        /// names.
+        /// </summary>
+        public AppVApplication(string packageGuid, string versionGuid)
+        {
+            this.PackageGuid = packageGuid;
+            this.VersionGuid = versionGuid;
+            this.ApplicationIdentifier = string.Format(CultureInfo.CurrentCulture, "{0}_{1}", packageGuid, versionGuid);
+            this.OptionalMetadata = new List<KeyValuePair<string, string>>();
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="AppVApplication" /> class.
         /// </summary>
         /// <param name="packageGuid">The package unique identifier.</param>

@@ -4,6 +4,7 @@ namespace Obrotro.VirtApp.Vda.Common
     using System.Security.Principal;
     using System.Text;
     using Obrotro.VirtApp.Studio.PowerShellManager;
+    using Obrotro.VirtApp.Vda.Common.Server;
 
     /// <summary>
     /// Contains methods for communicating with the ObrotroAppVService service.

@@ -342,7 +342,10 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
     {
         SHA1 = 20,
         SHA2 = 32,
-        None = 0
+        None = 0,
+
+        // Application names travel hashed with SHA-256: the 44-character fields the launcher reads.
+        AppName = SHA2
     }
 
     public enum HashEncodingType

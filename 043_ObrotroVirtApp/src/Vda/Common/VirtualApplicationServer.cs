@@ -8,7 +8,6 @@ namespace Obrotro.VirtApp.Vda.Common
     using System.Management.Automation.Runspaces;
     using System.Security.Principal;
 
-    using Obrotro.FMA.DomainModel;
     using Obrotro.PZ.PowerShellManager;
     using Obrotro.VirtApp.Vda.Common.Server;
     using Obrotro.VirtApp.Studio.PowerShellManager;

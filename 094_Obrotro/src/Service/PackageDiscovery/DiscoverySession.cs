@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Obrotro.VirtApp.Studio.PowerShellManager;
 
 namespace Obrotro.Service.PackageDiscovery
 {
@@ -35,6 +36,11 @@ namespace Obrotro.Service.PackageDiscovery
 		internal readonly Queue<DiscoveredPackage> DiscoveredPackages = new Queue<DiscoveredPackage>();
 
 		internal readonly Queue<DiscoveredPackage> OversizeDiscoveredPackages = new Queue<DiscoveredPackage>();
+
+		/// <summary>
+		/// Runs the discovery scripts; each session creates it on its own runspace when it starts.
+		/// </summary>
+		protected CommonAdminFunctions commonAdminFunctions;
 
 		protected DiscoverySession() { }
 

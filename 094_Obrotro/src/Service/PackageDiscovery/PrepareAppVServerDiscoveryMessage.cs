@@ -27,7 +27,7 @@ namespace Obrotro.Service.PackageDiscovery
         protected override void ValidateParameters()
         {
             // The command name must equal the enum member's name exactly, case included.
-            if (CommandName != Enum.GetName(typeof(RequestTask), RequestTask.REQUEST_TASK_CREATE_APP_V_SERVER_DISCOVERY_SESSION))
+            if (CommandName != Enum.GetName(typeof(RequestTask), RequestTask.PrepareAppVServerDiscovery))
                 throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "The Command {0} is not valid for starting an AppVServer discovery session", CommandName));
         }
     }

@@ -36,7 +36,7 @@ namespace Obrotro.Service.PackageDiscovery
         {
             // Only the command name is checked; the discovery id is looked up later by the
             // manager, which throws if it is unknown.
-            if (CommandName != Enum.GetName(typeof(RequestTask), RequestTask.ReportDiscovery))
+            if (CommandName != Enum.GetName(typeof(RequestTask), RequestTask.ReportDiscoveryProgress))
             {
                 throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "The Command {0} is not valid for reporting the status of a discovery session", CommandName));
             }

@@ -46,7 +46,7 @@ namespace Obrotro.Service.PackageDiscovery
 
         protected override void ValidateParameters()
         {
-            if (CommandName != Enum.GetName(typeof(RequestTask), RequestTask.REQUEST_TASK_START_APP_V_SERVER_DISCOVERY))
+            if (CommandName != Enum.GetName(typeof(RequestTask), RequestTask.StartAppVServerDiscovery))
                 throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "The Command {0} is not valid for starting an AppVServer discovery session", CommandName));
             
             // Throws UriFormatException for a missing or malformed URL before the scheme test.

@@ -11,14 +11,11 @@ using System.Text.RegularExpressions;
 using Obrotro.VirtApp.Vda;
 using System.Management.Automation.Runspaces;
 using System.Collections.ObjectModel;
-using Obrotro.VirtApp.Studio.Utility;
 using System.Collections;
 using System.Net;
 using System.Security.Principal;
 using Obrotro.Service;
 using Obrotro.Service.PackageDiscovery;
-using Obrotro.Service.Utilities;
-using Obrotro.VirtApp.Studio.Common;
 using System.Resources;
 
 namespace Obrotro.VirtApp.Studio.PowerShellManager
@@ -573,7 +570,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                  * It is only necessary to act upon a single entry for every package.
                  * Additionally, the update routine checks id the configuration has changed, and will not update unless it is necessary.
                  */
-                var apps = PowerShellHelper.GetRegistryBinaryObjectStrings(BlobType.Context)
+                var apps = PowerShellHelper.GetRegistryBinaryObjectStrings(BlobType.ApplicationStartDetails)
                     .Select(o => new AppVApplication(o))
                     .GroupBy(a => string.Format(CultureInfo.CurrentCulture, "{0}:{1}", a.PackageGuid, a.VersionGuid));
                 foreach (var app in apps)
@@ -600,7 +597,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
             Logger.LogEntry();
             try
             {
-                var candidateDeploymentConfigFilePath = DynamicConfigurationFileHelper.GetDynamicConfigFilePathOrDefault(appVApplication, DynamicConfigurationFileType.DeploymentConfig);
+                var candidateDeploymentConfigFilePath = DynamicConfigurationFileHelper.GetDynamicConfigFilePathOrDefault(appVApplication, DynamicConfigurationFileType.DeploymentConfiguration);
 
                 /* If the package is not already added to the client then we can just do it in one go. */
                 if (!new PowerShellHelper(RunScript).IsAppVPackageAddedToComputer(appVApplication.PackageGuid, appVApplication.VersionGuid))
@@ -917,7 +914,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
 
                 // Get the existing isolation groups
                 var connectionGroupsFromClient = powerShellHelper.GetExistingConnectionGroupsOnMachine();
-                var messagesEventLogs = PowerShellHelper.GetRegistryBinaryObjectStrings(BlobType.Context);
+                var messagesEventLogs = PowerShellHelper.GetRegistryBinaryObjectStrings(BlobType.ApplicationStartDetails);
 
                 Logger.LogMessage(string.Format(CultureInfo.InvariantCulture, "Checking for legacy cache folder: {0}", legacyAppvCachePath));
 
@@ -1014,7 +1011,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
 
                 // Everything after the legacy-cache step only runs when the CleanupPackages
                 // feature is enabled. The legacy-cache cleanup above runs regardless.
-                if (!AppVFeatureSupport.IsFeatureEnabled(AppVFeature.CleanupPackages))
+                if (!AppVFeatureSupport.IsFeatureEnabled(AppVFeature.RedundantPackageCleanup))
                 {
                     Logger.LogMessage(string.Format(CultureInfo.InvariantCulture, "Redundant package cleanup is not explicitly enabled, aborting cleanup...")); 
                     return;
@@ -1023,7 +1020,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                 // Cleanup stops whenever any dual-admin entry exists or a publishing server is
                 // configured. In those setups packages may have been added outside the
                 // single-admin list, and removing them could remove something still wanted.
-                if (PowerShellHelper.GetRegistryBinaryObjectStrings(BlobType.DualAdmin).Any() || powerShellHelper1.HasAppVPublishingServerConfigured())
+                if (PowerShellHelper.GetRegistryBinaryObjectStrings(BlobType.AppVServers).Any() || powerShellHelper1.HasAppVPublishingServerConfigured())
                 {
                     Logger.LogMessage(string.Format(CultureInfo.InvariantCulture, "Cannot determine if packages are added by dual or single admin, aborting cleanup...")); 
                     return;

@@ -1,11 +1,10 @@
 using System;
 using System.Text;
 
-// Belongs to 022_ObrotroNetworkingWebSocket (its namespace); kept here while 022 does not build.
 namespace Obrotro.Networking.WebSocket.Core
 {
     /// <summary>Indents compact JSON text.</summary>
-    internal static class JsonTextFormatter
+    public static class JsonTextFormatter
     {
         public static string Format(string json, int indentSize)
         {

@@ -2,11 +2,10 @@ using System;
 using System.Net;
 using System.Runtime.InteropServices;
 
-// Belongs to 022_ObrotroNetworkingWebSocket (its namespace); kept here while 022 does not build.
 namespace Obrotro.Networking.WebSocket.Core
 {
     /// <summary>The proxy of the WinHTTP (machine-wide) configuration.</summary>
-    internal static class WinHttp
+    public static class WinHttp
     {
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         private struct WINHTTP_PROXY_INFO

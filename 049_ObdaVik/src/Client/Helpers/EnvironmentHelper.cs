@@ -1,0 +1,9 @@
+using System;
+
+namespace ShareFile.Client.Windows.Cbfs.Helpers
+{
+    public class EnvironmentHelper : IEnvironmentHelper
+    {
+        public bool Is64BitOperatingSystem => Environment.Is64BitOperatingSystem;
+    }
+}

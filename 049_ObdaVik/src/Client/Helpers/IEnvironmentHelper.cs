@@ -1,0 +1,7 @@
+namespace ShareFile.Client.Windows.Cbfs.Helpers
+{
+    public interface IEnvironmentHelper
+    {
+        bool Is64BitOperatingSystem { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ShareFile.Client.Windows.Cbfs.Helpers
+{
+    public interface IVersionHelper
+    {
+        DotNetVersion DotNetVersion { get; }
+    }
+}

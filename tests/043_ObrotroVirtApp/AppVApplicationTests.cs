@@ -1,0 +1,30 @@
+using System;
+using Obrotro.VirtApp.Vda.Common;
+using Xunit;
+
+namespace Tests.ObrotroVirtApp
+{
+    public class AppVApplicationTests
+    {
+        private const string PackageGuid = "5b3a1c2e-0f4d-4b6a-9e1f-2a3b4c5d6e7f";
+        private const string VersionGuid = "9c8b7a6d-5e4f-4a3b-8c2d-1e0f9a8b7c6d";
+
+        [Fact]
+        public void StartDetailsAreReadByPosition()
+        {
+            var app = new AppVApplication($"lib1;\\\\server\\share\\pkg.appv;{PackageGuid};{VersionGuid};Notepad");
+
+            Assert.Equal(PackageGuid, app.PackageGuid);
+            Assert.Equal(VersionGuid, app.VersionGuid);
+            Assert.Equal("Notepad", app.ApplicationIdentifier);
+            Assert.Equal("\\\\server\\share\\pkg.appv", app.SourcePath);
+        }
+
+        [Fact]
+        public void StartDetailsWithABadGuidOrALocalPathAreRejected()
+        {
+            Assert.Throws<ArgumentException>(() => new AppVApplication($"lib1;\\\\server\\share\\pkg.appv;not-a-guid;{VersionGuid};Notepad"));
+            Assert.Throws<ArgumentException>(() => new AppVApplication($"lib1;relative\\pkg.appv;{PackageGuid};{VersionGuid};Notepad"));
+        }
+    }
+}
