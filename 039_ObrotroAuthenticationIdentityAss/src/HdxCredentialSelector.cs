@@ -5,6 +5,8 @@ using System.Threading;
 using System.Security.Principal;
 using System.ServiceModel;
 using Obrotro.Authentication.UserCredentialServices;
+using Tracing = Obrotro.Authentication.UserCredentialServices.Tracing;
+using CdfModule = Obrotro.Authentication.UserCredentialServices.Tracing.SecurityLogModule;
 namespace Obrotro.Authentication.IdentityAssertion {
 
     /// <summary>

@@ -8,6 +8,12 @@ namespace Dravenor.Vuem.Common.Libraries
     {
         Unknown = 0,
         Unregistered = 1,
-        Registered = 2
+        Registered = 2,
+
+        // Names other parts use for these values.
+        Valid = Registered,
+        RegisteredWithSite = Registered,
+        Retry = 3,
+        UnknownSite = 4,
     }
 }

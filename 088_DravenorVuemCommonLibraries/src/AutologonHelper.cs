@@ -6,7 +6,7 @@ namespace Dravenor.Vuem.Common.Libraries
     /// <summary>
     /// Autologon class helper, afwl with VUEM use case
     /// </summary>
-    internal class AutologonHelper : BaseRegistrySettingsHelper
+    public class AutologonHelper : BaseRegistrySettingsHelper
     {
         /// <summary>
         /// Only default constructor

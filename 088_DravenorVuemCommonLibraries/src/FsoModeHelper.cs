@@ -4,7 +4,7 @@ using System;
 
 namespace Dravenor.Vuem.Common.Libraries
 {
-    internal class FsoModeHelper : Dravenor.Vuem.Common.Libraries.BaseRegistrySettingsHelper
+    public class FsoModeHelper : Dravenor.Vuem.Common.Libraries.BaseRegistrySettingsHelper
     {
         public FsoModeHelper()
             : base("FSO Mode helper")

@@ -7,6 +7,10 @@ namespace Dravenor.Vuem.Common.Libraries
     [DataContract]
     public class GlobalParameter : ICloneable
     {
+        /// <summary>Setting names of global parameters that the agent host reads.</summary>
+        public const string DEFAULT_HOST_SETTING_KIOSK__AUTOLOGON_ENCRYPTED_PASSWORD = "KioskAutologonEncryptedPassword";
+        public const string UPM_CONFIGURATION_CHECK_PARAM_NAME = "UpmConfigurationCheck";
+
         #region Properites
         [DataMember]
         public long IdItem { get; set; }

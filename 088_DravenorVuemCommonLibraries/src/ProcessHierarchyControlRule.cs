@@ -303,9 +303,9 @@ namespace Dravenor.Vuem.Common.Libraries
                 return false;
             }
 
-            if (assignedPath.All(path => targetPath.Any(p => p.FullPath == path.FullPath)) &&
+            if (assignedPath.All(path => targetPath.Any(p => p.Path == path.Path)) &&
                 assignedPublisher.All(publisher => targetPublisher.Any(p => p.Publisher == publisher.Publisher)) &&
-                    assignedHash.All(hash => targetHash.Any(p => p.FileHash == hash.FileHash)))
+                    assignedHash.All(hash => targetHash.Any(p => p.CompareTo(hash) == 0)))
             {
                 return true;
             }

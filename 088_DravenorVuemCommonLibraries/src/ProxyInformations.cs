@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Obrotro.Wem;
+using JsonUtilities = Obrotro.Wem.JsonUtilities;
 
 namespace Dravenor.Vuem.Common.Libraries
 {

@@ -50,7 +50,12 @@ namespace Dravenor.Vuem.Common.Libraries
 
         NormalNoNetwork,
 
-        Normal
+        Normal,
+
+        // Names other parts use for these values.
+        LocalSystem = 3,
+        LocalService = 4,
+        NetworkService = 5,
     }
 
     /// <summary>
@@ -66,7 +71,16 @@ namespace Dravenor.Vuem.Common.Libraries
 
         FileAssociationChange,
 
-        SystemChange
+        SystemChange,
+
+        // Names other parts use for these values.
+        AllExplorer = 5,
+        ContextRefreshRequired = 6,
+        Explorer = 7,
+        ExplorerWithEnvChanges = 8,
+        HideShortcuts = 9,
+        Policies = 10,
+        Shell = 11,
     }
 
     /// <summary>
@@ -91,7 +105,10 @@ namespace Dravenor.Vuem.Common.Libraries
     {
         BlockListMode = 0,
 
-        AllowListMode = 1
+        AllowListMode = 1,
+
+        // Names other parts use for these values.
+        Block = BlockListMode,
     }
 
     /// <summary>
@@ -107,13 +124,20 @@ namespace Dravenor.Vuem.Common.Libraries
         ResourceUsage = 0x1,
 
         [Description("Optimization")]
-        Optimization = 0x2
+        Optimization = 0x2,
+
+        // Names other parts use for these values.
+        CpuMemoryAppCombined = 0x4,
     }
 
     public enum OptimizationType
     {
         Cpu = 0x1,
-        Memory = 0x2
+        Memory = 0x2,
+
+        // Names other parts use for these values.
+        HighCpuUsage = Cpu,
+        MemoryWorkingSeTrim = Memory,
     }
 
     /// <summary>
@@ -135,7 +159,17 @@ namespace Dravenor.Vuem.Common.Libraries
 
         ProcessOptimizationEntry,
 
-        UxMonitoringEntry
+        UxMonitoringEntry,
+
+        // Names other parts use for these values.
+        UserStatistics = UserStatisticEntry,
+        AgentStatistics = AgentStatisticEntry,
+        SystemMonitoring = SystemMonitoringEntry,
+        Processes = ProcessEntry,
+        Users = UserEntry,
+        ProcessMonitoring = ProcessMonitoringEntry,
+        AppResourceOptimization = ProcessOptimizationEntry,
+        UserExperience = UxMonitoringEntry,
     }
 
     [Serializable]
@@ -212,7 +246,22 @@ namespace Dravenor.Vuem.Common.Libraries
 
         ProfileContainerMonitoringStatus = 12,
 
-        RunAgentExecutableTask = 13
+        RunAgentExecutableTask = 13,
+
+        // Names other parts use for these values.
+        SPECIALTASK_REFRESHCACHE = RefreshCache,
+        SPECIALTASK_REFRESHSETTINGS = RefreshSettings,
+        SPECIALTASK_UPLOADDATA = UploadData,
+        SPECIALTASK_SILENTREFRESH = WorkspaceAgentsSilentRefresh,
+        SPECIALTASK_CITRIXSETTINGSRESET = ObrotroUpmSettingsReset,
+        SPECIALTASK_MICROSOFTSETTINGSRESET = MicrosoftUsvSettingsReset,
+        SPECIALTASK_VMWARESETTINGSRESET = VmwarePersonaSettingsReset,
+        SPECIALTASK_HIDDENRESOURCESUPLOAD = RefreshUPMConfigurationStatus,
+        SPECIALTASK_CACHEDACTIONSRESET = CachedActionsReset,
+        SPECIALTASK_CITRIXOPTIMIZER = ObrotroOptimizerProcess,
+        SPECIALTASK_EXECUTETASK = RunAgentExecutableTask,
+        SPECIALTASK_APPLICATIONACTIVITYREPORTING = ProfileContainerMonitoringStatus,
+        SPECIALTASK_WakeOnLAN = SendWoLMessage,
     }
 
     /// <summary>
@@ -251,7 +300,10 @@ namespace Dravenor.Vuem.Common.Libraries
         MSIElevationControl = 4,
 
         [Description("Self elevation control")]
-        SelfElevationControl = 5
+        SelfElevationControl = 5,
+
+        // Names other parts use for these values.
+        HierarchyTarget = 6,
     }
 
     public enum DataProviderType
@@ -266,7 +318,12 @@ namespace Dravenor.Vuem.Common.Libraries
         Unknown = 0,
         Negociated = 1,
         Fallback = 2,
-        ServiceKey = 3
+        ServiceKey = 3,
+
+        // Names other parts use for these values.
+        NtlmInteractive = 4,
+        SelfManagedAuth = 5,
+        SpnAuth = 6,
     }
 
     /// <summary>
@@ -315,7 +372,17 @@ namespace Dravenor.Vuem.Common.Libraries
 
         AgentSyncTasksEndTime,
 
-        AgentASyncTasksEndTime
+        AgentASyncTasksEndTime,
+
+        // Names other parts use for these values.
+        SessionInitStartTime = SessionInitTime,
+        ProfileLoadStartTime = LogonStartTime,
+        RunEventStartTime = RunStartTime,
+        AgentLaunchEventStartTime = AgentLaunchTime,
+        ShellInitializationStartTime = ShellStartTime,
+        MicrosoftExplorerShellStartTime = ExplorerStartTime,
+        VuemAgentStartTime = AgentStartTime,
+        DesktopInitMessengerInitializationStartTime = 9,
     }
 
     /// <summary>
@@ -337,6 +404,9 @@ namespace Dravenor.Vuem.Common.Libraries
 
         Publisher = 1,
 
-        Hash = 2
+        Hash = 2,
+
+        // Names other parts use for these values.
+        Path = File,
     }
 }

@@ -11,7 +11,11 @@ namespace Dravenor.Vuem.Common.Libraries
         ProcessExit = 2,
         SessionDisconnect = 3,
         SessionLock = 4,
-        SessionUnlock = 5
+        SessionUnlock = 5,
+
+        // Names other parts use for these values.
+        UserProcessStart = ProcessStart,
+        UserProcessStop = ProcessExit,
     }
 
     public enum BuiltinTriggerType
@@ -28,6 +32,21 @@ namespace Dravenor.Vuem.Common.Libraries
         /// <summary>
         /// A session unlock event, aka, the first key stroke, or network user activity after windows session lock
         /// </summary>
-        SessionUnlock = 3
+        SessionUnlock = 3,
+
+        // Names other parts use for these values.
+        None = Unknown,
+        BUILTIN_TRIGGER_TYPE_INVALID_TYPE = Unknown,
+        Disconnect = SessionDisconnect,
+        Lock = SessionLock,
+        Unlock = SessionUnlock,
+        UserScreenLock = SessionLock,
+        UserScreenUnlock = SessionUnlock,
+        Reconnect = 4,
+        SessionStart = 5,
+        UserLogon = 6,
+        BUILTIN_TRIGGER_TYPE_ADMOD = 7,
+        BUILTIN_TRIGGER_TYPE_EXTTASK = 8,
+        BUILTIN_TRIGGER_TYPE_KEYMANAGEMENT = 9,
     }
 }

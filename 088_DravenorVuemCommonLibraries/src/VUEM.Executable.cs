@@ -7,7 +7,11 @@ namespace Dravenor.Vuem.Common.Libraries
     {
         UNKNOWN = -1,
         SUCCESS = 0,
-        FAILE = 1
+        FAILE = 1,
+
+        // Names other parts use for these values.
+        None = SUCCESS,
+        DownloadFailed = 2,
     }
 
     /// <summary>

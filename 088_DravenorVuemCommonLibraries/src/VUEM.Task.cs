@@ -24,6 +24,10 @@ namespace Dravenor.Vuem.Common.Libraries
         EntityActionFilterRevertDisabled = 2048,
         NoAssignedEntityAction = 4096,
         ExecuteAtLogonAndRefresh = 8192,
-        ExceptionThrown = 16384
+        ExceptionThrown = 16384,
+
+        // Names other parts use for these values.
+        Skipped = ExecutionSkipped,
+        Less = 32768,
     }
 }

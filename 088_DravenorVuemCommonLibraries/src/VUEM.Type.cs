@@ -104,6 +104,29 @@ namespace Dravenor.Vuem.Common.Libraries
         OneSite,
         ProfileContainerMonitoring,
         EventTrigger,
-        EventTriggerAssociation
+        EventTriggerAssociation,
+
+        // Names other parts use for these values.
+        EnvVariable = EnvironmentVariable,
+        EnvVariableTask = EnvironmentVariable,
+        VUEMPrinters = Printer,
+        RegistryValue = RegistryEntry,
+        RegValue = RegistryEntry,
+        Ports = Port,
+        PortMapping = Port,
+        NetDrivMapping = NetworkDrive,
+        AssignedActionVirtualDrive = AssignedVirtualDrive,
+        AssignedActionUserDsn = AssignedUserDsn,
+        UserDSN = UserDsn,
+        FileSystemOperation = FileOrFolderOperation,
+        FilesystemOp = FileOrFolderOperation,
+        IniOperation = IniFile,
+        IniFileOp = IniFile,
+        VuemExtTasks = ExternalTask,
+        ExtTask = ExternalTask,
+        VUEMUPMConfigurationSettings = UpmConfigurationSettings,
+        UsvConfigurationSetting = UsvConfigurationSettings,
+        UsvActions = UsvConfigurationSettings,
+        VmwareHorizonViewUserProfileVirtualization = PersonaConfigurationSettings,
     }
 }

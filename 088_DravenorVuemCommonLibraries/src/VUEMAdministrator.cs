@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Dravenor.Config.Providers.Security.Objects;
 using Dravenor.Utilities.Common;
 
 namespace Dravenor.Vuem.Common.Libraries

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Dravenor.Config.Providers.Security.Objects;
 using Dravenor.Utilities.Common;
 
 namespace Dravenor.Vuem.Common.Libraries

@@ -6,10 +6,6 @@ using System.Reflection;
 using System.Resources;
 using Microsoft.Win32;
 using Dravenor.Utilities;
-using Dravenor.Utilities.Constants;
-using Dravenor.Utilities.Servers;
-using Dravenor.Vuem.Common.Adapters.Profiles;
-using Dravenor.Vuem.Common.Helpers.Int;
 
 namespace Dravenor.Vuem.Common.Libraries
 {
@@ -21,6 +17,25 @@ namespace Dravenor.Vuem.Common.Libraries
         public const string CloudSettingsKey = "SOFTWARE\\Obrotro\\WEM\\CloudSettings";
         public const string FipsModeKey = "System\\CurrentControlSet\\Control\\Lsa\\FipsAlgorithmPolicy";
         public const string UploadFolderKey = "SOFTWARE\\Obrotro\\FileTransfer";
+        public const string VuemRootAgentsRegPath = WEMSoftwareSettingsKey + "Agents";
+        public const string DravenorSoftwareCompanyName = "Dravenor";
+
+        /// <summary>Advanced option names of an action (VUEMActionAdvancedOption.SettingName).</summary>
+        public static class ActionAdvSettings
+        {
+            public const string LogonEvt = "LogonEvt";
+            public const string LogoffEvt = "LogoffEvt";
+            public const string RefreshEvt = "RefreshEvt";
+            public const string ReconnectEvt = "ReconnectEvt";
+            public const string NxtGenApplyOnNxtLogon = "NxtGenApplyOnNxtLogon";
+        }
+
+        /// <summary>The Status of a stored entity such as an event trigger.</summary>
+        public enum EntityStatus
+        {
+            Off = 0,
+            On = 1
+        }
 
         #region Filter Types
         /// <summary>
@@ -1421,7 +1436,10 @@ namespace Dravenor.Vuem.Common.Libraries
             FileSystemOps = 9,
             UserDSNs = 10,
             FileAssocs = 11,
-        }
+
+        // Names other parts use for these values.
+        ExternalTasks = ExtTasks,
+    }
 
         /// <summary>
         /// The values are single bits meant to be combined with bitwise OR. Example: isDesktop |

@@ -19,7 +19,7 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker
         public static string GetEnforcementSetting(this RuleCollectionType ruleCollectionType)
         {
             // None gives an empty string rather than a lookup.
-            if (ruleCollectionType == RuleCollectionType.None)
+            if (ruleCollectionType == RuleCollectionType.NotSpecified)
             {
                 return string.Empty;
             }

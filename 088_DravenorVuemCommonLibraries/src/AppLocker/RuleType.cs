@@ -8,5 +8,8 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker
         File = 0,
         Publisher = 1,
         Hash = 2,
+
+        // Names other parts use for these values.
+        Path = File,
     }
 }

@@ -82,11 +82,11 @@ namespace Dravenor.Vuem.Common.Libraries.GroupPolicy
             get
             {
                 if (Key == null) return false;
-                if (Action == RegOperationAction.DeleteValue || Action == RegOperationAction.CreateValue)
+                if (Action == RegOperationAction.DeleteValue || Action == RegOperationAction.SetValue)
                 {
                     if (Value == null) return false;
                 }
-                if (Action == RegOperationAction.CreateValue && string.IsNullOrEmpty(JData)) return false;
+                if (Action == RegOperationAction.SetValue && string.IsNullOrEmpty(JData)) return false;
                 return true;
             }
         }

@@ -12,5 +12,8 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt
         /// </summary>
         SelfElevationAllow = 3,
         SelfElevationDeny = 4,
+
+        // Names other parts use for these values.
+        Path = File,
     }
 }

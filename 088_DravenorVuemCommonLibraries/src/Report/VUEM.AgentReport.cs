@@ -11,6 +11,11 @@ namespace Dravenor.Vuem.Common.Libraries.Report
         UsageReportCache = 3,
         CloudHealthCheck = 4,
         ExecutableTask = 5,
+
+        // Names other parts use for these values.
+        UserProfileContainerMonitoringStatistic = ProfileContainerStatusReport,
+        Information = 6,
+        ExecutableTaskNetwork = 7,
     }
 
     public enum AgentReportEventSeverity
@@ -26,7 +31,11 @@ namespace Dravenor.Vuem.Common.Libraries.Report
         /// </summary>
         SecurityActivity = 100,
         SecuritySuccess = 101,
-        SecurityError = 102
+        SecurityError = 102,
+
+        // Names other parts use for these values.
+        Information = Info,
+        Informational = Info,
     }
     public enum AgentReportCacheState
     {
@@ -42,6 +51,14 @@ namespace Dravenor.Vuem.Common.Libraries.Report
     public enum AgentReportUploadSchedule
     {
         Queued = 0,
-        DelayedAsLocalData = 1
+        DelayedAsLocalData = 1,
+
+        // Names other parts use for these values.
+        Normal = Queued,
+        LocalDatabase = DelayedAsLocalData,
+        RealTime = 2,
+        NextRefresh = 3,
+        Schedule = 4,
+        UploadSoon = 5,
     }
 }

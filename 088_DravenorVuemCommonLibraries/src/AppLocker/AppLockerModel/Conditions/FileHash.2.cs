@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
 {
-    [DataContract]
     public partial class FileHash : System.IEquatable<FileHash>, System.IComparable<FileHash>, IBulkDataProviderBase<FileHash>
     {
     }

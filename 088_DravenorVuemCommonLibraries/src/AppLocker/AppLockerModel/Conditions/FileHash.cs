@@ -11,7 +11,7 @@ using Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.BulkGeneration;
 namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
 {
     [DataContract]
-    public class FileHash : IEquatable<FileHash>, IComparable<FileHash>, IBulkDataProviderBase<FileHash>
+    public partial class FileHash : IEquatable<FileHash>, IComparable<FileHash>, IBulkDataProviderBase<FileHash>
     {
         /// <summary>
         /// "0x" is optional on input, matched in any case, and is always written on output.

@@ -2,7 +2,6 @@ using System.Runtime.Serialization;
 
 namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
 {
-    [DataContract]
     public partial class HashCondition : ConditionBase, System.ICloneable, IBulkDataProviderBase<HashCondition>
     {
     }

@@ -10,7 +10,7 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
     /// A hash condition groups one or more file hashes under a single rule condition.
     /// </summary>
     [DataContract]
-    public class HashCondition : ConditionBase, ICloneable, IBulkDataProviderBase<HashCondition>
+    public partial class HashCondition : ConditionBase, ICloneable, IBulkDataProviderBase<HashCondition>
     {
         /// <summary>
         /// Leaves Hashes null. The public constructor is the one that creates an empty list.

@@ -7,7 +7,7 @@ using Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.BulkGeneration;
 namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
 {
     [DataContract]
-    public class PathCondition : ConditionBase, ICloneable, IBulkDataProviderBase<PathCondition>
+    public partial class PathCondition : ConditionBase, ICloneable, IBulkDataProviderBase<PathCondition>
     {
 
         private PathCondition()

@@ -8,7 +8,7 @@ using Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.BulkGeneration;
 namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
 {
     [DataContract]
-    public class PublisherCondition : ConditionBase, ICloneable, IBulkDataProviderBase<PublisherCondition>
+    public partial class PublisherCondition : ConditionBase, ICloneable, IBulkDataProviderBase<PublisherCondition>
     {
         private PublisherCondition()
         {

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.BulkGeneration;
 using Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions;
-using Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Exceptions;
 
 namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Rules
 {

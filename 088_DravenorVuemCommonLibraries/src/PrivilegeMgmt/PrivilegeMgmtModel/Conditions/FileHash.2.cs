@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 
 namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Conditions
 {
-    [DataContract]
     public partial class FileHash : System.IEquatable<FileHash>, System.IComparable<FileHash>, IBulkDataProviderBase<FileHash>
     {
     }

@@ -14,7 +14,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
     ///     Wrapper class for a file hash.
     /// </summary>
     [DataContract]
-    public class FileHash : IEquatable<FileHash>, IComparable<FileHash>, IBulkDataProviderBase<FileHash>
+    public partial class FileHash : IEquatable<FileHash>, IComparable<FileHash>, IBulkDataProviderBase<FileHash>
     {
         #region Instance Variables
 

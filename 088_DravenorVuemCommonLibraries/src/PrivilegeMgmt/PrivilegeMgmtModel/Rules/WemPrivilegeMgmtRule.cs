@@ -247,7 +247,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Rules
                     // Checks that each own user has a match in the other list, not the reverse;
                     // with equal counts but duplicates, e.g. {A, A} against {A, B}, this still
                     // passes.
-                    if (other.AssignedUsers.Any(au => au.IdItem == vuemPrincipal.IdItem && au.TypeItem == vuemPrincipal.TypeItem))
+                    if (other.AssignedUsers.Any(au => au.IdItem == vuemPrincipal.IdItem && au.Type == vuemPrincipal.Type))
                     {
                         return;
                     }

@@ -144,7 +144,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Rules
             _hashConditions.ForEach(p =>
             {
                 // Hash are unique thanks to their File unique Id, if the Hash condition is not there, re-create the Rule
-                if (!other.HashConditions.Any(hash => p.HashValue == hash.HashValue))
+                if (!other.HashConditions.Any(hash => p.CompareTo(hash) == 0))
                 {
                     areEquals = false;
                 }
@@ -163,7 +163,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Rules
             _pathConditions.ForEach(p =>
             {
                 // Path are unique, if the Path condition is not found, re-create the Rule
-                if (!other.PathConditions.Any(path => p.FullPath == path.FullPath))
+                if (!other.PathConditions.Any(path => p.Path == path.Path))
                 {
                     areEquals = false;
                 }
