@@ -41,11 +41,11 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
         {
             if (ucsAddress == null)
             {
-                SecurityLogging.TraceSecurity(303, "Virtual Smart Card: Unable to grant in-session certificate access [error: {0}]", errorCode);
+                Logging.TraceSecurity(303, "Virtual Smart Card: Unable to grant in-session certificate access [error: {0}]", errorCode);
             }
             else
             {
-                SecurityLogging.TraceSecurity(303, "Virtual Smart Card: Unable to grant in-session certificate access for FAS server {0} [error: {1}]", ucsAddress, errorCode);
+                Logging.TraceSecurity(303, "Virtual Smart Card: Unable to grant in-session certificate access for FAS server {0} [error: {1}]", ucsAddress, errorCode);
             }
         }
 
@@ -84,13 +84,13 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             // requires consent.
             if (existingAuthorization == null && authorizationScope != Configuration.ConsentScope.NoConsentRequired)
             {
-                SecurityLogging.TraceInformation("CertificateAuthorization::PromptForAuthorization() Requesting Authorization for '{0}'",key);
+                Logging.TraceInformation("CertificateAuthorization::PromptForAuthorization() Requesting Authorization for '{0}'",key);
                 using (var securityPrompt = new SecurityPrompt(processName, thumbprint))
                 {
                     securityPrompt.ShowDialog();
                     if (!securityPrompt.IsClickOk)
                     {
-                        SecurityLogging.TraceSecurity(301, "Virtual Smart Card: The user denied access to '{0}'." ,key);
+                        Logging.TraceSecurity(301, "Virtual Smart Card: The user denied access to '{0}'." ,key);
                         return null;
                     }
                 }
@@ -98,7 +98,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
 
             if (existingAuthorization == null)
             {
-                SecurityLogging.TraceSecurity(302, "Virtual Smart Card: The user permitted access to {0}." , key);
+                Logging.TraceSecurity(302, "Virtual Smart Card: The user permitted access to {0}." , key);
             }
 
             string ucsAddress;
@@ -133,11 +133,11 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             if (existingAuthorization != null)
             {
                 authorization.Expiry = existingAuthorization.Expiry;
-                SecurityLogging.TraceInformation("CertificateAuthorization::PromptForAuthorization() Updating in-session handle of Authorization for '{0}'",key);
+                Logging.TraceInformation("CertificateAuthorization::PromptForAuthorization() Updating in-session handle of Authorization for '{0}'",key);
             }
             else
             {
-                SecurityLogging.TraceInformation("CertificateAuthorization::PromptForAuthorization() Adding Authorization for '{0}'",key);
+                Logging.TraceInformation("CertificateAuthorization::PromptForAuthorization() Adding Authorization for '{0}'",key);
             }
 
             // Assignment is atomic but object may not be fully initialized before returned.
@@ -161,11 +161,11 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                 //test to see if  authorization is still valid. 
                 if (now.CompareTo(cachedAuthorization.Expiry) > 0)
                 {
-                    SecurityLogging.TraceInformation("CertificateAuthorization::PromptForAuthorization() Existing Authorization for '{0}' cannot be used [Expiry: {1}]", key, cachedAuthorization.Expiry);
+                    Logging.TraceInformation("CertificateAuthorization::PromptForAuthorization() Existing Authorization for '{0}' cannot be used [Expiry: {1}]", key, cachedAuthorization.Expiry);
                     return null;
                 }
 
-                SecurityLogging.TraceInformation("CertificateAuthorization::PromptForAuthorization() Found existing Authorization for '{0}'",key);
+                Logging.TraceInformation("CertificateAuthorization::PromptForAuthorization() Found existing Authorization for '{0}'",key);
                 return cachedAuthorization;
             }
             return null;

@@ -34,7 +34,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             int? rawMin = ReadInt(VirtualSmartcardHive, VirtualSmartcardMinSyncIntervalMinutes);
             int? rawMax = ReadInt(VirtualSmartcardHive, VirtualSmartcardMaxSyncIntervalMinutes);
             ProcessRawSyncIntervalMinutes(rawMin, rawMax, out min, out max);
-            SecurityLogging.TraceInformation("Configuration::GetSyncIntervalMinutes [min:{0}] [max:{1}]", min, max);
+            Logging.TraceInformation("Configuration::GetSyncIntervalMinutes [min:{0}] [max:{1}]", min, max);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
         public static bool IsVirtualSmartcardEnabled()
         {
             bool result = ReadBool(VirtualSmartcardHive, VirtualSmartcardEnabled, false);
-            SecurityLogging.TraceInformation("Configuration::IsVirtualSmartcardEnabled [{0}]", result);
+            Logging.TraceInformation("Configuration::IsVirtualSmartcardEnabled [{0}]", result);
             return result;
         }
 
@@ -89,17 +89,17 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             }
             catch (Exception e)
             {
-                SecurityLogging.TraceError("Error reading VirtualSmartcardConsentTimeout [{0}]", e.Message);
+                Logging.TraceError("Error reading VirtualSmartcardConsentTimeout [{0}]", e.Message);
             }
 
             // On parse failure TryParse sets result to 0, so a malformed value makes consent
             // expire immediately rather than never.
             if (!int.TryParse(value, out result))
             {
-                SecurityLogging.TraceError("Error parsing Obrotro.Authentication.VirtualSmartcard.ConsentTimeout time: [{0}]", value);
+                Logging.TraceError("Error parsing Obrotro.Authentication.VirtualSmartcard.ConsentTimeout time: [{0}]", value);
             }
 
-            SecurityLogging.TraceInformation("Configuration::ReadConsentTimeout [{0}]", result);
+            Logging.TraceInformation("Configuration::ReadConsentTimeout [{0}]", result);
 
             return result;
         }
@@ -116,7 +116,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             }
             catch (Exception e)
             {
-                SecurityLogging.TraceError("Error reading VirtualSmartcardConsentScope [{0}]", e.Message);
+                Logging.TraceError("Error reading VirtualSmartcardConsentScope [{0}]", e.Message);
             }
 
             if (value != null)
@@ -129,17 +129,17 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                 }
                 catch (Exception)
                 {
-                    SecurityLogging.TraceError("Error parsing Obrotro.Authentication.VirtualSmartcard.PromptUserForConsent value: [{0}]", value);
+                    Logging.TraceError("Error parsing Obrotro.Authentication.VirtualSmartcard.PromptUserForConsent value: [{0}]", value);
                 }
             }
 
-            SecurityLogging.TraceInformation("Configuration::ReadConsentScope [{0}]", result);
+            Logging.TraceInformation("Configuration::ReadConsentScope [{0}]", result);
             return result;
         }
         public static bool IsVirtualSmartcardDisconnectOnLock()
         {
             bool result = ReadBool(VirtualSmartcardHive, VirtualSmartcardDisconnectOnLock, false);
-            SecurityLogging.TraceInformation("Configuration::IsVirtualSmartcardDisconnectOnLock [{0}]", result);
+            Logging.TraceInformation("Configuration::IsVirtualSmartcardDisconnectOnLock [{0}]", result);
             return result;
         }
 
@@ -154,7 +154,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             }
             catch (Exception e)
             {
-                SecurityLogging.TraceError("Error reading [{0}] error [{1}]", valueName, e.Message);
+                Logging.TraceError("Error reading [{0}] error [{1}]", valueName, e.Message);
             }
             return result;
         }
@@ -183,7 +183,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                     {
                         throw new Exception($"ResilientRead: Registry read failed for {RegistryRetryTimeout}");
                     }
-                    SecurityLogging.TraceWarning($"ResilientRead: Couldn't read [{valueName}] - retrying in {RegistryRetryInterval}");
+                    Logging.TraceWarning($"ResilientRead: Couldn't read [{valueName}] - retrying in {RegistryRetryInterval}");
                     Thread.Sleep(RegistryRetryInterval);
                 }
             }
@@ -205,7 +205,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             }
             catch (Exception e)
             {
-                SecurityLogging.TraceError($"Error reading int from {keyName} {e}");
+                Logging.TraceError($"Error reading int from {keyName} {e}");
                 return null;
             }
         }

@@ -27,7 +27,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             // Must be set before the pipe instances are created from it.
             _pipeSddl = GetSddl();
 
-            SecurityLogging.TraceInformation("CspPipeService::Start Opening Pipe [{0}] with ACL [{1}] OS Version [{2}]", _pipeName, _pipeSddl, Environment.OSVersion.Version);
+            Logging.TraceInformation("CspPipeService::Start Opening Pipe [{0}] with ACL [{1}] OS Version [{2}]", _pipeName, _pipeSddl, Environment.OSVersion.Version);
         }
 
         protected override IPipeInstance CreatePipeInstance()

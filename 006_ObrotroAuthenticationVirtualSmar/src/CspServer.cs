@@ -19,14 +19,14 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
 
         public void Initialize(int processId, string processName, string thumbprint)
         {
-            SecurityLogging.TraceInformation("CspServer::Initialize [Thumbprint: {0}][ProcessId: {1}][ProcessName: {2}]", thumbprint, processId, processName);
+            Logging.TraceInformation("CspServer::Initialize [Thumbprint: {0}][ProcessId: {1}][ProcessName: {2}]", thumbprint, processId, processName);
             // Only verifies the certificate exists now; the thumbprint is looked up again on each
             // operation.
             using (var certificate = ManagedCertificates.FindCertificate(thumbprint))
             {
                 if (certificate == null)
                 {
-                    SecurityLogging.TraceInformation("CspServer::Initialize Could not find certificate [Thumbprint: {0}]", thumbprint);
+                    Logging.TraceInformation("CspServer::Initialize Could not find certificate [Thumbprint: {0}]", thumbprint);
                     throw new VirtualSmartcardException(VirtualSmartcardException.ErrorCodes.AccessDenied, "CspServer::Initialize Could not find certificate [Thumbprint: {0}]", thumbprint);
                 }
             }
@@ -38,19 +38,19 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
 
         public void GetCertificate(int callingProcessId, out byte[] certificateBytes)
         {
-            SecurityLogging.TraceInformation("CspServer::GetCertificate");
+            Logging.TraceInformation("CspServer::GetCertificate");
 
             // Every operation rejects callers other than the process given at Initialize.
             if (_owningProcessId != callingProcessId)
             {
-                SecurityLogging.TraceInformation("CspServer::GetCertificate Incorrect ProcessId [CallingProcessId: {0}][OwningProcessId: {1}]", callingProcessId, _owningProcessId);
+                Logging.TraceInformation("CspServer::GetCertificate Incorrect ProcessId [CallingProcessId: {0}][OwningProcessId: {1}]", callingProcessId, _owningProcessId);
                 throw new VirtualSmartcardException(VirtualSmartcardException.ErrorCodes.AccessDenied, "CspServer::GetCertificate Incorrect CallingProcessId");
             }
             using (var managedCertificate = ManagedCertificates.FindCertificate(_thumbprint))
             {
                 if (managedCertificate == null)
                 {
-                    SecurityLogging.TraceInformation("CspServer::GetCertificate unknown certificate [Thumbprint: {0}]", _thumbprint);
+                    Logging.TraceInformation("CspServer::GetCertificate unknown certificate [Thumbprint: {0}]", _thumbprint);
                     throw new VirtualSmartcardException(VirtualSmartcardException.ErrorCodes.AccessDenied, "CspServer::GetCertificate unknown certificate [Thumbprint: {0}]", _thumbprint);
                 }
                 certificateBytes = managedCertificate.RawData;
@@ -59,11 +59,11 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
 
         public void PerformCertificateHash(int callingProcessId, byte[] hash, int hashAlgorithm, out byte[] signatureOut)
         {
-            SecurityLogging.TraceInformation("CspServer::PerformCertificateHash");
+            Logging.TraceInformation("CspServer::PerformCertificateHash");
 
             if (_owningProcessId != callingProcessId)
             {
-                SecurityLogging.TraceInformation("CspServer::PerformCertificateHash Incorrect ProcessId [CallingProcessId: {0}][OwningProcessId: {1}]", callingProcessId, _owningProcessId);
+                Logging.TraceInformation("CspServer::PerformCertificateHash Incorrect ProcessId [CallingProcessId: {0}][OwningProcessId: {1}]", callingProcessId, _owningProcessId);
                 throw new VirtualSmartcardException(VirtualSmartcardException.ErrorCodes.AccessDenied, "CspServer::PerformCertificateHash Incorrect CallingProcessId");
             }
 
@@ -71,7 +71,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             var authorization = CertificateAuthorization.PromptForAuthorization(_thumbprint, _owningProcessId, _owningProcessName);
             if (authorization == null)
             {
-                SecurityLogging.TraceInformation("CspServer::PerformCertificateHash Access Denied");
+                Logging.TraceInformation("CspServer::PerformCertificateHash Access Denied");
                 throw new VirtualSmartcardException(VirtualSmartcardException.ErrorCodes.AccessDenied, "CspServer::PerformCertificateHash Access Denied");
             }
 
@@ -102,32 +102,32 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                     }
                     catch (Exception e)
                     {
-                        SecurityLogging.TraceError("Factory.Close() failed [Error: {0}{1}]", e.Message, e.StackTrace);
+                        Logging.TraceError("Factory.Close() failed [Error: {0}{1}]", e.Message, e.StackTrace);
                     }
                 }
             }
             catch (Exception e)
             {
                 // Logged as a security event then rethrown, so callers still see the failure.
-                SecurityLogging.TraceSecurity(304, "Virtual Smart Card: Private Key operation {0} failed  [Exception: {1}{2}]", "SignHash", e.Message, e.StackTrace);
+                Logging.TraceSecurity(304, "Virtual Smart Card: Private Key operation {0} failed  [Exception: {1}{2}]", "SignHash", e.Message, e.StackTrace);
                 throw;
             }
         }
 
         public void PerformCertificateDecrypt(int callingProcessId, byte[] encryptedData, int paddingType, int keyAlgorithm, out byte[] decryptedDataOut)
         {
-            SecurityLogging.TraceInformation("CspServer::PerformCertificateDecrypt");
+            Logging.TraceInformation("CspServer::PerformCertificateDecrypt");
 
             if (_owningProcessId != callingProcessId)
             {
-                SecurityLogging.TraceInformation("CspServer::PerformCertificateDecrypt Incorrect ProcessId [CallingProcessId: {0}][OwningProcessId: {1}]", callingProcessId, _owningProcessId);
+                Logging.TraceInformation("CspServer::PerformCertificateDecrypt Incorrect ProcessId [CallingProcessId: {0}][OwningProcessId: {1}]", callingProcessId, _owningProcessId);
                 throw new VirtualSmartcardException(VirtualSmartcardException.ErrorCodes.AccessDenied, "CspServer::PerformCertificateDecrypt Incorrect CallingProcessId");
             }
 
             var authorization = CertificateAuthorization.PromptForAuthorization(_thumbprint, _owningProcessId, _owningProcessName);
             if (authorization == null)
             {
-                SecurityLogging.TraceInformation("CspServer::PerformCertificateDecrypt Access Denied");
+                Logging.TraceInformation("CspServer::PerformCertificateDecrypt Access Denied");
                 throw new VirtualSmartcardException(VirtualSmartcardException.ErrorCodes.AccessDenied, "CspServer::PerformCertificateDecrypt Access Denied");
             }
 
@@ -153,13 +153,13 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                     }
                     catch (Exception e)
                     {
-                        SecurityLogging.TraceError("Factory.Close() failed [Error: {0}{1}]", e.Message, e.StackTrace);
+                        Logging.TraceError("Factory.Close() failed [Error: {0}{1}]", e.Message, e.StackTrace);
                     }
                 }
             }
             catch (Exception e)
             {
-                SecurityLogging.TraceSecurity(304, "Virtual Smart Card: Private Key operation {0} failed  [Exception: {1}{2}]", "Decrypt", e.Message, e.StackTrace);
+                Logging.TraceSecurity(304, "Virtual Smart Card: Private Key operation {0} failed  [Exception: {1}{2}]", "Decrypt", e.Message, e.StackTrace);
                 throw;
             }
         }

@@ -49,7 +49,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                     {
                         _previousMessageParam = messageParam;
 
-                        SecurityLogging.TraceInformation("DesktopLockDetection::WinProc() received WM_WTSSESSION_CHANGE messageParam {0}",messageParam);
+                        Logging.TraceInformation("DesktopLockDetection::WinProc() received WM_WTSSESSION_CHANGE messageParam {0}",messageParam);
 
                         UInt64 ulParam = (UInt64)lParam;
                         // lParam carries the session id in its low 32 bits.
@@ -79,7 +79,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             {
                 // Exceptions, including from the callback, are swallowed so they never escape into
                 // the message loop.
-                SecurityLogging.TraceError("DesktopLockDetection::WinProc() exception [{0}{1}]", e.Message, e.StackTrace);
+                Logging.TraceError("DesktopLockDetection::WinProc() exception [{0}{1}]", e.Message, e.StackTrace);
             }
             // Always unhandled, so the window keeps default processing for every message.
             handled = false;
@@ -90,7 +90,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
         {
             try
             {
-                SecurityLogging.TraceInformation("DesktopLockDetection::WindowEventLoop() registering for session events");
+                Logging.TraceInformation("DesktopLockDetection::WindowEventLoop() registering for session events");
 
                 var parameters = new HwndSourceParameters("Obrotro.Authentication.VirtualSmartcard.Agent")
                 {
@@ -105,12 +105,12 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                     NativeMethods.WTSRegisterSessionNotification(source.Handle, NativeMethods.NOTIFY_FOR_THIS_SESSION);
                     // Blocks this thread until Stop calls Application.Exit.
                     Application.Run();
-                    SecurityLogging.TraceInformation("DesktopLockDetection::WindowEventLoop() exiting");
+                    Logging.TraceInformation("DesktopLockDetection::WindowEventLoop() exiting");
                 }
             }
             catch (Exception e)
             {
-                SecurityLogging.TraceError("DesktopLockDetection::WindowEventLoop() exception [{0}{1}]", e.Message, e.StackTrace);
+                Logging.TraceError("DesktopLockDetection::WindowEventLoop() exception [{0}{1}]", e.Message, e.StackTrace);
             }
         }
 
@@ -137,7 +137,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
         public bool DisconnectSession(uint sessionId)
         {
             IntPtr pLibrary = IntPtr.Zero;
-            SecurityLogging.TraceInformation("DesktopLockDetection::DisconnectSession called [SessionId: {0}]", sessionId);
+            Logging.TraceInformation("DesktopLockDetection::DisconnectSession called [SessionId: {0}]", sessionId);
 
             try
             {
@@ -190,13 +190,13 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
 
                 if (pLibrary == IntPtr.Zero)
                 {
-                    SecurityLogging.TraceError("DesktopLockDetection::DisconnectSession Could not find wfapi.dll");
+                    Logging.TraceError("DesktopLockDetection::DisconnectSession Could not find wfapi.dll");
                     return false;
                 }
                 IntPtr pAddressOfFunctionToCall = NativeMethods.GetProcAddress(pLibrary, "WFDisconnectSession");
                 if (pAddressOfFunctionToCall == IntPtr.Zero)
                 {
-                    SecurityLogging.TraceError("DesktopLockDetection::DisconnectSession Could not find wfapi.dll::WFDisconnectSession");
+                    Logging.TraceError("DesktopLockDetection::DisconnectSession Could not find wfapi.dll::WFDisconnectSession");
                     return false;
                 }
 
@@ -204,7 +204,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                 // A null server handle targets the local server; a zero last argument requests no
                 // wait.
                 var result = wfDisconnectSession(IntPtr.Zero, sessionId, 0);
-                SecurityLogging.TraceInformation("DesktopLockDetection::DisconnectSession WFDisconnectSessionCall returned {0}", result);
+                Logging.TraceInformation("DesktopLockDetection::DisconnectSession WFDisconnectSessionCall returned {0}", result);
                 // Only a return of 1 counts as success.
                 return result == 1;
             }

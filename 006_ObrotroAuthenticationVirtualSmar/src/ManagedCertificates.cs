@@ -113,7 +113,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                     }
 
                     // Open the key-container and host the certificate and key as a virtual smartcard
-                    var container = Configuration.IsVirtualSmartcardKspToggledOn ?
+                    var container = Obrotro.Authentication.UserCredentialServices.Configuration.IsVirtualSmartcardKspToggledOn ?
                         BindKspKeyToCertificate(certificate)
                         : BindCspKeyToCertificate(certificate);
 

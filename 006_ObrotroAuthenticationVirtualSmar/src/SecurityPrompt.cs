@@ -295,7 +295,6 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
             // 
             // VirtualSmartcardImage
             // 
-            this.VirtualSmartcardImage.ImageLocation = "VirtualSmartcardIcon.bmp";
             this.VirtualSmartcardImage.Location = new System.Drawing.Point(0, 0);
             this.VirtualSmartcardImage.Margin = new Padding(0);
             this.VirtualSmartcardImage.Name = "VirtualSmartcardImage";

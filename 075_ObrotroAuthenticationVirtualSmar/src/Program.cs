@@ -74,7 +74,7 @@ namespace Obrotro.Authentication.VirtualSmartcard
                             while (Configuration.IsVirtualSmartcardEnabled())
                             {
                                 var anyNewCertificatesStored = _agent.SyncCertificates();
-                                Configuration.GetSyncIntervalMinutes(ref minSyncIntervalMinutes, ref desktopSyncIntervalMinutes);
+                                Configuration.GetSyncIntervalMinutes(out minSyncIntervalMinutes, out desktopSyncIntervalMinutes);
                                 // The shorter interval applies only when the last sync stored new
                                 // certificates and the desktop is active; otherwise the desktop
                                 // interval is used. Both values are read again on every pass, so
@@ -159,7 +159,7 @@ namespace Obrotro.Authentication.VirtualSmartcard
             TraceInformation("OnDesktopLockEvent [Session Id: {0}] [Event: {1}]", sessionId, sessionEvent);
             var previousLocalState = IsDesktopActive;
             // True if not Windows Server session or Windows Server session and local 
-            var newLocalState = sessionEvent == SessionEvent.Local || sessionEvent == SessionEvent.Unlock;
+            var newLocalState = sessionEvent == SessionEvent.Unlock;
             IsDesktopActive = newLocalState;
             // The disconnect depends only on a Lock event and the configuration flag, whatever the
             // previous state.

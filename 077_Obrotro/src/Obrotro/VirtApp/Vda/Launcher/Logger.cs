@@ -29,14 +29,14 @@ namespace Obrotro.VirtApp.Vda.Launcher
         }
 
         /// <summary>
-        /// Only when toSplunk is true does the message go to the central service; the property
+        /// Only when logToConcurrentDestination is true does the message go to the central service; the property
         /// dictionary is used only on that path.
         /// </summary>
-        internal static void LogMessage(string message, bool toSplunk = false, Dictionary<string, object> dictionary = null, [CallerMemberName] string method = "")
+        internal static void LogMessage(string message, bool logToConcurrentDestination = false, Dictionary<string, object> dictionary = null, [CallerMemberName] string method = "")
         {
             message = $"FUNCTION: {method} MESSAGE: {message}";
 
-            if (toSplunk)
+            if (logToConcurrentDestination)
             {
                 if (dictionary != null)
                 {
@@ -51,7 +51,7 @@ namespace Obrotro.VirtApp.Vda.Launcher
             }
             else
             {
-                // Without toSplunk the message still goes through the AppVLog helper, only not
+                // Without logToConcurrentDestination the message still goes through the AppVLog helper, only not
                 // routed to the central service.
                 AppVLog.Logger.TraceMsg(message);
             }

@@ -680,7 +680,7 @@ namespace Obrotro.VirtApp.Vda.Launcher
                     return true;
                 }
 
-                var configPathFromPolicy = DynamicConfigurationFileHelper.GetDynamicConfigFilePathOrDefault(appVApplication, DynamicConfigurationFileType.Policy);
+                var configPathFromPolicy = DynamicConfigurationFileHelper.GetDynamicConfigFilePathOrDefault(appVApplication, DynamicConfigurationFileType.UserConfiguration);
                 if (isPublishedToUser)
                 {
                     // Find the config in the appv client package store.
@@ -697,7 +697,7 @@ namespace Obrotro.VirtApp.Vda.Launcher
                     // Republishing happens only when the user's cached DynamicConfiguration.xml
                     // differs from the one named by policy. The helper may set
                     // userConfigurationFile to the file to publish with.
-                    if (!DynamicConfigurationFileHelper.ConfigNeedsUpdating(configFile, configPathFromPolicy, ref userConfigurationFile))
+                    if (!DynamicConfigurationFileHelper.ConfigNeedsUpdating(configFile, configPathFromPolicy, out userConfigurationFile))
                     {
                         // Configuration file is up to date.
                         return true;
@@ -1820,10 +1820,13 @@ namespace Obrotro.VirtApp.Vda.Launcher
                     // false.
                     var isInTarget = cmdLineStartDetails.ElementAt(3) == "1";
 
+                    if (launchingDetails != null)
+                    {
                     launchingDetails.ApplicationWrapper.ApplicationIdentifier = appId;
                     launchingDetails.PublishingServerAddress = appVPublishingServer;
                     launchingDetails.ApplicationWrapper.PackageGuid = packageGuid;
                     launchingDetails.ApplicationWrapper.IsInTarget = isInTarget;
+                    }
                 }
                 else
                 {
