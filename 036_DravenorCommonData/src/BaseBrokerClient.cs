@@ -52,7 +52,7 @@ namespace Dravenor.Common.Data
             get => 
                 this._serviceKeyAuth;
             set => 
-                (this._serviceKeyAuth = value);
+                this._serviceKeyAuth = value;
         }
 
         public string ServiceName
@@ -84,7 +84,7 @@ namespace Dravenor.Common.Data
             get => 
                 this.InternalIsOpened ? this._serviceCredentialsType : BrokerChannelCredentialsType.Unknown;
             set => 
-                (this._serviceCredentialsType = value);
+                this._serviceCredentialsType = value;
         }
 
         public bool IsOpened

@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Dravenor.Utilities.Common;
-using Dravenor.Utilities.Data;
 using Dravenor.Utilities.Extensions.Metadata;
 using Dravenor.Utilities.Extensions.Threading;
 using Dravenor.Utilities.Security;

@@ -1,4 +1,3 @@
-using Obrotro.Wem.Common.Data.Shared.Exceptions;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Extensions.Threading;
 using System;

@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using Obrotro.Wem.Cloud.Apis;
-using Dravenor.Vuem.Common.Data.Resolvers;
 using Dravenor.Vuem.Common.Libraries;
 
 namespace Dravenor.Common.Data

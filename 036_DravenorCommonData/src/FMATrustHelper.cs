@@ -68,7 +68,7 @@ namespace Dravenor.Common.Data
 
 			// The signed payload joins the URL, customer id, short host id and machine name with
 			// "&". The receiver must rebuild the same string in this order.
-			string authKey = Obrotro.Wem.Cloud.Apis.CCAuthHelper.CreateServiceKey($@"{url}&{customerId}&{shortHostId}&{machineName}", privateKey, null, hostId);
+			string authKey = Obrotro.Wem.Cloud.Apis.CCAuthHelper.CreateServiceKey($@"{url}&{customerId}&{shortHostId}&{machineName}", privateKey, CCAuthHelper.VDAServiceName, hostId);
 
 			if (string.IsNullOrEmpty(authKey))
 			{

@@ -4,7 +4,6 @@ namespace Dravenor.Common.Data
 
     using Dravenor.Common.Data.Monitoring;
 
-    using RegistrationType = Dravenor.Vuem.Common.Libraries.RegistrationType;
 
     /// <summary>
     /// Declares no data members, so it serializes as an empty contract.

@@ -16,6 +16,14 @@ namespace Dravenor.Common.Data
 		/// <summary>
 		/// Version !=  5.3
 		/// </summary>
-		FMATrust
+		FMATrust,
+
+		// Names other parts use for these values.
+		RequestedByClient = None,
+		UseConnectorHost = Connector,
+		ConnectorSTSAuth = Connector,
+		UseFMATrust = FMATrust,
+		FMATrustAuth = FMATrust,
+		ServiceKey = Connector
 	}
 }

@@ -11,6 +11,15 @@ namespace Dravenor.Common.Data
 		/// <summary>
 		/// Unknown is last, so the default value is Desktop, not Unknown.
 		/// </summary>
-		Unknown
+		Unknown,
+
+		// Names other parts use for these values.
+		WinLogon = Desktop,
+		WinLogonContext = Desktop,
+		Shell = Desktop,
+		USER = Desktop,
+		PublishedApplicationContext = Application,
+		RemoteDesktopSession = Application,
+		RemoteDesktopServices = Application
 	}
 }

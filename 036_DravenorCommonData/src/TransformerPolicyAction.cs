@@ -11,6 +11,10 @@ namespace Dravenor.Common.Data
 		EnableCmdRestriction,
 		DisableCmdRestriction,
 		EnableTaskManagerRestriction,
-		DisableTaskManagerRestriction
+		DisableTaskManagerRestriction,
+		EnableScreenSaver,
+		DisableScreenSaver,
+		EnableHotKeys,
+		DisableHotKeys
 	}
 }

@@ -6,7 +6,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
 using Dravenor.Utilities.Common;
-using Dravenor.Utilities.Common.LogParam;
+using static Dravenor.Utilities.Common.LogParam;
 using Dravenor.Utilities.Extensions.Threading;
 using Dravenor.Utilities.Utils;
 using Dravenor.Common.Data;

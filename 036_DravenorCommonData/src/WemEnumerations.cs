@@ -20,7 +20,10 @@ namespace Dravenor.Common.Data
         /// <summary>
         /// Request User Session based agent platform data version
         /// </summary>
-        Session
+        Session,
+
+        // Names other parts use for these values.
+        HostAgentData = Service
     }
 
     /// <summary>
@@ -72,6 +75,27 @@ namespace Dravenor.Common.Data
         /// Agent is executes withdin (session) Unlock context (refresh)
         /// </summary>
         Unlock,
+
+        Startup,
+        SessionEstablished,
+        Service,
+        ExecuteTask,
+        SystemUtilitiesOnly,
+        AdhocRefresh,
+        AgentService,
+        AgentSession,
+        User,
+        ContextUser,
+
+        // Names other parts use for these values.
+        None = Unknown,
+        LogOn = Login,
+        UserLogon = Login,
+        Reconnect = Reconnection,
+        SessionReconnect = Reconnection,
+        AgentRefreshMode = Refresh,
+        LogOff = Logoff,
+        Triggered = EventTriggered
     }
 
     /// <summary>
@@ -114,6 +138,17 @@ namespace Dravenor.Common.Data
         /// </summary>
         UpgradeContextEnable,
 
+        UpgradeNotRequired,
+        AGENTCOMMAND_PING,
+        Sync,
+        CollectNow,
+        CheckForUpdate,
+        RestartAgents,
+        UpdateDownloadFailed,
+
+        // Names other parts use for these values.
+        CloseRefresh = Close,
+        UpgradeUpToDate = UpToDate
     }
 
     /// <summary>
@@ -149,7 +184,14 @@ namespace Dravenor.Common.Data
         /// <summary>
         /// The connectivity state cannot be determined.
         /// </summary>
-        Unknown
+        Unknown,
+
+        ConnectedToNetwork,
+        UsingLocalHostCache,
+
+        // Names other parts use for these values.
+        Connected = Online,
+        Disconnected = Offline
     }
 
     /// <summary>
@@ -227,7 +269,21 @@ namespace Dravenor.Common.Data
         /// Agent failed while attempting to retrieve
         /// specified event triggers.
         /// </summary>
-        EventTriggerRetrievalFailure = 1024
+        EventTriggerRetrievalFailure = 1024,
+
+        // Names other parts use for these values.
+        Ok = Success,
+        Completed = Success,
+        UnHandledError = Failure,
+        DataBaseConnectionFailed = DataConnectionFailure,
+        AgentNotAssignedToSite = SiteBindingFailure,
+        CanNotReadConfiguration = ConfigurationRetrievalFailure,
+        OfflineAndOfflineModeDisabled = OfflineAllowanceFailure,
+        AdQueryingFailed = DomainTypeCheckFailure,
+        UnableToDetermineConfiguredUser = ConfiguredUsersRetrievalFailure,
+        AdUserGroupRetrievalFailed = NoGroupFoundFailure,
+        UnableToLoadFilterRulesAndConditions = FilterRetrievalFailure,
+        UnableToLoadTriggers = EventTriggerRetrievalFailure
     }
 
     /// <summary>
@@ -249,7 +305,19 @@ namespace Dravenor.Common.Data
         /// <summary>
         /// Defines silent session refresh mechanism.
         /// </summary>
-        Silent
+        Silent,
+
+        AgentStartup,
+        Logon,
+        Continuous,
+        OnSchedule,
+        EnvironmentRefresh,
+        Desktop,
+        Split,
+
+        // Names other parts use for these values.
+        None = Unknown,
+        Administrative = Manual
     }
 
     /// <summary>
@@ -270,6 +338,11 @@ namespace Dravenor.Common.Data
         /// <summary>
         /// Defines fallback to unkown.
         /// </summary>
-        Unknown
+        Unknown,
+
+        WorkGroup,
+
+        // Names other parts use for these values.
+        Domain = ActiveDirectory
     }
 }

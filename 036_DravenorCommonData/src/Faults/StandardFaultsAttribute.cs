@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.ServiceModel.Description;
-using Obrotro.Wem.Common.Data.Shared.Exceptions;
 
 namespace Dravenor.Common.Data.Faults
 {

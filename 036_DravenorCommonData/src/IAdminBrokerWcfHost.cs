@@ -1,0 +1,9 @@
+namespace Dravenor.Common.Data
+{
+    /// <summary>
+    /// The broker's admin service host.
+    /// </summary>
+    public interface IAdminBrokerWcfHost : IWcfServiceHost
+    {
+    }
+}
