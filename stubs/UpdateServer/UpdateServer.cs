@@ -38,6 +38,9 @@ namespace UpdateServerStub
         /// <summary> Every request received, as "METHOD path body". </summary>
         public List<string> Requests { get; } = new List<string>();
 
+        /// <summary> Every connection that failed, as its error (a refused certificate shows here). </summary>
+        public List<string> Errors { get; } = new List<string>();
+
         public UpdateServer(string dataFolder, X509Certificate2 certificate, int port = 443)
         {
             _dataFolder = dataFolder;
@@ -113,6 +116,10 @@ namespace UpdateServerStub
                 catch (Exception ex)
                 {
                     Console.WriteLine("UpdateServer: " + ex.Message);
+                    lock (Errors)
+                    {
+                        Errors.Add(ex.Message);
+                    }
                 }
             }
         }
