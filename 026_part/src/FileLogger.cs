@@ -9,7 +9,7 @@ internal sealed class FileLogger {
 
 
     public static string GetLogFilePath() {
-        return Environment.ExpandEnvironmentVariables(StringDecoder.cv(2086344038));
+        return Environment.ExpandEnvironmentVariables(StringDecoder.Decode(2086344038));
     }
 
 
@@ -20,7 +20,7 @@ internal sealed class FileLogger {
     private static void WriteEntry(LogLevel level, object source, string message) {
         try {
             string logFile, directory;
-            string line = string.Format(StringDecoder.cv(2086344023), new object[] {
+            string line = string.Format(StringDecoder.Decode(2086344023), new object[] {
                 DateTime.Now,
                 level,
                 message,
@@ -29,7 +29,7 @@ internal sealed class FileLogger {
             // The path is expanded again on every write rather than cached, so it always matches
             // what GetLogFilePath returns.
             logFile = Environment.ExpandEnvironmentVariables(
-                StringDecoder.cv(2086344038));
+                StringDecoder.Decode(2086344038));
             directory = Path.GetDirectoryName(logFile);
             // One lock shared by all callers keeps appends from different threads from
             // interleaving or colliding on the open file. It does not guard against other
