@@ -16,7 +16,10 @@ public static class SqlcipherExtension
     {
         connection.Open();
         string base64key;
-        using (DbCommand command = connection.CreateCommand())
+        // An encrypted file refuses every statement before its key is set, so the key is quoted on
+        // a separate in-memory connection of the same provider.
+        using (DbConnection memory = OpenInMemory(connection))
+        using (DbCommand command = memory.CreateCommand())
         {
             command.CommandText = "SELECT quote(@password)";
             DbParameter parameter = command.CreateParameter();
@@ -34,6 +37,14 @@ public static class SqlcipherExtension
             command.CommandText = "PRAGMA key = " + base64key;
             command.ExecuteNonQuery();
         }
+    }
+
+    private static DbConnection OpenInMemory(DbConnection connection)
+    {
+        var memory = (DbConnection) Activator.CreateInstance(connection.GetType());
+        memory.ConnectionString = "Data Source=:memory:";
+        memory.Open();
+        return memory;
     }
 
     /// <summary>

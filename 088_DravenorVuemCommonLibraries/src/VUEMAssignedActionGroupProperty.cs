@@ -37,6 +37,51 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMember]
         public string Reserved01 { get; set; }
 
+        /// <summary>
+        /// The assignment's action group, site and filter rule, and the group's state: the cache
+        /// reader fills them from the assigned action group and action group rows.
+        /// </summary>
+        [DataMember]
+        public long IdActionGroup { get; set; }
+
+        [DataMember]
+        public long IdSite { get; set; }
+
+        [DataMember]
+        public long IdFilterRule { get; set; }
+
+        [DataMember]
+        public int State { get; set; }
+
+        [DataMember]
+        public string GroupType { get; set; }
+
+        [DataMember]
+        public string DistinctName { get; set; }
+
+        [DataMember]
+        public int PropertyType { get; set; }
+
+        [DataMember]
+        public string PropertyName { get; set; }
+
+        [DataMember]
+        public long IdPropertyValue { get; set; }
+
+        [DataMember]
+        public string IdTarget { get; set; }
+
+        [DataMember]
+        public int ApplyOrder { get; set; }
+
+        [DataMember]
+        public bool ActionGroupValid { get; set; }
+
+        // Names other parts use for these values.
+        public long IdGroup => IdActionGroup;
+        public long ActionId => IdAction;
+        public long IdRefAction => IdAction;
+
         #region ICloneable Members
 
         /// <summary>

@@ -15,5 +15,8 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt
 
         // Names other parts use for these values.
         Path = File,
+        // The advanced (self-elevation) kinds, as the cache reader names them.
+        AdvLegacy = SelfElevationAllow,
+        AdvInstall = SelfElevationDeny,
     }
 }
