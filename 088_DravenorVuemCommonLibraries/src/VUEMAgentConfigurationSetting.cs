@@ -10,7 +10,7 @@ namespace Dravenor.Vuem.Common.Libraries
     /// </summary>
     [Serializable]
     [DataContractAttribute]
-    public struct VUEMAgentConfigurationSetting : ICloneable
+    public partial struct VUEMAgentConfigurationSetting : ICloneable
     {
         /// <summary>
         /// Each configuration setting can be in enabled or disabled state.

@@ -8,7 +8,7 @@ namespace Dravenor.Vuem.Common.Libraries
     /// </summary>
     [Serializable]
     [DataContractAttribute]
-    public struct VUEMPersonaConfigurationSetting : ICloneable
+    public partial struct VUEMPersonaConfigurationSetting : ICloneable
     {
         [DataMemberAttribute]
         public int State { get; set; }

@@ -8,7 +8,7 @@ namespace Dravenor.Vuem.Common.Libraries
     /// </summary>
     [Serializable]
     [DataContractAttribute]
-    public struct VUEMSystemMonitoringSetting : ICloneable
+    public partial struct VUEMSystemMonitoringSetting : ICloneable
     {
         [DataMemberAttribute]
         public int State { get; set; }

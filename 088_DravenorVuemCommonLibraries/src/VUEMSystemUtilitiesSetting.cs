@@ -8,7 +8,7 @@ namespace Dravenor.Vuem.Common.Libraries
     /// </summary>
     [Serializable]
     [DataContractAttribute]
-    public struct VUEMSystemUtilitiesSetting : ICloneable
+    public partial struct VUEMSystemUtilitiesSetting : ICloneable
     {
         [DataMemberAttribute]
         public int State { get; set; }

@@ -8,7 +8,7 @@ namespace Dravenor.Vuem.Common.Libraries
     /// </summary>
     [Serializable]
     [DataContractAttribute]
-    public struct VUEMUPMConfigurationSetting : ICloneable
+    public partial struct VUEMUPMConfigurationSetting : ICloneable
     {
         [DataMemberAttribute]
         public int State { get; set; }
