@@ -10,7 +10,6 @@ using System.Linq;
 using System.Management;
 using System.Security.Principal;
 
-using Dravenor.Utilities.Microsoft.Windows.Native;
 using Dravenor.Utilities.Utils;
 using Dravenor.Utilities.Common;
 
@@ -61,7 +60,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// <returns>
         /// The <see cref="bool"/>.
         /// </returns>
-        public static bool GetCurrentADSiteName(out string SiteName)
+        public static bool GetCurrentADSiteName(ref string SiteName)
         {
             bool retVal = true;
             string tempSiteName = string.Empty;
@@ -82,7 +81,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// </summary>
         /// <param name="OUName"></param>
         /// <returns></returns>
-        public static bool GetCurrentUserDN(out string OUName)
+        public static bool GetCurrentUserDN(ref string OUName)
         {
             bool retVal = true;
             string tempOUName = string.Empty;
@@ -98,6 +97,24 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             }
             OUName = tempOUName;
             return retVal;
+        }
+
+        /// <summary>
+        /// As GetCurrentUserDN, but also false when no DN was returned (a local account).
+        /// </summary>
+        public static bool TryGetCurrentUserDN(out string OUName)
+        {
+            OUName = null;
+            return GetCurrentUserDN(ref OUName) && !string.IsNullOrEmpty(OUName);
+        }
+
+        /// <summary>
+        /// As GetCurrentADSiteName, but also false when no site name was returned.
+        /// </summary>
+        public static bool TryGetCurrentAdSiteName(out string SiteName)
+        {
+            SiteName = null;
+            return GetCurrentADSiteName(ref SiteName) && !string.IsNullOrEmpty(SiteName);
         }
 
         public static bool GetCurrentForestName(out string forest)
@@ -1970,8 +1987,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 
             try
             {
-                string OUName;
-                if(GetCurrentUserDN(out OUName))
+                string OUName = null;
+                if(GetCurrentUserDN(ref OUName))
                 {
                     // Splits the DN into RDNs and keeps the OU ones without their "OU=" prefix.
                     // For example, "CN=Ann,OU=Sales,OU=EU,DC=x" gives Sales and EU, child first.
