@@ -63,28 +63,19 @@ namespace Obrotro.Service
 
         private void Serve(string pipeName, bool isUserPipe)
         {
-            while (!stopping)
+            var pipe = CreateWaitingPipe(pipeName, isUserPipe);
+            while (pipe != null)
             {
-                NamedPipeServerStream pipe;
-                try
-                {
-                    pipe = CreatePipe(pipeName, isUserPipe);
-                }
-                catch (Exception ex)
-                {
-                    Logger.LogError("The pipe " + pipeName + " could not be created", ex);
-                    return;
-                }
-
+                NamedPipeServerStream next = null;
                 using (pipe)
                 {
                     try
                     {
-                        lock (waitingPipes)
-                        {
-                            waitingPipes.Add(pipe);
-                        }
                         pipe.WaitForConnection();
+                        // The next instance listens before this one is served and closed, so a
+                        // client connecting meanwhile is not dropped with it (under Mono the
+                        // instances share one socket, which closes with the last of them).
+                        next = CreateWaitingPipe(pipeName, isUserPipe);
                         lock (waitingPipes)
                         {
                             waitingPipes.Remove(pipe);
@@ -110,6 +101,32 @@ namespace Obrotro.Service
                             Logger.LogError("The pipe server " + pipeName + " failed to serve a request", ex);
                         }
                     }
+                }
+                pipe = next ?? CreateWaitingPipe(pipeName, isUserPipe);
+            }
+        }
+
+        /// <summary>
+        /// Returns null once the service is stopping, so OnStop closes every pipe still waiting.
+        /// </summary>
+        private NamedPipeServerStream CreateWaitingPipe(string pipeName, bool isUserPipe)
+        {
+            lock (waitingPipes)
+            {
+                if (stopping)
+                {
+                    return null;
+                }
+                try
+                {
+                    var pipe = CreatePipe(pipeName, isUserPipe);
+                    waitingPipes.Add(pipe);
+                    return pipe;
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogError("The pipe " + pipeName + " could not be created", ex);
+                    return null;
                 }
             }
         }
