@@ -15,6 +15,7 @@ namespace Obrotro.Wem.Common.Data.Shared
         Broker,
         ConnectorByForest,
         ConnectorByInstance,
+        FmaOnPremCallback,
         /// <summary>
         /// Fixed at 100 so values added after ConnectorByInstance don't shift it.
         /// </summary>
