@@ -32,6 +32,38 @@ namespace Obrotro.Wem.DBSync.Client.Agent
 
         public static Dictionary<string, string> InputOptions = new Dictionary<string, string>();
 
+        /// <summary>
+        /// The agent host (015 SyncClientHelper, with the options 076 AgentSqliteHelper builds) sends
+        /// its options as --mode (onprem/cloud), --connector (the server, or the connectors in cloud
+        /// mode), --port, --proxy, --dbPath, --tableName (the cache key) and --hardwareId; they are
+        /// taken under the names read here, unless those were sent too.
+        /// </summary>
+        public static void ReadHostOptionNames()
+        {
+            if (InputOptions.TryGetValue("--mode", out string mode) && !InputOptions.ContainsKey("Cloud"))
+            {
+                InputOptions["Cloud"] = string.Equals(mode, "cloud", StringComparison.OrdinalIgnoreCase) ? "1" : "0";
+            }
+
+            var names = new Dictionary<string, string>
+            {
+                { "--connector", InputOptions.TryGetValue("Cloud", out string cloud) && cloud != "0" ? "Connectors" : "Server" },
+                { "--port", "SyncPort" },
+                { "--proxy", "ProxyAddress" },
+                { "--dbPath", "CachePath" },
+                { "--tableName", "CacheKey" },
+                { "--hardwareId", "AgentHardwareId" }
+            };
+
+            foreach (var name in names)
+            {
+                if (InputOptions.TryGetValue(name.Key, out string value) && !InputOptions.ContainsKey(name.Value))
+                {
+                    InputOptions[name.Value] = value;
+                }
+            }
+        }
+
         public static bool IsValidAddress(string address)
         {
             try

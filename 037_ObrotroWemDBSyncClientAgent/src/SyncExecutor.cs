@@ -138,6 +138,8 @@ namespace Obrotro.Wem.DBSync.Client.Agent
 
             }
 
+            Options.ReadHostOptionNames();
+
             Options.Cloud = Options.InputOptions["Cloud"] != "0";
 
             if (Options.Cloud)

@@ -1,0 +1,39 @@
+// Missing from 088 (namespace Dravenor.Vuem.Common.Libraries; also called by 091): kept here only
+// until it is moved there. Members as the sync client calls them.
+namespace Dravenor.Vuem.Common.Libraries
+{
+    using System;
+    using System.IO;
+    using System.Linq;
+    using System.Security.Cryptography;
+    using System.Text;
+
+    public static class ProtectedDataHelper
+    {
+        /// <summary>
+        /// With a key: base64 of a 16-byte IV followed by AES-CBC cipher text under that key.
+        /// Without one: machine-scope DPAPI with the purpose as entropy. Null when it fails.
+        /// </summary>
+        public static string GetDecryptedString(string encrypted, string purpose, byte[] key)
+        {
+            try
+            {
+                var data = Convert.FromBase64String(encrypted);
+                if (key == null)
+                {
+                    return Encoding.UTF8.GetString(ProtectedData.Unprotect(data, Encoding.UTF8.GetBytes(purpose ?? string.Empty), DataProtectionScope.LocalMachine));
+                }
+
+                using (var aes = Aes.Create())
+                using (var decryptor = aes.CreateDecryptor(key, data.Take(16).ToArray()))
+                {
+                    return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 16, data.Length - 16));
+                }
+            }
+            catch
+            {
+                return null;
+            }
+        }
+    }
+}
