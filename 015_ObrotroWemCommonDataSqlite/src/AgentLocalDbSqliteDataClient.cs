@@ -564,6 +564,48 @@ namespace Obrotro.Wem.Common.Data.Sqlite
         }
         #endregion
         #region Local Process Optimization History Entry - LocalProcessOptimizationHistoryItem
+        public IList<LocalProcessOptimizationHistoryEntry> GetLocalProcessOptimizationHistoryEntries(DateTime startDate, DateTime endDate)
+        {
+            return (from h in Context.LocalProcessOptimizationHistory
+                    join u in Context.LocalUserEntries on h.IdUser equals u.IdUser
+                    join p in Context.LocalProcessEntries on h.IdProcess equals p.IdProcess
+                    where h.EntryTimeStamp >= startDate && h.EntryTimeStamp <= endDate
+                    select new LocalProcessOptimizationHistoryEntry
+                    {
+                        Id = h.Id,
+                        EntryTimeStamp = h.EntryTimeStamp,
+                        IdUser = h.IdUser,
+                        IdProcess = h.IdProcess,
+                        AdjustmentCount = h.AdjustmentCount,
+                        ProcessName = p.Name,
+                        ProcessFileName = p.FileName,
+                        ProcessFileVersion = p.FileVersion,
+                        ProcessUserName = u.Name
+                    }).ToList();
+        }
+
+        public bool UpdateLocalProcessOptimizationHistoryEntry(LocalProcessOptimizationHistoryEntry entry)
+        {
+            // The rows are found by user name and process like CreateLocalProcessOptimizationHistoryEntry.
+            var user = Context.LocalUserEntries.Where(u => u.Name == entry.ProcessUserName).FirstOrDefault();
+            if (user == null)
+            {
+                return false;
+            }
+
+            var processIds = Context.LocalProcessEntries
+                .Where(p => p.Name == entry.ProcessName
+                        && p.FileName == entry.ProcessFileName
+                        && p.FileVersion == entry.ProcessFileVersion)
+                .Select(p => p.IdProcess).ToList();
+            foreach (var existing in Context.LocalProcessOptimizationHistory.Where(h => h.IdUser == user.IdUser && processIds.Contains(h.IdProcess)))
+            {
+                existing.EntryTimeStamp = entry.EntryTimeStamp;
+                existing.AdjustmentCount = entry.AdjustmentCount;
+            }
+            return Context.SaveChanges() > 0;
+        }
+
         public bool CreateLocalProcessOptimizationHistoryEntry(LocalProcessOptimizationHistoryEntry entry)
         {
             var user = Context.LocalUserEntries.Where(u => u.Name == entry.ProcessUserName).FirstOrDefault();

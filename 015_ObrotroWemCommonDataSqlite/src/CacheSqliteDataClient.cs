@@ -422,7 +422,7 @@ namespace Obrotro.Wem.Common.Data.Sqlite
         /// <summary>
         /// Retrieves the Obrotro Optimizer template hash for the given id
         /// </summary>
-        public string GetCachedVuemObrotroOptimizerTemplateHashById(long idContent)
+        public string GetVuemObrotroOptimizerTemplateHashById(long idContent)
         {
             var template = Context.VUEMObrotroOptimizerTemplatesHash.FirstOrDefault(i => i.IdContent == idContent);
             // Returns null when no hash exists for the id, unlike the list method, which maps a
@@ -563,6 +563,35 @@ namespace Obrotro.Wem.Common.Data.Sqlite
                     RevisionId = i.RevisionId,
                     Reserved01 = i.Reserved01 ?? string.Empty
                 }).ToList();
+        }
+
+        /// <summary>
+        /// The AppLocker rules assigned to the user's item in the site, each built with its
+        /// conditions and exceptions and tagged with the user.
+        /// </summary>
+        public IList<WemAppLockerRule> GetAppLockerRules(string userName, long siteId)
+        {
+            var rules = new List<WemAppLockerRule>();
+            var query =
+                from a in Context.AppLockerRuleAssignments join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join r in Context.AppLockerRules on a.IdAppLockerRule equals r.IdRule
+                where a.IdSite == siteId &&
+                      i.Name == userName
+                select r;
+
+            // Read to a list first, so the per-rule condition queries never run while this reader
+            // is open.
+            foreach (var ar in query.ToList())
+            {
+                var rule = GetRuleType(ar.IdRule, ar.IdSite, ar.RuleGuid,
+                    (RuleCollectionType)ar.CollectionType, (RuleType)ar.RuleType,
+                    ar.Name ?? string.Empty, ar.Description ?? string.Empty,
+                    (RuleActionType)ar.Action, ar.State, ar.RevisionId, ar.Reserved01 ?? string.Empty);
+                rule.AssignUser(userName);
+                rules.Add(rule);
+            }
+
+            return rules;
         }
 
         private IList<PathCondition> GetAppLockerRulePathConditions(long idRule, bool isException)
@@ -1417,6 +1446,411 @@ namespace Obrotro.Wem.Common.Data.Sqlite
             }).ToList();
         }
 
+        public List<VUEMUserAssignedApplication> GetCachedVuemUserAssignedAppsList(string groupName, long siteId)
+        {
+            // The item's Name is the user or group name the actions are assigned to, as in
+            // GetCachedAssignedGroupPolicyObjects; each row joins the assignment to its action.
+            var query =
+                from a in Context.VUEMAssignedApps join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMApps on a.IdApplication equals o.IdApplication
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedApplication
+            {
+                IdApplication = r.o.IdApplication,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                State = r.o.State,
+                AppType = r.o.AppType,
+                ActionType = r.o.ActionType,
+                DisplayName = r.o.DisplayName ?? string.Empty,
+                StartMenuTarget = r.o.StartMenuTarget ?? string.Empty,
+                TargetPath = r.o.TargetPath ?? string.Empty,
+                Parameters = r.o.Parameters ?? string.Empty,
+                WorkingDirectory = r.o.WorkingDirectory ?? string.Empty,
+                WindowStyle = r.o.WindowStyle ?? string.Empty,
+                IconLocation = r.o.IconLocation ?? string.Empty,
+                IconIndex = r.o.IconIndex,
+                Hotkey = r.o.Hotkey ?? string.Empty,
+                IconStream = r.o.IconStream ?? string.Empty,
+                isAutoStart = r.a.isAutoStart,
+                isDesktop = r.a.isDesktop,
+                isQuickLaunch = r.a.isQuickLaunch,
+                isStartMenu = r.a.isStartMenu,
+                isPinToTaskBar = r.a.isPinToTaskBar,
+                isPinToStartMenu = r.a.isPinToStartMenu,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedEnvVariable> GetCachedVuemUserAssignedEnvVariablesList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedEnvVariables join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMEnvVariables on a.IdEnvVariable equals o.IdEnvVariable
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedEnvVariable
+            {
+                IdEnvVariable = r.o.IdEnvVariable,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                VariableName = r.o.VariableName ?? string.Empty,
+                VariableValue = r.o.VariableValue ?? string.Empty,
+                VariableType = r.o.VariableType ?? string.Empty,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedExtTask> GetCachedVuemUserAssignedExtTasksList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedExtTasks join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMExtTasks on a.IdExtTask equals o.IdExtTask
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedExtTask
+            {
+                IdExtTask = r.o.IdExtTask,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                TargetPath = r.o.TargetPath ?? string.Empty,
+                TargetArgs = r.o.TargetArgs ?? string.Empty,
+                RunHidden = r.o.RunHidden,
+                WaitforFinish = r.o.WaitforFinish,
+                TimeOut = r.o.TimeOut,
+                ExecOrder = r.o.ExecOrder,
+                RunOnce = r.o.RunOnce,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedFileAssoc> GetCachedVuemUserAssignedFileAssocsList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedFileAssocs join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMFileAssocs on a.IdFileAssoc equals o.IdFileAssoc
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedFileAssoc
+            {
+                IdFileAssoc = r.o.IdFileAssoc,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                FileExt = r.o.FileExt ?? string.Empty,
+                ProgId = r.o.ProgId ?? string.Empty,
+                Action = r.o.Action ?? string.Empty,
+                isDefault = r.o.isDefault,
+                TargetPath = r.o.TargetPath ?? string.Empty,
+                TargetCommand = r.o.TargetCommand ?? string.Empty,
+                TargetOverWrite = r.o.TargetOverWrite,
+                RunOnce = r.o.RunOnce,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedFileSystemOp> GetCachedVuemUserAssignedFileSystemOpsList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedFileSystemOps join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMFileSystemOps on a.IdFileSystemOp equals o.IdFileSystemOp
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedFileSystemOp
+            {
+                IdFileSystemOp = r.o.IdFileSystemOp,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                SourcePath = r.o.SourcePath ?? string.Empty,
+                TargetPath = r.o.TargetPath ?? string.Empty,
+                TargetOverwrite = r.o.TargetOverwrite,
+                RunOnce = r.o.RunOnce,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedIniFileOp> GetCachedVuemUserAssignedIniFilesOpsList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedIniFilesOps join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMIniFilesOps on a.IdIniFileOp equals o.IdIniFileOp
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedIniFileOp
+            {
+                IdIniFileOp = r.o.IdIniFileOp,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                TargetPath = r.o.TargetPath ?? string.Empty,
+                TargetSectionName = r.o.TargetSectionName ?? string.Empty,
+                TargetValueName = r.o.TargetValueName ?? string.Empty,
+                TargetValue = r.o.TargetValue ?? string.Empty,
+                RunOnce = r.o.RunOnce,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedNetDrive> GetCachedVuemUserAssignedNetDrivesList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedNetDrives join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMNetDrives on a.IdNetDrive equals o.IdNetDrive
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedNetDrive
+            {
+                IdNetDrive = r.o.IdNetDrive,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                DisplayName = r.o.DisplayName ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                TargetPath = (r.o.TargetPath ?? string.Empty).TrimEnd('\\'),
+                UseExtCredentials = r.o.UseExtCredentials,
+                ExtLogin = r.o.ExtLogin ?? string.Empty,
+                ExtPassword = r.o.ExtPassword ?? string.Empty,
+                DriveLetter = r.a.DriveLetter ?? string.Empty,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedPort> GetCachedVuemUserAssignedPortsList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedPorts join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMPorts on a.IdPort equals o.IdPort
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedPort
+            {
+                IdPort = r.o.IdPort,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                PortName = r.o.PortName ?? string.Empty,
+                TargetPath = r.o.TargetPath ?? string.Empty,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedPrinter> GetCachedVuemUserAssignedPrintersList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedPrinters join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMPrinters on a.IdPrinter equals o.IdPrinter
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedPrinter
+            {
+                IdPrinter = r.o.IdPrinter,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                DisplayName = r.o.DisplayName ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                TargetPath = r.o.TargetPath ?? string.Empty,
+                UseExtCredentials = r.o.UseExtCredentials,
+                ExtLogin = r.o.ExtLogin ?? string.Empty,
+                ExtPassword = r.o.ExtPassword ?? string.Empty,
+                isDefault = r.a.isDefault,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedRegValue> GetCachedVuemUserAssignedRegValuesList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedRegValues join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMRegValues on a.IdRegValue equals o.IdRegValue
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedRegValue
+            {
+                IdRegValue = r.o.IdRegValue,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                TargetRoot = r.o.TargetRoot ?? string.Empty,
+                TargetName = r.o.TargetName ?? string.Empty,
+                TargetPath = r.o.TargetPath ?? string.Empty,
+                TargetType = r.o.TargetType ?? string.Empty,
+                TargetValue = r.o.TargetValue ?? string.Empty,
+                RunOnce = r.o.RunOnce,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedUserDSN> GetCachedVuemUserAssignedUserDsNsList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedUserDSNs join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMUserDSNs on a.IdUserDSN equals o.IdUserDSN
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedUserDSN
+            {
+                IdUserDSN = r.o.IdUserDSN,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                TargetName = r.o.TargetName ?? string.Empty,
+                TargetDriverName = r.o.TargetDriverName ?? string.Empty,
+                TargetServerName = r.o.TargetServerName ?? string.Empty,
+                TargetDatabaseName = r.o.TargetDatabaseName ?? string.Empty,
+                UseExtCredentials = r.o.UseExtCredentials,
+                ExtLogin = r.o.ExtLogin ?? string.Empty,
+                ExtPassword = r.o.ExtPassword ?? string.Empty,
+                RunOnce = r.o.RunOnce,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMUserAssignedVirtualDrive> GetCachedVuemUserAssignedVirtualDrivesList(string groupName, long siteId)
+        {
+            var query =
+                from a in Context.VUEMAssignedVirtualDrives join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join o in Context.VUEMVirtualDrives on a.IdVirtualDrive equals o.IdVirtualDrive
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                select new { a, o };
+
+            return query.ToList().Select(r => new VUEMUserAssignedVirtualDrive
+            {
+                IdVirtualDrive = r.o.IdVirtualDrive,
+                IdSite = r.o.IdSite,
+                Name = r.o.Name ?? string.Empty,
+                Description = r.o.Description ?? string.Empty,
+                State = r.o.State,
+                ActionType = r.o.ActionType,
+                TargetPath = (r.o.TargetPath ?? string.Empty).TrimEnd('\\'),
+                DriveLetter = r.a.DriveLetter ?? string.Empty,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.o.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMAssignedActionGroup> GetCachedVuemUserAssignedActionGroupsList(string groupName, long siteId)
+        {
+            // Ordered by assignment id, like the properties list below, so the two lists can be
+            // walked side by side.
+            var query =
+                from a in Context.VUEMAssignedActionGroups join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join g in Context.VUEMActionGroups on a.IdActionGroup equals g.IdActionGroup
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                orderby a.IdAssignedActionGroup
+                select new { a, g };
+
+            return query.ToList().Select(r => new VUEMAssignedActionGroup
+            {
+                IdAssignedActionGroup = r.a.IdAssignedActionGroup,
+                IdActionGroup = r.a.IdActionGroup,
+                IdSite = r.a.IdSite,
+                IdItem = r.a.IdItem,
+                IdFilterRule = r.a.IdFilterRule,
+                RevisionId = r.a.RevisionId,
+                Reserved01 = r.a.Reserved01 ?? string.Empty,
+                ActionGroupName = r.g.Name ?? string.Empty
+            }).ToList();
+        }
+
+        public List<VUEMAssignedActionGroupProperty> GetCachedVuemUserAssignedActionGroupsPropertiesList(string groupName, long siteId)
+        {
+            var query =
+                from p in Context.VUEMAssignedActionGroupsProperties
+                join a in Context.VUEMAssignedActionGroups on p.IdAssignedActionGroup equals a.IdAssignedActionGroup
+                join i in Context.VUEMItems on a.IdItem equals i.IdItem
+                join g in Context.VUEMActionGroups on a.IdActionGroup equals g.IdActionGroup
+                where a.IdSite == siteId &&
+                      i.Name == groupName
+                orderby p.IdAssignedActionGroup
+                select new { p, a, g };
+
+            return query.ToList().Select(r => new VUEMAssignedActionGroupProperty
+            {
+                Id = r.p.Id,
+                IdAssignedActionGroup = r.p.IdAssignedActionGroup,
+                ActionType = r.p.ActionType,
+                IdAction = r.p.IdAction,
+                Properties = r.p.Properties ?? string.Empty,
+                IdActionGroup = r.a.IdActionGroup,
+                IdSite = r.a.IdSite,
+                IdFilterRule = r.a.IdFilterRule,
+                State = r.g.State,
+                RevisionId = r.p.RevisionId,
+                Reserved01 = r.p.Reserved01 ?? string.Empty
+            }).ToList();
+        }
+
         public List<EventTrigger> GetCachedEventTriggers(long siteId)
         {
             // Unlike most lists here, string fields are passed through without an empty-string
@@ -1578,7 +2012,9 @@ namespace Obrotro.Wem.Common.Data.Sqlite
             // Conditions come back in the order the database returns them, not in the order the
             // ids are listed. An id listed twice still yields one condition, and ids with no
             // matching row are dropped without notice.
-            var matchInfos = Context.MatchInfo
+            // EF Core 3 no longer evaluates this test on the client by itself, so the rows are read
+            // first.
+            var matchInfos = Context.MatchInfo.AsEnumerable()
                 .Where(i => ruleConditions.Contains((i.IdMatchInfo).ToString())).ToList();
 
             foreach (var matchInfo in matchInfos)

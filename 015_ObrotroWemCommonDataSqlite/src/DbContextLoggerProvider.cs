@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Logging.Abstractions.Internal;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Obrotro.Wem.Common.Data.Sqlite
 {
@@ -34,7 +34,7 @@ namespace Obrotro.Wem.Common.Data.Sqlite
         /// </summary>
         public IDisposable BeginScope<TState>(TState state)
         {
-            return NullScope.Instance;
+            return NullLogger.Instance.BeginScope(state);
         }
 
         public bool IsEnabled(LogLevel logLevel)

@@ -8,7 +8,6 @@ using Obrotro.Wem.DBSync.Common;
 using Obrotro.Wem.DBSync.Common.Logging;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Microsoft.Windows.Win32APIs.ProcessMgmt;
-using Dravenor.Utilities.Microsoft.ProcessMgmt;
 using Dravenor.Utilities.Utils;
 using System.Diagnostics;
 
