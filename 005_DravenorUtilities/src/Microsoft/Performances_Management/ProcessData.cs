@@ -58,6 +58,16 @@ namespace Dravenor.Utilities.Microsoft.Performances_Management
             this._oldTimeStamp = DateTime.Now;
         }
 
+        /// <summary>
+        /// Initializes an instance of ProcessData class for a process known only by id and name.
+        /// </summary>
+        /// <param name="id">the process ID</param>
+        /// <param name="name">the process name</param>
+        public ProcessData(uint id, string name)
+            : this(id, name, 0, 0)
+        {
+        }
+
         public ProcessData(Microsoft.ProcessMgmt.ProcessInfo processInfo)
             : this((uint)processInfo.ProcessId, processInfo.ProcessName, processInfo.UserTime, processInfo.KernelTime)
         {

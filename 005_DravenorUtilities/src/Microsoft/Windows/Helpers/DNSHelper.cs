@@ -11,11 +11,6 @@ using System.ServiceProcess;
 using System.Management;
 using System.Management.Instrumentation;
 using System.Security.Permissions;
-using Dravenor.Native.APIs.Helpers.Win32;
-using Dravenor.Native.APIs.Helpers;
-using Dravenor.Utilities.Types.Exceptions;
-using Dravenor.Native.APIs.Helpers.Structures;
-using Dravenor.Utilities.Helpers.Xml;
 
 namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 {

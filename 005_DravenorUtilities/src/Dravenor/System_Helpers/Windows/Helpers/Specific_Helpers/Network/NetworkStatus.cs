@@ -1,4 +1,5 @@
 using System;
+using System.DirectoryServices.ActiveDirectory;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
@@ -102,6 +103,20 @@ namespace Dravenor.System_Helpers.Windows.Helpers.Specific_Helpers.Network
         /// Indicates whether the network is available.
         /// </summary>
         public static bool IsAvailable => isAvailable;
+
+        /// <summary>
+        /// Indicates whether the domain of this computer can be reached. Throws
+        /// ActiveDirectoryObjectNotFoundException when the computer is in no domain and
+        /// DirectoryServicesCOMException when the domain does not answer.
+        /// </summary>
+        public static bool IsDirectoryServicesReachable()
+        {
+            using (var domain = Domain.GetComputerDomain())
+            using (var domainEntry = domain.GetDirectoryEntry())
+            {
+                return domainEntry.NativeObject != null;
+            }
+        }
 
         private static void OnNetworkAvailabilityChanged(object sender, EventArgs e)
         {
