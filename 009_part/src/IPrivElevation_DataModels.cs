@@ -1,3 +1,4 @@
+using Microsoft.Security.ApplicationId.PolicyManagement.PolicyModel;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -36,17 +37,17 @@ public interface IPolicyEngine
     [return: ComAliasName("Microsoft.Security.ApplicationId.PolicyManagement.PolicyEngine.FILE_TYPE")]
     [DispId(1)]
     [MethodImpl(MethodImplOptions.InternalCall)]
-    FileTypeKind GetFileType([In][MarshalAs(UnmanagedType.BStr)] string FilePath);
+    FileType GetFileType([In][MarshalAs(UnmanagedType.BStr)] string FilePath);
 
     [return: MarshalAs(UnmanagedType.BStr)]
     [DispId(2)]
     [MethodImpl(MethodImplOptions.InternalCall)]
-    string GetFileRuleCollection([In][ComAliasName("Microsoft.Security.ApplicationId.PolicyManagement.PolicyEngine.FILE_TYPE")] FileTypeKind type);
+    string GetFileRuleCollection([In][ComAliasName("Microsoft.Security.ApplicationId.PolicyManagement.PolicyEngine.FILE_TYPE")] FileType type);
 
     [return: MarshalAs(UnmanagedType.BStr)]
     [DispId(3)]
     [MethodImpl(MethodImplOptions.InternalCall)]
-    string GetFileExtensions([In][ComAliasName("Microsoft.Security.ApplicationId.PolicyManagement.PolicyEngine.FILE_TYPE")] FileTypeKind type);
+    string GetFileExtensions([In][ComAliasName("Microsoft.Security.ApplicationId.PolicyManagement.PolicyEngine.FILE_TYPE")] FileType type);
 
     [return: MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_UI1)]
     [DispId(4)]

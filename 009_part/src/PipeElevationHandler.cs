@@ -87,18 +87,18 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         int offset = baseOffset;
 
         // Parse the message type and data
-        ushort msgType = BitConverter.ToUInt16(fp, offset);
+        ushort msgType = BitConverter.ToUInt16(originalData, offset);
         MessageFieldID fieldId = (MessageFieldID)msgType;
         offset += 2;
 
-        ushort msgByteSize = BitConverter.ToUInt16(fp, offset);
+        ushort msgByteSize = BitConverter.ToUInt16(originalData, offset);
         offset += 2;
 
         // Calculate message end position in the buffer
         nextOffset = offset + msgByteSize;
-        if (nextOffset > fq)
+        if (nextOffset > procDataLen)
         {
-            ft("Message " + msgByteSize.ToString() + " bytes length from " + msgType + " doesn't fit in the buffer, starting at " + offset.ToString() + " with end at " + fq.ToString());
+            NamedPipeResponseError("Message " + msgByteSize.ToString() + " bytes length from " + msgType + " doesn't fit in the buffer, starting at " + offset.ToString() + " with end at " + procDataLen.ToString());
             return false;
         }
 
@@ -106,19 +106,19 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         switch (fieldId)
         {
             case MessageFieldID.CallerPath:
-                request.CallerPath = Encoding.Unicode.GetString(fp, offset, (int)msgByteSize);
+                request.CallerPath = Encoding.Unicode.GetString(originalData, offset, (int)msgByteSize);
                 break;
 
             case MessageFieldID.ExecutablePath:
-                request.ExecutablePath = Encoding.Unicode.GetString(fp, offset, (int)msgByteSize);
+                request.ExecutablePath = Encoding.Unicode.GetString(originalData, offset, (int)msgByteSize);
                 break;
 
             case MessageFieldID.ReasonText:
-                request.ReasonText = Encoding.Unicode.GetString(fp, offset, (int)msgByteSize);
+                request.ReasonText = Encoding.Unicode.GetString(originalData, offset, (int)msgByteSize);
                 break;
 
             default:
-                ft("Unsupported message type received - " + msgType.ToString() + " starting at " + offset.ToString());
+                NamedPipeResponseError("Unsupported message type received - " + msgType.ToString() + " starting at " + offset.ToString());
                 return false;
         }
 
@@ -150,19 +150,19 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
     /// <returns></returns>
     protected bool ReadFullRecord(ref ElevationRequest request, int offset, out int nextOffset)
     {
-        ushort msgType = BitConverter.ToUInt16(fp, offset);
+        ushort msgType = BitConverter.ToUInt16(originalData, offset);
         int startOffset = offset;
         MessageFieldID fieldId = (MessageFieldID)msgType;
         offset += 2;
 
-        ushort msgByteSize = BitConverter.ToUInt16(fp, offset);
+        ushort msgByteSize = BitConverter.ToUInt16(originalData, offset);
         offset += 2;
 
         // Calculate message end position in the buffer
         nextOffset = offset + msgByteSize;
-        if (nextOffset > fq)
+        if (nextOffset > procDataLen)
         {
-            ft("Message " + msgByteSize.ToString() + " bytes length from " + msgType + " doesn't fit in the buffer, starting at " + startOffset.ToString() + " with end at " + fq.ToString());
+            NamedPipeResponseError("Message " + msgByteSize.ToString() + " bytes length from " + msgType + " doesn't fit in the buffer, starting at " + startOffset.ToString() + " with end at " + procDataLen.ToString());
             return false;
         }
 
@@ -170,71 +170,71 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         switch (fieldId)
         {
             case MessageFieldID.CallerPath:
-                request.CallerPath = Encoding.Unicode.GetString(fp, offset, (int)msgByteSize);
+                request.CallerPath = Encoding.Unicode.GetString(originalData, offset, (int)msgByteSize);
                 break;
 
             case MessageFieldID.ExecutablePath:
-                request.ExecutablePath = Encoding.Unicode.GetString(fp, offset, (int)msgByteSize);
+                request.ExecutablePath = Encoding.Unicode.GetString(originalData, offset, (int)msgByteSize);
                 break;
 
             case MessageFieldID.CommandLine:
-                request.CommandLine = Encoding.Unicode.GetString(fp, offset, (int)msgByteSize);
+                request.CommandLine = Encoding.Unicode.GetString(originalData, offset, (int)msgByteSize);
                 break;
 
             case MessageFieldID.BaseDirectory:
-                request.BaseDirectory = Encoding.Unicode.GetString(fp, offset, (int)msgByteSize);
+                request.BaseDirectory = Encoding.Unicode.GetString(originalData, offset, (int)msgByteSize);
                 break;
 
             case MessageFieldID.LaunchParameters:
-                request.LaunchParameters = Encoding.Unicode.GetString(fp, offset, (int)msgByteSize);
+                request.LaunchParameters = Encoding.Unicode.GetString(originalData, offset, (int)msgByteSize);
                 break;
 
             case MessageFieldID.LaunchDirectory:
-                request.LaunchDirectory = Encoding.Unicode.GetString(fp, offset, (int)msgByteSize);
+                request.LaunchDirectory = Encoding.Unicode.GetString(originalData, offset, (int)msgByteSize);
                 break;
 
             case MessageFieldID.TokenFlags:
-                request.TokenFlags = BitConverter.ToUInt32(fp, offset);
+                request.TokenFlags = BitConverter.ToUInt32(originalData, offset);
                 break;
 
             case MessageFieldID.ParentProcessId:
-                request.ParentProcessId = BitConverter.ToUInt32(fp, offset);
+                request.ParentProcessId = BitConverter.ToUInt32(originalData, offset);
                 break;
 
             case MessageFieldID.ProcessFlags:
-                request.ProcessFlags = BitConverter.ToUInt32(fp, offset);
+                request.ProcessFlags = BitConverter.ToUInt32(originalData, offset);
                 break;
 
             case MessageFieldID.ThreadId:
-                request.ThreadId = BitConverter.ToUInt32(fp, offset);
+                request.ThreadId = BitConverter.ToUInt32(originalData, offset);
                 break;
 
             case MessageFieldID.ExitCodeHint:
-                request.ExitCodeHint = BitConverter.ToUInt32(fp, offset);
+                request.ExitCodeHint = BitConverter.ToUInt32(originalData, offset);
                 break;
 
             case MessageFieldID.ConsoleMode:
-                request.ConsoleMode = BitConverter.ToUInt32(fp, offset);
+                request.ConsoleMode = BitConverter.ToUInt32(originalData, offset);
                 break;
 
             case MessageFieldID.StartupMode:
-                request.StartupMode = BitConverter.ToUInt32(fp, offset);
+                request.StartupMode = BitConverter.ToUInt32(originalData, offset);
                 break;
 
             case MessageFieldID.WindowFlags:
-                request.WindowFlags = BitConverter.ToUInt32(fp, offset);
+                request.WindowFlags = BitConverter.ToUInt32(originalData, offset);
                 break;
 
             case MessageFieldID.Revision:
-                request.Revision = BitConverter.ToUInt16(fp, offset);
+                request.Revision = BitConverter.ToUInt16(originalData, offset);
                 break;
 
             case MessageFieldID.RuleGuid:
-                request.RuleGuid = Encoding.Unicode.GetString(fp, offset, (int)msgByteSize);
+                request.RuleGuid = Encoding.Unicode.GetString(originalData, offset, (int)msgByteSize);
                 break;
 
             default:
-                ft("Unsupported message type received - " + msgType.ToString() + " starting at " + startOffset.ToString());
+                NamedPipeResponseError("Unsupported message type received - " + msgType.ToString() + " starting at " + startOffset.ToString());
                 return false;
         }
 
@@ -260,7 +260,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         }
         catch (Exception ex)
         {
-            ft(string.Format("Exception verifying the Condition. Rule ID: {0}, Condition ID: {1}, Message: {2}", condition.IdRule, condition.IdCondition, ex.ToString()));
+            NamedPipeResponseError(string.Format("Exception verifying the Condition. Rule ID: {0}, Condition ID: {1}, Message: {2}", condition.IdRule, condition.IdCondition, ex.ToString()));
             return false;
         }
     }
@@ -309,7 +309,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         }
         catch (Exception ex)
         {
-            ft("Failed parsing the command line: " + ex.Message);
+            NamedPipeResponseError("Failed parsing the command line: " + ex.Message);
             return string.Empty;
         }
     }
@@ -339,7 +339,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         }
         ruleValue = ruleValue.Trim();
 
-        ft("do match: " + (path ?? "NULL"));
+        NamedPipeResponseError("do match: " + (path ?? "NULL"));
 
         try
         {
@@ -371,7 +371,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         }
         catch (Exception ex)
         {
-            ft("Exception comparing paths: " + ex.Message);
+            NamedPipeResponseError("Exception comparing paths: " + ex.Message);
             return false;
         }
     }
@@ -417,7 +417,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         }
         catch (Exception ex)
         {
-            ft(string.Format("Exception calculating FileHash for {0}: {1}", inputFilePath, ex.ToString()));
+            NamedPipeResponseError(string.Format("Exception calculating FileHash for {0}: {1}", inputFilePath, ex.ToString()));
         }
         FileMatchInfo fileMatchInfo = new FileMatchInfo();
         fileMatchInfo.Hash = inputFileHash;
@@ -435,7 +435,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         }
         catch (Exception ex)
         {
-            ft(string.Format("Exception calculating FilePublisher for {0}: {1}", inputFilePath, ex.ToString()));
+            NamedPipeResponseError(string.Format("Exception calculating FilePublisher for {0}: {1}", inputFilePath, ex.ToString()));
         }
 
         return fileMatchInfo;
@@ -569,7 +569,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         }
         catch (Exception ex)
         {
-            ft("Failed parsing the command line: " + ex.Message);
+            NamedPipeResponseError("Failed parsing the command line: " + ex.Message);
             return null;
         }
 
@@ -764,7 +764,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                             (!isElevateRule && ruleSE.GetConditions().All(c => MatchCondition(c, fileInfo)))
                             )
                         {
-                            ft("The process is self-elevated by a allow-once rule or normal user rule: " + ruleSE.IdRule.ToString());
+                            NamedPipeResponseError("The process is self-elevated by a allow-once rule or normal user rule: " + ruleSE.IdRule.ToString());
 
                             resultCode = DecisionAllow;
                             hasRuleMatch = true;
@@ -787,7 +787,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                             (!isElevateRule && !MatchRules(inputfiles, rulesSE, out matchedRuleName, out ruleId, out ruleGuid))
                         )
                         {
-                            ft("The process is self-elevated by a allow-once rule or normal user rule: " + ruleId.ToString());
+                            NamedPipeResponseError("The process is self-elevated by a allow-once rule or normal user rule: " + ruleId.ToString());
 
                             resultCode = DecisionAllow;
                             hasRuleMatch = true;
@@ -827,7 +827,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                             if (rule.GetConditions().Any(c => MatchCondition(c, parentCmdLnFileMatchInfo)) &&
                                 MatchValue(cliParams, commandLine, rule.CliParams, rule.UseRegex, expandVariables))
                             {
-                                ft("The process is self-elevated by a Allow-once management rule or normal user rule: " + rule.IdRule.ToString());
+                                NamedPipeResponseError("The process is self-elevated by a Allow-once management rule or normal user rule: " + rule.IdRule.ToString());
                                 resultCode = DecisionAllow;
                                 hasRuleMatch = true;
                                 ruleName = rule.RuleName;
@@ -852,7 +852,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                             Guid ruleGuid;
                             if (MatchRules(context.Paths, rules, out matchedRuleName, out ruleId, out ruleGuid))
                             {
-                                ft("The process is self-elevated by a allow-once rule or normal user rule: " + ruleId.ToString());
+                                NamedPipeResponseError("The process is self-elevated by a allow-once rule or normal user rule: " + ruleId.ToString());
 
                                 resultCode = DecisionAllow;
                                 hasRuleMatch = true;
@@ -874,23 +874,23 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                             if (rule.CollectionType == ManagedCollection || rule.CollectionType == ParentCommandLineCollection ||
                                 rule.CollectionType == KnownFolderCollection)
                             {
-                                ft("The process is launched by Privilege Management Rule: " + rule.IdRule.ToString());
+                                NamedPipeResponseError("The process is launched by Privilege Management Rule: " + rule.IdRule.ToString());
                                 resultCode = DecisionAllow;
                             }
                             else if (rule.CollectionType == UnmanagedCollection)
                             {
-                                ft("The process is launched by Unmanage Privilege Management Rule: " + rule.IdRule.ToString());
+                                NamedPipeResponseError("The process is launched by Unmanage Privilege Management Rule: " + rule.IdRule.ToString());
 
                                 if (rule.GranCtrlForChildProcesses == 0)
                                 {
-                                    ft("The process is launched by allow all other general applications : " + rule.RuleGuid.ToString() + ", this child process will continue to run allow ");
+                                    NamedPipeResponseError("The process is launched by allow all other general applications : " + rule.RuleGuid.ToString() + ", this child process will continue to run allow ");
 
                                     resultCode = DecisionAllow;
                                 }
                                 else if (rule.GranCtrlForChildProcesses > 0 &&
                                     CheckChildProcessControl(rule.GranCtrlForChildProcesses, request.CallerPath, request.ExecutablePath))
                                 {
-                                    ft("The process is launched by allow all other general applications : " + rule.RuleGuid.ToString() + ", publish the same as its parent, this child process will continue to run allow  : " + request.CallerPath + " : " + request.ExecutablePath + " : ");
+                                    NamedPipeResponseError("The process is launched by allow all other general applications : " + rule.RuleGuid.ToString() + ", publish the same as its parent, this child process will continue to run allow  : " + request.CallerPath + " : " + request.ExecutablePath + " : ");
                                     resultCode = DecisionAllowControlled;
                                 }
                             }
@@ -900,18 +900,18 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
 
                 if (resultCode == 0)
                 {
-                    ft("There were no matching rules.");
+                    NamedPipeResponseError("There were no matching rules.");
                 }
             }
             catch (Exception ex)
             {
-                ft(StringResources.gp(-475014588) + request.ExecutablePath + StringResources.gp(-475014546) + ex.ToString());
+                NamedPipeResponseError(StringResources.gp(-475014588) + request.ExecutablePath + StringResources.gp(-475014546) + ex.ToString());
                 return false;
             }
         }
         else
         {
-            ft(StringResources.gp(-475014625));
+            NamedPipeResponseError(StringResources.gp(-475014625));
         }
         return true;
     }
@@ -925,21 +925,21 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         // child must be located below the folder of its parent
         if (matchFolder && !IsInParentFolder(parentPath, childPath))
         {
-            ft("The process " + (parentPath ?? "NULL") + " is not correlated to its parent : " + (childPath ?? "NULL") + ", reject create this child process ");
+            NamedPipeResponseError("The process " + (parentPath ?? "NULL") + " is not correlated to its parent : " + (childPath ?? "NULL") + ", reject create this child process ");
             return false;
         }
 
         // child must be published by the same publisher as its parent
         if (matchPublisher && !HaveSamePublisher(parentPath, childPath))
         {
-            ft("The process " + (parentPath ?? "NULL") + " is not correlated to its parent : " + (childPath ?? "NULL") + ", reject create this child process ");
+            NamedPipeResponseError("The process " + (parentPath ?? "NULL") + " is not correlated to its parent : " + (childPath ?? "NULL") + ", reject create this child process ");
             return false;
         }
 
         // child must be a trusted signed file
         if (matchTrust && !IsTrustedSigned(childPath))
         {
-            ft("The process is not an remaining trusted file , reject create this child process ");
+            NamedPipeResponseError("The process is not an remaining trusted file , reject create this child process ");
             return false;
         }
 
@@ -953,7 +953,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         {
             if (string.IsNullOrEmpty(path1) || string.IsNullOrEmpty(path2))
             {
-                ft("The process empty path input, path1 is " + path1 + ", path2 is " + path2 + ", reject ");
+                NamedPipeResponseError("The process empty path input, path1 is " + path1 + ", path2 is " + path2 + ", reject ");
                 return false;
             }
             AppIdPolicyHelperClass appIdPolicyHelperClass = new AppIdPolicyHelperClass();
@@ -969,19 +969,19 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
             appIdPolicyHelperClass.CalculateFilePublisher(path2, out publisher2, out product2, out fileName2, out version2);
             if (string.IsNullOrEmpty(publisher1) || string.IsNullOrEmpty(publisher2))
             {
-                ft("The process not Microsoft Corporation, publisher1 is " + publisher1 + ", publisher2 is " + publisher2 + ", reject ");
+                NamedPipeResponseError("The process not Microsoft Corporation, publisher1 is " + publisher1 + ", publisher2 is " + publisher2 + ", reject ");
                 return false;
             }
             if (publisher2 != publisher1)
             {
-                ft("The process not publish by same publisher, publisher1 is " + publisher1 + ", publisher2 is " + publisher2 + ", reject ");
+                NamedPipeResponseError("The process not publish by same publisher, publisher1 is " + publisher1 + ", publisher2 is " + publisher2 + ", reject ");
                 return false;
             }
             result = true;
         }
         catch (Exception ex)
         {
-            ft("The process exception: " + path1 + " : " + path2 + " : " + ex.ToString());
+            NamedPipeResponseError("The process exception: " + path1 + " : " + path2 + " : " + ex.ToString());
             result = false;
         }
         return result;
@@ -997,20 +997,20 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
             }
             if (!SignatureVerifier.IsTrustedFile(path))
             {
-                ft("The process not valid signer, path is " + path + ", reject ");
+                NamedPipeResponseError("The process not valid signer, path is " + path + ", reject ");
                 return false;
             }
             X509Certificate2 x509Certificate;
             if (!CertificateStore.fo(path, out x509Certificate))
             {
-                ft("The process not valid signing certificate, path is " + path + ", reject ");
+                NamedPipeResponseError("The process not valid signing certificate, path is " + path + ", reject ");
                 return false;
             }
             return true;
         }
         catch (Exception ex)
         {
-            ft("The process exception: " + path + " : " + ex.ToString());
+            NamedPipeResponseError("The process exception: " + path + " : " + ex.ToString());
             return false;
         }
     }
@@ -1041,7 +1041,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         }
         catch (Exception ex)
         {
-            ft("The process exception: " + parentPath + " : " + childPath + " : " + ex.ToString());
+            NamedPipeResponseError("The process exception: " + parentPath + " : " + childPath + " : " + ex.ToString());
             return false;
         }
     }
@@ -1096,7 +1096,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
 
         pipe.Write(response, 0, (int)responseLength);
 
-        ft("Writing " + resultCode.ToString() + " to the client for file " + request.ExecutablePath + " at path " + request.CallerPath);
+        NamedPipeResponseError("Writing " + resultCode.ToString() + " to the client for file " + request.ExecutablePath + " at path " + request.CallerPath);
     }
 
     protected void SendResponse(ElevationRequest request, NamedPipeServerStream pipe, short resultCode)
@@ -1112,7 +1112,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                 }
             default:
                 {
-                    ft("Invalid message type");
+                    NamedPipeResponseError("Invalid message type");
                     break;
                 }
         }
@@ -1147,7 +1147,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                     }
                     else if (runningSubsystem > 0)
                     {
-                        ft("Failed to get parent bitness, using fallback");
+                        NamedPipeResponseError("Failed to get parent bitness, using fallback");
                         extUacBinFullPath = nativeConsentPath;
                     }
                     else
@@ -1192,7 +1192,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         }
         catch (Exception ex)
         {
-            ft("Failed in ExecuteBeginExecutePipeMessage: " + ex.ToString());
+            NamedPipeResponseError("Failed in ExecuteBeginExecutePipeMessage: " + ex.ToString());
         }
     }
 
@@ -1208,7 +1208,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         // Loop over all message in the buffer
         // layout = 2(msg type)+2(field size in bytes)+payload-size
         int msgSize = offset; // initialization
-        while (msgSize + 2 + 2 <= fq)   // require the 4-byte header of each data field
+        while (msgSize + 2 + 2 <= procDataLen)   // require the 4-byte header of each data field
         {
             offset = msgSize;
             // Parse next message, depending on request type
@@ -1228,12 +1228,12 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
             }
         }
 
-        if (msgSize < fq)
+        if (msgSize < procDataLen)
         {
-            ft("Didn't process " + (fq - msgSize).ToString() + " bytes of the " + result.Kind);
+            NamedPipeResponseError("Didn't process " + (procDataLen - msgSize).ToString() + " bytes of the " + result.Kind);
         }
 
-        ft("Received mFilePath=" + result.ExecutablePath + " at path " + result.CallerPath + ", ParentCmdLn=" + result.RuleGuid);
+        NamedPipeResponseError("Received mFilePath=" + result.ExecutablePath + " at path " + result.CallerPath + ", ParentCmdLn=" + result.RuleGuid);
 
         return result;
     }
@@ -1254,11 +1254,11 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                 // Send result back to client
                 if (hasPrivilegeMgmtRule)
                 {
-                    LaunchElevatedProcess(request, fs);
+                    LaunchElevatedProcess(request, _ongoingStream);
                 }
                 else
                 {
-                    SendResponse(request, fs, resultCode);
+                    SendResponse(request, _ongoingStream, resultCode);
                 }
 
                 if (hasPrivilegeMgmtRule)
@@ -1270,33 +1270,33 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                         if (request.Kind == AgentRequestType.SelfElevationRequest)
                         {
                             result = string.Format("Self-elevated: Matching Policies \"{0}\", Matching Rule \"{1}\", ServerFilePath {2} ", policies, privilegeMgmtRuleName, request.ReasonText);
-                            ft(elevationContext, SelfElevationLogAction, result, string.Empty);
+                            AddAgentLog(elevationContext, SelfElevationLogAction, result, string.Empty);
                             return;
                         }
                         result = string.Format("Privilege management rule match: Matching Polices \"{0}\", Matching Rule \"{1}\"", policies, privilegeMgmtRuleName);
-                        ft(elevationContext, RuleMatchLogAction, result, request.CommandLine);
+                        AddAgentLog(elevationContext, RuleMatchLogAction, result, request.CommandLine);
                         return;
                     }
 
                     if (request.Kind == AgentRequestType.SelfElevationRequest)
                     {
                         result = string.Format("Self-elevated: Matching Policies \"{0}\", Matching Rule \"{1}\", ServerFilePath {2} ", request.ExecutablePath, privilegeMgmtRuleName, request.ReasonText);
-                        ft(elevationContext, SelfElevationLogAction, result, string.Empty);
+                        AddAgentLog(elevationContext, SelfElevationLogAction, result, string.Empty);
                         return;
                     }
                     result = string.Format("Privilege management rule match: Matching Polices \"{0}\", Matching Rule \"{1}\"", request.ExecutablePath, privilegeMgmtRuleName);
-                    ft(elevationContext, PathRuleMatchLogAction, result, request.CommandLine);
+                    AddAgentLog(elevationContext, PathRuleMatchLogAction, result, request.CommandLine);
                     return;
                 }
             }
             else
             {
-                SendResponse(request, fs, DecisionReject);
+                SendResponse(request, _ongoingStream, DecisionReject);
             }
         }
     }
 
-    public override void Execute()
+    public override void HandleRequest()
     {
         ElevationRequest reqInfo = ReadRequest();
         ProcessRequest(reqInfo);

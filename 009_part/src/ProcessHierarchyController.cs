@@ -245,7 +245,7 @@ public sealed partial class ProcessHierarchyController : PipeHandlerBase
             uint ProcessId;
             string procTestingPath;
 
-            if (!agent.GetProcessHierarchySettings().Any(x => x.Enabled))
+            if (!agent.GetProcessHierarchySettings().Any(x => x.Setting == ConstantStrings.Setting_EnableFeature && MiscUtils.StringToBool(x.Value)))
             {
                 // Server Sync Event = [All Blocking Rule Disabled], default Allow.
                 NamedPipeResponseError(ConstantStrings.LogMsg_AllChildProcessHierarchyRuleDisabled);

@@ -26,19 +26,19 @@ public sealed class ProcessHierarchyController2 : ElevationAgentBase
             // Rule ids are snapshotted before the write lock is taken, so the diff below compares
             // against the rules from the previous cycle. The read lock is released before the
             // write lock is entered.
-            var previousRuleIds = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(GetProcessHierarchyRules(), eh => eh.aa));
+            var previousRuleIds = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(GetProcessHierarchyRules(), eh => eh.RuleGuid));
             using (settingsLock.GetWriteLock())
             {
                 settings = System.Linq.Enumerable.ToList(proxyClient.GetProcessHierarchyControlSettings());
-                bool anyEnabled = System.Linq.Enumerable.Any(settings, l => l.ChildProcessHierarchyControlEnabled);
+                bool anyEnabled = System.Linq.Enumerable.Any(settings, l => l.Setting == ConstantStrings.Setting_EnableFeature && MiscUtils.StringToBool(l.Value));
                 if (anyEnabled)
                 {
                     rules = System.Linq.Enumerable.ToList(
                         proxyClient.GetProcessHierarchyControlRules((uint)GetSessionId(), GetUserSid()));
-                    // Rules are kept sorted by tr, highest first. Readers of
+                    // Rules are kept sorted by Priority, highest first. Readers of
                     // GetProcessHierarchyRules always see this order.
-                    rules = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderByDescending(rules, eh => eh.tr));
-                    var currentRuleIds = System.Linq.Enumerable.Select(rules, eh => eh.aa);
+                    rules = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderByDescending(rules, eh => eh.Priority));
+                    var currentRuleIds = System.Linq.Enumerable.Select(rules, eh => eh.RuleGuid);
                     // Except yields distinct ids, so a duplicated id is passed to the applier at
                     // most once. For example, with previous {1,2} and current {2,3}, added is {3}
                     // and removed is {1}.
@@ -73,12 +73,12 @@ public sealed class ProcessHierarchyController2 : ElevationAgentBase
     /// Returns the id of the first explorer.exe process in this session, falling back to
     /// logonui.exe. Zero means neither was found.
     /// </summary>
-    public override uint OnCycleCompleted()
+    public new uint OnCycleCompleted()
     {
         var prtId = 0u;
         var sessId = System.Diagnostics.Process.GetCurrentProcess().SessionId;
 
-        foreach (var process in System.Diagnostics.Process.GetProcessesByName("explorer.exe"))
+        foreach (var process in System.Diagnostics.Process.GetProcessesByName("explorer"))
         {
             if (process.SessionId == sessId)
             {
@@ -89,7 +89,7 @@ public sealed class ProcessHierarchyController2 : ElevationAgentBase
 
         if (prtId != 0) return prtId;
 
-        foreach (var process in System.Diagnostics.Process.GetProcessesByName("logonui.exe"))
+        foreach (var process in System.Diagnostics.Process.GetProcessesByName("logonui"))
         {
             if (process.SessionId == sessId)
             {

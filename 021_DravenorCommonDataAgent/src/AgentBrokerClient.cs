@@ -15,6 +15,7 @@ namespace Dravenor.Common.Data.Agent
     using Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Settings;
     using Dravenor.Vuem.Common.Libraries.Report;
     using Obrotro.Wem.Common.Data.Shared;
+    using Newtonsoft.Json;
 
     /// <summary>
     /// Real-time service used by the agents.
@@ -304,7 +305,19 @@ namespace Dravenor.Common.Data.Agent
         public IList<EncryptedDataItem> GetEncryptedData(AgentDataScope scope)
         {
             // The scope is captured by the lambda and is read when the helper invokes it.
-            return GetClassItems(() => BrokerServiceClient.GetChannel().GetEncryptedData(scope));
+            // The broker answers as it does to the cache sync client: Item1 is the random key
+            // encrypted for this agent, Item2 the items encrypted with that key. The values are
+            // kept encrypted with the agent key, as the local cache holds them.
+            var encryptedData = GetClassItem(() => BrokerServiceClient.GetChannel().GetEncryptedData(scope));
+            if (encryptedData == null)
+                return new List<EncryptedDataItem>();
+            using (var helper = new RSAEncryptionHelper())
+            {
+                var randomKey = Convert.FromBase64String(helper.GetDecryptedString(encryptedData.Item1));
+                var items = JsonConvert.DeserializeObject<List<EncryptedDataItem>>(ProtectedDataHelper.GetDecryptedString(encryptedData.Item2, "EncryptedData", randomKey));
+                items.ForEach(item => item.Value = helper.GetEncryptedString(item.Value));
+                return items;
+            }
         }
 
         /// <summary>

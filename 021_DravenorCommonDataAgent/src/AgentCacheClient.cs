@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Obrotro.Wem.Common.Data.Shared;
-using Dravenor.Common.Data.Contracts.Agent;
 using Dravenor.Common.Data.SqlServerCe;
 using Dravenor.Utilities.Common;
 using Dravenor.Vuem.Common.Libraries;

@@ -1,5 +1,4 @@
 using System.ServiceModel;
-using Obrotro.Wem.Common.Data.Exceptions;
 using Obrotro.Wem.JsonUtilities;
 using Dravenor.Utilities.Common;
 

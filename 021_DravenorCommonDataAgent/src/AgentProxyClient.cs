@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using System.Threading.Tasks;
 using Dravenor.Common.Data.Contracts;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Extensions.Threading;
@@ -338,6 +339,16 @@ namespace Dravenor.Common.Data.Agent
             }
         }
 
+        /// <summary>
+        /// The contract offers the group lookup as a Begin/End pair; the task ends when End returns.
+        /// </summary>
+        public Task<IList<string>> RetrieveUserDirectoryServiceGroups() =>
+            GetItem(() =>
+            {
+                var channel = IpcClient.GetChannel();
+                return Task<IList<string>>.Factory.FromAsync(channel.BeginRetrieveUserDirectoryServiceGroups, channel.EndRetrieveUserDirectoryServiceGroups, null);
+            });
+
         public DomainType RetrieveDomainType() => 
             GetItem(() => IpcClient.GetChannel().RetrieveDomainType());
 
@@ -346,7 +357,7 @@ namespace Dravenor.Common.Data.Agent
         /// asks about a given local account SID. Each returns the related local account identities
         /// together with a domain SID.
         /// </summary>
-        public (IList<string> localAccountIdentities, string domainSid) GetAssociatedIdentities() => 
+        public (IList<string>, string) GetAssociatedIdentities() => 
             GetItem(() => IpcClient.GetChannel().GetCurrentUserAssociatedIdentities());
 
         public (IList<string> localAccountIdentities, string domainSid) GetAssociatedIdentities(string localAccountSid) => 

@@ -112,7 +112,7 @@ namespace Dravenor.Common.Data.Agent
                 var entries =
                     _agentLocalDataRepository.GetLocalProcessMonitoringEntries()
                         .Where(
-                            e => e.SampleTime >= startDate && (endDate == DateTime.MinValue || e.SampleTime <= endDate));
+                            e => e.SampleTimeStamp >= startDate && (endDate == DateTime.MinValue || e.SampleTimeStamp <= endDate)).ToList();
                 // The filtered sequence is never null, so the fallback never applies.
                 // Serialisation runs the Where over the repository result.
                 return ToJson<IList<LocalProcessMonitoringEntry>>(entries ?? new List<LocalProcessMonitoringEntry>());
@@ -132,7 +132,7 @@ namespace Dravenor.Common.Data.Agent
                 var entries =
                     _agentLocalDataRepository.GetLocalProcessOptimizationEntries()
                         .Where(
-                            e => e.SampleTime >= startDate && (endDate == DateTime.MinValue || e.SampleTime <= endDate));
+                            e => e.ActionTimeStamp >= startDate && (endDate == DateTime.MinValue || e.ActionTimeStamp <= endDate)).ToList();
                 return ToJson<IList<LocalProcessOptimizationEntry>>(entries ?? new List<LocalProcessOptimizationEntry>());
             }
             catch (Exception e)

@@ -1,12 +1,7 @@
-using Dravenor.Common.Data.Claims;
 using Dravenor.Vuem.Common.Libraries;
 using System;
 using System.Collections.Generic;
-using Dravenor.Common.Data.Extensions.ClaimsHelper;
 using Dravenor.Utilities.Extensions;
-using Dravenor.Common.Data.Functions;
-using Dravenor.Common.Data.ActiveDirectory;
-using Dravenor.Logging;
 using System.ServiceModel;
 
 namespace Dravenor.Common.Data.Agent

@@ -131,7 +131,7 @@ namespace Dravenor.Common.Data.Agent
 
             foreach (var localProcessMonitoringEntry in entries)
             {
-                result &= LockedInvoke(() => _dataProxy.DeleteLocalProcessMonitoringEntry(localProcessMonitoringEntry));
+                result &= LockedInvoke(() => _dataProxy.DeleteLocalProcessMonitoringEntry(localProcessMonitoringEntry.SampleId));
             }
 
             return result;
@@ -283,7 +283,7 @@ namespace Dravenor.Common.Data.Agent
 
             foreach (var e in entries)
             {
-                 result &= LockedInvoke(() => _dataProxy.DeleteLocalProcessOptimizationEntry(e));
+                 result &= LockedInvoke(() => _dataProxy.DeleteLocalProcessOptimizationEntry(e.ActionId));
             }
 
             return result;
@@ -441,6 +441,15 @@ namespace Dravenor.Common.Data.Agent
                 }
             }
         }    
+
+        /// <summary>
+        /// The provider hands back only the latest upload entries, which replace the cached list.
+        /// </summary>
+        public void RefreshLocalUploadHistoryEntries()
+        {
+            RefreshList(uploadHistoryEntries, uploadHistoryEntriesReaderWriterLockSlim,
+                    GetItems(() => _dataProxy.GetLastLocalUploadHistoryEntry()));
+        }
 
         public bool CreateLocalUploadHistoryEntry(LocalUploadHistoryEntry entry)
         {

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
+using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
@@ -286,6 +288,7 @@ namespace Obrotro.Wem.Common.Data.Agent.Sqlite
                 {
                     { "--mode", "cloud" },
                     { "--connector", String.Format("<Marker:Sector_{0}>", 2) },
+                    { "ServiceKeyAuth", ((int)ServiceKeyAuthMode.FMATrustAuth).ToString() },
                     { "--proxy", proxyAddress ?? string.Empty },
                     { "--dbPath", AgentCacheFilePath },
                     { "--tableName", CacheDbKey() },
@@ -305,9 +308,9 @@ namespace Obrotro.Wem.Common.Data.Agent.Sqlite
                 if (AgentCacheExists)
                 {
                     var cacheVal = GetAgentSqliteDbLocalValues(AgentSqliteDb.AgentCache);
-                    // A missing "LastSyncTimestamp" key or an unparsable value throws here, and
+                    // A missing "LastSyncTime" key or an unparsable value throws here, and
                     // the catch turns it into null. IsAgentCacheReady relies on that null.
-                    var localTime = DateTime.Parse(cacheVal["LastSyncTimestamp"]);
+                    var localTime = DateTime.Parse(cacheVal["LastSyncTime"], CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal);
                     return localTime.ToUniversalTime();
                 }
             }
@@ -328,9 +331,9 @@ namespace Obrotro.Wem.Common.Data.Agent.Sqlite
                     if (AgentCacheExists)
                     {
                         var cacheVal = GetAgentSqliteDbLocalValues(AgentSqliteDb.AgentCache);
-                        // This key is read back under the same name that the sync helpers pass as
-                        // a command-line option.
-                        return cacheVal["--hardwareId"];
+                        // The sync client stores the --hardwareId option it was given under this
+                        // name.
+                        return cacheVal["AgentHardwareId"];
                     }
                 }
                 catch
@@ -357,11 +360,11 @@ namespace Obrotro.Wem.Common.Data.Agent.Sqlite
 
                 // Get the last synchronized hardware id, when it is different than current, it means connector may be changed
                 var cacheVal = GetAgentSqliteDbLocalValues(AgentSqliteDb.AgentCache);
-                var lastSyncHardwareId = cacheVal["--hardwareId"];
-                // The stored timestamp is parsed with the current culture and converted to UTC, so
+                var lastSyncHardwareId = cacheVal["AgentHardwareId"];
+                // The stored timestamp is written as UTC without a zone and converted back to UTC, so
                 // the freshness checks below compare UTC against UTC. A missing key or an
                 // unparsable value throws, and the catch below turns that into false.
-                var lastSyncTimestamp = DateTime.Parse(cacheVal["LastSyncTimestamp"]).ToUniversalTime();
+                var lastSyncTimestamp = DateTime.Parse(cacheVal["LastSyncTime"], CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal).ToUniversalTime();
 
                 // The hardware id is compared without regard to case. A null id on either side
                 // matches only another null.

@@ -428,6 +428,11 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMember]
         public string Reserved01 { get; set; }
 
+        /// <summary>
+        /// The setting's value reads as on.
+        /// </summary>
+        public bool IsEnabled => Dravenor.Utilities.Utils.MiscUtils.StringToBool(Value);
+
         public object Clone()
         {
             return this.MemberwiseClone();

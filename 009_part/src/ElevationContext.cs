@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Dravenor.Common.Data.Agent;
+using Dravenor.Utilities.Common;
+using Dravenor.Utilities.Extensions.Threading;
+using Dravenor.Utilities.Utils;
+using Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Rules;
+using Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Settings;
+
+/// <summary>
+/// The elevation agent that PipeElevationHandler answers for: each cycle takes the privilege
+/// management settings and this session's rules from the agent, and the handlers read copies of
+/// them.
+/// </summary>
+public class ElevationContext : ElevationAgentBase
+{
+    private readonly ReaderWriterLockSlim settingsLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
+    private IList<WemPrivilegeMgmtSetting> settings = new List<WemPrivilegeMgmtSetting>();
+    private IList<WemPrivilegeMgmtRule> rules = new List<WemPrivilegeMgmtRule>();
+
+    /// <summary>
+    /// When set, only a request whose caller is the Windows explorer counts as a forced
+    /// self-elevation.
+    /// </summary>
+    public readonly bool hw;
+
+    [DllImport("wtsapi32.dll", SetLastError = true)]
+    private static extern bool WTSQueryUserToken(uint sessionId, out IntPtr token);
+
+    public ElevationContext(ILogger logger, bool flag) : base(logger, flag)
+    {
+        bool b = bool.TryParse(ConfigurationManager.AppSettings[ConstantStrings.Config_KEY_SelfElevationExplorerOnly], out bool explorerOnly);
+        hw = b && explorerOnly;
+    }
+
+    protected override void ProcessProxyClient(AgentProxyClient proxyClient)
+    {
+        try
+        {
+            using (settingsLock.GetWriteLock())
+            {
+                settings = proxyClient.GetElevationSettings().ToList();
+                rules = proxyClient.GetElevationRules((uint)GetSessionId(), GetUserSid()).ToList();
+            }
+            logger.AddEvent(MiscUtils.GetCodePath(), string.Format("Received data: {0} elevation settings and {1} rules", settings.Count, rules.Count));
+        }
+        catch (Exception ex)
+        {
+            logger.AddException(MiscUtils.GetCodePath(), ex.Message);
+        }
+    }
+
+    /// <summary>
+    /// The token of the user logged on to this session, or IntPtr.Zero; the caller closes it
+    /// with ib.
+    /// </summary>
+    public IntPtr sh()
+    {
+        IntPtr token;
+        if (WTSQueryUserToken((uint)GetSessionId(), out token))
+        {
+            return token;
+        }
+        logger.AddException(MiscUtils.GetCodePath(), "WTSQueryUserToken failed: " + Marshal.GetLastWin32Error());
+        return IntPtr.Zero;
+    }
+
+    public static void ib(IntPtr token)
+    {
+        CloseHandle(token);
+    }
+
+    /// <summary>
+    /// A copy of the privilege management settings.
+    /// </summary>
+    public IList<WemPrivilegeMgmtSetting> sj()
+    {
+        using (settingsLock.GetReadLock())
+        {
+            return settings.ToList();
+        }
+    }
+
+    /// <summary>
+    /// A copy of the privilege management rules of this session's user.
+    /// </summary>
+    public IList<WemPrivilegeMgmtRule> sk()
+    {
+        using (settingsLock.GetReadLock())
+        {
+            return rules.ToList();
+        }
+    }
+}
