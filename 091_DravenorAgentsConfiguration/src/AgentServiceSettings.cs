@@ -9,8 +9,7 @@ using Dravenor.Agents.Configuration.Settings;
 using Dravenor.Utilities;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Extensions.Threading;
-using Dravenor.Vuem.Common.Libraries.SecurityServices;
-using Dravenor.Vuem.Common.Libraries.SystemServices;
+using Dravenor.Vuem.Common.Libraries;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
 

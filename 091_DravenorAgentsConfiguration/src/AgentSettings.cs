@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Dravenor.Agents.Configuration.Kiosk;
-using Dravenor.Agents.Configuration.ProcessExecutionContext;
 using Dravenor.Agents.Configuration.Settings;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Utilities.Common;
-using Dravenor.Utilities.DirectoryServices;
 using Dravenor.Utilities.Extensions.Threading;
-using Dravenor.Utilities.IO;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Common.Libraries;
 

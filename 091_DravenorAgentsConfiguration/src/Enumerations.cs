@@ -1,6 +1,5 @@
 using System;
 
-using Dravenor.Localisation;
 
 using LanguageConst = Dravenor.Agents.Configuration.Internationalization.LanguageConstants;
 

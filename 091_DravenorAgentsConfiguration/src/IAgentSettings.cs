@@ -6,8 +6,6 @@ using System.Threading;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Vuem.Common.Libraries;
-using Dravenor.Vuem.Common.Libraries.Logging;
-using Dravenor.Vuem.Common.Libraries.Properties;
 using Dravenor.Agents.Configuration.Settings;
 
 namespace Dravenor.Agents.Configuration

@@ -6,7 +6,7 @@ using Dravenor.Utilities.Extensions.Threading;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Common.Libraries;
 
-namespace Dravenor.Agents.Configuration
+namespace Dravenor.Agents.Configuration.Kiosk
 {
     /// <summary>
     /// The kiosk mode agent settings for server configuration.

@@ -42,9 +42,8 @@ namespace Dravenor.Agents.Configuration
         private readonly IAgentSettings _AgentSettings;
         private readonly ILogger _Logger;
         /// <summary>
-        /// Maps a dictionary key to the full file path. The key is the file name without its
-        /// extension, e.g. "...\UserActionMsg_fr-FR.xml" gives the key "UserActionMsg_fr-FR". The
-        /// only exception is the "en-US" entry added by the default-value path.
+        /// Maps a dictionary key to the full file path. The key is the culture part of the file
+        /// name, e.g. "...\UserActionMsg_fr-FR.xml" gives the key "fr-FR".
         /// </summary>
         private readonly ConcurrentDictionary<string, string> _TranslationsFilesAvailable = new ConcurrentDictionary<string, string>();
         #endregion Class fields
@@ -81,8 +80,8 @@ namespace Dravenor.Agents.Configuration
                 // literal backslash, so the configured folder name must not start with a
                 // separator.
                 var translationFilesPath = _AgentSettings.RuntimeValues.ComponentsPath + "\\" + _AgentSettings.AgentValues.TranslationFilesFolder;
-                // Only files matching this pattern count as translations. Each file's whole name,
-                // prefix included, becomes the dictionary key.
+                // Only files matching this pattern count as translations. The culture part of
+                // each file name becomes the dictionary key.
                 const string searchPatern = "UserActionMsg_*.xml";
                 // ToList finishes enumerating before any entry is added. An access or
                 // missing-folder error therefore adds nothing and falls through to the catch.
@@ -90,7 +89,7 @@ namespace Dravenor.Agents.Configuration
                 // TryAdd keeps the one enumerated first.
                 foreach (var path in Directory.EnumerateFiles(translationFilesPath, searchPatern, SearchOption.AllDirectories).ToList())
                 {
-                    var culture = Path.GetFileNameWithoutExtension(path);
+                    var culture = Path.GetFileNameWithoutExtension(path)?.Replace("UserActionMsg_", string.Empty);
                     // GetFileNameWithoutExtension returns null only for a null path, so every
                     // enumerated file gets added.
                     if (culture != null)
@@ -789,9 +788,7 @@ namespace Dravenor.Agents.Configuration
         /// </summary>
         private string _GetFileToLoadByUserLanguageOrEnglish(string userLanguage)
         {
-            // An exact match needs a key equal to the whole culture name. Keys built from scanned
-            // files carry the file-name prefix, so only a key added without it can match at this
-            // step.
+            // An exact match needs a key equal to the whole culture name.
             if (_GetAvailableTranslations().ContainsKey(userLanguage))
             {
                 _CurrentLanguage = userLanguage;
@@ -799,8 +796,7 @@ namespace Dravenor.Agents.Configuration
                 return _GetAvailableTranslations()[userLanguage];
             }
             // Worked example: "fr-CA" gives "fr". This is then matched as a substring of each
-            // whole key, e.g. "UserActionMsg_fr-FR". Every key containing those two characters
-            // anywhere qualifies.
+            // key, e.g. "fr-FR". Every key containing those two characters anywhere qualifies.
             var languageBeginning = MiscUtils.Left(userLanguage, 2);
             if (_GetAvailableTranslations().Keys.Any(z => z.Contains(languageBeginning)))
             {
@@ -808,8 +804,6 @@ namespace Dravenor.Agents.Configuration
                 // is taken. That order is not specified, so the choice between several matching
                 // files is not guaranteed to be stable.
                 var fallbackValue = _GetAvailableTranslations().Keys.First(z => z.Contains(languageBeginning));
-                // In this branch, the current language holds the matched key (e.g.
-                // "UserActionMsg_fr-FR") rather than a bare culture name.
                 _CurrentLanguage = fallbackValue;
                 _Logger.AddEvent(MiscUtils.GetCodePath(), "Translation fallback file loaded for user language on similar language: " + _CurrentLanguage);
                 return _GetAvailableTranslations()[fallbackValue];
@@ -818,8 +812,8 @@ namespace Dravenor.Agents.Configuration
             // current language stays "en-US" even though nothing was loaded.
             _CurrentLanguage = "en-US";
             _Logger.AddEvent(MiscUtils.GetCodePath(), "Translation fallback with english file loaded for user language: " + _CurrentLanguage);
-            // Only the plain "en-US" key is tried. It exists only when the default-value path ran,
-            // and otherwise the indexer throws KeyNotFoundException to the caller.
+            // Only the "en-US" key is tried. Without an en-US file (or the default-value path)
+            // the indexer throws KeyNotFoundException to the caller.
             return _GetAvailableTranslations()["en-US"];
         }
         #endregion Utility methods

@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using Dravenor.Utilities.Logging;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Common.Libraries;
 

@@ -7,7 +7,6 @@ using System.Runtime.ConstrainedExecution;
 using System.Threading;
 using Microsoft.Win32;
 using Dravenor.Agents.Processes;
-using Dravenor.Utilities.Application;
 using Dravenor.Utilities.Microsoft.Performances_Management;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Common.Libraries;

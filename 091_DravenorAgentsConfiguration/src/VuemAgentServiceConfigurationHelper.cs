@@ -17,20 +17,12 @@ using Obrotro.Wem.Common.Data.Shared;
 using Obrotro.Wem.JsonUtilities;
 using Microsoft.Win32;
 using Dravenor.Common.Data;
-using Dravenor.Common.Data.Agent.Configuration;
-using Dravenor.Common.Data.Agent.Configuration.ExecutableTasks;
-using Dravenor.Common.Data.Agent.Configuration.PrivilegeMgmt;
-using Dravenor.Common.Data.Contracts.Report;
 using Dravenor.Common.Data.Faults;
 using Dravenor.Utilities.Obrotro;
 using Dravenor.Utilities.Microsoft.Windows.Helpers;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Common.Libraries;
-using Dravenor.Vuem.Common.Libraries.ObrotroOptimizer;
-using Dravenor.Vuem.Common.Libraries.Extension;
-using Dravenor.Vuem.Common.Libraries.Extension.ExecutableTasks;
 using Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Settings;
-using Dravenor.Vuem.Common.Libraries.ProcessHierarchyControl;
 using Dravenor.Vuem.Common.Libraries.Report;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Utilities.Common;
@@ -379,7 +371,7 @@ namespace Dravenor.Agents.Configuration
                 _agentServiceSettings.ObrotroUpm.ProcessFromRawValues(_agentServiceSettings.DataRepository.UpmConfigurationSettings, false);
 
                 //Obrotro Optimizer configuration
-                _agentServiceSettings.ObrotroOptimizer.ObrotroOptimizerFeatureToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.ObrotroOptimizerActive.ToString());
+                _agentServiceSettings.ObrotroOptimizer.ObrotroOptimizerFeatureToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.ObrotroOptimizerActive.ToString());
                 _agentServiceSettings.ObrotroOptimizer.ProcessFromRawValues(_agentServiceSettings.DataRepository.SystemUtilitiesSettings, false);
 
                 // VMware Persona configuration
@@ -389,7 +381,7 @@ namespace Dravenor.Agents.Configuration
                 _agentServiceSettings.MicrosoftUsv.ProcessFromRawValues(_agentServiceSettings.DataRepository.UsvConfigurationSettings, false);
 
                 // Executable tasks
-                _agentServiceSettings.ExecutableTaskGlobalConfiguration.ExecutableTaskFeatureToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.ExecutableTasks.ToString());
+                _agentServiceSettings.ExecutableTaskGlobalConfiguration.ExecutableTaskFeatureToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.ExecutableTasks.ToString());
 
                 // Group Policy Settings
                 _agentServiceSettings.GroupPolicyGlobalSettings.ProcessFromRawValues(_agentServiceSettings.DataRepository.GroupPolicyGlobalSettings);
@@ -407,10 +399,10 @@ namespace Dravenor.Agents.Configuration
                 // System Utilities
                 //  - Memory Management
                 _agentServiceSettings.MemoryManagement.ProcessFromRawValues(_agentServiceSettings.DataRepository.SystemUtilitiesSettings, false);
-                _agentServiceSettings.MemoryManagement.MemoryOptThresholdFeatureToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.MemEnforcementFeatureToggle.ToString());
+                _agentServiceSettings.MemoryManagement.MemoryOptThresholdFeatureToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.MemEnforcementFeatureToggle.ToString());
                 //  - CPU Management
                 _agentServiceSettings.CpuManagement.ProcessFromRawValues(_agentServiceSettings.DataRepository.SystemUtilitiesSettings, false);
-                _agentServiceSettings.CpuManagement.DisableProcessPriorityInheritanceToggle = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.CpuEnforcementFeatureToggleNoDPI.ToString());
+                _agentServiceSettings.CpuManagement.DisableProcessPriorityInheritanceToggle = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.CpuEnforcementFeatureToggleNoDPI.ToString());
                 // - Process Priority
                 //      - Processes CPU Priority
                 _agentServiceSettings.CpuPriority.ProcessFromRawValues(_agentServiceSettings.DataRepository.SystemUtilitiesSettings, false);
@@ -423,7 +415,7 @@ namespace Dravenor.Agents.Configuration
 
                 // System Monitoring
                 _agentServiceSettings.SystemMonitoring.ProcessFromRawValues(_agentServiceSettings.DataRepository.SystemMonitoringSettings, false);
-                _agentServiceSettings.SystemMonitoring.UsageAndOptReportToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.ReportsProcessIntelligenceFeatureToggle.ToString());
+                _agentServiceSettings.SystemMonitoring.UsageAndOptReportToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.ReportsProcessIntelligenceFeatureToggle.ToString());
                 
                 // Kiosk Settings
                 _agentServiceSettings.KioskSettings.ProcessFromRawValues(_agentServiceSettings.KioskSettings.RawValues, false);
@@ -437,25 +429,25 @@ namespace Dravenor.Agents.Configuration
                 _agentServiceSettings.AgentCacheRefreshDelay       = _agentServiceSettings.ServiceAdvancedOptions.AgentCacheRefreshDelay;
                 _agentServiceSettings.AgentSqlSettingsRefreshDelay = _agentServiceSettings.ServiceAdvancedOptions.AgentSqlSettingsRefreshDelay;
                 // Agent Upgrade
-                _agentServiceSettings.AgentUpgrade.AgentUpgradeFeatureToggleOn = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.AgentAutoUpgradeActive.ToString());
+                _agentServiceSettings.AgentUpgrade.AgentUpgradeFeatureToggleOn = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.AgentAutoUpgradeActive.ToString());
                 _agentServiceSettings.AgentUpgrade.ProcessFromRawValues(_agentServiceSettings.DataRepository.AgentConfigurationSettings, false);
                 // Stored as the strings "true" or "false", not as a registry boolean.
                 _settingsHelper.SetMachineSavedStringRegistryValue(@"AgentUpgrade", _agentServiceSettings.AgentUpgrade.AgentUpgradeFeatureToggleOn ? @"true" : @"false");
 
-                _agentServiceSettings.AgentServiceActions.IsProcessLogoffScriptToggledOn = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.LogOffScripts.ToString());
-                _agentServiceSettings.AgentServiceActions.UserProfileContainerMonitorEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.ObrotroUserProfileContainerMonitorEnabled.ToString());
+                _agentServiceSettings.AgentServiceActions.IsProcessLogoffScriptToggledOn = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.LogOffScripts.ToString());
+                _agentServiceSettings.AgentServiceActions.UserProfileContainerMonitorEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.ObrotroUserProfileContainerMonitorEnabled.ToString());
 
                 // Privilege Management
-                bool previousPrivilegeMgtIsEnabled = _agentServiceSettings.PrivilegeData.Settings.Any(x => x.Name == PrivilegeMgmtRules.ToggleOn);
-                bool previousManagedApplicationWithVirtualGroup = _agentServiceSettings.PrivilegeData.Settings.Any(x => x.Name == PrivilegeMgmtRules.ManagedApplicationWithVirtualGroup);
+                bool previousPrivilegeMgtIsEnabled = _agentServiceSettings.PrivilegeData.Settings.Any(x => x.Setting == PrivilegeMgmtRules.ToggleOn);
+                bool previousManagedApplicationWithVirtualGroup = _agentServiceSettings.PrivilegeData.Settings.Any(x => x.Setting == PrivilegeMgmtRules.ManagedApplicationWithVirtualGroup);
 
                 // Settings are processed before elevation rules. Both feed the same Settings
                 // collection that the flags below are read from.
                 _agentServiceSettings.PrivilegeData.ProcessFromRawValues(_agentServiceSettings.DataRepository.PrivilegeSettings);
                 _agentServiceSettings.PrivilegeData.ProcessFromRawValues(_agentServiceSettings.DataRepository.GetElevationRules());
 
-                var privilegeMgtIsEnabled = _agentServiceSettings.PrivilegeData.Settings.Any(x => x.Name == PrivilegeMgmtRules.ToggleOn);
-                var managedApplicationWithVirtualGroup = _agentServiceSettings.PrivilegeData.Settings.Any(x => x.Name == PrivilegeMgmtRules.ManagedApplicationWithVirtualGroup);
+                var privilegeMgtIsEnabled = _agentServiceSettings.PrivilegeData.Settings.Any(x => x.Setting == PrivilegeMgmtRules.ToggleOn);
+                var managedApplicationWithVirtualGroup = _agentServiceSettings.PrivilegeData.Settings.Any(x => x.Setting == PrivilegeMgmtRules.ManagedApplicationWithVirtualGroup);
 
                 if (previousPrivilegeMgtIsEnabled != privilegeMgtIsEnabled ||
                     previousManagedApplicationWithVirtualGroup != managedApplicationWithVirtualGroup)
@@ -473,7 +465,7 @@ namespace Dravenor.Agents.Configuration
                 }
 
                 // Process Hierarchy Control
-                _agentServiceSettings.ProcHierData.ProcessHierarchyControlToggleOn = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.ProcessHierachyControl.ToString());
+                _agentServiceSettings.ProcHierData.ProcessHierarchyControlToggleOn = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.ProcessHierachyControl.ToString());
                 _agentServiceSettings.ProcHierData.ProcessFromRawValues(_agentServiceSettings.DataRepository.ProcessHierarchyControlSettings);
                 _agentServiceSettings.ProcHierData.ProcessFromRawValues(_agentServiceSettings.DataRepository.GetProcessHierarchyControlRules());
                 // Process hierarchy control needs both the global toggle and the feature setting.
@@ -489,17 +481,17 @@ namespace Dravenor.Agents.Configuration
                 }
 
                 //Wake on Lan
-                _agentServiceSettings.WakeOnLAN.WakeOnLANFeatureToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.WakeOnLAN.ToString());
+                _agentServiceSettings.WakeOnLAN.WakeOnLANFeatureToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.WakeOnLAN.ToString());
                 // Only a setting named SendWakeOnLANPackets whose value is true enables it. A
                 // missing setting counts as disabled.
-                _agentServiceSettings.WakeOnLAN.AgentEnableWakeOnLAN          = _agentServiceSettings.DataRepository.AgentConfigurationSettings.Any(p => (p.Name == AgentConfigurationSettingType.SendWakeOnLANPackets.ToString() && p.Value == true));
+                _agentServiceSettings.WakeOnLAN.AgentEnableWakeOnLAN          = _agentServiceSettings.DataRepository.AgentConfigurationSettings.Any(p => (p.Name == AgentConfigurationSettingType.SendWakeOnLANPackets.ToString() && MiscUtils.StringToBool(p.Value)));
 
                 //Multi Session Optimization
-                _agentServiceSettings.MultiSessionOptimization.MultiSessionOptimizationFeatureToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.MutliSessionOptimization.ToString());
+                _agentServiceSettings.MultiSessionOptimization.MultiSessionOptimizationFeatureToggleEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.MutliSessionOptimization.ToString());
                 _agentServiceSettings.MultiSessionOptimization.ProcessFromRawValues(_agentServiceSettings.DataRepository.SystemUtilitiesSettings, false);
 
                 //Event Trigger Settings
-                _agentServiceSettings.EventTriggerSettings.UserProcessEventTriggerEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Name == GlobalParameterType.UserProcessEventTrigger.ToString());
+                _agentServiceSettings.EventTriggerSettings.UserProcessEventTriggerEnabled = _agentServiceSettings.DataRepository.GlobalParameters.Any(p => p.Setting == GlobalParameterType.UserProcessEventTrigger.ToString());
             }
             catch (Exception ex)
             {
@@ -847,7 +839,7 @@ namespace Dravenor.Agents.Configuration
             translatedIdentitiesCollection.ToList().ForEach(account => { accountNamesString += $@"{account},"; });
 
             // The trailing comma added by the loop is cut off.
-            return accountNamesString.Left(accountNamesString.Length - 1);
+            return MiscUtils.Left(accountNamesString, accountNamesString.Length - 1);
         }
 
         /// <summary>
@@ -930,7 +922,7 @@ namespace Dravenor.Agents.Configuration
                 dynamic idsOfDomain = null;
                 // FMA identifiers are attached only to domain-joined machines. If they cannot be
                 // built, Interface is left unset.
-                if (_agentServiceSettings.RuntimeValues.ComputerDomainJoinStatus == NetJoinStatus.netSetupDomainName)
+                if (_agentServiceSettings.RuntimeValues.ComputerDomainJoinStatus == NetJoinStatus.NetSetupDomainName)
                 {
                     idsOfDomain = GetAgentFmaRegistrationInformation();
                     if (idsOfDomain != null)
@@ -985,10 +977,10 @@ namespace Dravenor.Agents.Configuration
                     if(string.IsNullOrEmpty(agentCallback.Location) || string.IsNullOrEmpty(agentCallback.AgentEndpoint))
                     {
                         string domainName = string.Empty;
-                        DirectoryServicesHelper.GetCurrentForestName(ref domainName);
+                        DirectoryServicesHelper.GetCurrentForestName(out domainName);
 
                         string fqdn = string.Empty;
-                        DirectoryServicesHelper.GetComputerFQDN(ref fqdn);
+                        DirectoryServicesHelper.GetComputerFQDN(out fqdn);
 
                         if(string.IsNullOrEmpty(domainName) || string.IsNullOrEmpty(fqdn))
                         {
@@ -2074,7 +2066,7 @@ namespace Dravenor.Agents.Configuration
                         // The processes are joined with ';' and the last separator is cut off. For
                         // example, a and b give "a;b;", shown as "a;b".
                         string cpuOptExcProcessesString = _agentServiceSettings.CpuManagement.CpuOptimizationExcludedProcesses.Aggregate(string.Empty, (current, process) => current + (process + @";"));
-                        report.AppendFormat(@"CPU Idle powered processes Value: ""{0}""{1}", cpuOptExcProcessesString.Left(cpuOptExcProcessesString.Length - 1), Environment.NewLine);
+                        report.AppendFormat(@"CPU Idle powered processes Value: ""{0}""{1}", MiscUtils.Left(cpuOptExcProcessesString, cpuOptExcProcessesString.Length - 1), Environment.NewLine);
                     }
                     else
                     {
@@ -2088,7 +2080,7 @@ namespace Dravenor.Agents.Configuration
                     if (_agentServiceSettings.CpuManagement.ParentProcessesToDisablePriorityInheritance.Count > 0)
                     {
                         string processConcatName = _agentServiceSettings.CpuManagement.ParentProcessesToDisablePriorityInheritance.Aggregate(string.Empty, (current, process) => current + (process + @";"));
-                        report.AppendFormat(@"Process priority inheritance Disabled for processes Value: ""{0}""{1}", processConcatName.Left(processConcatName.Length - 1), Environment.NewLine);
+                        report.AppendFormat(@"Process priority inheritance Disabled for processes Value: ""{0}""{1}", MiscUtils.Left(processConcatName, processConcatName.Length - 1), Environment.NewLine);
                     }
                     else
                     {
@@ -2108,7 +2100,7 @@ namespace Dravenor.Agents.Configuration
                     if (_agentServiceSettings.MemoryManagement.MemoryOptimizationExcludedProcesses.Count > 0)
                     {
                         string processConcatName = _agentServiceSettings.MemoryManagement.MemoryOptimizationExcludedProcesses.Aggregate(string.Empty, (current, process) => current + (process + @";"));
-                        report.AppendFormat(@"Memory Optimization excluded processes Enabled Value: ""{0}""{1}", processConcatName.Left(processConcatName.Length - 1), Environment.NewLine);
+                        report.AppendFormat(@"Memory Optimization excluded processes Enabled Value: ""{0}""{1}", MiscUtils.Left(processConcatName, processConcatName.Length - 1), Environment.NewLine);
                     }
                     else
                     {
@@ -2134,7 +2126,7 @@ namespace Dravenor.Agents.Configuration
                 report.AppendLine();
 
                 // Privileges Management (file association hkey) Settings Debug LOG
-                if (_agentServiceSettings.DataRepository.PrivilegeSettings.Any(x => x.Name == PrivilegeMgmtRules.EnableWorkflow))
+                if (_agentServiceSettings.DataRepository.PrivilegeSettings.Any(x => x.Setting == PrivilegeMgmtRules.EnableWorkflow))
                 {
                     report.AppendFormat(@"Application Enhance privilege handling (file association HKLM) Value: ""True""{0}", Environment.NewLine);
                 }
@@ -2144,9 +2136,9 @@ namespace Dravenor.Agents.Configuration
                 }
 
                 // Process Hierarchical Control Settings Debug LOG
-                var processHierarchyControlToggleOn = _agentServiceSettings.ProcHierData.Settings.Any(p => p.Name == ProcessHierarchyControlSettingsType.EnablePHC.ToString());
+                var processHierarchyControlToggleOn = _agentServiceSettings.ProcHierData.Settings.Any(p => p.Setting == ProcessHierarchyControlSettingsType.EnablePHC.ToString());
                 report.AppendFormat(@"PH control process hierarchy toggle on Value: ""{0}""{1}", processHierarchyControlToggleOn, Environment.NewLine);
-                var enableProcessHierarchyControl = _agentServiceSettings.ProcHierData.Settings.Any(p => p.Name == ProcessHierarchyControlSettingsType.EnableFeature.ToString());
+                var enableProcessHierarchyControl = _agentServiceSettings.ProcHierData.Settings.Any(p => p.Setting == ProcessHierarchyControlSettingsType.EnableFeature.ToString());
                 report.AppendFormat(@"PH control process hierarchy UI on Value: ""{0}""{1}", enableProcessHierarchyControl, Environment.NewLine);
                 report.AppendLine();
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Dravenor.Utilities.Extensions.Threading;
+using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Common.Libraries.GroupPolicy;
 
 namespace Dravenor.Agents.Configuration.Settings
@@ -43,7 +44,7 @@ namespace Dravenor.Agents.Configuration.Settings
             {
                 using (_rwlGlobalSettings.GetReadLock())
                 {
-                    return _listGroupPolicyGlobalSetting.Any(r => r.EnableGroupPolicyEnforcement);
+                    return _listGroupPolicyGlobalSetting.Any(r => r.Name == nameof(EnableGroupPolicyEnforcement) && MiscUtils.StringToBool(r.Value));
                 }
             }
         }

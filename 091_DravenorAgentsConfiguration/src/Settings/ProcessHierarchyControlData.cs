@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Dravenor.Utilities.Extensions.Threading;
+using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Common.Libraries;
 
 namespace Dravenor.Agents.Configuration.Settings
@@ -71,7 +72,7 @@ namespace Dravenor.Agents.Configuration.Settings
             get
             {
                 using (_synchronization.GetReadLock())
-                    return _settings.Any(x=>x.ProcessHierarchyControlEnabled);
+                    return _settings.Any(x=>x.Setting == ProcessHierarchyControlSettingsType.EnableFeature.ToString() && MiscUtils.StringToBool(x.Value));
             }
         }
 

@@ -1,5 +1,3 @@
-using Dravenor.Agents.Configuration.Settings.SettingsProviders;
-using Dravenor.Utilities.Helpers;
 using Dravenor.Vuem.Common.Libraries;
 
 namespace Dravenor.Agents.Configuration.Settings

@@ -1,4 +1,3 @@
-using Dravenor.Agents.Configuration.Settings.SettingsProviders;
 using Dravenor.Vuem.Common.Libraries;
 using System;
 using System.Collections.Generic;

@@ -2,11 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dravenor.Utilities.Utils;
-using Dravenor.Utilities.Hashing;
-using Dravenor.Utilities.Bits;
-using Dravenor.Utilities.Logging;
-using Dravenor.Utilities.Validation;
-using Dravenor.Utilities.Cryptography;
 
 namespace Dravenor.Agents.Configuration.Settings
 
@@ -21,6 +16,8 @@ namespace Dravenor.Agents.Configuration.Settings
         /// lock.
         /// </summary>
         private volatile bool _usageAndOptReportToggleEnabled;
+        private const string BuiltInDelimiterWord = "|";
+        private const string BuiltInDelimiterPath = "\\";
         /// <summary>
         /// Entries are joined by BuiltInDelimiterWord and BuiltInDelimiterPath and appended to any
         /// policy exclusions. The list is only used when the policy value is not blank.

@@ -1,9 +1,4 @@
 using Dravenor.Utilities.Utils;
-using Dravenor.Utilities.Hashing;
-using Dravenor.Utilities.Bits;
-using Dravenor.Utilities.Logging;
-using Dravenor.Utilities.Validation;
-using Dravenor.Utilities.Cryptography;
 
 namespace Dravenor.Agents.Configuration.Settings
 

@@ -131,7 +131,7 @@ namespace Obrotro.Wem.AgentUtility.ExecutableTask
 
             ReturnCode = 0;
             var scriptFile = Path.Combine(cacheFolder, CommandOptions.CheckSum, folderNameWithPermission, CommandOptions.CheckSum
-                + "." + ExecutableTaskConstants.scriptExtension[CommandOptions.Type]);
+                + ExecutableTaskConstants.scriptExtension[CommandOptions.Type]);
 
             if (!File.Exists(scriptFile))
             {
