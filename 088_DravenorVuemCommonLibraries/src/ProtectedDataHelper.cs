@@ -1,5 +1,3 @@
-// Missing from 088 (namespace Dravenor.Vuem.Common.Libraries; also called by 091): kept here only
-// until it is moved there. Members as the sync client calls them.
 namespace Dravenor.Vuem.Common.Libraries
 {
     using System;
@@ -10,6 +8,29 @@ namespace Dravenor.Vuem.Common.Libraries
 
     public static class ProtectedDataHelper
     {
+        /// <summary>The inverse of GetDecryptedString: the same layouts, base64. Null when it fails.</summary>
+        public static string GetEncryptedString(string plain, string purpose, byte[] key)
+        {
+            try
+            {
+                var data = Encoding.UTF8.GetBytes(plain);
+                if (key == null)
+                {
+                    return Convert.ToBase64String(ProtectedData.Protect(data, Encoding.UTF8.GetBytes(purpose ?? string.Empty), DataProtectionScope.LocalMachine));
+                }
+
+                using (var aes = Aes.Create())
+                using (var encryptor = aes.CreateEncryptor(key, aes.IV))
+                {
+                    return Convert.ToBase64String(aes.IV.Concat(encryptor.TransformFinalBlock(data, 0, data.Length)).ToArray());
+                }
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
         /// <summary>
         /// With a key: base64 of a 16-byte IV followed by AES-CBC cipher text under that key.
         /// Without one: machine-scope DPAPI with the purpose as entropy. Null when it fails.

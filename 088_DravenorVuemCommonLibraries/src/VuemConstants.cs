@@ -88,6 +88,51 @@ namespace Dravenor.Vuem.Common.Libraries
         public const string HashConditionTypeName = "Hash";
         public const string PathConditionTypeName = "Path";
         public const string PublisherConditionTypeName = "Publisher";
+
+        // System-wide events the agent service sets when a part of it is up; the cache-sync name
+        // is the one the cache utility opens.
+        public const string AgentProxyStartedEvent = @"Global\WEMAgentProxyStartedEvent";
+        public const string GroupPolicyActiveEvent = @"Global\WEMGroupPolicyActiveEvent";
+        public const string AgentCacheSyncItfStartedEvent = @"Global\WEMCacheSyncInterfaceEvent";
+        public const string ProcHierarchyEnabledEvent = @"Global\WEMProcHierarchyEnabledEvent";
+    }
+
+    /// <summary>Global parameter names (GlobalParameter.Setting) that switch agent features on.</summary>
+    public enum GlobalParameterType
+    {
+        AgentAutoUpgradeActive,
+        CpuEnforcementFeatureToggleNoDPI,
+        ExecutableTasks,
+        LogOffScripts,
+        MemEnforcementFeatureToggle,
+        MutliSessionOptimization,
+        ObrotroOptimizerActive,
+        ObrotroUserProfileContainerMonitorEnabled,
+        ProcessHierachyControl,
+        ReportsProcessIntelligenceFeatureToggle,
+        UserProcessEventTrigger,
+        WakeOnLAN
+    }
+
+    /// <summary>Agent configuration setting names read as switches.</summary>
+    public enum AgentConfigurationSettingType
+    {
+        SendWakeOnLANPackets
+    }
+
+    /// <summary>Process hierarchy control setting names (ProcessHierarchyControlSetting.Setting).</summary>
+    public enum ProcessHierarchyControlSettingsType
+    {
+        EnablePHC,
+        EnableFeature
+    }
+
+    /// <summary>Privilege management setting names (WemPrivilegeMgmtSetting.Setting).</summary>
+    public static class PrivilegeMgmtRules
+    {
+        public const string ToggleOn = "ToggleOn";
+        public const string ManagedApplicationWithVirtualGroup = "ManagedApplicationWithVirtualGroup";
+        public const string EnableWorkflow = "EnableWorkflow";
     }
 
     /// <summary>The Winlogon key and value names that AutologonHelper writes, and the flag text.</summary>

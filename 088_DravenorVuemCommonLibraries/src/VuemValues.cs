@@ -812,12 +812,12 @@ namespace Dravenor.Vuem.Common.Libraries
             get { return "<sql-user-password>"; }
         }
 
-        internal static string LocalCacheClientConnectionStringTemplate
+        public static string LocalCacheClientConnectionStringTemplate
         {
             get { return "<local-cache-connection-string-template>"; }
         }
 
-        internal static string LocalAgentDatabaseClientConnectionStringTemplate
+        public static string LocalAgentDatabaseClientConnectionStringTemplate
         {
             get { return "<local-agent-database-connection-string-template>"; }
         }
@@ -827,7 +827,7 @@ namespace Dravenor.Vuem.Common.Libraries
             get { return "<local-broker-cache-connection-string-template>"; }
         }
 
-        internal static string LocalTestDatabaseClientConnectionStringTemplate
+        public static string LocalTestDatabaseClientConnectionStringTemplate
         {
             get { return "<local-test-database-connection-string-template>"; }
         }

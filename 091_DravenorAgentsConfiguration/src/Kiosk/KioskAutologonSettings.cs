@@ -27,24 +27,24 @@ namespace Dravenor.Agents.Configuration.Kiosk
         {
             switch (setting.Name)
             {
-                case "EnableAutoLogOn":
+                case "AutologonEnableAutoLogOn":
                     // Only this setting is converted to bool; ForceAutoLogOn and
                     // IgnoreShiftOverride keep their raw strings.
                     Enabled = MiscUtils.StringToBool(setting.Value);
                     break;
-                case "LogonUsername":
+                case "AutologonLogonUsername":
                     Username = setting.Value;
                     break;
-                case "DefaultDomainName":
+                case "AutologonDefaultDomainName":
                     Domain = setting.Value;
                     break;
-                case "LogonPassword":
+                case "AutologonLogonPassword":
                     Password = setting.Value;
                     break;
-                case "ForceAutoLogOn":
+                case "AutologonForceAutoLogOn":
                     ForceAutoLogon = setting.Value;
                     break;
-                case "IgnoreShiftOverride":
+                case "AutologonIgnoreShiftOverride":
                     IgnoreShiftOverride = setting.Value;
                     break;
             }

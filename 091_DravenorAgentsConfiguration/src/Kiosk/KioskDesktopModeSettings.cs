@@ -14,10 +14,10 @@ namespace Dravenor.Agents.Configuration.Kiosk
 
         public void ProcessSingleSetting(VUEMKioskSettings setting)
         {
-            if (setting.Name == "LogOffWebPortal")
+            if (setting.Name == "DesktopModeLogOffWebPortal")
                 LogOffWebPortal = MiscUtils.StringToBool(setting.Value);
 
-            else if (setting.Name == "EndOfSession") EndOfSession = GetEndOfSession(setting);
+            else if (setting.Name == "DesktopModeEndOfSession") EndOfSession = GetEndOfSession(setting);
         }
 
         /// <summary>

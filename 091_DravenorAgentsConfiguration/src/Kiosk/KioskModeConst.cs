@@ -5,9 +5,9 @@ namespace Dravenor.Agents.Configuration.Kiosk
     /// </summary>
     public static class KioskModeConst
     {
-        public const string ENABLE_BROWSER = "EnableBrowser";
-        public const string ENABLE_TOOLS = "EnableTools";
-        public const string LIST_OF_WEBSITES = "ListOfWebsites";
-        public const string TOOLS_PARAMETERS = "ToolsParameters";
+        public const string ENABLE_BROWSER = "SiteListEnableBrowser";
+        public const string ENABLE_TOOLS = "AllowedApplicationsEnableTools";
+        public const string LIST_OF_WEBSITES = "SiteListListOfWebsites";
+        public const string TOOLS_PARAMETERS = "AllowedApplicationsToolsParameters";
     }
 }
