@@ -16,7 +16,12 @@ internal interface IDocumentState
     void Refresh();
 }
 
-internal interface IRefreshable
+/// <summary>
+/// The one IRefreshable of the agent (001 and 012 declared it with Refresh only): refresh on
+/// request, or reset to the first state.
+/// </summary>
+public interface IRefreshable
 {
+    void Refresh();
     void Reset();
 }

@@ -150,7 +150,7 @@ namespace Dravenor.Vuem.Agent.Upgrade.Controllers
             if (this.m_SettingsObj.ServiceAdvancedOptions.AgentServiceDebugMode)
                 this.m_Logger.AddEvent(MiscUtils.GetCodePath(), "Agent Upgrade check initiated.");
 
-            if (CheckRemotingFrameworkIsInstalled())
+            if (!CheckRemotingFrameworkIsInstalled())
             {
                 if (this.m_SettingsObj.ServiceAdvancedOptions.AgentServiceDebugMode)
                     this.m_Logger.AddEvent(MiscUtils.GetCodePath(), "Due to remoting library is missing, auto upgrade skiped");
@@ -529,7 +529,7 @@ namespace Dravenor.Vuem.Agent.Upgrade.Controllers
         /// </summary>
         private void QueryAgentServicesToExecuteAgentCommand(AgentVerbs commandToExecute)
         {
-            System.Threading.Tasks.Parallel.ForEach(m_SettingsObj.WorkspaceAgents.ConnectedListeningAgents, ws => CallAgentCommand(ws.Key, ws.Value.AgentCommands, commandToExecute));
+            System.Threading.Tasks.Parallel.ForEach(m_SettingsObj.WorkspaceAgents.ConnectedListeningAgents, ws => CallAgentCommand(ws.Key, ws.Value.CallbackChannel, commandToExecute));
         }
 
         private void CallAgentCommand(uint pid, IAgentCommands commandsObj, AgentVerbs commandToExecute)

@@ -22,6 +22,11 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMember] public string ProcessFileVersion { get; set; }
         [DataMember] public string ProcessUserName { get; set; }
 
+        /// <summary>
+        /// Whether the optimization was carried out or only considered.
+        /// </summary>
+        [DataMember] public bool ActionTaken { get; set; }
+
         public object Clone()
         {
             return MemberwiseClone();

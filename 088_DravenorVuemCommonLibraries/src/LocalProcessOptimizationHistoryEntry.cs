@@ -22,6 +22,11 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMember] public string ProcessFileVersion { get; set; }
         [DataMember] public string ProcessUserName { get; set; }
 
+        /// <summary>
+        /// The process as the local database identifies it: name, file name and file version.
+        /// </summary>
+        public string ProcessKey => string.Join("|", ProcessName, ProcessFileName, ProcessFileVersion);
+
         public object Clone()
         {
             return MemberwiseClone();

@@ -94,6 +94,10 @@ namespace Dravenor.Vuem.Common.Libraries
         public const string AgentProxyStartedEvent = @"Global\WEMAgentProxyStartedEvent";
         public const string GroupPolicyActiveEvent = @"Global\WEMGroupPolicyActiveEvent";
         public const string AgentCacheSyncItfStartedEvent = @"Global\WEMCacheSyncInterfaceEvent";
+        // Key under which process optimization history is kept for all users together when user
+        // centric optimization is off: the well-known Everyone SID and its name.
+        public const string UniversalUserSid = "S-1-1-0";
+        public const string UniversalUserName = "Everyone";
         public const string ProcHierarchyEnabledEvent = @"Global\WEMProcHierarchyEnabledEvent";
     }
 

@@ -19,6 +19,11 @@ namespace Dravenor.Agents.Configuration
         public long AdjustementRecord { get; set; }
 
         /// <summary>
+        /// When the history entry was recorded
+        /// </summary>
+        public DateTime DateTime { get; set; }
+
+        /// <summary>
         /// Memorize the informations of the process
         /// </summary>
         public ProcessFileInformations FileInformations { get; set; }

@@ -103,12 +103,29 @@ namespace Dravenor.Agents.Configuration
             FileInformations.FileVersion = fileInformations == null || string.IsNullOrEmpty(fileInformations.FileVersion) ? "???" : fileInformations.FileVersion;
             FileInformations.Company = fileInformations == null || string.IsNullOrEmpty(fileInformations.CompanyName) ? "???" : fileInformations.CompanyName;
             FileInformations.Description = fileInformations == null || string.IsNullOrEmpty(fileInformations.FileDescription) ? "???" : fileInformations.FileDescription;
+            FileInformations.IsSigned = IsFileSigned(FileInformations.FileName);
         }
 
         /// <summary>
         /// Gets version info for the process file.
         /// </summary>
         /// <returns></returns>
+        /// <summary>
+        /// Checks that the process file carries a signing certificate.
+        /// </summary>
+        private static bool IsFileSigned(string fileName)
+        {
+            try
+            {
+                return !string.IsNullOrEmpty(fileName) && System.Security.Cryptography.X509Certificates.X509Certificate.CreateFromSignedFile(fileName) != null;
+            }
+            catch (Exception)
+            {
+                // unsigned, missing or unreadable file
+                return false;
+            }
+        }
+
         private FileVersionInfo RetrieveFileInformations()
         {
             try

@@ -43,6 +43,11 @@ namespace Dravenor.Agents.Configuration
         public string Description { get; set; }
 
         /// <summary>
+        /// Original file name
+        /// </summary>
+        public string OriginalFileName { get; set; }
+
+        /// <summary>
         /// Product version
         /// </summary>
         public string ProductVersion { get; set; }
@@ -51,6 +56,11 @@ namespace Dravenor.Agents.Configuration
         /// File version
         /// </summary>
         public string FileVersion { get; set; }
+
+        /// <summary>
+        /// Whether the file carries an Authenticode signature
+        /// </summary>
+        public bool IsSigned { get; set; }
         #endregion
 
         #region Methods

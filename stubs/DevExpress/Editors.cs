@@ -87,6 +87,8 @@ namespace DevExpress.XtraEditors.Controls
 
         public int Count => _owner.Items.Count;
 
+        public object this[int index] => _owner.Items[index];
+
         public int Add(object item) => _owner.Items.Add(item);
     }
 }

@@ -113,7 +113,7 @@ namespace Profile.Container.Controllers
             }
         }
 
-        public List<ProfileContainerMonitoringStatistic> _profileContainerEvents = new List<ProfileContainerMonitoringStatistic>();
+        public List<NewProfileContainerMonitoringStatistic> _profileContainerEvents = new List<NewProfileContainerMonitoringStatistic>();
         /// <summary>
         /// Re-measures one known volume for a user with a live session and uploads the new figures.
         /// It returns false when monitoring is off, WTS enumeration fails, no live entry exists,
@@ -1000,13 +1000,13 @@ namespace Profile.Container.Controllers
                 {
                     foreach (System.Management.ManagementObject service in search.Get())
                     {
-                        freeSpace = Convert.ToUInt64(service["FreeSpace"]);
+                        freeSpace = Convert.ToUInt64(service["Capacity"]);
                         // Callers treat the second output as used bytes, as the parameter list and
                         // the log text in ReportDiskStatus show. Keep this the same across
                         // ReportDiskStatus, UpdateUserProfileContainerDat and
                         // RefreshAllUserProfiles, because they compare the stored values with
                         // fresh ones.
-                        totalSpace = freeSpace - Convert.ToUInt64(service["Capacity"]);
+                        totalSpace = freeSpace - Convert.ToUInt64(service["FreeSpace"]);
                         return true;
                     }
                 }
