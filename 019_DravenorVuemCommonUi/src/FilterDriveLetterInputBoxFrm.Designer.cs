@@ -143,7 +143,7 @@ namespace Dravenor.Vuem.Common.Ui
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            var filterSelected = filterRules?.FirstOrDefault(IsSelectedFilterRule);
+            var filterSelected = filterRules?.FirstOrDefault(IsSelectedFilterRule) ?? default(VUEMFilterRule);
 
             var driveSelected = drivesGroup.Controls.OfType<RadioButton>().FirstOrDefault(x => x.Checked);
             if (driveSelected != null)

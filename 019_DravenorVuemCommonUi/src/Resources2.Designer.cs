@@ -49,6 +49,13 @@ internal sealed class Resources2 {
         object obj = GetManager().GetObject("bullet_powderpink", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
+
+    // The kiosk controller (102) reads these from here: lock button, battery warning picture,
+    // running-application overlay and the lock screen's icon.
+    internal static System.Drawing.Bitmap BitmapResource11() => (System.Drawing.Bitmap)GetManager().GetObject("BitmapResource11", resourceCulture);
+    internal static System.Drawing.Bitmap BitmapResource22() => (System.Drawing.Bitmap)GetManager().GetObject("BitmapResource22", resourceCulture);
+    internal static System.Drawing.Bitmap BitmapResource33() => (System.Drawing.Bitmap)GetManager().GetObject("BitmapResource33", resourceCulture);
+    internal static System.Drawing.Icon IconResource01() => (System.Drawing.Icon)GetManager().GetObject("IconResource01", resourceCulture);
 }
 
 #pragma warning restore 1591

@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace Dravenor.Ui.Elements
+{
+    /// <summary>
+    /// The tree view of the resultant actions screens.
+    /// </summary>
+    public class TreeViewEx : TreeView
+    {
+    }
+}
