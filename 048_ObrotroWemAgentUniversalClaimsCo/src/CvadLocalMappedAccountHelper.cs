@@ -42,14 +42,14 @@ namespace Obrotro.Wem.Agent.UniversalClaims.Controller
         /// Returns (null, null) when there is no mapping, the input is empty, or any step fails;
         /// errors are logged and never thrown.
         /// </summary>
-        public (string oid, string directoryContext) GetUniversalClaimOidOfLocalAccount(string localAccountSid)
+        public (string oid, string ldapath) GetUniversalClaimOidOfLocalAccount(string localAccountSid)
         {
             try
             {
                 if (string.IsNullOrEmpty(localAccountSid))
                     throw new ArgumentException("Invalid local account sid.");
 
-                var localMappedAccount = CvadRegistryHelper.LocalMappedAccounts.GetUniversalClaimContext(localAccountSid);
+                dynamic localMappedAccount = CvadRegistryHelper.LocalMappedAccounts.GetUniversalClaimContext(localAccountSid);
                 if (localMappedAccount != null)
                 {
                     // Both values must be non-empty, or the mapping counts as invalid and the

@@ -230,11 +230,11 @@ namespace Dravenor.Vuem.Agent.History.Controllers
             var knownAdjustedProcess = !_agentServiceSettings.EnableUserCentricIntelligentOptimization
                 ? processList.SingleOrDefault(p => p.ProcessName == processName)
                 : processList.SingleOrDefault(p => p.ProcessName == processName
-                                                   && p.FileInformations.Companyname == processFileInformation.Companyname
+                                                   && p.FileInformations.Company == processFileInformation.Company
                                                    && p.FileInformations.Description == processFileInformation.Description
-                                                   && p.FileInformations.Filename == processFileInformation.Filename
-                                                   && p.FileInformations.Originalfilename == processFileInformation.Originalfilename
-                                                   && p.FileInformations.Productname == processFileInformation.Productname);
+                                                   && p.FileInformations.FileName == processFileInformation.FileName
+                                                   && p.FileInformations.OriginalFileName == processFileInformation.OriginalFileName
+                                                   && p.FileInformations.ProductName == processFileInformation.ProductName);
             // In user centric mode, a name match with different file details finds nothing.
             // Nothing is counted and no new entry is added, because the name already exists.
             if (knownAdjustedProcess != null)
@@ -342,12 +342,12 @@ namespace Dravenor.Vuem.Agent.History.Controllers
                             AdjustementRecord = p.AdjustmentCount,
                             FileInformations = new ProcessFileInformations
                             {
-                                Companyname = string.Empty,
+                                Company = string.Empty,
                                 Description = string.Empty,
-                                Filename = p.ProcessFileName,
-                                Originalfilename = string.Empty,
-                                Productname = string.Empty,
-                                Version = p.ProcessFileVersion
+                                FileName = p.ProcessFileName,
+                                OriginalFileName = string.Empty,
+                                ProductName = string.Empty,
+                                FileVersion = p.ProcessFileVersion
                             }
                         }).ToList()
                     }).ToDictionary(p => p.Username, p => p.Processes);
@@ -448,14 +448,14 @@ namespace Dravenor.Vuem.Agent.History.Controllers
 
             // Get user and process Ids
             var localUserEntry = _vuemLocalSqliteDataRepository.LocalUserEntries
-                .ToList().SingleOrDefault(l => l.Sid == currentUserSid);
+                .ToList().SingleOrDefault(l => l.Name == currentUserSid);
 
             // SingleOrDefault throws when two rows share the same name, file name and version. The
             // throw is caught by the caller's handler and aborts the whole store.
             var localProcessEntry = _vuemLocalSqliteDataRepository.LocalProcessEntries.ToList()
                 .SingleOrDefault(l => l.Name == entry.ProcessName
-                                      && l.FileName == entry.FileInformations.Filename
-                                      && l.FileVersion == entry.FileInformations.Version);
+                                      && l.FileName == entry.FileInformations.FileName
+                                      && l.FileVersion == entry.FileInformations.FileVersion);
 
             // The entries are value types, so "not found" comes back as default. An id of 0 marks
             // that case.

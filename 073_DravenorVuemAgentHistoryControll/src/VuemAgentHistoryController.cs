@@ -52,7 +52,8 @@ namespace Dravenor.Vuem.Agent.History.Controllers
                 {VuemAgentTaskType.VirtualDesktopsAssignment, "PreviouslyVirtualDesktopsAssignments"},
                 {VuemAgentTaskType.MachineGroups, "PreviouslyProcessedMachineGroups"},
                 {VuemAgentTaskType.UserGroups, "PreviouslyProcessedUserGroups"},
-                {VuemAgentTaskType.UserGroupResultantSids, "PreviouslyProcessedResultantSids"}
+                {VuemAgentTaskType.UserGroupResultantSids, "PreviouslyProcessedResultantSids"},
+                {VuemAgentTaskType.ApplicationHistory, "PreviouslyProcessedApplicationHistory"}
             };
 
         private static readonly
@@ -77,6 +78,7 @@ namespace Dravenor.Vuem.Agent.History.Controllers
                     {VuemAgentTaskType.MachineGroups, "Computer Attributes Groups Actions"},
                     {VuemAgentTaskType.UserGroups, "User Attributes Groups Actions"},
                     {VuemAgentTaskType.UserGroupResultantSids, "User Resultant Sid Actions"},
+                    {VuemAgentTaskType.ApplicationHistory, "Application History Actions"},
                 };
 
         /// <summary>
@@ -206,7 +208,7 @@ namespace Dravenor.Vuem.Agent.History.Controllers
 
         /// <summary>
         /// Treats every subkey under the task type as one processed item, and carries its name in
-        /// ObjectSid. It returns false only when the cache root is absent. A missing or empty type
+        /// Name. It returns false only when the cache root is absent. A missing or empty type
         /// subkey still returns true with an empty list.
         /// </summary>
         public bool GetPreviousTasksItems(VuemAgentTaskType vuemAgentTaskType, out List<VUEMItem> processedItems)
@@ -235,7 +237,7 @@ namespace Dravenor.Vuem.Agent.History.Controllers
                 if (registryFoldersSubKeys != null && registryFoldersSubKeys.Length != 0)
                     processedItems.AddRange(registryFoldersSubKeys.Select(itemsSub => new VUEMItem()
                     {
-                        ObjectSid = itemsSub
+                        Name = itemsSub
                     }));
                 else if (this._agentSettings.AgentLogs.AgentDebugMode)
                 {

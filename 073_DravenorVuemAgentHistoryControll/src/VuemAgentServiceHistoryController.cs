@@ -50,6 +50,9 @@ namespace Dravenor.Vuem.Agent.History.Controllers
                 { VuemAgentTaskType.PrintMappings, "LastAssignedPrintMappings" },
                 { VuemAgentTaskType.OutlookSettings, "LastAssignedOutlookSettings" },
                 { VuemAgentTaskType.PictureCacheSettings, "LastAssignedPictureCacheSettings" },
+                { VuemAgentTaskType.ProcessOptimization, "LastAssignedProcessOptimization" },
+                { VuemAgentTaskType.ExecutableTask, "LastAssignedExecutableTask" },
+                { VuemAgentTaskType.AppLocker, "LastAssignedAppLocker" },
             };
 
         /// <summary>
@@ -70,6 +73,9 @@ namespace Dravenor.Vuem.Agent.History.Controllers
                 { VuemAgentTaskType.PrintMappings, "Print mappings" },
                 { VuemAgentTaskType.OutlookSettings, "Outlook settings" },
                 { VuemAgentTaskType.PictureCacheSettings, "Picture cacher settings" },
+                { VuemAgentTaskType.ProcessOptimization, "Process optimization" },
+                { VuemAgentTaskType.ExecutableTask, "Executable tasks" },
+                { VuemAgentTaskType.AppLocker, "AppLocker rules" },
             };
 
         public VuemAgentServiceHistoryController(ILogger logger, IAgentServiceSettings agentServiceSettings)

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security.AccessControl;
 using System.Threading;
 using System.Xml;
-using Obrotro.Wem.Apis.Shell;
 using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Obrotro;
 using Dravenor.Utilities.Microsoft.RDS;
@@ -14,7 +13,6 @@ using Dravenor.Utilities.Microsoft.Windows.Shell;
 using Dravenor.Utilities.Microsoft.Windows.Shell_Helpers;
 using Dravenor.Utilities.Utils;
 using Microsoft.Win32;
-using Dravenor.Vuem.Localization.Localization;
 using Dravenor.Utilities.Common;
 
 namespace Dravenor.Vuem.Agent.Libraries.Common
@@ -343,7 +341,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Common
                     // in newer versions, no need to do that, this piece of code should be left for upgrades from version < 6.3
                     // the issue is when a cache object is already created on another host and no icon exists;
                     // when another host ask to load the cache, if we don't check if the folders exist, we can't pin any argument
-                    if (!Directory.Exists(String.Format("{0}\\{1}{2}",
+                    if (!Directory.Exists(String.Format("{0}\\{1}\\{2}",
                         _agentSettings.RuntimeValues.UserAppDataFolder,
                         _agentSettings.AgentValues.PinnedShortcutsCachesLocation,
                         ToolsAndDefs.ImplicitAppShortcutsPinnedIconsFolder)))
@@ -366,7 +364,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Common
                             catch (Exception) { }
                         }
                     }
-                    if (!Directory.Exists(String.Format("{0}\\{1}{2}",
+                    if (!Directory.Exists(String.Format("{0}\\{1}\\{2}",
                         _agentSettings.RuntimeValues.UserAppDataFolder,
                         _agentSettings.AgentValues.PinnedShortcutsCachesLocation,
                         ToolsAndDefs.StartMenuPinnedIconsFolder)))

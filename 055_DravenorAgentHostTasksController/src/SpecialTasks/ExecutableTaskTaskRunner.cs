@@ -3,7 +3,6 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
 using Dravenor.Common.Data.Agent;
-using Dravenor.Common.Data.Storage;
 using Dravenor.Common.Data.Tasks;
 using Dravenor.Common.Data.Tasks.Special;
 
@@ -52,7 +51,7 @@ namespace Dravenor.Agent.Host.Tasks.Controllers.SpecialTasks
                 LogEvent("Executing Executable Task");
                 // The trace comes back by reference, so output gathered before an exception is
                 // still logged.
-                return m_agentHostService.ProcessExecutableTask(ref processTrace,obrotroAgentTask);
+                return m_agentHostService.ProcessExecutableTask(out processTrace,obrotroAgentTask);
             
             }
             catch (Exception ex)

@@ -3,7 +3,6 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
 using Dravenor.Common.Data.Agent;
-using Dravenor.Common.Data.Storage;
 using Dravenor.Common.Data.Tasks;
 using Dravenor.Common.Data.Tasks.Special;
 
@@ -50,7 +49,7 @@ namespace Dravenor.Agent.Host.Tasks.Controllers.SpecialTasks
                 LogEvent("Executing Microsoft Usv Settings Reset task");
                 // The trace is filled by reference so partial output survives an exception and is
                 // logged in finally.
-                return m_agentHostService.ResetMachineUsvSettings(ref processTrace);
+                return m_agentHostService.ResetMachineUsvSettings(out processTrace);
             
             }
             catch (Exception ex)

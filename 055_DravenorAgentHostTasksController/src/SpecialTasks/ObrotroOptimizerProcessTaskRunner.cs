@@ -3,7 +3,6 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
 using Dravenor.Common.Data.Agent;
-using Dravenor.Common.Data.Storage;
 using Dravenor.Common.Data.Tasks;
 using Dravenor.Common.Data.Tasks.Special;
 
@@ -50,7 +49,7 @@ namespace Dravenor.Agent.Host.Tasks.Controllers.SpecialTasks
                 LogEvent("Executing Obrotro Optimizer Process Task");
                 // The service fills processTrace by reference, so text written before a throw is
                 // still available to the finally block.
-                return m_agentHostService.ProcessObrotroOptimizer(ref processTrace);
+                return m_agentHostService.ProcessObrotroOptimizer(out processTrace);
             
             }
             catch (Exception ex)

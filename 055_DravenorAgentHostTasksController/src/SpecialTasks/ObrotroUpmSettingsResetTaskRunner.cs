@@ -3,7 +3,6 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
 using Dravenor.Common.Data.Agent;
-using Dravenor.Common.Data.Storage;
 using Dravenor.Common.Data.Tasks;
 using Dravenor.Common.Data.Tasks.Special;
 
@@ -49,7 +48,7 @@ namespace Dravenor.Agent.Host.Tasks.Controllers.SpecialTasks
                 LogEvent("Executing Obrotro Upm settings reset Task");
                 // processTrace is passed by reference so the finally block can log any partial
                 // trace after a failure.
-                return m_agentHostService.ResetObrotroUpmsettings(ref processTrace);
+                return m_agentHostService.ResetObrotroUpmsettings(out processTrace);
             
             }
             catch (Exception ex)

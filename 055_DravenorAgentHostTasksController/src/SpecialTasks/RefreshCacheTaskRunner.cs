@@ -3,7 +3,6 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
 using Dravenor.Common.Data.Agent;
-using Dravenor.Common.Data.Storage;
 using Dravenor.Common.Data.Tasks;
 using Dravenor.Common.Data.Tasks.Special;
 
@@ -49,7 +48,7 @@ namespace Dravenor.Agent.Host.Tasks.Controllers.SpecialTasks
                 LogEvent("Executing RefreshCache Task");
                 // The service writes its trace by reference; the finally block logs it whether or
                 // not this throws.
-                return m_agentHostService.SynchonizeLocalCache(ref refreshCacheTrace);
+                return m_agentHostService.SynchonizeLocalCache(out refreshCacheTrace);
                 
             }
             catch ( Exception ex )

@@ -3,7 +3,6 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
 using Dravenor.Common.Data.Agent;
-using Dravenor.Common.Data.Storage;
 using Dravenor.Common.Data.Tasks;
 using Dravenor.Common.Data.Tasks.Special;
 
@@ -49,7 +48,7 @@ namespace Dravenor.Agent.Host.Tasks.Controllers.SpecialTasks
                 LogEvent("Executing RefreshSettingsTask Task");
                 // refreshTrace is passed by reference so whatever the service wrote is logged in
                 // finally, even after a failure.
-                return m_agentHostService.RefreshAgentHostConfiguration(ref refreshTrace);
+                return m_agentHostService.RefreshAgentHostConfiguration(out refreshTrace);
             
             }
             catch ( Exception ex )

@@ -5,7 +5,6 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Common.Data.Contracts;
-using Dravenor.Common.Data.Storage;
 using Dravenor.Common.Data.Tasks;
 using Dravenor.Common.Data.Tasks.Special;
 using Dravenor.Utilities.Common;
@@ -53,7 +52,7 @@ namespace Dravenor.Agent.Host.Tasks.Controllers.SpecialTasks
             {
                 var port = keyValue.Key;
                 var agent = keyValue.Value;
-                var agentCommands = agent.GetInterface<IAgentCommands>();
+                var agentCommands = agent.CallbackChannel;
                 SendSilentRefreshRequest(port, agentCommands, lockObject);
             });
 
@@ -70,7 +69,7 @@ namespace Dravenor.Agent.Host.Tasks.Controllers.SpecialTasks
                     LogEvent($"Sending Silent refresh request to port {port}");
                 }
 
-                agentCommands.ExecuteCommand(AgentCommand.AGENTCOMMAND_PING);
+                agentCommands.ExecuteCommand(AgentCommand.SilentRefresh);
             }
             catch (Exception ex)
             {

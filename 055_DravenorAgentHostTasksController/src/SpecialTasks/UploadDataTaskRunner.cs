@@ -39,7 +39,7 @@ namespace Dravenor.Agent.Host.Tasks.Controllers.SpecialTasks
             try
             {
                 LogEvent("UploadData invoked");
-                return _agentHostService.UploadLocalData(ref msg);
+                return _agentHostService.UploadLocalData(out msg);
             }
             catch (Exception e)
             {

@@ -39,7 +39,7 @@ namespace Dravenor.Agent.Host.Tasks.Controllers.SpecialTasks
             try
             {
                 LogEvent("ResetVmwarePersonaSettings invoked");
-                return _agentHostService.ResetVmwarePersonaSettings(ref msg);
+                return _agentHostService.ResetVmwarePersonaSettings(out msg);
             }
             catch (Exception e)
             {
