@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
-using Dravenor.Vuem.Common.Data;
 
 namespace Dravenor.Vuem.Agent.Monitoring.Controllers
 {

@@ -1396,7 +1396,7 @@ namespace Dravenor.Vuem.Agent.Monitoring.Controllers
 
         private IEnumerable<Tuple<DateTime, DateTime>> FilterOverlappingIntervals(IEnumerable<Tuple<DateTime, DateTime>> list)
         {
-            return FilterOverlappingTimeBuckets_Internal(list);
+            return NormalizeDateRanges(list);
         }
 
         private float SumHours(IEnumerable<Tuple<DateTime, DateTime>> groups)
@@ -1440,7 +1440,7 @@ namespace Dravenor.Vuem.Agent.Monitoring.Controllers
                     // Without the clear, the intervals of earlier sessions would be summed again.
                     anomalousRecords.Clear();
 
-                    foreach (var instanceData in executionData.GroupBy(a => a.ProcessInstanceGuid))
+                    foreach (var instanceData in executionData.GroupBy(a => a.InstanceGuid))
                     {
                         if (instanceData.Count() > 1)
                         {

@@ -159,9 +159,9 @@ namespace Dravenor.Vuem.Agent.Monitoring.Controllers
         }
         private void CreateLocalProcessMonitoringEntries(List<LocalProcessMonitoringEntry> queueItem)
         {
-            // Process monitoring entries with a null or empty CommandLine are filtered out and
+            // Process monitoring entries with a null or empty ProcessFileName are filtered out and
             // never written.
-            _localDataRepository.CreateLocalProcessMonitoringEntries(queueItem.Where(entry => !string.IsNullOrEmpty(entry.CommandLine)));
+            _localDataRepository.CreateLocalProcessMonitoringEntries(queueItem.Where(entry => !string.IsNullOrEmpty(entry.ProcessFileName)));
         }
         private void WriteLocalSystemMonitoringEntry(object queueItem)
         {
@@ -210,7 +210,7 @@ namespace Dravenor.Vuem.Agent.Monitoring.Controllers
             var menosProcessOptimizationHistoryEntry = (LocalProcessOptimizationHistoryEntry)queueItem;
 
             // The check runs under the database lock; true means an entry with the same ProcessKey
-            // and UserName already exists and is updated, otherwise a new one is created.
+            // and ProcessUserName already exists and is updated, otherwise a new one is created.
             if (TryToUpdateEntry(menosProcessOptimizationHistoryEntry, CreateLocalProcessOptimizationHistoryEntry))
             {
                 WriteToLocalDatabase(menosProcessOptimizationHistoryEntry, UpdateLocalProcessOptimizationHistoryEntry);
@@ -368,10 +368,10 @@ namespace Dravenor.Vuem.Agent.Monitoring.Controllers
         }
         private bool CreateLocalProcessOptimizationHistoryEntry(LocalProcessOptimizationHistoryEntry menosProcessOptimizationHistoryEntry)
         {
-            // ProcessKey and UserName are compared case-insensitively, so keys differing only in
+            // ProcessKey and ProcessUserName are compared case-insensitively, so keys differing only in
             // case count as the same entry.
             return _localDataRepository.LocalProcessOptimizationHistoryEntries.Any(entry => string.Equals(entry.ProcessKey, menosProcessOptimizationHistoryEntry.ProcessKey, StringComparison.OrdinalIgnoreCase)
-                                                                                            && string.Equals(entry.UserName, menosProcessOptimizationHistoryEntry.UserName, StringComparison.OrdinalIgnoreCase));
+                                                                                            && string.Equals(entry.ProcessUserName, menosProcessOptimizationHistoryEntry.ProcessUserName, StringComparison.OrdinalIgnoreCase));
         }
         private bool UpdateLocalProcessOptimizationHistoryEntry(LocalProcessOptimizationHistoryEntry localEntry)
         {

@@ -301,7 +301,7 @@ namespace Dravenor.Vuem.Agent.Monitoring.Controllers
         {
             try
             {
-                using (var clientKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(LocalDataRepository.DEFAULT_REGISTRY_PATH, writable: false))
+                using (var clientKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemValues.VuemRootAgentsRegPath, writable: false))
                 {
                     if (clientKey == null) return 0;
                     var value = clientKey.GetValue("ApplicationsDetailedDataMaxCount");
