@@ -28,9 +28,9 @@ namespace Dravenor.Vuem.Agent.Logging
                 context = "Unknown";
             }
 
-            // The template's &&CONTEXT&& placeholder takes the context; the path is fixed for this
+            // The template's {0} placeholder takes the context; the path is fixed for this
             // logger's lifetime.
-            _logFile = Environment.ExpandEnvironmentVariables(new AgentValues().TriggeredExtTasksLogFileTemplate.Replace("&&CONTEXT&&", context));
+            _logFile = Environment.ExpandEnvironmentVariables(string.Format(new AgentValues().TriggeredExtTasksLogFileTemplate, context));
         }
 
         private string LogFile => _logFile;

@@ -54,9 +54,9 @@ namespace Dravenor.Vuem.MaintenanceMessenger
                 RuntimeValues = {ComponentsPath = AssemblyDirectory}
             };
 
-            var strMaintenanceMessage = agentSettings.LocalizationHelper.GetstrMaintenanceMessengerItem(MaintenanceMessengerItem.strMaintenanceMessage);
-            var strMaintenanceMessageTitle = agentSettings.LocalizationHelper.GetstrMaintenanceMessengerItem(MaintenanceMessengerItem.strMaintenanceMessageTitle);
-            var ok = agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.MenuItem_OK);
+            var strMaintenanceMessage = agentSettings.LocalizationHelper.GetstrMaintenanceMessengerItem(MaintenanceMessengerItem.MaintenanceMessengerText);
+            var strMaintenanceMessageTitle = agentSettings.LocalizationHelper.GetstrMaintenanceMessengerItem(MaintenanceMessengerItem.MaintenanceMessengerCaption);
+            var ok = agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmOk);
 
             // The skin comes from the helper so the dialog matches the theme applied above.
             var maintenanceMessage = new flexMsgBox(
