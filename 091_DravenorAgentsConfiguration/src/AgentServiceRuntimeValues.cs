@@ -69,6 +69,7 @@ namespace Dravenor.Agents.Configuration
 
         private string m_hardwareId = string.Empty;
         private string m_computerModel = string.Empty;
+        private string m_currentRunningSessionAgentSystemRole = string.Empty;
 
         /// <summary>
         /// It starts at -1 rather than null, so null and -1 can be told apart by callers.
@@ -577,6 +578,24 @@ namespace Dravenor.Agents.Configuration
                 using (m_runtimeValuesLock.GetWriteLock())
                 {
                     m_userSid = value;
+                }
+            }
+        }
+
+        public string CurrentRunningSessionAgentSystemRole
+        {
+            get
+            {
+                using (m_runtimeValuesLock.GetReadLock())
+                {
+                    return m_currentRunningSessionAgentSystemRole;
+                }
+            }
+            set
+            {
+                using (m_runtimeValuesLock.GetWriteLock())
+                {
+                    m_currentRunningSessionAgentSystemRole = value;
                 }
             }
         }
