@@ -51,7 +51,7 @@ namespace Dravenor.Vuem.Agent.DirectoryServices.Controller
                     }
                     catch (Exception ex) when (ex is DirectoryServicesCOMException || ex is ActiveDirectoryObjectNotFoundException)
                     {
-                        m_logger.AddException(MiscUtils.GetCodePath(), ex);
+                        m_logger.AddException(MiscUtils.GetCodePath(), ex.Message);
                     }
                 }, tokenSources.Token)
                 .ContinueWith(t =>
@@ -62,7 +62,7 @@ namespace Dravenor.Vuem.Agent.DirectoryServices.Controller
                     }
                     catch (Exception ex) when (ex is DirectoryServicesCOMException || ex is ActiveDirectoryObjectNotFoundException)
                     {
-                        m_logger.AddException(MiscUtils.GetCodePath(), ex);
+                        m_logger.AddException(MiscUtils.GetCodePath(), ex.Message);
                     }
                 }, tokenSources.Token);
 
