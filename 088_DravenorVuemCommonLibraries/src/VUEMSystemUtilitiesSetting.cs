@@ -29,6 +29,9 @@ namespace Dravenor.Vuem.Common.Libraries
         public string Name { get; set; }
 
         [DataMemberAttribute]
+        public string Path { get; set; }
+
+        [DataMemberAttribute]
         public string Value { get; set; }
 
         [DataMemberAttribute]
