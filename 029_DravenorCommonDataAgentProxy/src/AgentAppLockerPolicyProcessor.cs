@@ -248,7 +248,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
                 }
 
                 // A failed history write is only logged; the policy change already made stays.
-                if (!this.historyController.SetTaskHistory(VuemAgentTaskType.AppLocker, userId, items))
+                if (!this.historyController.SetTaskHistory<WemAppLockerRuleHistoryItem>(VuemAgentTaskType.AppLocker, userId, items))
                 {
                     Logger.AddException(MiscUtils.GetCodePath(), string.Format(ResourceStringCache.GetString(1887489636), userId));
                 }

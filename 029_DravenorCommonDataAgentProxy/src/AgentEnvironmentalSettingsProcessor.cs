@@ -568,7 +568,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
         {
             // Both registry settings must be present in CurrentSettings, or .Value throws and the
             // caller returns false.
-            var disableRegistryTools = CurrentSettings.FirstOrDefault(item => item.Name == VUEMEnvironmentalSetting.KEYNAME_DISABLE_REGISTRY_TOOLS).Value;
+            var disableRegistryTools = CurrentSettings.FirstOrDefault(item => item.Name == VUEMEnvironmentalSetting.VUEM_ENV_DISABLE_REGISTRY_EDITING).Value;
             var disableRegistryEditor = CurrentSettings.FirstOrDefault(item => item.Name == VUEMEnvironmentalSetting.KEYNAME_DISABLE_REGISTRY_EDITOR).Value;
             CreateRegistrySubKeyIfNotExists(pKey, VUEMEnvironmentalSetting.SUBKEY_POLICY_SYSTEM_CTRL_ALT_DEL_OPTIONS);
             RegistryKey key = pKey.OpenSubKey(VUEMEnvironmentalSetting.SUBKEY_POLICY_SYSTEM_CTRL_ALT_DEL_OPTIONS, true);

@@ -66,7 +66,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
             }
 
             //check if value exits between current and the history
-            if (CurrentSettings.All(s => s.SettingID != CurrentSetting.SettingID) && taskSettings.All(s => s.SettingID != CurrentSetting.SettingID))
+            if (CurrentSettings.All(s => s.IdRegValue != CurrentSetting.IdRegValue) && taskSettings.All(s => s.IdRegValue != CurrentSetting.IdRegValue))
             {
                 throw CreateAccessDeniedFault("The setting is missing from both the ad-hoc and history sets!");
             }
@@ -79,9 +79,9 @@ namespace Dravenor.Common.Data.Agent.Proxy
             }
 
             //security check - the name of the value must not be changed
-            VUEMUserAssignedRegValue settingOrigin = CurrentSettings.Any(s => s.SettingID == CurrentSetting.SettingID)
-                                                               ? CurrentSettings.FirstOrDefault(s => s.SettingID == CurrentSetting.SettingID)
-                                                               : taskSettings.FirstOrDefault(s => s.SettingID == CurrentSetting.SettingID);
+            VUEMUserAssignedRegValue settingOrigin = CurrentSettings.Any(s => s.IdRegValue == CurrentSetting.IdRegValue)
+                                                               ? CurrentSettings.FirstOrDefault(s => s.IdRegValue == CurrentSetting.IdRegValue)
+                                                               : taskSettings.FirstOrDefault(s => s.IdRegValue == CurrentSetting.IdRegValue);
             // This is an ordinal, case-sensitive comparison, so even a change in letter case of
             // the value name is refused.
             if (!string.Equals(settingOrigin.TargetName, CurrentSetting.TargetName))

@@ -144,9 +144,9 @@ namespace Dravenor.Common.Data.Agent.Proxy
                 if (Settings.ServiceAdvancedOptions.AgentServiceDebugMode)
                     Logger.AddEvent(MiscUtils.GetCodePath(), "User is in white list group/user!");
 
-            CreateRegistrySubKeyIfNotExists(pKey, @"\Windows");
+            CreateRegistrySubKeyIfNotExists(pKey, @"Windows");
 
-            var windowsKey = pKey.OpenSubKey(@"\Windows", true);
+            var windowsKey = pKey.OpenSubKey(@"Windows", true);
             if (windowsKey == null)
                 return false;
 
@@ -244,9 +244,9 @@ namespace Dravenor.Common.Data.Agent.Proxy
                     Logger.AddEvent(MiscUtils.GetCodePath(), "User is in black list group/user!");
 
 
-            CreateRegistrySubKeyIfNotExists(pKey, @"\Windows");
+            CreateRegistrySubKeyIfNotExists(pKey, @"Windows");
 
-            var windowsKey = pKey.OpenSubKey(@"\Windows", true);
+            var windowsKey = pKey.OpenSubKey(@"Windows", true);
             if (windowsKey == null)
                 return false;
 

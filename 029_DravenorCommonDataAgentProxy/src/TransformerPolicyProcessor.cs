@@ -2,6 +2,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
 {
     using Microsoft.Win32;
     using Dravenor.Agents.Configuration;
+    using Dravenor.Agents.Configuration.Kiosk;
     using Dravenor.Common.Data;
     using Dravenor.Utilities.Common;
     using Dravenor.Utilities.Utils;
@@ -39,7 +40,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
         public override bool ProcessEntitySetting(TransformerPolicyAction policyAction)
         {
             //添加权限判断，不满足权限直接跳出
-            if (!MiscUtils.IntToBool(int.Parse(CurrentSettings.FirstOrDefault(p => p.Id == DravenorRegistryKeys.Kiosk_Enabled).Value)))
+            if (!MiscUtils.IntToBool(int.Parse(CurrentSettings.FirstOrDefault(p => p.Name == KioskModeRawConstants.ENABLED).Value)))
             {
                 throw CreateAccessDeniedFault(ResourceStringCache.GetString(1887495089));
             }

@@ -386,7 +386,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
                         {
                             // The callback is started without waiting for it, so one slow agent
                             // does not hold up the queue.
-                            channel.TryInvokeCallbackAsync(JsonHelper.Serialize(trigger, false));
+                            channel.TryInvokeCallbackAsync((string)JsonHelper.Serialize(trigger, false));
                         }
                     }
                     catch (Exception e)

@@ -30,7 +30,19 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
 
         private class GroupPolicyUtilityResult
         {
-            public List<GroupPolicyResult> ProcessedPolicies { get; set; }
+            public List<ProcessedPolicy> ProcessedPolicies { get; set; }
+        }
+
+        /// <summary>
+        /// One entry of the utility's "ProcessedPolicies" report; Errors is set only for a failed policy.
+        /// </summary>
+        private class ProcessedPolicy
+        {
+            public long IdObject { get; set; }
+            public Guid GUID { get; set; }
+            public long RevisionId { get; set; }
+            public string Status { get; set; }
+            public List<string> Errors { get; set; }
         }
 
         #endregion
@@ -60,8 +72,8 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
             // CodeBase is converted to a local path so the helper executables are resolved from
             // the directory this assembly was loaded from.
             var currentFolder = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
-            _groupPolicyUtilityPath = Path.Combine(currentFolder, "Dravenor.Broker.ConsoleApp.GroupPolicy.exe");
-            _filterProcessorUtilityPath = Path.Combine(currentFolder, "Dravenor.Broker.ConsoleApp.FilterProcessor.exe");
+            _groupPolicyUtilityPath = Path.Combine(currentFolder, "054_ObrotroWemAgentUtilityGroupPolic.exe");
+            _filterProcessorUtilityPath = Path.Combine(currentFolder, "057_ObrotroWemAgentUserSessionUtilit.exe");
         }
 
         #endregion
@@ -194,23 +206,22 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
         private IList<AssignedGroupPolicyObject> GetAssignedGroupPolicyObjects(IAgentBrokerHostDataProvider dataClient, IList<string> localComputerGroups, long siteId, RegOperationScope scope)
         {
             List<AssignedGroupPolicyObject> result = new List<AssignedGroupPolicyObject>();
-            // Only active items are considered, and their objects are fetched one item at a time.
-            foreach (string policy in (from pol in dataClient.GetVuemItemsEx() where pol.IsActive select pol.IdItem).ToList())
+            // The objects assigned to each of the given SIDs are fetched one SID at a time.
+            foreach (string sid in localComputerGroups)
             {
-                IList<AssignedGroupPolicyObject> groupPolicyObjects = dataClient.GetGroupPolicyObjects(policy);
-                // An object is kept only if it is enabled, its scope shares a flag with the
-                // requested scope, and at least one operation targets this site.
-                var filteredGroupPolicyObjects = groupPolicyObjects.Where(obj => obj.Enabled && ((obj.Scope & scope) > 0) && obj.Operations.Any(op => op.IdGroupPolicySite == siteId));
+                IList<AssignedGroupPolicyObject> groupPolicyObjects = dataClient.GetGroupPolicyObjects(sid);
+                // An object is kept only if at least one of its operations has the requested
+                // scope and its assignment belongs to this site.
+                var filteredGroupPolicyObjects = groupPolicyObjects.Where(obj => obj.Policy?.RegistryOperations != null && obj.Policy.RegistryOperations.Any(op => op.Scope == scope) && obj.Assignment?.IdSite == siteId);
                 if (filteredGroupPolicyObjects.Any())
                 {
                     result.AddRange(filteredGroupPolicyObjects);
                 }
             }
-            // Objects with FilterMode NoFilter are dropped before de-duplication. Only the first
-            // object per IdGroupPolicyObject is kept, so one object assigned through several items
-            // is applied once. The result is ordered by IdVUEMItem, then ModifiedOn, and the
-            // utility receives the objects in that order.
-            return result.Where(o => (o.FilterMode != FilterControlMode.NoFilter)).GroupBy(g => g.IdGroupPolicyObject).Select(x => x.First()).OrderBy(o => o.IdVUEMItem).ThenBy(o => o.ModifiedOn).ToList();
+            // Only the first assignment per policy object is kept, so one object assigned through
+            // several items is applied once. The result is ordered by assigned item, then
+            // modified time, and the utility receives the objects in that order.
+            return result.GroupBy(g => g.Policy.IdObject).Select(x => x.First()).OrderBy(o => o.Assignment.IdItem).ThenBy(o => o.Policy.ModifiedTime).ToList();
         }
 
         private IList<AssignedGroupPolicyObject> PreparePoliciesGettingFiltered(IAgentBrokerHostDataProvider dataClient, long siteId, IList<AssignedGroupPolicyObject> policies, IList<string> associatedGroups, uint sessionId)
@@ -222,7 +233,7 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
             try
             {
                 // Keep only relevant policies
-                if (!policies.Any(o => o.FilterMode != FilterControlMode.NoFilter)) return result;
+                if (!policies.Any()) return result;
 
                 // Get concerned conditions
                 List<VUEMFilterCondition> conditions = (from c in dataClient.GetVuemFiltersConditionsEx() where c.IdSite == siteId select c).ToList();
@@ -284,7 +295,7 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
                 // An object is kept only if the helper reported Success for its IdAssignment. An
                 // assignment the helper did not mention is dropped. For example, results {5:
                 // Success, 7: Failure} keep only objects with IdAssignment 5.
-                result = policies.Where(p => allowedGroupPolicyObject.Contains(p.IdAssignment)).ToList();
+                result = policies.Where(p => allowedGroupPolicyObject.Contains(p.Assignment.IdAssignment)).ToList();
             }
             catch (Exception ex)
             {
@@ -315,11 +326,11 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
                     _logger.AddEvent(MiscUtils.GetCodePath(), $"activeSessionId = {activeSessionId}");
                 }
 
-                string commandLine = @"""Dravenor.Broker.ConsoleApp.FilterProcessor.exe"" " + cacheKey;
+                string commandLine = "filter --group-policy " + cacheKey;
 
                 if (_serviceSettings.ServiceAdvancedOptions.AgentServiceDebugMode)
                 {
-                    commandLine += " --verbose";
+                    commandLine += " --debug";
                 }
 
                 // Session 0 means the computer pass. The helper is started directly under the
@@ -343,8 +354,8 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
                 }
 
                 // For a user session, the full quoted path becomes the first token of the command
-                // line passed to the native launch. The helper name and cache key follow as in the
-                // direct case.
+                // line passed to the native launch. The verb and cache key follow as in the direct
+                // case.
                 string commandLineSession = @"""" + _filterProcessorUtilityPath + @""" " + commandLine;
 
                 ProcessInformation pi = default(ProcessInformation);
@@ -431,7 +442,7 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
                 // reported.
                 if (result.ReturnCode < 0)
                 {
-                    report.Policies = policies.Select(o=>o.ConvertToResult()).ToList();
+                    report.Policies = policies.Select(o => new GroupPolicyResult { IdObject = o.Policy.IdObject, GUID = o.Policy.GUID, RevisionId = o.Policy.RevisionId }).ToList();
                 }
                 else
                 {
@@ -439,7 +450,7 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
                     // The exception is caught below, so bad output only costs the statistics
                     // entry, not the policy run.
                     if (groupPolicyResult?.ProcessedPolicies == null) throw new ArgumentException("Bad result");
-                    report.Policies = groupPolicyResult.ProcessedPolicies.Where(o => o.Error == null).ToList();
+                    report.Policies = groupPolicyResult.ProcessedPolicies.Where(o => o.Errors == null).Select(o => new GroupPolicyResult { IdObject = o.IdObject, GUID = o.GUID, RevisionId = o.RevisionId, Result = o.Status }).ToList();
                 }
 
                 // An empty report is not queued.
@@ -528,25 +539,25 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
 
                 List<string> arguments = new List<string>
                 {
-                        @"""Dravenor.Broker.ConsoleApp.GroupPolicy.exe""",
+                        "-i",
                         $@"""{jsonTempPath}""",
                 };
 
                 if (processComputer)
                 {
-                    arguments.Add("--processComputer");
+                    arguments.Add("-m");
                 }
                 else
                 {
-                    arguments.Add("-s");
+                    arguments.Add("-u");
                     arguments.Add(sidUser);
                 }
 
-                // "--force" is added whenever there is no earlier successful result for this key
+                // "-f" (force) is added whenever there is no earlier successful result for this key
                 // ("COMPUTER" or the user SID), including the first run after the service starts.
                 if (!IsGroupPolicyProcessingSuccessful(processComputer ? "COMPUTER" : sidUser))
                 {
-                    arguments.Add("--force");
+                    arguments.Add("-f");
                 }
 
                 string commandLine = string.Join(" ", arguments);
@@ -656,7 +667,7 @@ namespace Dravenor.Common.Data.Agent.Proxy.GroupPolicy
                 lock (_processSync)
                 {
                     // Keyed by user SID, so a later run for the same user replaces the earlier
-                    // result and decides "--force" next time.
+                    // result and decides "-f" next time.
                     _policyProcessingResults[logUserPolicySid] = result;
                 }
 

@@ -1,0 +1,141 @@
+using System.ServiceModel;
+using Dravenor.Common.Data;
+using Dravenor.Common.Data.Faults;
+using Dravenor.Vuem.Common.Libraries;
+using Xunit;
+using Env = Dravenor.Vuem.Common.Libraries.VUEMEnvironmentalSetting;
+
+namespace Tests.AgentProxy029
+{
+    [Collection("AgentProxy029")]
+    public class PrivilegedProcessorTests
+    {
+        private const string SystemPolicies = Env.REGISTRYPATH_USER_EXPLORER_POLICY_SETTING + "\\" + Env.SUBKEY_POLICY_SYSTEM_CTRL_ALT_DEL_OPTIONS;
+
+        private static void CreateExplorerKeys(TestHive hive)
+        {
+            hive.Create(Env.REGISTRYPATH_USER_EXPLORER_SETTING).Close();
+            hive.Create(Env.REGISTRYPATH_USER_EXPLORER_POLICY_SETTING).Close();
+        }
+
+        [Fact]
+        public void RegistryEditingSettingPairWritesToolsLevelIntoUserHive()
+        {
+            using (var hive = new TestHive())
+            {
+                CreateExplorerKeys(hive);
+
+                Assert.True(new EnvironmentalProcessor(hive.Sid, (Env.VUEM_ENV_DISABLE_REGISTRY_EDITING, "1"), (Env.KEYNAME_DISABLE_REGISTRY_EDITOR, "1"))
+                    .ProcessEntitySetting(Env.KEYNAME_DISABLE_REGISTRY_EDITOR));
+                Assert.Equal(2, hive.Read(SystemPolicies, Env.KEYNAME_DISABLE_REGISTRY_TOOLS));
+
+                Assert.True(new EnvironmentalProcessor(hive.Sid, (Env.VUEM_ENV_DISABLE_REGISTRY_EDITING, "1"), (Env.KEYNAME_DISABLE_REGISTRY_EDITOR, "0"))
+                    .ProcessEntitySetting(Env.VUEM_ENV_DISABLE_REGISTRY_EDITING));
+                Assert.Equal(1, hive.Read(SystemPolicies, Env.KEYNAME_DISABLE_REGISTRY_TOOLS));
+            }
+        }
+
+        [Fact]
+        public void DisallowedControlPanelListIsRebuiltFromScratch()
+        {
+            using (var hive = new TestHive())
+            {
+                CreateExplorerKeys(hive);
+                var list = Env.REGISTRYPATH_USER_EXPLORER_POLICY_SETTING + "\\" + Env.SUBKEY_EXPLORER_POLICIES + "\\" + Env.SUBKEY_POLICY_DISALLOWCPL;
+
+                Assert.True(new EnvironmentalProcessor(hive.Sid, (Env.VUEM_ENV_DISALLOW_CPL_OpCode, "1"), (Env.VUEM_ENV_DISALLOW_CPL, "a.cpl;b.cpl;c.cpl"))
+                    .ProcessEntitySetting(Env.VUEM_ENV_DISALLOW_CPL));
+                Assert.True(new EnvironmentalProcessor(hive.Sid, (Env.VUEM_ENV_DISALLOW_CPL_OpCode, "1"), (Env.VUEM_ENV_DISALLOW_CPL, "x.cpl"))
+                    .ProcessEntitySetting(Env.VUEM_ENV_DISALLOW_CPL_OpCode));
+
+                Assert.Equal("x.cpl", hive.Read(list, "1"));
+                Assert.Null(hive.Read(list, "2"));
+            }
+        }
+
+        [Fact]
+        public void EnvironmentalSettingIsNotAppliedWithoutHivePolicyKeysOrKnownName()
+        {
+            using (var hive = new TestHive())
+            {
+                var setting = (Env.VUEM_ENV_HIDE_FIND, "1");
+                Assert.False(new EnvironmentalProcessor(hive.Sid, setting).ProcessEntitySetting(Env.VUEM_ENV_HIDE_FIND));
+
+                hive.Create().Close();
+                Assert.False(new EnvironmentalProcessor(hive.Sid, setting).ProcessEntitySetting(Env.VUEM_ENV_HIDE_FIND));
+                Assert.Null(hive.Read(Env.REGISTRYPATH_USER_EXPLORER_POLICY_SETTING + "\\" + Env.SUBKEY_POLICY_SYSTEM, Env.KEYNAME_HIDE_FIND));
+
+                CreateExplorerKeys(hive);
+                Assert.False(new EnvironmentalProcessor(hive.Sid, ("NotASetting", "1")).ProcessEntitySetting("NotASetting"));
+                Assert.False(new EnvironmentalProcessor(hive.Sid, setting).ProcessEntitySetting("NotAssigned"));
+            }
+        }
+
+        private static VUEMUserAssignedRegValue PolicyValue(string path = @"Software\Policies\Test029\Sub", string name = "Level") =>
+            new VUEMUserAssignedRegValue { IdRegValue = 7, Name = "Level", TargetPath = path, TargetName = name, TargetType = "REG_DWORD", TargetValue = "4294967295" };
+
+        [Fact]
+        public void AssignedPolicyValueIsWrittenAndRemovedInUserHive()
+        {
+            using (var hive = new TestHive())
+            {
+                hive.Create(@"Software\Policies").Close();
+                var processor = new RegistryValueProcessor(hive.Sid, PolicyValue());
+
+                Assert.True(processor.ProcessEntitySetting(PolicyValue(), "group", PrivilegedRegistryAction.Apply));
+                Assert.Equal(-1, hive.Read(@"Software\Policies\Test029\Sub", "Level"));
+
+                Assert.True(processor.ProcessEntitySetting(PolicyValue(), "group", PrivilegedRegistryAction.Remove));
+                Assert.Null(hive.Read(@"Software\Policies\Test029\Sub", "Level"));
+                Assert.Null(Microsoft.Win32.Registry.Users.OpenSubKey(hive.Sid + @"\Software\Policies\Test029\Sub"));
+            }
+        }
+
+        [Fact]
+        public void RegistryValueOutsideAssignmentPolicyRootsOrRenamedIsRefused()
+        {
+            using (var hive = new TestHive())
+            {
+                hive.Create(@"Software\Policies").Close();
+                var unassigned = PolicyValue();
+                unassigned.IdRegValue = 8;
+
+                Assert.Throws<FaultException<SecurityFault>>(() => new RegistryValueProcessor(hive.Sid, PolicyValue()).ProcessEntitySetting(unassigned, "group", PrivilegedRegistryAction.Apply));
+                Assert.Throws<FaultException<SecurityFault>>(() => new RegistryValueProcessor(hive.Sid, PolicyValue(@"Software\Classes\Test029")).ProcessEntitySetting(PolicyValue(@"Software\Classes\Test029"), "group", PrivilegedRegistryAction.Apply));
+                Assert.Throws<FaultException<SecurityFault>>(() => new RegistryValueProcessor(hive.Sid, PolicyValue()).ProcessEntitySetting(PolicyValue(name: "Other"), "group", PrivilegedRegistryAction.Apply));
+                Assert.Null(Microsoft.Win32.Registry.Users.OpenSubKey(hive.Sid + @"\Software\Policies\Test029"));
+            }
+        }
+
+        [Fact]
+        public void AllowedProcessListIsWrittenUnlessTheUserIsExempt()
+        {
+            using (var hive = new TestHive())
+            {
+                hive.Create(@"Software\Policies").Close();
+                const string list = @"Software\Policies\Windows\EnableSystemLogon";
+
+                Assert.True(new SystemUtilitiesProcessor(hive.Sid, ("Enable", "1"), ("RunBefore", "0"), ("UGBlockList", "0"), ("Users", ""), ("Groups", "app1.exe;app2.exe"))
+                    .ProcessEntitySetting("EnableProcessesWhiteListing"));
+                Assert.Equal(1, hive.Read(@"Software\Policies\Windows", "EnableSystemLogon"));
+                Assert.Equal("app1.exe", hive.Read(list, "8"));
+                Assert.Equal("app2.exe", hive.Read(list, "9"));
+
+                var user = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+                Assert.True(new SystemUtilitiesProcessor(hive.Sid, ("Enable", "1"), ("RunBefore", "0"), ("UGBlockList", "1"), ("Users", "other;" + user), ("Groups", "app1.exe"))
+                    .ProcessEntitySetting("EnableProcessesWhiteListing"));
+                Assert.Equal(0, hive.Read(@"Software\Policies\Windows", "EnableSystemLogon"));
+                Assert.Null(Microsoft.Win32.Registry.Users.OpenSubKey(hive.Sid + "\\" + list));
+            }
+        }
+
+        [Fact]
+        public void KioskActionsAreRefusedWhileKioskModeIsOff()
+        {
+            using (var hive = new TestHive())
+            {
+                Assert.Throws<FaultException<SecurityFault>>(() => new KioskProcessor(hive.Sid, ("Enabled", "0")).ProcessEntitySetting(TransformerPolicyAction.DisableHotKeys));
+            }
+        }
+    }
+}
