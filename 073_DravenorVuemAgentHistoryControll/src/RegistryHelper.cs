@@ -12,6 +12,9 @@ namespace Dravenor.Vuem.Agent.History.Controllers
     /// </summary>
     public static class RegistryHelper
     {
+        /// <summary>Format of the dates written to the registry; read back with Convert.ToDateTime.</summary>
+        public const string REGISTRY_DATE_TIME_FORMAT = "yyyy-MM-dd HH:mm:ss";
+
         public static void WriteRegValue(RegistryKey key, string valueName, string value)
         {
             if (VersionInfo.IsWindows10OrGreater())

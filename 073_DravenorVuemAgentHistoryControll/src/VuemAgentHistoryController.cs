@@ -53,7 +53,18 @@ namespace Dravenor.Vuem.Agent.History.Controllers
                 {VuemAgentTaskType.MachineGroups, "PreviouslyProcessedMachineGroups"},
                 {VuemAgentTaskType.UserGroups, "PreviouslyProcessedUserGroups"},
                 {VuemAgentTaskType.UserGroupResultantSids, "PreviouslyProcessedResultantSids"},
-                {VuemAgentTaskType.ApplicationHistory, "PreviouslyProcessedApplicationHistory"}
+                {VuemAgentTaskType.ApplicationHistory, "PreviouslyProcessedApplicationHistory"},
+                {VuemAgentTaskType.Application, "PreviouslyProcessedApplications"},
+                {VuemAgentTaskType.ProcessNetworkDrive, "PreviouslyProcessedNetworkDrives"},
+                {VuemAgentTaskType.VirtualDrive, "PreviouslyProcessedVirtualDrives"},
+                {VuemAgentTaskType.RegistryData, "PreviouslyProcessedRegistryValues"},
+                {VuemAgentTaskType.EnvVariablesTask, "PreviouslyProcessedEnvironmentVariables"},
+                {VuemAgentTaskType.PortMapping, "PreviouslyProcessedPorts"},
+                {VuemAgentTaskType.ProcessIniFileOperation, "PreviouslyProcessedIniFileOperations"},
+                {VuemAgentTaskType.DirectoryOperation, "PreviouslyProcessedFileSystemOperations"},
+                {VuemAgentTaskType.VuemUserDsn, "PreviouslyProcessedUserDsns"},
+                {VuemAgentTaskType.FileAssociation, "PreviouslyProcessedFileAssociations"},
+                {VuemAgentTaskType.VuemExtTasks, "PreviouslyProcessedExternalTasks"}
             };
 
         private static readonly
@@ -79,6 +90,17 @@ namespace Dravenor.Vuem.Agent.History.Controllers
                     {VuemAgentTaskType.UserGroups, "User Attributes Groups Actions"},
                     {VuemAgentTaskType.UserGroupResultantSids, "User Resultant Sid Actions"},
                     {VuemAgentTaskType.ApplicationHistory, "Application History Actions"},
+                    {VuemAgentTaskType.Application, "Applications Actions"},
+                    {VuemAgentTaskType.ProcessNetworkDrive, "Network Drives Actions"},
+                    {VuemAgentTaskType.VirtualDrive, "Virtual Drives Actions"},
+                    {VuemAgentTaskType.RegistryData, "Registry Values Actions"},
+                    {VuemAgentTaskType.EnvVariablesTask, "Environment Variables Actions"},
+                    {VuemAgentTaskType.PortMapping, "Ports Actions"},
+                    {VuemAgentTaskType.ProcessIniFileOperation, "Ini File Operations Actions"},
+                    {VuemAgentTaskType.DirectoryOperation, "File System Operations Actions"},
+                    {VuemAgentTaskType.VuemUserDsn, "User DSNs Actions"},
+                    {VuemAgentTaskType.FileAssociation, "File Associations Actions"},
+                    {VuemAgentTaskType.VuemExtTasks, "External Tasks Actions"},
                 };
 
         /// <summary>

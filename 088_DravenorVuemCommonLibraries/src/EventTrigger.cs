@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Obrotro.Wem.JsonUtilities;
 
 namespace Dravenor.Vuem.Common.Libraries
 {
@@ -11,6 +12,16 @@ namespace Dravenor.Vuem.Common.Libraries
 
         [DataMember]
         public long TriggerId { get; set; }
+
+        /// <summary>Set while the trigger is being deleted; 0 otherwise.</summary>
+        [DataMember]
+        public int DeleteInProgress { get; set; }
+
+        // Names other parts use for these values.
+        public long IdEventTrigger => TriggerId;
+
+        /// <summary>The built-in trigger kind (BuiltinTriggerType) named in ExtendableData; 0 when none.</summary>
+        public long IdTriggerId => (long)ExtendableData.GetSimpleJsonProperty<BuiltinTriggerType>("BuiltInTrigger");
 
         [DataMember]
         public Guid TriggerGuid { get; set; }

@@ -21,6 +21,13 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMember]
         public long TriggerId { get; set; }
 
+        /// <summary>Set while the association is being deleted; 0 otherwise.</summary>
+        [DataMember]
+        public int DeleteInProgress { get; set; }
+
+        // Names other parts use for these values.
+        public long IdEventTrigger => TriggerId;
+
         [DataMember]
         public string ActionType { get; set; }
 

@@ -180,6 +180,8 @@ namespace Dravenor.Vuem.Common.Libraries
 
         public static readonly String TASK_RUNNER_RESULT_ATTR = "result";
         public static readonly String TASK_RUNNER_ERROR_ATTR = "error";
+        public static readonly String TASK_RUNNER_RESULT_FILE_EXTENSION = ".tmp";
+        public static readonly String TASK_FIND_FAILED_OR_TIMEOUT = "{\"error\":\"The task runner could not be started or did not write a result in time.\"}";
         public static readonly String TASK_RUNNER_EXIT_CODE_ATTR = "exit_code";
         /// <summary>
         /// This is expanded once, when the type is first initialized, using that process's

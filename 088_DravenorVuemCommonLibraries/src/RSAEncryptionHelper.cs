@@ -13,6 +13,49 @@ namespace Dravenor.Vuem.Common.Libraries
 
         private readonly RSACryptoServiceProvider _rsa;
 
+        /// <summary>True when the agent key exists and its private half can be used.</summary>
+        public static bool IsAgentKeyAccessible
+        {
+            get
+            {
+                try
+                {
+                    using (var rsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = AgentKeyName, Flags = CspProviderFlags.UseMachineKeyStore | CspProviderFlags.UseExistingKey }))
+                    {
+                        return !rsa.PublicOnly;
+                    }
+                }
+                catch
+                {
+                    return false;
+                }
+            }
+        }
+
+        /// <summary>Deletes the agent key; a missing key is not an error.</summary>
+        public static void RemoveAgentKey()
+        {
+            try
+            {
+                using (var rsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = AgentKeyName, Flags = CspProviderFlags.UseMachineKeyStore | CspProviderFlags.UseExistingKey }))
+                {
+                    rsa.PersistKeyInCsp = false;
+                    rsa.Clear();
+                }
+            }
+            catch (CryptographicException)
+            {
+            }
+        }
+
+        /// <summary>Creates and persists the agent key.</summary>
+        public static void CreateAgentKey()
+        {
+            using (new RSAEncryptionHelper())
+            {
+            }
+        }
+
         public RSAEncryptionHelper()
         {
             this._rsa = new RSACryptoServiceProvider(2048, new CspParameters { KeyContainerName = AgentKeyName, Flags = CspProviderFlags.UseMachineKeyStore }) { PersistKeyInCsp = true };

@@ -338,6 +338,8 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMember] public long IdFilterRule { get; set; }
         [DataMember] public long RevisionId { get; set; }
         [DataMember] public string Name { get; set; }
+        // Names other parts use for these values.
+        public long IdUiAction => IdUserDSN;
         [DataMember] public string Description { get; set; }
         [DataMember] public string TargetName { get; set; }
         [DataMember] public string TargetDriverName { get; set; }
@@ -365,6 +367,8 @@ namespace Dravenor.Vuem.Common.Libraries
 
         [DataMember] public long IdVirtualDrive { get; set; }
         [DataMember] public long IdSite { get; set; }
+        // Names other parts use for these values.
+        public long IdUiAction => IdVirtualDrive;
         [DataMember] public long IdFilterRule { get; set; }
         [DataMember] public long RevisionId { get; set; }
         [DataMember] public string Name { get; set; }

@@ -23,6 +23,17 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMember]
         public long IdApplication { get; set; }
 
+        private string _type;
+
+        /// <summary>
+        /// Kind of the entry ("application" for the ones action groups may assign); empty when unset.
+        /// </summary>
+        [DataMember]
+        public string Type { get { return _type ?? string.Empty; } set { _type = value; } }
+
+        // Names other parts use for these values.
+        public long Id => IdApplication;
+
         /// <summary>
         /// Site Identifier
         /// </summary>

@@ -45,6 +45,13 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMember]
         public string ActionGroupName { get; set; }
 
+        [DataMember]
+        public string DistinctName { get; set; }
+
+        // Names other parts use for these values.
+        public string Name => ActionGroupName;
+        public long IdGroup => IdActionGroup;
+
         #region ICloneable Members
 
         public object Clone()

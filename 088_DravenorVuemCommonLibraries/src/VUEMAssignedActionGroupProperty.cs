@@ -81,6 +81,8 @@ namespace Dravenor.Vuem.Common.Libraries
         public long IdGroup => IdActionGroup;
         public long ActionId => IdAction;
         public long IdRefAction => IdAction;
+        public long PrefGroup => IdActionGroup;
+        public long PrefParentGroup => IdActionGroup;
 
         #region ICloneable Members
 

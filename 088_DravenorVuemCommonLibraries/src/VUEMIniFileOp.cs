@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using System.Xml.Serialization;
 
 namespace Dravenor.Vuem.Common.Libraries
 {
@@ -10,6 +11,10 @@ namespace Dravenor.Vuem.Common.Libraries
     [DataContractAttribute]
     public struct VUEMIniFileOp : ICloneable
     {
+        /// <summary>The configuration the action was loaded from; null when unknown.</summary>
+        [XmlIgnore]
+        public VuemItemDescriptor VuemItem { get; set; }
+
         [DataMemberAttribute]
         public int State { get; set; }
 

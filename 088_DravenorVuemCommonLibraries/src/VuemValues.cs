@@ -1439,6 +1439,7 @@ namespace Dravenor.Vuem.Common.Libraries
 
         // Names other parts use for these values.
         ExternalTasks = ExtTasks,
+        ExternalTask = ExtTasks,
     }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace System.Management.Automation.Runspaces
             powerShell.Runspace = runspace;
         }
 
-        public PSCommand Commands => powerShell.Commands;
+        public CommandCollection Commands => powerShell.Commands.Commands;
 
         public bool HadErrors => powerShell.HadErrors;
 

@@ -1,9 +1,18 @@
+using System.Linq;
 using System.Collections.Generic;
 
 namespace Dravenor.Utilities.Extensions
 {
     public static class EnumerableExtensions
     {
+        /// <summary>
+        /// True when the sequence is null or has no item.
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
+        {
+            return items == null || !items.Any();
+        }
+
         /// <summary>
         /// Splits the items, in order, into lists of at most size items.
         /// </summary>

@@ -34,12 +34,20 @@ namespace Dravenor.Utilities.Utils
             return new StackFrame(1, false).GetMethod()?.Name ?? string.Empty;
         }
 
-        public static bool IntToBool(int value)
+        /// <summary>
+        /// A fixed function name given by the caller, used as the log source instead of the current code path.
+        /// </summary>
+        public static string GetFuncName(string funcName)
+        {
+            return funcName;
+        }
+
+        public static bool IntToBool(this int value)
         {
             return value != 0;
         }
 
-        public static int BoolToInt(bool value)
+        public static int BoolToInt(this bool value)
         {
             return value ? 1 : 0;
         }
