@@ -40,6 +40,11 @@ namespace Dravenor.Vuem.Agent.History.Controllers
             new Dictionary<VuemAgentTaskType, string>
             {
                 { VuemAgentTaskType.FoldersRedirection, "LastAssignedFoldersRedirection" },
+                { VuemAgentTaskType.ObrotroUpmScheduledTask, "LastAssignedUpmSettings" },
+                { VuemAgentTaskType.VmwareSettings, "LastAssignedPersonaSettings" },
+                { VuemAgentTaskType.UsvSettings, "LastAssignedUsvSettings" },
+                { VuemAgentTaskType.UsvListPoliciesByUser, "LastAssignedUserUsvSettings" },
+                { VuemAgentTaskType.PollForSettings, "LastAssignedEnvironmentalSettings" },
                 { VuemAgentTaskType.AppsPublishing, "LastAssignedAppsPublishing" },
                 { VuemAgentTaskType.AppsRemoval, "LastAssignedAppsRemoval" },
                 { VuemAgentTaskType.DriveMappings, "LastAssignedDriveMappings" },
@@ -63,6 +68,11 @@ namespace Dravenor.Vuem.Agent.History.Controllers
             new Dictionary<VuemAgentTaskType, string>
             {
                 { VuemAgentTaskType.FoldersRedirection, "Folders redirection" },
+                { VuemAgentTaskType.ObrotroUpmScheduledTask, "Profile management settings" },
+                { VuemAgentTaskType.VmwareSettings, "Persona settings" },
+                { VuemAgentTaskType.UsvSettings, "USV settings" },
+                { VuemAgentTaskType.UsvListPoliciesByUser, "User USV settings" },
+                { VuemAgentTaskType.PollForSettings, "Environmental settings" },
                 { VuemAgentTaskType.AppsPublishing, "App publishings" },
                 { VuemAgentTaskType.AppsRemoval, "App removals" },
                 { VuemAgentTaskType.DriveMappings, "Drive Mappings" },

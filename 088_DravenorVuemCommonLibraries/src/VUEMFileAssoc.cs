@@ -35,6 +35,12 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMemberAttribute]
         public long IdSite { get; set; }
 
+        /// <summary>
+        /// The action group the entry belongs to; 0 when none.
+        /// </summary>
+        [DataMember]
+        public long IdActionGroup { get; set; }
+
         [DataMemberAttribute]
         public long RevisionId { get; set; }
 

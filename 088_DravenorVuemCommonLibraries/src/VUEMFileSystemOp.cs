@@ -31,6 +31,12 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMemberAttribute]
         public long IdSite { get; set; }
 
+        /// <summary>
+        /// The action group the entry belongs to; 0 when none.
+        /// </summary>
+        [DataMember]
+        public long IdActionGroup { get; set; }
+
         [DataMemberAttribute]
         public string Name { get; set; }
 
