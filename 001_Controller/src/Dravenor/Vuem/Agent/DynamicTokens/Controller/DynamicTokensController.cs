@@ -9,7 +9,6 @@ namespace Dravenor.Vuem.Agent.DynamicTokens.Controller
     using System.Net.Sockets;
     using System.Text.RegularExpressions;
     using System.Xml;
-    using Obrotro.Wem.Apis.Shell;
     using Dravenor.Agents.Configuration;
     using Dravenor.Utilities.Common;
     using Dravenor.Utilities.Extensions;
@@ -527,7 +526,7 @@ namespace Dravenor.Vuem.Agent.DynamicTokens.Controller
                     string.Format(CultureInfo.CurrentCulture, Dravenor.Vuem.Agent.Libraries.Strings.AgentMessages.MSG_PROCESS_DYNAMIC_USER_DN_TOKEN, strParentheses));
             }
 
-            string[] parentOUs = DirectoryServicesHelper.GetCurrentUserOrganisationalUnitsList();
+            string[] parentOUs = DirectoryServicesHelper.GetCurrentUserOrganisationalUnitsList().ToArray();
 
             // The index is zero-based into the list from GetCurrentUserOrganisationalUnitsList. A
             // non-numeric value throws FormatException, and an index past the end throws
