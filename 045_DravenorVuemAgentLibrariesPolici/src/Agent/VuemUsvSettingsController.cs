@@ -8,7 +8,6 @@ using Dravenor.Vuem.Agent.DynamicTokens.Controller;
 using Dravenor.Vuem.Agent.Libraries.Common;
 using Dravenor.Vuem.Common.Libraries;
 using Dravenor.Vuem.Agent.Libraries;
-using Obrotro.Wem.Apis.Shell;
 using System.Linq;
 using Dravenor.Utilities.Microsoft.Windows.Helpers;
 using Dravenor.Utilities.Microsoft.Windows.Shell;
@@ -918,7 +917,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.Agent
                 // setting with no previous entry compares against null and so counts as changed.
                 // The other folders are marked as updated for any setting not found in
                 // PreviousSettings.
-                if (item.Value != PreviousSettings.Find(p => p.Name == item.Name)?.Value)
+                if (item.Value != PreviousSettings.Find(p => p.Name == item.Name).Value)
                 {
                     picturesRedirectionUpdated = true;
                 }

@@ -10,6 +10,8 @@ using Dravenor.Vuem.Common.Libraries;
 
 namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
 {
+    using Common = Dravenor.Vuem.Common;
+
     public class VuemEnvironmentalSettingsController : VuemUserPoliciesController<VUEMEnvironmentalSetting>
     {
         /// <summary>
@@ -31,9 +33,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
             var succeeded = true;
 
             //list of item settings currently set in DB
-            CurrentSettings = AgentServiceSettings.DataRepository.EnvironmentalSettings.ToList().Where(s => s.IsDelete == Convert.ToByte(false)).ToList();
+            CurrentSettings = AgentServiceSettings.DataRepository.EnvironmentalSettings.Where(CurrentSettingsFilter).ToList();
             //list of item settings applied previously
-            AppliedSettings = AgentServiceSettings.DataRepository.EnvironmentalSettings.ToList().Where(s => s.IsDelete == Convert.ToByte(true)).ToList();
+            AppliedSettings = AgentServiceSettings.DataRepository.EnvironmentalSettings.Where(AppliedSettingsFilter).ToList();
 
             var iconsStyleValueChanged = false;
             var notificationBeginValueChanged = false;

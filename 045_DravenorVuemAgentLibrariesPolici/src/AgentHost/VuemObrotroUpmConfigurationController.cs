@@ -21,7 +21,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
         public VuemObrotroUpmConfigurationController(Dravenor.Utilities.Common.ILogger logger, IAgentServiceSettings agentServiceSettings) : base(logger, agentServiceSettings)
         {
             this.Entity = VuemEntityType.VUEMUPMConfigurationSettings;
-            this.TaskType = VuemAgentTaskType.VuemUPMConfigurationTask;
+            this.TaskType = VuemAgentTaskType.ObrotroUpmScheduledTask;
         }
 
         /// <summary>

@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
-using Obrotro.Wem.Apis.Shell;
 using Microsoft.Win32;
 using Dravenor.Agents.Configuration;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Common.Libraries;
-using Dravenor.Shell.Helpers;
 
 #pragma warning disable 0168 // variable declared but not used.
 #pragma warning disable 0219 // variable assigned but not used.
@@ -32,11 +30,10 @@ namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
         {
             var isSuccess = true;
 
-            // CurrentSettings holds entries whose acting contexts apply to this user;
-            // AppliedSettings starts from entries whose acted-on contexts apply, and failures are
-            // removed from it below.
-            CurrentSettings = AgentServiceSettings.DataRepository.UsvConfigurationSettings.Where(vcs => IsSettingApplicable(vcs.LinkedActingContexts)).ToList();
-            AppliedSettings = AgentServiceSettings.DataRepository.UsvConfigurationSettings.Where(vcs => IsSettingApplicable(vcs.LinkedActedOnContexts)).ToList();
+            // CurrentSettings and AppliedSettings start from the same filtered entries; failures
+            // are removed from AppliedSettings below.
+            CurrentSettings = AgentServiceSettings.DataRepository.UsvConfigurationSettings.Where(CurrentSettingsFilter).ToList();
+            AppliedSettings = AgentServiceSettings.DataRepository.UsvConfigurationSettings.Where(AppliedSettingsFilter).ToList();
 
             try
             {

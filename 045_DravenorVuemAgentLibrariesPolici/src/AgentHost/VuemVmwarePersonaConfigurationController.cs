@@ -4,15 +4,11 @@ using System.Linq;
 using Microsoft.Win32;
 using Dravenor.Agents.Configuration;
 using Dravenor.Vuem.Agent.History.Controllers;
-using Dravenor.Vuem.Agent.Libraries.Application;
 using Dravenor.Vuem.Common.Libraries;
 using Dravenor.Utilities.Common;
-using Dravenor.Vuem.Agent.Libraries.Application.Enums;
 using Dravenor.Vuem.Agent.DirectoryServices.Controller;
 using Dravenor.Vuem.Agent.Libraries;
-using Dravenor.Vuem.Agent.Libraries.Actions.Controllers;
 using Dravenor.Vuem.Agent.DynamicTokens.Controller;
-using Dravenor.Native.APIs.Helpers.Models;
 using Dravenor.Utilities.Utils;
 
 namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
@@ -30,7 +26,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
             // These two values tie this controller to its entity and task kind in the base
             // controller; the base class reads them.
             Entity = VuemEntityType.VmwareHorizonViewUserProfileVirtualization;
-            TaskType = VuemAgentTaskType.VMWarePolicies;
+            TaskType = VuemAgentTaskType.VmwareSettings;
         }
 
         /// <summary>
