@@ -3,28 +3,13 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Security.Principal;
-using Obrotro.MetaFrame;
 using Dravenor.Agents.Configuration;
-using Dravenor.Obrotro.Helper;
-using Dravenor.NativeApis.Helpers;
-using Dravenor.McsPvs.Helpers;
-using Dravenor.SystemHelpers.IO;
-using Dravenor.SystemHelpers.OperatingSystem;
-using Dravenor.SystemHelpers.Registry;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Agent.DirectoryServices.Controller;
 using Dravenor.Vuem.Agent.DynamicTokens.Controller;
 using Dravenor.Vuem.Agent.Libraries;
-using Dravenor.Vuem.Agent.Libraries.Filter;
-using Dravenor.Vuem.Agent.Libraries.Kernel32;
-using Dravenor.Vuem.Agent.Libraries.Miscellaneous;
-using Dravenor.Vuem.Agent.Libraries.ProcessorArchitecture;
-using Dravenor.Vuem.Agent.Libraries.Win32;
-using Dravenor.Vuem.Agent.Libraries.Win32.AppVersionInfo;
-using Dravenor.Vuem.Agent.Libraries.Win32.Shlwapi;
 using Dravenor.Vuem.Common.Libraries;
-using Dravenor.Vuem.Common.Libraries.Enumerators.Filter;
 
 namespace Dravenor.Vuem.Agent.Filters.Controllers
 {
@@ -84,7 +69,7 @@ namespace Dravenor.Vuem.Agent.Filters.Controllers
 
 
             // Get the VUEMFilterRule object from the Globals
-            var myFilterRule = _agentSettings.DataRepository.FiltersRulesList.FirstOrDefault(item => item.Id == idRule);
+            var myFilterRule = _agentSettings.DataRepository.FiltersRulesList.FirstOrDefault(item => item.IdFilterRule == idRule);
 
             if (_agentSettings.AgentLogs.AgentDebugMode)
             {
@@ -159,7 +144,7 @@ namespace Dravenor.Vuem.Agent.Filters.Controllers
             if (_agentSettings.AgentLogs.AgentDebugMode) _logger.AddEvent(MiscUtils.GetCodePath(), $"getFilterConditionState->searching FiltersConditionsList for Condition Id {filterConditionId}");
 
             // Get the VUEMFilterCondition object from the Globals
-            var myFilterCondition = _agentSettings.DataRepository.FiltersConditionsList.FirstOrDefault(item => item.Id == filterConditionId);
+            var myFilterCondition = _agentSettings.DataRepository.FiltersConditionsList.FirstOrDefault(item => item.IdFilterCondition == filterConditionId);
 
             if (_agentSettings.AgentLogs.AgentDebugMode)
             {

@@ -327,7 +327,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
         if (this._agentSettings.UiAgentOptions.AgentAllowUsersToManagePrinters)
         {
 
-          if (this._agentSettings.RuntimeValues.RunningAgentType == VuemAgentType.User)
+          if (this._agentSettings.RuntimeValues.RunningAgentType == VuemAgentType.Ui)
           {
 
             this._logger.AddEvent(MiscUtils.GetCodePath(), "Waiting until managed user printers pre-processing will be completed.");

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
+using System.Drawing.IconLib;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -9,7 +10,6 @@ using System.Windows.Forms;
 using Dravenor.Agents.Configuration;
 using Dravenor.Common.Data;
 using Dravenor.Utilities.Common;
-using Dravenor.Utilities.Microsoft.Windows;
 using Dravenor.Utilities.Microsoft.Windows.Helpers;
 using Dravenor.Utilities.Microsoft.Windows.Icons_Helpers;
 using Dravenor.Utilities.Microsoft.Windows.Shell;
@@ -19,7 +19,6 @@ using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Agent.DynamicTokens.Controller;
 using Dravenor.Vuem.Agent.Filters.Controllers;
 using Dravenor.Vuem.Common.Libraries;
-using Obrotro.Wem.Apis.Shell;
 
 namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
 {
@@ -373,9 +372,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                 // how the link target is built in GetShellLnkTarget. Dynamic tokens are always
                 // replaced.
                 if (AgentSettings.ExtraFeatures.AppShortcutExpandEnvironmentVariables)
-                    target = CurrentAction.TargetPath.ExpandEnvironmentVariables();
+                    target = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.TargetPath);
 
-                target = target.ReplaceDynamicTokens();
+                target = DynamicTokensController.ReplaceDynamicTokens(target);
 
                 if (!target.IsProcessNameSafe())
                     return false;
@@ -383,9 +382,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                 var workingDirectory = CurrentAction.WorkingDirectory;
 
                 if (AgentSettings.ExtraFeatures.AppShortcutExpandEnvironmentVariables)
-                    workingDirectory = CurrentAction.WorkingDirectory.ExpandEnvironmentVariables();
+                    workingDirectory = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.WorkingDirectory);
 
-                workingDirectory = workingDirectory.ReplaceDynamicTokens();
+                workingDirectory = DynamicTokensController.ReplaceDynamicTokens(workingDirectory);
 
                 if (!workingDirectory.IsFullPathNameSafe())
                     return false;
@@ -396,9 +395,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                 var target = CurrentAction.TargetPath;
 
                 if (AgentSettings.ExtraFeatures.AppShortcutExpandEnvironmentVariables)
-                    target = CurrentAction.TargetPath.ExpandEnvironmentVariables();
+                    target = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.TargetPath);
 
-                target = target.ReplaceDynamicTokens();
+                target = DynamicTokensController.ReplaceDynamicTokens(target);
 
                 if (!target.IsStoreURLSafe())
                     return false;
@@ -406,9 +405,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                 var workingDirectory = CurrentAction.WorkingDirectory;
 
                 if (AgentSettings.ExtraFeatures.AppShortcutExpandEnvironmentVariables)
-                    workingDirectory = CurrentAction.WorkingDirectory.ExpandEnvironmentVariables();
+                    workingDirectory = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.WorkingDirectory);
 
-                workingDirectory = workingDirectory.ReplaceDynamicTokens();
+                workingDirectory = DynamicTokensController.ReplaceDynamicTokens(workingDirectory);
 
                 if (!workingDirectory.IsFullPathNameSafe())
                     return false;
@@ -418,8 +417,8 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
             {
                 // For URL types, environment variables are always expanded, whatever the agent
                 // feature says.
-                var url = CurrentAction.TargetPath.ExpandEnvironmentVariables();
-                url = url.ReplaceDynamicTokens();
+                var url = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.TargetPath);
+                url = DynamicTokensController.ReplaceDynamicTokens(url);
 
                 if (!url.IsUrlNameSafe())
                     return false;
@@ -431,8 +430,8 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
             if (CurrentAction.AppType == 5)
             {
                 var target = CurrentAction.TargetPath;
-                target = target.ExpandEnvironmentVariables();
-                target = target.ReplaceDynamicTokens();
+                target = DynamicTokensController.ExpandEnvironmentVariables(target);
+                target = DynamicTokensController.ReplaceDynamicTokens(target);
 
                 if (!target.IsProcessNameSafe())
                     return false;
@@ -444,8 +443,8 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
         protected void ProcessShortcutIcon(ref bool ret)
         {
             var iconPath = CurrentAction.IconLocation;
-            iconPath = iconPath.ExpandEnvironmentVariables();
-            iconPath = iconPath.ReplaceDynamicTokens();
+            iconPath = DynamicTokensController.ExpandEnvironmentVariables(iconPath);
+            iconPath = DynamicTokensController.ReplaceDynamicTokens(iconPath);
 
             // The existence test always expands variables. The path stored in the link only
             // expands them when the feature is on, so the link may keep variables that the shell
@@ -455,9 +454,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                 iconPath = CurrentAction.IconLocation;
 
                 if (AgentSettings.ExtraFeatures.AppShortcutExpandEnvironmentVariables)
-                    iconPath = CurrentAction.IconLocation.ExpandEnvironmentVariables();
+                    iconPath = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.IconLocation);
 
-                iconPath = iconPath.ReplaceDynamicTokens();
+                iconPath = DynamicTokensController.ReplaceDynamicTokens(iconPath);
 
                 _shellLink.IconPath = iconPath;
                 _shellLink.IconIndex = (int)CurrentAction.IconIndex;
@@ -492,8 +491,8 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
 
             try
             {
-                _shellLink.Target = CurrentAction.TargetPath.ExpandEnvironmentVariables();
-                _shellLink.Target = _shellLink.Target.ReplaceDynamicTokens();
+                _shellLink.Target = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.TargetPath);
+                _shellLink.Target = DynamicTokensController.ReplaceDynamicTokens(_shellLink.Target);
             }
             catch (Exception ex)
             {
@@ -619,9 +618,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
             var target = CurrentAction.TargetPath;
 
             if (AgentSettings.ExtraFeatures.AppShortcutExpandEnvironmentVariables)
-                target = CurrentAction.TargetPath.ExpandEnvironmentVariables();
+                target = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.TargetPath);
 
-            return target.ReplaceDynamicTokens();
+            return DynamicTokensController.ReplaceDynamicTokens(target);
         }
 
         protected void ProcessMaintenanceModeGlobalProperties()
@@ -641,9 +640,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
             var workingDirectory = CurrentAction.WorkingDirectory;
 
             if (AgentSettings.ExtraFeatures.AppShortcutExpandEnvironmentVariables)
-                workingDirectory = CurrentAction.WorkingDirectory.ExpandEnvironmentVariables();
+                workingDirectory = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.WorkingDirectory);
 
-            return workingDirectory.ReplaceDynamicTokens();
+            return DynamicTokensController.ReplaceDynamicTokens(workingDirectory);
         }
 
         protected string GetShellLnkArguments()
@@ -651,9 +650,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
             var arguments = CurrentAction.Parameters;
 
             if (AgentSettings.ExtraFeatures.AppShortcutExpandEnvironmentVariables)
-                arguments = CurrentAction.Parameters.ExpandEnvironmentVariables();
+                arguments = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.Parameters);
 
-            return arguments.ReplaceDynamicTokens();
+            return DynamicTokensController.ReplaceDynamicTokens(arguments);
         }
 
         protected void DeleteExistingQuickLaunchShortcut(ref bool ret)
@@ -937,13 +936,13 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                     {
                         if (CurrentAction.AppType != (int)VuemApplicationType.RecieverApplication)
                         {
-                            launchApp.StartInfo.FileName = CurrentAction.TargetPath.ExpandEnvironmentVariables();
-                            launchApp.StartInfo.FileName = launchApp.StartInfo.FileName.ReplaceDynamicTokens();
+                            launchApp.StartInfo.FileName = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.TargetPath);
+                            launchApp.StartInfo.FileName = DynamicTokensController.ReplaceDynamicTokens(launchApp.StartInfo.FileName);
 
                             if (!String.IsNullOrEmpty(CurrentAction.Parameters))
                             {
-                                launchApp.StartInfo.Arguments = CurrentAction.Parameters.ExpandEnvironmentVariables();
-                                launchApp.StartInfo.Arguments = launchApp.StartInfo.Arguments.ReplaceDynamicTokens();
+                                launchApp.StartInfo.Arguments = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.Parameters);
+                                launchApp.StartInfo.Arguments = DynamicTokensController.ReplaceDynamicTokens(launchApp.StartInfo.Arguments);
                             }
 
                             launchApp.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
@@ -1764,8 +1763,8 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                 if (CurrentAction.AppType == (int)VuemApplicationType.URL || CurrentAction.AppType == (int)VuemApplicationType.RecieverApplication)
                     return true;
 
-                target = CurrentAction.TargetPath.ExpandEnvironmentVariables();
-                target = target.ReplaceDynamicTokens();
+                target = DynamicTokensController.ExpandEnvironmentVariables(CurrentAction.TargetPath);
+                target = DynamicTokensController.ReplaceDynamicTokens(target);
 
                 // Windows Store targets pass if either a file or a directory exists at the
                 // expanded path. Every other check here uses the agent's network timeout, so an
@@ -1777,7 +1776,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                 // FindExePath, which is given a 1000 ms timeout. If that lookup fails, the
                 // unresolved name is checked as it stands.
                 if (target != null && String.IsNullOrEmpty(Path.GetDirectoryName(target)))
-                    return IOHelper.FileExistsAsync(IOHelper.FindExePath(target, ref fullNamApp, 1000) ? fullNamApp : target, AgentSettings.ExtraFeatures.AgentNetworkResourceCheckTimeoutValue);
+                    return IOHelper.FileExistsAsync(IOHelper.FindExePath(target, out fullNamApp, 1000) ? fullNamApp : target, AgentSettings.ExtraFeatures.AgentNetworkResourceCheckTimeoutValue);
 
                 return IOHelper.FileExistsAsync(target, AgentSettings.ExtraFeatures.AgentNetworkResourceCheckTimeoutValue);
             }

@@ -1,4 +1,3 @@
-using Obrotro.Wem.Apis.Shell;
 
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Microsoft.Windows.Helpers;

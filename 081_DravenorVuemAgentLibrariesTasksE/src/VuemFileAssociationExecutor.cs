@@ -1,7 +1,7 @@
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Microsoft.Windows.Helpers;
 using Dravenor.Utilities.Microsoft.Windows.Helpers.FileAssociation;
-using Dravenor.Utilities.Microsoft.Windows.Helpers.FileAssociation.AssocShared;
+using static Dravenor.Utilities.Microsoft.Windows.Helpers.FileAssociation.AssocShared;
 using Dravenor.Utilities.Utils;
 using Dravenor.Agents.Configuration;
 using Dravenor.Common.Data;

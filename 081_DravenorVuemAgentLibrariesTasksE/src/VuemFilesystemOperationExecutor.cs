@@ -6,7 +6,6 @@ using Dravenor.Utilities.Utils;
 using Dravenor.Utilities.Common;
 using System.IO;
 using Dravenor.Agents.Configuration;
-using Dravenor.Utilities.Shell.Helpers;
 using System.Text.RegularExpressions;
 using Dravenor.Vuem.Agent.DynamicTokens.Controller;
 

@@ -6,7 +6,6 @@ using System.Threading;
 using Microsoft.Win32;
 using Dravenor.Agents.Configuration;
 using Dravenor.Common.Data.Agent;
-using Dravenor.Native_APIs_Helpers;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Microsoft.Windows.Helpers;
 using Dravenor.Utilities.Microsoft.Windows.Win32APIs;

@@ -1,5 +1,5 @@
 using Dravenor.Agents.Configuration;
-using Dravenor.Common;
+using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;

@@ -4,9 +4,7 @@ using Dravenor.Agents.Configuration;
 using System;
 
 using Dravenor.Vuem.Common.Libraries;
-using Dravenor.Vuem.Common.LogEventIds;
 using Microsoft.Win32;
-using Dravenor.Utilities.Models;
 using Dravenor.Utilities.Microsoft.Windows.Helpers;
 
 namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors

@@ -9,7 +9,6 @@ using System.Security;
 
 using Dravenor.Vuem.Agent.DynamicTokens.Controller;
 using Dravenor.Vuem.Common.Libraries;
-using Dravenor.Vuem.Common.LogEventIds;
 
 namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
 {

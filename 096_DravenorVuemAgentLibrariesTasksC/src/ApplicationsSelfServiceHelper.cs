@@ -372,11 +372,11 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 }
             });
             // Sort the list by the filter rule
-            SortExtensions.Sort(filteredActionList, delegate (VUEMUserAssignedApplication action1, VUEMUserAssignedApplication action2)
+            ListExtensions.Sort(filteredActionList, delegate (VUEMUserAssignedApplication action1, VUEMUserAssignedApplication action2)
             {
                 // The comparison subtracts, so the sort is descending by IdFilterRule. For
                 // example, 17 comes before 2, which comes before 1, which comes before 0.
-                return action2.IdFilterRule - action1.IdFilterRule;
+                return (int)(action2.IdFilterRule - action1.IdFilterRule);
             });
             return filteredActionList;
         }

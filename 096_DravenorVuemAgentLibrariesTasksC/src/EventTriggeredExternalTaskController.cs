@@ -29,7 +29,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
         {
             // Items are matched by reference or by VUEMItem's equality. The lookup cannot fail, so
             // it always returns true, with an empty list when nothing was triggered for the item.
-            assignedActions = _mTriggeredActions.Where( p => p.Item2 == item ).Select( p => p.Item1).ToList();
+            assignedActions = _mTriggeredActions.Where( p => p.Item2.Equals(item) ).Select( p => p.Item1).ToList();
             return true;
         }
     }

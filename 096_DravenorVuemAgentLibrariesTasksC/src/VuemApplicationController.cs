@@ -202,7 +202,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 }
             }
             List<VUEMUserAssignedApplication> assignedAppsHistory;
-            if (!AgentHistoryController.GetTaskHistory<VUEMUserAssignedApplication>(VuemAgentTaskType.ApplicationHistory, out assignedAppsHistory))
+            if (!AgentHistoryController.GetTaskHistory<VUEMUserAssignedApplication>(VuemAgentTaskType.ApplicationActions, out assignedAppsHistory))
             {
                 Logger.AddException(MiscUtils.GetCodePath(), $"Error retrieving applications history for user: {_logonItemFullAssignedApps.Value}, {_logonItemFullAssignedApps.Key.Name}.");
                 return;
@@ -235,12 +235,12 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
             if (appsInHistory.Count > 0)
             {
                 if (AgentSettings.AgentLogs.AgentDebugMode) Logger.AddEvent(MiscUtils.GetCodePath(), "Updating user assigned applications history file after reverting removed assigned applications.");
-                AgentHistoryController.SetTaskHistory(VuemAgentTaskType.ApplicationHistory, appsInHistory);
+                AgentHistoryController.SetTaskHistory(VuemAgentTaskType.ApplicationActions, appsInHistory);
             }
             else
             {
                 if (AgentSettings.AgentLogs.AgentDebugMode) Logger.AddEvent(MiscUtils.GetCodePath(), "Skip updating WEM user assigned applications history file after reverting removed assigned applications.");
-                AgentHistoryController.ClearTaskHistory(VuemAgentTaskType.ApplicationHistory);
+                AgentHistoryController.ClearTaskHistory(VuemAgentTaskType.ApplicationActions);
             }
         }
 

@@ -100,7 +100,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
 
 
                 IList<VUEMRegValue> regValuesList = AgentSettings.DataRepository.GetVuemRegValuesList()
-                    .Where(p => p.RunOnce == true).ToList();
+                    .Where(p => MiscUtils.IntToBool(p.RunOnce) == true).ToList();
 
                 IList<VUEMAssignedActionGroup> actionsGroups =
                     AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsList(item.Name).ToList();
@@ -111,7 +111,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                     // Property rows whose IdAction does not match a run-once registry value are
                     // ignored, so action groups that also carry other entity types contribute
                     // nothing here.
-                    if (action != default(VUEMRegValue))
+                    if (!action.Equals(default(VUEMRegValue)))
                     {
                         var newAction = new VUEMUserAssignedRegValue
                         {
