@@ -92,6 +92,15 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMember]
         public string Reserved01 { get; set; }
 
+        /// <summary>
+        /// Values of AppType that have no shortcut to pin (store apps and URLs).
+        /// </summary>
+        public enum AppTypeEnum
+        {
+            MetroApp = 1,
+            Url = 4
+        }
+
         #region ICloneable Members
 
         /// <summary>

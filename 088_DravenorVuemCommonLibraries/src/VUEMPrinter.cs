@@ -53,6 +53,15 @@ namespace Dravenor.Vuem.Common.Libraries
         [DataMemberAttribute]
         public string Reserved01 { get; set; }
 
+        /// <summary>
+        /// Whether an assigned printer is set as the default one.
+        /// </summary>
+        public enum PrinterDefaultType
+        {
+            False = 0,
+            True = 1
+        }
+
         public object Clone()
         {
             // Every member is a value type or a string, so a memberwise copy is enough.

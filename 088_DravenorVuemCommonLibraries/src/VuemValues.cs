@@ -30,6 +30,13 @@ namespace Dravenor.Vuem.Common.Libraries
             public const string NxtGenApplyOnNxtLogon = "NxtGenApplyOnNxtLogon";
         }
 
+        /// <summary>Names of the user process events: a watched process started, a watched process stopped.</summary>
+        public static class Registry
+        {
+            public const string OnStartedHive = "TriggerManagedLogon";
+            public const string OnStoppedHive = "TriggerManagedLogoff";
+        }
+
         /// <summary>The Status of a stored entity such as an event trigger.</summary>
         public enum EntityStatus
         {
@@ -155,7 +162,7 @@ namespace Dravenor.Vuem.Common.Libraries
         {
             try
             {
-                using (var key = Registry.LocalMachine.OpenSubKey(AgentControlKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(AgentControlKey))
                 {
                     // A missing key or a zero value means the agent is not a cloud agent. Any
                     // non-zero number counts as true.
@@ -856,7 +863,7 @@ namespace Dravenor.Vuem.Common.Libraries
         {
             get
             {
-                using (var key = Registry.LocalMachine.OpenSubKey(AgentControlKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(AgentControlKey))
                 {
                     // A missing key gives the default of 10000. A present value must parse as an
                     // int; int.Parse throws FormatException otherwise, and nothing here catches
@@ -871,7 +878,7 @@ namespace Dravenor.Vuem.Common.Libraries
             {
                 // The key is opened for writing but not created. If it does not exist, the set
                 // does nothing and the getter keeps returning its default.
-                using (var key = Registry.LocalMachine.OpenSubKey(AgentControlKey, true))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(AgentControlKey, true))
                 {
                     if (key != null)
                     {
@@ -888,7 +895,7 @@ namespace Dravenor.Vuem.Common.Libraries
         {
             get
             {
-                using (var vuemAgentControlRegKey = Registry.LocalMachine.OpenSubKey(AgentControlKey))
+                using (var vuemAgentControlRegKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(AgentControlKey))
                 {
                     // A missing key gives the default of 30000. A value that is not numeric throws
                     // from int.Parse.
@@ -908,7 +915,7 @@ namespace Dravenor.Vuem.Common.Libraries
         {
             get
             {
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey))
                 {
                     // A missing key or value gives an empty string, never null.
                     return key != null ? key.GetValue(RegValues.PreAgentVersion, string.Empty).ToString() : string.Empty;
@@ -918,7 +925,7 @@ namespace Dravenor.Vuem.Common.Libraries
             {
                 // The key is opened for writing but never created. When it is absent, the set is
                 // silently skipped.
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey, true))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey, true))
                 {
                     if (key != null)
                     {
@@ -947,7 +954,7 @@ namespace Dravenor.Vuem.Common.Libraries
                 try
                 {
                     // lookup of DDC from VDA Config Policy
-                    using (var key = Registry.LocalMachine.OpenSubKey(AgentConfigKey))
+                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(AgentConfigKey))
                     {
                         if (key == null)
                             return connectorList;
@@ -980,7 +987,7 @@ namespace Dravenor.Vuem.Common.Libraries
                 // check if current machine is a Session Host or not.
                 try
                 {
-                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(AgentConfigKey))
+                    using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(AgentConfigKey))
                     {
                         isWorkerMachineCheck = key != null && Convert.ToUInt32(key.GetValue(VdaProperties.WorkerMachine, 0)) != 0;
                     }
@@ -1018,7 +1025,7 @@ namespace Dravenor.Vuem.Common.Libraries
             try
             {
                 var valueList = string.Empty;
-                using (var key = Registry.LocalMachine.OpenSubKey(path))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path))
                 {
                     if (key != null)
                         valueList = (string)key.GetValue(ListOfDDCs, string.Empty);
@@ -1051,7 +1058,7 @@ namespace Dravenor.Vuem.Common.Libraries
         {
             get
             {
-                using (var key = Registry.LocalMachine.OpenSubKey(AgentConfigKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(AgentConfigKey))
                 {
                     // The cast expects a string value. A value of another registry type throws
                     // InvalidCastException.
@@ -1069,7 +1076,7 @@ namespace Dravenor.Vuem.Common.Libraries
             {
                 // Unlike the flags below, this one has no try/catch, so a value that does not
                 // convert to a number throws to the caller.
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey))
                 {
                     return key != null && Convert.ToUInt32(key.GetValue(RegValues.DisableTlsSecurity, 0)) != 0;
                 }
@@ -1085,7 +1092,7 @@ namespace Dravenor.Vuem.Common.Libraries
                 // number, gives false.
                 try
                 {
-                    using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey, false))
+                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey, false))
                     {
                         return key != null && Convert.ToUInt32(key.GetValue(RegValues.AllowOldProtocols, 0)) != 0;
                     }
@@ -1105,7 +1112,7 @@ namespace Dravenor.Vuem.Common.Libraries
                 try
                 {
                     // Missing key, zero value or any exception all give false.
-                    using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey, false))
+                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey, false))
                     {
                         return key != null && Convert.ToUInt32(key.GetValue(RegValues.DbContextDebugMode, 0)) != 0;
                     }
@@ -1127,7 +1134,7 @@ namespace Dravenor.Vuem.Common.Libraries
                 {
                     // Same rule as the other flags here: only a readable non-zero value gives
                     // true.
-                    using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey, false))
+                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey, false))
                     {
                         return key != null && Convert.ToUInt32(key.GetValue(RegValues.ForceCacheSync, 0)) != 0;
                     }
@@ -1147,7 +1154,7 @@ namespace Dravenor.Vuem.Common.Libraries
                 try
                 {
                     // Only a readable non-zero value gives true, and any exception gives false.
-                    using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey, false))
+                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VDAPreInstallAgentKey, false))
                     {
                         return key != null && Convert.ToUInt32(key.GetValue(RegValues.ForceHostRefresh, 0)) != 0;
                     }
@@ -1166,7 +1173,7 @@ namespace Dravenor.Vuem.Common.Libraries
             {
                 // No exception handling, so registry or conversion errors reach the caller. A
                 // missing key gives false.
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
                 {
                     return key != null && Convert.ToUInt32(key.GetValue(VuemServer.IsCloudVal, 0)) != 0;
                 }
@@ -1179,7 +1186,7 @@ namespace Dravenor.Vuem.Common.Libraries
             get
             {
                 // A missing key or a zero value gives false, and conversion errors are not caught.
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
                 {
                     return key != null && Convert.ToUInt32(key.GetValue(VuemServer.IsConsoleCloudVal, 0)) != 0;
                 }
@@ -1197,7 +1204,7 @@ namespace Dravenor.Vuem.Common.Libraries
                 // Any registry error, including access or conversion failures, gives false.
                 try
                 {
-                    using (var key = Registry.LocalMachine.OpenSubKey(FipsModeKey, false))
+                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(FipsModeKey, false))
                     {
                         // Looks only at the local machine policy value. Any non-zero value counts
                         // as enabled.
@@ -1223,7 +1230,7 @@ namespace Dravenor.Vuem.Common.Libraries
                 if (!IsCloudBroker)
                     return false;
 
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
                 {
                     // A missing key or a zero value gives false.
                     return key != null && Convert.ToUInt32(key.GetValue(VuemServer.IsMultitenantServiceVal, 0)) != 0;
@@ -1242,7 +1249,7 @@ namespace Dravenor.Vuem.Common.Libraries
                 if (!IsCloudBroker)
                     return false;
 
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
                 {
                     // A missing key or a zero value gives false.
                     return key != null && Convert.ToUInt32(key.GetValue(VuemServer.IsMultitenantApiBrokerVal, 0)) != 0;
@@ -1256,7 +1263,7 @@ namespace Dravenor.Vuem.Common.Libraries
             get
             {
                 // A missing key or a zero value gives false.
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
                 {
                     return key != null && Convert.ToUInt32(key.GetValue(VuemServer.IsStagingCloudVal, 0)) != 0;
                 }
@@ -1271,7 +1278,7 @@ namespace Dravenor.Vuem.Common.Libraries
         {
             get
             {
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
                 {
                     // Zero, a missing key and a missing value all give 0. A non-zero value is read
                     // a second time and passed through int to uint, which under default unchecked
@@ -1290,7 +1297,7 @@ namespace Dravenor.Vuem.Common.Libraries
         {
             get
             {
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
                 {
                     // Only a value stored as a string is parsed. A DWORD value makes the "as" cast
                     // give null, so the result is 0, the same as for a missing key or text that
@@ -1310,7 +1317,7 @@ namespace Dravenor.Vuem.Common.Libraries
         {
             get
             {
-                using (var key = Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VuemServer.VuemKey))
                 {
                     // Same rule as UploadFolderCleanInterval: only a string value that parses as a
                     // uint counts, and everything else gives 0.
@@ -1325,7 +1332,7 @@ namespace Dravenor.Vuem.Common.Libraries
         {
             get
             {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(UploadFolderKey))
+                using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(UploadFolderKey))
                 {
                     // A missing key or value gives an empty string. Convert.ToString accepts a
                     // value of any registry type.
@@ -1374,7 +1381,7 @@ namespace Dravenor.Vuem.Common.Libraries
             {
                 // The "as string" cast turns a value of any non-string registry type into null,
                 // the same as a missing value.
-                return ReadRegistry(Registry.LocalMachine, CloudSettingsKey, DaasValues.HostIdVal) as string;
+                return ReadRegistry(Microsoft.Win32.Registry.LocalMachine, CloudSettingsKey, DaasValues.HostIdVal) as string;
             }
         }
 
@@ -1383,7 +1390,7 @@ namespace Dravenor.Vuem.Common.Libraries
             get
             {
                 // Null when the key or value is missing or the value is not a string.
-                return ReadRegistry(Registry.LocalMachine, CloudSettingsKey, DaasValues.PrivateKeyVal) as string;
+                return ReadRegistry(Microsoft.Win32.Registry.LocalMachine, CloudSettingsKey, DaasValues.PrivateKeyVal) as string;
             }
         }
 
@@ -1392,7 +1399,7 @@ namespace Dravenor.Vuem.Common.Libraries
             get
             {
                 // Null when the key or value is missing or the value is not a string.
-                return ReadRegistry(Registry.LocalMachine, CloudSettingsKey, DaasValues.CustomerIdVal) as string;
+                return ReadRegistry(Microsoft.Win32.Registry.LocalMachine, CloudSettingsKey, DaasValues.CustomerIdVal) as string;
             }
         }
 
@@ -1402,7 +1409,7 @@ namespace Dravenor.Vuem.Common.Libraries
             {
                 // Returned as the stored string. No date parsing is done here, and the result is
                 // null when the value is missing.
-                return ReadRegistry(Registry.LocalMachine, CloudSettingsKey, DaasValues.PrivateKeyTimeStampVal) as string;
+                return ReadRegistry(Microsoft.Win32.Registry.LocalMachine, CloudSettingsKey, DaasValues.PrivateKeyTimeStampVal) as string;
             }
         }
 
@@ -1412,7 +1419,7 @@ namespace Dravenor.Vuem.Common.Libraries
             {
                 // Read from the pre-install agent key, not the cloud settings key. Null when
                 // absent.
-                return ReadRegistry(Registry.LocalMachine, VuemServer.VDAPreInstallAgentKey, DaasValues.CloudServiceAddressOverrideVal) as string;
+                return ReadRegistry(Microsoft.Win32.Registry.LocalMachine, VuemServer.VDAPreInstallAgentKey, DaasValues.CloudServiceAddressOverrideVal) as string;
             }
         }
         #endregion

@@ -80,6 +80,7 @@ namespace Dravenor.Agents.Configuration
         private int _uiAgentAutomaticRefreshDelay;
         private int _uiAgentInitialRefreshDelay;
         private AgentValues _agentValues;
+        private RegistryRoots _registryRoots;
         private SessionsMonitoringValues _sessionsMonitoringValues;
         private SystemMonitoringValues _systemMonitoringValues;
         private AgentLocalDatabaseValues _agentLocalDatabaseValues;
@@ -509,6 +510,11 @@ namespace Dravenor.Agents.Configuration
             {
                 return _agentValues ?? (_agentValues = new AgentValues());
             }
+        }
+
+        public RegistryRoots RegistryRoots
+        {
+            get { return _registryRoots ?? (_registryRoots = new RegistryRoots()); }
         }
 
         public SessionsMonitoringValues SessionsMonitoringValues

@@ -27,6 +27,7 @@ namespace Dravenor.Agents.Configuration
         public string ResetActionInitLogFile = @"ResetActions.Init.txt";
         public string ResetActionLogFile = @"ResetActions.txt";
         public string PinnedShortcutsCachesLocation = @".ObrotroWemPinnedShortcutsCaches";
+        public string UxMonitorTempFolder = @".ObrotroWemUxMonitorTemp";
         public string IconCacheLocation = @".ObrotroWemIconCache";
         public string ScreenCapturesCacheLocation = @".ObrotroWemScreenCaptures";
         public string CustomBackgroundCacheLocation = @".ObrotroWemCustomBackground";

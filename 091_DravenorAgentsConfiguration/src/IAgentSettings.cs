@@ -238,6 +238,11 @@ namespace Dravenor.Agents.Configuration
         AgentValues AgentValues { get; }
 
         /// <summary>
+        /// Gets the current-user registry roots of the agent.
+        /// </summary>
+        RegistryRoots RegistryRoots { get; }
+
+        /// <summary>
         /// Gets Sessions Monitoring settings. Delegate accessor to singleton AgentAPI instance.
         /// </summary>
         SessionsMonitoringValues SessionsMonitoringValues { get; }

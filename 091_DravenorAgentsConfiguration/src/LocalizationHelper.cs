@@ -280,6 +280,9 @@ namespace Dravenor.Agents.Configuration
                 LoadTranslationFileIfNotLoaded();
                 switch (agentMnuItem)
                 {
+                    case UiAgentMenuItems.SelfServiceReportAdministrator:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("AgentSelfServiceReportAdministrator").Item(0).InnerText;
+                        break;
                     case UiAgentMenuItems.ExitMenuItem:
                         stringReturn = VuemTranslationFile.GetElementsByTagName("AgentMnuExit").Item(0).InnerText;
                         break;
@@ -374,6 +377,9 @@ namespace Dravenor.Agents.Configuration
                 LoadTranslationFileIfNotLoaded();
                 switch (agentManagePrnItem)
                 {
+                    case UiAgentManagePrintersItems.strPrinterActionsGroupCaption:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ManagePrinterStrPrinterActionsGroupCaption").Item(0).InnerText;
+                        break;
                     case UiAgentManagePrintersItems.ManagePrinterFormlbl:
                         stringReturn = VuemTranslationFile.GetElementsByTagName("ManagePrinterFormlbl").Item(0).InnerText;
                         break;
@@ -453,6 +459,18 @@ namespace Dravenor.Agents.Configuration
                 LoadTranslationFileIfNotLoaded();
                 switch (agentManageAppsItem)
                 {
+                    case UiAgentManageApplicationsItems.strColumnState:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ManageApplicationStrColumnState").Item(0).InnerText;
+                        break;
+                    case UiAgentManageApplicationsItems.strApplicationsGroupControl:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ManageApplicationStrApplicationsGroupControl").Item(0).InnerText;
+                        break;
+                    case UiAgentManageApplicationsItems.strActionsGroupControl:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ManageApplicationStrActionsGroupControl").Item(0).InnerText;
+                        break;
+                    case UiAgentManageApplicationsItems.strMainGroupControl:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ManageApplicationStrMainGroupControl").Item(0).InnerText;
+                        break;
                     case UiAgentManageApplicationsItems.ManageApplicationFormlbl:
                         stringReturn = VuemTranslationFile.GetElementsByTagName("ManageApplicationFormlbl").Item(0).InnerText;
                         break;
@@ -616,6 +634,66 @@ namespace Dravenor.Agents.Configuration
                 LoadTranslationFileIfNotLoaded();
                 switch (agentResetActionsItem)
                 {
+                    case UiAgentResetActionsItems.LabelResources:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelResources").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelResourceFolders:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelResourceFolders").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelVirtualizationPath:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelVirtualizationPath").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelResourcesODBC:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelResourcesODBC").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelVmwareShadowCopy:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelVmwareShadowCopy").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelLogFolder:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelLogFolder").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelSettingsFolder:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelSettingsFolder").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelBrowserPassword:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelBrowserPassword").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelInternetExplorerAddIns:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelInternetExplorerAddIns").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelExternalTasks:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelExternalTasks").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelFirefoxAddIns:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelFirefoxAddIns").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelChromeAddIns:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelChromeAddIns").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelSilverlightAddIns:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelSilverlightAddIns").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelEdgeAddIns:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelEdgeAddIns").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelInternetExplorerPlugins:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelInternetExplorerPlugins").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelServerSettings:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelServerSettings").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelCurrentProfile:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelCurrentProfile").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelProfileCache:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelProfileCache").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelResourceRefreshActivationPeriod:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelResourceRefreshActivationPeriod").Item(0).InnerText;
+                        break;
+                    case UiAgentResetActionsItems.LabelYammerCredentials:
+                        stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsLabelYammerCredentials").Item(0).InnerText;
+                        break;
                     case UiAgentResetActionsItems.ResetActionsFormTitle:
                         stringReturn = VuemTranslationFile.GetElementsByTagName("ResetActionsForm").Item(0).InnerText;
                         break;

@@ -124,6 +124,14 @@ namespace Dravenor.Agents.Configuration
         /// Please wait....
         /// </summary>
         [Language(LanguageConst.PleaseWaitdlgstring)]
-        PleaseWaitdlg
+        PleaseWaitdlg,
+        [Language(LanguageConst.strColumnStatestring)]
+        strColumnState,
+        [Language(LanguageConst.strApplicationsGroupControlstring)]
+        strApplicationsGroupControl,
+        [Language(LanguageConst.strActionsGroupControlstring)]
+        strActionsGroupControl,
+        [Language(LanguageConst.strMainGroupControlstring)]
+        strMainGroupControl
     }
 }

@@ -123,6 +123,8 @@ namespace Dravenor.Agents.Configuration
         /// Please wait....
         /// </summary>
         [Language(LanguageConst.PleaseWaitdlgstring)]
-        PleaseWaitdlg
+        PleaseWaitdlg,
+        [Language(LanguageConst.strPrinterActionsGroupCaptionstring)]
+        strPrinterActionsGroupCaption
    }
 }

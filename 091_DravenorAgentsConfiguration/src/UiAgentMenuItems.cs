@@ -149,6 +149,8 @@ namespace Dravenor.Agents.Configuration
         ///     'Agent update' menu item caption.
         /// </summary>
         [Language(LanguageConst.AgentUpgradeMenuItemstring)]
-        UpgradeMenuItem
+        UpgradeMenuItem,
+        [Language(LanguageConst.SelfServiceReportAdministratorstring)]
+        SelfServiceReportAdministrator
     }
 }

@@ -187,6 +187,46 @@ namespace Dravenor.Agents.Configuration
         /// Reset actions failed caption.
         /// </summary>
         [Language(LanguageConst.ResetFailPopupCaptionstring)]
-        ResetFailPopupCaption
+        ResetFailPopupCaption,
+        [Language(LanguageConst.LabelResourcesstring)]
+        LabelResources,
+        [Language(LanguageConst.LabelResourceFoldersstring)]
+        LabelResourceFolders,
+        [Language(LanguageConst.LabelVirtualizationPathstring)]
+        LabelVirtualizationPath,
+        [Language(LanguageConst.LabelResourcesODBCstring)]
+        LabelResourcesODBC,
+        [Language(LanguageConst.LabelVmwareShadowCopystring)]
+        LabelVmwareShadowCopy,
+        [Language(LanguageConst.LabelLogFolderstring)]
+        LabelLogFolder,
+        [Language(LanguageConst.LabelSettingsFolderstring)]
+        LabelSettingsFolder,
+        [Language(LanguageConst.LabelBrowserPasswordstring)]
+        LabelBrowserPassword,
+        [Language(LanguageConst.LabelInternetExplorerAddInsstring)]
+        LabelInternetExplorerAddIns,
+        [Language(LanguageConst.LabelExternalTasksstring)]
+        LabelExternalTasks,
+        [Language(LanguageConst.LabelFirefoxAddInsstring)]
+        LabelFirefoxAddIns,
+        [Language(LanguageConst.LabelChromeAddInsstring)]
+        LabelChromeAddIns,
+        [Language(LanguageConst.LabelSilverlightAddInsstring)]
+        LabelSilverlightAddIns,
+        [Language(LanguageConst.LabelEdgeAddInsstring)]
+        LabelEdgeAddIns,
+        [Language(LanguageConst.LabelInternetExplorerPluginsstring)]
+        LabelInternetExplorerPlugins,
+        [Language(LanguageConst.LabelServerSettingsstring)]
+        LabelServerSettings,
+        [Language(LanguageConst.LabelCurrentProfilestring)]
+        LabelCurrentProfile,
+        [Language(LanguageConst.LabelProfileCachestring)]
+        LabelProfileCache,
+        [Language(LanguageConst.LabelResourceRefreshActivationPeriodstring)]
+        LabelResourceRefreshActivationPeriod,
+        [Language(LanguageConst.LabelYammerCredentialsstring)]
+        LabelYammerCredentials
     }
 }

@@ -6,6 +6,32 @@ namespace Dravenor.Agents.Configuration.Internationalization
     /// </summary>
     public static class LanguageConstants
     {
+        public const string LabelResourcesstring = nameof(LabelResourcesstring);
+        public const string LabelResourceFoldersstring = nameof(LabelResourceFoldersstring);
+        public const string LabelVirtualizationPathstring = nameof(LabelVirtualizationPathstring);
+        public const string LabelResourcesODBCstring = nameof(LabelResourcesODBCstring);
+        public const string LabelVmwareShadowCopystring = nameof(LabelVmwareShadowCopystring);
+        public const string LabelLogFolderstring = nameof(LabelLogFolderstring);
+        public const string LabelSettingsFolderstring = nameof(LabelSettingsFolderstring);
+        public const string LabelBrowserPasswordstring = nameof(LabelBrowserPasswordstring);
+        public const string LabelInternetExplorerAddInsstring = nameof(LabelInternetExplorerAddInsstring);
+        public const string LabelExternalTasksstring = nameof(LabelExternalTasksstring);
+        public const string LabelFirefoxAddInsstring = nameof(LabelFirefoxAddInsstring);
+        public const string LabelChromeAddInsstring = nameof(LabelChromeAddInsstring);
+        public const string LabelSilverlightAddInsstring = nameof(LabelSilverlightAddInsstring);
+        public const string LabelEdgeAddInsstring = nameof(LabelEdgeAddInsstring);
+        public const string LabelInternetExplorerPluginsstring = nameof(LabelInternetExplorerPluginsstring);
+        public const string LabelServerSettingsstring = nameof(LabelServerSettingsstring);
+        public const string LabelCurrentProfilestring = nameof(LabelCurrentProfilestring);
+        public const string LabelProfileCachestring = nameof(LabelProfileCachestring);
+        public const string LabelResourceRefreshActivationPeriodstring = nameof(LabelResourceRefreshActivationPeriodstring);
+        public const string LabelYammerCredentialsstring = nameof(LabelYammerCredentialsstring);
+        public const string strColumnStatestring = nameof(strColumnStatestring);
+        public const string strApplicationsGroupControlstring = nameof(strApplicationsGroupControlstring);
+        public const string strActionsGroupControlstring = nameof(strActionsGroupControlstring);
+        public const string strMainGroupControlstring = nameof(strMainGroupControlstring);
+        public const string strPrinterActionsGroupCaptionstring = nameof(strPrinterActionsGroupCaptionstring);
+        public const string SelfServiceReportAdministratorstring = nameof(SelfServiceReportAdministratorstring);
         public const string VuemGuistring = nameof(VuemGuistring);
         public const string VuemCmdlinestring = nameof(VuemCmdlinestring);
         public const string VuemUnknownstring = nameof(VuemUnknownstring);

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Collections.Generic;
 
@@ -5,6 +6,22 @@ namespace Dravenor.Utilities.Extensions
 {
     public static class EnumerableExtensions
     {
+        /// <summary>
+        /// True when the sequence is not null and has at least one item.
+        /// </summary>
+        public static bool AnyOrEmpty<T>(this IEnumerable<T> items)
+        {
+            return items != null && items.Any();
+        }
+
+        /// <summary>
+        /// The items ordered by the comparison given; equal items keep their order.
+        /// </summary>
+        public static IEnumerable<T> OrderBy<T>(this IEnumerable<T> items, Comparison<T> comparison)
+        {
+            return items.OrderBy(item => item, new ComparisonComparer<T>(comparison));
+        }
+
         /// <summary>
         /// True when the sequence is null or has no item.
         /// </summary>
