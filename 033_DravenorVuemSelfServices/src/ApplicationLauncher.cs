@@ -59,8 +59,8 @@ namespace Dravenor.Vuem.SelfServices
             // An app under maintenance shows the notice and is never started.
             if (usrApp.State == (int)UserAssignedApplicationsState.Maintenance)
             {
-                var maintenanceMessenger = new MaintenanceMessenger(_logger, _agentSettings);
-                maintenanceMessenger.Show();
+                // The maintenance messenger program beside the agent shows the notice.
+                Process.Start(Path.Combine(_agentSettings.RuntimeValues.ComponentsPath, new AgentServiceValues().AgentMessengerFileName));
                 return;
             }
             if (usrApp.AppType == (int)UserAssignedApplicationsType.XenApp)

@@ -116,11 +116,11 @@ namespace Dravenor.Vuem.SelfServices
                     UiAgentManageApplicationsItems.strColumnState);
 
             nameColumn.Caption = AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                UiAgentManageApplicationsItems.strColumnName);
+                UiAgentManageApplicationsItems.LstView1NameItem);
 
             Text =
                 AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                    UiAgentManageApplicationsItems.strCaption);
+                    UiAgentManageApplicationsItems.ManageApplicationFormlbl);
 
             _applicationsGroupControl.Text =
                 AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
@@ -136,40 +136,40 @@ namespace Dravenor.Vuem.SelfServices
 
             _desktopLocationCheckEdit.Text =
                 AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                    UiAgentManageApplicationsItems.strDesktopLocationCheckEdit);
+                    UiAgentManageApplicationsItems.DesktopCheckEdit);
 
             _startMenuLocationCheckEdit.Text =
                 AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                    UiAgentManageApplicationsItems.strStartMenuLocationCheckEdit);
+                    UiAgentManageApplicationsItems.StartMenuCheckEdit);
 
             _quickLaunchCheckEdit.Text =
                 AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                    UiAgentManageApplicationsItems.strQuickLaunchCheckEdit);
+                    UiAgentManageApplicationsItems.QuickLaunchCheckEdit);
 
             _pinToTaskBarCheckEdit.Text =
                 AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                    UiAgentManageApplicationsItems.strPinToTaskBarCheckEdit);
+                    UiAgentManageApplicationsItems.PinnedToTaskBarCheckEdit);
             _pinToStartMenuCheckEdit.Text =
                 AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                    UiAgentManageApplicationsItems.strPinToStartMenuCheckEdit);
+                    UiAgentManageApplicationsItems.PinnedToStartMenuCheckEdit);
 
             _advancedSettingsBtn.Text =
                 AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                    UiAgentManageApplicationsItems.strAdvancedSettingsBtn);
+                    UiAgentManageApplicationsItems.CreateShortcutsButton);
 
             // Menu item captions get a trailing space appended. The button captions do not.
             _advancedSettingsTsk.Text =
                 AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                    UiAgentManageApplicationsItems.strAdvancedSettingsBtn) + @" ";
+                    UiAgentManageApplicationsItems.CreateShortcutsButton) + @" ";
 
             _openMenuTsk.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                                    UiAgentManageApplicationsItems.strOpenMenuTsk) + @" "; 
+                                    UiAgentManageApplicationsItems.ExecuteMenuItem) + @" "; 
 
             _closeBtn.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                UiAgentManageApplicationsItems.strCloseBtn);
+                UiAgentManageApplicationsItems.CloseButton);
 
             _refreshTsk.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                                UiAgentManageApplicationsItems.strRefreshTsk) + @" "; 
+                                UiAgentManageApplicationsItems.RefreshButton) + @" "; 
         }
         #endregion
         
@@ -600,10 +600,10 @@ namespace Dravenor.Vuem.SelfServices
             {
                 string shortCutsTaskPostCaption =
                     AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                        UiAgentManageApplicationsItems.strShortCutsTaskCompleted);
+                        UiAgentManageApplicationsItems.CreationFinisheddlg);
 
                 string okButtonLabel =
-                    AgentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.strBalloonBtnOk);
+                    AgentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmOk);
 
                 flexMsgBox fMsg = new flexMsgBox(shortCutsTaskPostCaption, StringResolver.GetString(-401851168),
                     MessageBoxIcon.Information, AgentSettings.Branding.UiAgentSkinName);
@@ -617,10 +617,10 @@ namespace Dravenor.Vuem.SelfServices
             {
                 string shortCutsTaskPostCaption =
                     AgentSettings.LocalizationHelper.GetstrUIAgentManageApplicationItem(
-                        UiAgentManageApplicationsItems.strShortCutsTaskFailed);
+                        UiAgentManageApplicationsItems.CreationErrordlg);
 
                 string okButtonLabel =
-                    AgentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.strBalloonBtnOk);
+                    AgentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmOk);
 
                 flexMsgBox fMsg = new flexMsgBox(shortCutsTaskPostCaption, StringResolver.GetString(-401851168),
                     MessageBoxIcon.Stop, AgentSettings.Branding.UiAgentSkinName);
@@ -942,7 +942,7 @@ namespace Dravenor.Vuem.SelfServices
             // 
             // _stateImageList
             // 
-            _stateImageList.ImageStream = (ImageListStreamer)resources.GetObject(StringResolver.GetString(-401852010));
+            _stateImageList.ImageStream = (ImageListStreamer)resources.GetObject("_stateImageList.ImageStream");
             _stateImageList.TransparentColor = Color.Transparent;
             _stateImageList.Images.SetKeyName(0, StringResolver.GetString(-401851984));
             _stateImageList.Images.SetKeyName(1, StringResolver.GetString(-401851964));

@@ -19,9 +19,7 @@ using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Agent.Libraries.Tasks.Executors;
 using Dravenor.Vuem.Common.Libraries;
 using Dravenor.Vuem.Common.Ui;
-using Dravenor.Vuem.SelfServices.Properties;
 using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Repository;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid;
@@ -99,21 +97,21 @@ namespace Dravenor.Vuem.SelfServices
 
         private void InitLocalizationSupport()
         {
-            this.colPrinterName.Caption = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strPrinterName);
-            this.colDriver.Caption = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strDriverName);
-            this.colStatus.Caption = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strPrinterStatus);
-            this.colQueue.Caption = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strQueue);
-            Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strSelfServiceManagePrintersTitle);
-            this.grpAvailablePrinters.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strMyAvailablePrintersGroupCaption);
-            this.grpActions.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strMyDefaultPrinterGroupCaption);
+            this.colPrinterName.Caption = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.LstView1NameItem);
+            this.colDriver.Caption = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.LstView1CommentItem);
+            this.colStatus.Caption = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.LstView1StateItem);
+            this.colQueue.Caption = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.LstView1LocationItem);
+            Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.ManagePrinterFormlbl);
+            this.grpAvailablePrinters.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.GroupBox1Lbl);
+            this.grpActions.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.GroupBox3Lbl);
             this.grpDefaultPrinter.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strPrinterActionsGroupCaption);
-            this.mnuRefresh.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strRefreshList) + ":";
-            this.mnuQueue.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strViewPrinterQueue) + ":";
-            this.mnuSetDefault.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strSetAsDefault) + ":";
-            this.mnuProperties.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strViewPrinterProperties) + ":";
-            this.btnSetDefault.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strSetAsDefault);
-            this.btnClose.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strCloseButtonText);
-            this.btnClearDefault.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strClearButtonText);
+            this.mnuRefresh.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.RefreshButton) + ":";
+            this.mnuQueue.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.OpenPrinterButton) + ":";
+            this.mnuSetDefault.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.SetasDefaultButton) + ":";
+            this.mnuProperties.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.PrintingPreferencesButton) + ":";
+            this.btnSetDefault.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.SetasDefaultButton);
+            this.btnClose.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.CloseButton);
+            this.btnClearDefault.Text = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.ClearButton);
         }
 
         /// <summary>
@@ -256,7 +254,7 @@ namespace Dravenor.Vuem.SelfServices
         private void DisplayDefaultPrinter()
         {
             string printer = this.printersController.GetUserSelectedDefaultPrinter();
-            this.txtDefaultPrinter.Text = !string.IsNullOrEmpty(printer) ? printer : AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strMyDefaultPrinterListBoxEmptyText);
+            this.txtDefaultPrinter.Text = !string.IsNullOrEmpty(printer) ? printer : AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.NoSetPrinter);
         }
 
         private void RefreshPrinters()
@@ -302,16 +300,16 @@ namespace Dravenor.Vuem.SelfServices
                     // The text box is updated only on success, so a failed attempt leaves the
                     // previous default shown.
                     this.txtDefaultPrinter.Text = context.PrinterName;
-                    message = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strMsgDefaultPrintSuccessful);
+                    message = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.DftPrnSetDlg);
                     icon = MessageBoxIcon.Asterisk;
                 }
                 else
                 {
-                    message = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.strMsgDefaultPrintError);
+                    message = AgentSettings.LocalizationHelper.GetstrUIAgentManagePrinterItem(UiAgentManagePrintersItems.DftPrnNotSetDlg);
                     icon = MessageBoxIcon.Hand;
                 }
 
-                string okText = AgentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.strOkButton);
+                string okText = AgentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmOk);
                 var msgBox = new flexMsgBox(message, "Manage Printers", icon, AgentSettings.Branding.UiAgentSkinName);
                 msgBox.SetButtons(new string[] { okText }, new DialogResult[] { DialogResult.OK }, 1);
                 msgBox.SetMinSize(200, 100);

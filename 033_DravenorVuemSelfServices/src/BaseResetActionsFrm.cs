@@ -102,10 +102,10 @@ namespace Dravenor.Vuem.SelfServices
 		// set all the UI Agent Actions texts
 		private void InitializeResetActionsFormTexts()
 		{
-			Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.Title);
+			Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResetActionsFormTitle);
 
 			//Common Tag
-			grpResetActions.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.VuemGroupControlText);
+			grpResetActions.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ActionListGroup);
 
 			chkSelResource.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.LabelResources);
 			chkSelFolders.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.LabelResourceFolders);
@@ -128,16 +128,16 @@ namespace Dravenor.Vuem.SelfServices
 			chkSelRap.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.LabelResourceRefreshActivationPeriod);
 			chkSelYamm.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.LabelYammerCredentials);
 
-			btnSelectAll.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ButtonSelectAll);
-			btnDeSelectAll.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ButtonDeSelectAll);
-			btnReset.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ButtonReset);
-			btnClose.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ButtonClose);
+			btnSelectAll.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.SelectAllBtn);
+			btnDeSelectAll.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.DeselectAllBtn);
+			btnReset.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResetBtn);
+			btnClose.Text = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.CloseBtn);
 
 			// The tooltips reuse the button texts, including any '&' mnemonic marker.
-			btnSelectAll.ToolTip = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ButtonSelectAll);
-			btnDeSelectAll.ToolTip = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ButtonDeSelectAll);
-			btnReset.ToolTip = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ButtonReset);
-			btnClose.ToolTip = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ButtonClose);
+			btnSelectAll.ToolTip = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.SelectAllBtn);
+			btnDeSelectAll.ToolTip = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.DeselectAllBtn);
+			btnReset.ToolTip = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResetBtn);
+			btnClose.ToolTip = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.CloseBtn);
 		}
 
 		/// <summary>
@@ -209,11 +209,11 @@ namespace Dravenor.Vuem.SelfServices
 
 			if (result)
 			{
-				title = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResultTitleActionCompleted);
-				message = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResultMessageActionCompleted);
+				title = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResetSucceedPopupgCaption);
+				message = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResetSucceedPopupMessage);
 				//btnOK
-				string btnOK = AgentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ButtonOk);
-				flexMsgBox Msg = new flexMsgBox(title, message, MessageBoxIcon.Asterisk, AgentSettings.Branding.UiAgentSkinName);
+				string btnOK = AgentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmOk);
+				flexMsgBox Msg = new flexMsgBox(message, title, MessageBoxIcon.Asterisk, AgentSettings.Branding.UiAgentSkinName);
 				Msg.SetButtons(new []{btnOK}, new []{DialogResult.OK}, 1);
         Msg.SetMinSize(200, 100);
 				Msg.Icon = Icon;
@@ -221,11 +221,11 @@ namespace Dravenor.Vuem.SelfServices
 			}
 			else
 			{
-				title = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResultTitleResetError);
-				message = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResultMessageResetError);
+				title = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResetFailPopupCaption);
+				message = AgentSettings.LocalizationHelper.GetstrUIAgentResetActionsItem(UiAgentResetActionsItems.ResetFailPopupMessage);
 				//btnOK
-				string btnOK = AgentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ButtonOk);
-				flexMsgBox Msg = new flexMsgBox(title, message, MessageBoxIcon.Hand, AgentSettings.Branding.UiAgentSkinName);
+				string btnOK = AgentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmOk);
+				flexMsgBox Msg = new flexMsgBox(message, title, MessageBoxIcon.Hand, AgentSettings.Branding.UiAgentSkinName);
 				Msg.SetButtons(new[] { btnOK }, new[] { DialogResult.OK }, 1);
         Msg.SetMinSize(200, 100);
 				Msg.Icon = Icon;

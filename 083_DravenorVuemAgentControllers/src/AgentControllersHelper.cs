@@ -1,4 +1,3 @@
-using Obrotro.Wem.Apis.Shell;
 using Dravenor.Agents.Configuration;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;

@@ -309,14 +309,14 @@ namespace Dravenor.Vuem.Agent.Controllers
 				{
 					throw new ArgumentException(StringTable.GetString(-1811739946));
 				}
-				// The event payload is passed to handlers as a dynamic object; it must have a Type
+				// The event payload is passed to handlers as a dynamic object; it must have a CallbackName
 				// member or the binder throws and the event is not raised.
 				dynamic val = JsonHelper.DeserializeExpandoObject(userProcessEvent);
 				if (val == null)
 				{
 					throw new ArgumentNullException(StringTable.GetString(-1811739863));
 				}
-				string text = val.Type;
+				string text = val.CallbackName;
 				if (settings.AgentLogs.AgentDebugMode)
 				{
 					logger.AddEvent(MiscUtils.GetCodePath(), StringTable.GetString(-1811739786) + text);

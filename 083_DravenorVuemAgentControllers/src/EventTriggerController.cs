@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Dravenor.Agents.Configuration;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Utilities.Common;
+using Dravenor.Utilities.Extensions;
 using Dravenor.Utilities.Extensions.Threading;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Agent.Libraries.Tasks.Controllers;
@@ -275,8 +276,8 @@ namespace Dravenor.Vuem.Agent.Controllers
             {
                 // Only triggers and associations whose status is On take part. An association
                 // whose trigger is off or missing is skipped.
-                var triggers = settings.DataRepository.EventTriggers.Where(x => (VuemValues.EntityStatus)x.Status == VuemValues.EntityStatus.On).ToList();
-                var associations = settings.DataRepository.EventTriggerAssociations.Where(x => (VuemValues.EntityStatus)x.Status == VuemValues.EntityStatus.On).ToList();
+                var triggers = settings.DataRepository.EventTriggers.Where(x => (VuemValues.EntityStatus)x.State == VuemValues.EntityStatus.On).ToList();
+                var associations = settings.DataRepository.EventTriggerAssociations.Where(x => (VuemValues.EntityStatus)x.State == VuemValues.EntityStatus.On).ToList();
                 var externalTasks = settings.DataRepository.AssignedExternalTaskList;
 
                 // Process names are collected case-insensitively, so "App.exe" and "app.exe" are
@@ -287,7 +288,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
                 foreach (var association in associations)
                 {
-                    var evTrigger = triggers.FirstOrDefault(d => d.TriggerId == association.EventTriggerId);
+                    var evTrigger = triggers.FirstOrDefault(d => d.TriggerId == association.TriggerId);
 
                     // Only associations whose ActionType parses to ExternalTask produce matches.
                     // Any other or unparsable action type is ignored.
@@ -296,7 +297,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
                         // One TriggerMatch is created for each assigned external task with this
                         // GUID. An association with no assigned task produces none.
-                        foreach (var externalTask in externalTasks.Where(t => t.Item1.IdExtTask == association.EntityGuid))
+                        foreach (var externalTask in externalTasks.Where(t => t.Item1.IdExtTask == association.ActionId))
                         {
                             
                             if (settings.AgentLogs.AgentDebugMode)
@@ -627,11 +628,10 @@ namespace Dravenor.Vuem.Agent.Controllers
             try
             {
                 var tasks =
-                    matches.Select(match => new Tuple<VUEMUserAssignedExtTask, VUEMItem>(match.GetPayload() as VUEMUserAssignedExtTask,
+                    matches.Select(match => new Tuple<VUEMUserAssignedExtTask, VUEMItem>((VUEMUserAssignedExtTask)match.GetPayload(),
                         match.GetItem())).ToList();
 
-                // A payload that is not a VUEMUserAssignedExtTask is passed as null by the `as`
-                // cast.
+                // The payload is the assigned external task that RefreshEventTriggers set.
                 new EventTriggeredExternalTaskController(log, settings, settings.WorkingSet, tasks).ProcessEntityActions();
             }
             catch (Exception taskException)

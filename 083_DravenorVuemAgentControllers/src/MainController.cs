@@ -8,7 +8,6 @@ namespace Dravenor.Vuem.Agent.Controllers
     using System.ServiceModel;
     using System.Threading;
     using System.Threading.Tasks;
-    using Obrotro.Wem.Apis.Shell;
     using Obrotro.Wem.JsonUtilities;
     using Dravenor.Agents.Configuration;
     using Dravenor.Common.Data;
@@ -29,7 +28,7 @@ namespace Dravenor.Vuem.Agent.Controllers
     using Dravenor.Vuem.Agent.Libraries.Tasks.Controllers;
     using Dravenor.Vuem.Agent.Libraries.Tasks.Executors;
     using Dravenor.Vuem.Common.Libraries;
-    using Dravenor.Vuem.Common.Libraries.VuemValues;
+    using static Dravenor.Vuem.Common.Libraries.VuemValues;
 
     /// <summary>
     ///     This is the main Controller class
@@ -104,7 +103,7 @@ namespace Dravenor.Vuem.Agent.Controllers
             object splashScreenDisplaySignal,
             object agentProcessingEvidenceParam,
             AgentExecutionContext executionContext,
-            AgentRefreshType refreshType) : base(logger)
+            AgentRefreshType refreshType = AgentRefreshType.None) : base(logger)
         {
             WorkingSet = new ConcurrentDictionary<VUEMItem, string>();
 
@@ -383,7 +382,7 @@ namespace Dravenor.Vuem.Agent.Controllers
                 /* Display UI Agent Splashscreen if required */
                 WaitForAgentSplashscreenIfNeeded();
 
-                OnProcessStepChangedEvt(AgentProcess.ProcessWmiQuerying);
+                OnProcessStepChangedEvt(AgentProcess.ConfigRetrieval);
 
                 if(_agentSettings.DataRepository.Site.IdSite == 0)
                 {
@@ -411,7 +410,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
                 OnAgentInitialized();
 
-                OnProcessStepChangedEvt(AgentProcess.ProcessAdQuerying);
+                OnProcessStepChangedEvt(AgentProcess.UserInformationsProcessing);
 
                 if(!CheckDomainType())
                 {
@@ -544,11 +543,11 @@ namespace Dravenor.Vuem.Agent.Controllers
                     ProcessRefreshOperations();
                 }
 
-                OnProcessStepChangedEvt(AgentProcess.ProcessStepClose);
+                OnProcessStepChangedEvt(AgentProcess.FinalSuccess);
 
                 OnMainThSyncWorkEvt();
 
-                if(_agentSettings.RuntimeValues.RunningAgentType == VuemAgentType.Logon)
+                if(_agentSettings.RuntimeValues.RunningAgentType == VuemAgentType.Ui)
                 {
                     _shellHelper.EnsureState();
                 }
@@ -560,7 +559,7 @@ namespace Dravenor.Vuem.Agent.Controllers
                 ProcessActionTriggering();
 
                 // Session event monitoring is registered only by the logon agent.
-                if(_agentSettings.RuntimeValues.RunningAgentType == VuemAgentType.Logon)
+                if(_agentSettings.RuntimeValues.RunningAgentType == VuemAgentType.Ui)
                 {
                     RegisterToEventTriggering();
                 }
@@ -721,7 +720,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
             WaitForContinueWorkflowSignal();
 
-            OnProcessStepChangedEvt(AgentProcess.ProcessNetDrives);
+            OnProcessStepChangedEvt(AgentProcess.NetworkDrivesProcessing);
 
             // Cleanup mapped drives if needed
             if(!IsEnvironmentRefreshContext() && !IsReconnectContext())
@@ -736,7 +735,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
             WaitForContinueWorkflowSignal();
 
-            OnProcessStepChangedEvt(AgentProcess.ProcessPrintersManagement);
+            OnProcessStepChangedEvt(AgentProcess.PrintersProcessing);
 
             // Cleanup printers if needed
             if(!IsEnvironmentRefreshContext() && !IsReconnectContext())
@@ -775,7 +774,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
             WaitForContinueWorkflowSignal();
 
-            OnProcessStepChangedEvt(AgentProcess.ProcessApplicationsManagement);
+            OnProcessStepChangedEvt(AgentProcess.ApplicationsProcessing);
 
             RemoveShortcuts();
 
@@ -820,7 +819,7 @@ namespace Dravenor.Vuem.Agent.Controllers
             // The self-service list is built only by the logon agent, only when applications were
             // not processed normally, and only when shortcuts or the kiosk app panel are enabled
             // outside an environment refresh.
-            if(_agentSettings.RuntimeValues.RunningAgentType != VuemAgentType.Logon) return;
+            if(_agentSettings.RuntimeValues.RunningAgentType != VuemAgentType.Ui) return;
 
             if((_agentSettings.AgentActions.ProcessVuemApps && !IsReconnectContext()) ||
                (_agentSettings.ReconnectionActions.ProcessVuemAppsOnReconnect && IsReconnectContext()))
@@ -847,7 +846,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessExternalTasks()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessExternalTaskManagement);
+            OnProcessStepChangedEvt(AgentProcess.ExternalTasksProcessing);
 
             Logger.AddEvent(MiscUtils.GetCodePath(), $"Processing external tasks of {_executionContext}");
 
@@ -898,7 +897,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessFileAssociations()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessFileAssociationManagement);
+            OnProcessStepChangedEvt(AgentProcess.FileAssociationsProcessing);
 
             if((_agentSettings.AgentActions.ProcessVuemFileAssocs && !IsReconnectContext()) ||
                (_agentSettings.ReconnectionActions.ProcessVuemFileAssocsOnReconnect && IsReconnectContext()))
@@ -936,7 +935,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessUserDsns()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessUserDsns);
+            OnProcessStepChangedEvt(AgentProcess.UserDsnsProcessing);
 
             if((_agentSettings.AgentActions.ProcessVuemUserDsns && !IsReconnectContext()) ||
                (_agentSettings.ReconnectionActions.ProcessVuemUserDsNsOnReconnect && IsReconnectContext()))
@@ -969,7 +968,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessIniFileOperations()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessIniFileOperations);
+            OnProcessStepChangedEvt(AgentProcess.IniFilesOpsProcessing);
 
             if((_agentSettings.AgentActions.ProcessVuemIniFilesOps && !IsReconnectContext()) ||
                (_agentSettings.ReconnectionActions.ProcessVuemIniFilesOpsOnReconnect && IsReconnectContext()))
@@ -1004,7 +1003,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessFileSystemOperations()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessFileSystemOperations);
+            OnProcessStepChangedEvt(AgentProcess.FileSystemOpsProcessing);
 
             if((_agentSettings.AgentActions.ProcessVuemFileSystemOps && !IsReconnectContext()) ||
                (_agentSettings.ReconnectionActions.ProcessVuemFileSystemOpsOnReconnect && IsReconnectContext()))
@@ -1039,7 +1038,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessPorts()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessPorts);
+            OnProcessStepChangedEvt(AgentProcess.PortsProcessing);
 
             if((_agentSettings.AgentActions.ProcessVuemPorts && !IsReconnectContext()) ||
                (_agentSettings.ReconnectionActions.ProcessVuemPortsOnReconnect && IsReconnectContext()))
@@ -1111,7 +1110,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessVirtualDrives()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessVirtualDrives);
+            OnProcessStepChangedEvt(AgentProcess.VirtualDrivesProcessing);
 
             if((_agentSettings.AgentActions.ProcessVuemVirtualDrives && !IsReconnectContext()) ||
                (_agentSettings.ReconnectionActions.ProcessVuemVirtualDrivesOnReconnect && IsReconnectContext()))
@@ -1178,7 +1177,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessRegistryValues()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessRegistryValues);
+            OnProcessStepChangedEvt(AgentProcess.RegistryValuesProcessing);
 
             if((_agentSettings.AgentActions.ProcessVuemRegValues && !IsReconnectContext()) ||
                (_agentSettings.ReconnectionActions.ProcessVuemRegValuesOnReconnect && IsReconnectContext()))
@@ -1228,7 +1227,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessEnvironmentVariables()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessEnvironmentVariables);
+            OnProcessStepChangedEvt(AgentProcess.EnvironmentVariablesProcessing);
 
             //Environment variables
             if((_agentSettings.AgentActions.ProcessVuemEnvVariables && !IsReconnectContext()) ||
@@ -1471,11 +1470,11 @@ namespace Dravenor.Vuem.Agent.Controllers
                 long eventTriggerMask = 0;
 
                 var builtInTriggers =
-                    _agentSettings.DataRepository.EventTriggers.Where(p => p.SiteId == _agentSettings.DataRepository.Site.IdSite)
+                    _agentSettings.DataRepository.EventTriggers.Where(p => p.IdSite == _agentSettings.DataRepository.Site.IdSite)
                         .ToList();
 
                 var assocs = _agentSettings.DataRepository.EventTriggerAssociations
-                    .Where(p => p.SiteId == _agentSettings.DataRepository.Site.IdSite).ToList();
+                    .Where(p => p.IdSite == _agentSettings.DataRepository.Site.IdSite).ToList();
 
                 var assignedTasks = _agentSettings.DataRepository.AssignedExternalTaskList;
 
@@ -1499,7 +1498,7 @@ namespace Dravenor.Vuem.Agent.Controllers
                             continue;
 
                         //ExtTask
-                        var tuple = assignedTasks.Where(it => it.Item2.UserItem == assoc.ActionId)
+                        var tuple = assignedTasks.Where(it => it.Item1.IdExtTask == assoc.ActionId)
                             .FirstOrDefault();
 
                         if(tuple == null)
@@ -1565,7 +1564,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessRefreshSystemSettings()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessRefreshSystemSetttings);
+            OnProcessStepChangedEvt(AgentProcess.RefreshSystemSettingsProcessing);
 
             if(_agentSettings.Refresh.RefreshSystemSettings)
             {
@@ -1580,7 +1579,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessRefreshEnvironmentSettings()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessRefreshEnvironmentSettings);
+            OnProcessStepChangedEvt(AgentProcess.RefreshEnvironmentSettingsProcessing);
 
             if(_agentSettings.Refresh.RefreshEnvironmentSettings)
             {
@@ -1595,7 +1594,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessRefreshAppearance()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessRefreshAppearance);
+            OnProcessStepChangedEvt(AgentProcess.RefreshAppearanceProcessing);
 
             if(_agentSettings.Refresh.RefreshAppearance)
             {
@@ -1610,7 +1609,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessRefreshDesktop()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessRefreshDesktopSettings);
+            OnProcessStepChangedEvt(AgentProcess.RefreshDesktopProcessing);
 
             if(_agentSettings.Refresh.RefreshDesktop)
             {
@@ -1632,7 +1631,7 @@ namespace Dravenor.Vuem.Agent.Controllers
         /// </summary>
         protected void ProcessUsvSettings()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessUsvSettings);
+            OnProcessStepChangedEvt(AgentProcess.FoldersRedirectionConfiguration);
 
             if(_agentSettings.MicrosoftUsv.ProcessUsvConfiguration)
             {
@@ -1662,7 +1661,7 @@ namespace Dravenor.Vuem.Agent.Controllers
             {
                 if(VersionInfo.IsWindows7OrGreater())
                 {
-                    OnProcessStepChangedEvt(AgentProcess.ProcessAppLockerSettingsStep1);
+                    OnProcessStepChangedEvt(AgentProcess.AppLockerSettingsProcessing);
                     Logger.AddEvent(MiscUtils.GetCodePath(), "Processing Applocker policy settings...");
                     IVuemPoliciesController controller =
                         new VuemAppLockerSettingsController(Logger, _agentSettings);
@@ -1696,7 +1695,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void ProcessEnvironmentalSettings()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessEnvironmentalSettings);
+            OnProcessStepChangedEvt(AgentProcess.EnvironmentalSettingsProcessing);
             if(_agentSettings.EnvironmentalSettings.ProcessEnvironmentalSettings)
             {
                 Logger.AddEvent(MiscUtils.GetCodePath(), "Processing environmental settings...");
@@ -1906,7 +1905,7 @@ namespace Dravenor.Vuem.Agent.Controllers
                 {
                     if(_agentSettings.RuntimeValues.ShellExecutionContext == ShellExecutionContext.WinLogon)
                     {
-                        OnProcessStepChangedEvt(AgentProcess.ProcessInitialEnvironmentClean);
+                        OnProcessStepChangedEvt(AgentProcess.InitialCleanupProcessing);
                         Logger.AddEvent(MiscUtils.GetCodePath(), "Performing initial desktop ui cleaning operations.");
                         _cleanUpOperationsController.InitialDesktopUiCleanUp();
                         _historyController.SetTaskCacheState(true, VuemAgentTaskType.CleanUp, 1);
@@ -1931,7 +1930,7 @@ namespace Dravenor.Vuem.Agent.Controllers
             {
                 if(!_historyController.GetTaskCacheState(VuemAgentTaskType.CleanUp, 0))
                 {
-                    OnProcessStepChangedEvt(AgentProcess.ProcessInitialEnvironmentClean);
+                    OnProcessStepChangedEvt(AgentProcess.InitialCleanupProcessing);
                     Logger.AddEvent(MiscUtils.GetCodePath(), "Performing initial user environment cleanup operations.");
                     _cleanUpOperationsController.InitialEnvironmentCleanUp();
                     _historyController.SetTaskCacheState(true, VuemAgentTaskType.CleanUp, 0);
@@ -1977,7 +1976,7 @@ namespace Dravenor.Vuem.Agent.Controllers
         protected bool RetrieveFilterConditions()
         {
             Logger.AddEvent(MiscUtils.GetCodePath(), "Retrieve the filter conditions");
-            OnProcessStepChangedEvt(AgentProcess.ProcessRetrieveFilterConditions);
+            OnProcessStepChangedEvt(AgentProcess.FiltersConditionsProcessing);
             return _configurationHelper.RetrieveVuemFiltersConditions();
         }
 
@@ -1988,7 +1987,7 @@ namespace Dravenor.Vuem.Agent.Controllers
         protected bool RetrieveFilterRules()
         {
             Logger.AddEvent(MiscUtils.GetCodePath(), "Retrieve the filter rules");
-            OnProcessStepChangedEvt(AgentProcess.ProcessRetrieveFilterRules);
+            OnProcessStepChangedEvt(AgentProcess.FiltersRulesProcessing);
             return _configurationHelper.RetrieveVuemFiltersRules();
         }
 
@@ -2098,7 +2097,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected void InitializeConfiguration()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessInitialization);
+            OnProcessStepChangedEvt(AgentProcess.ConfigRetrieval);
             Logger.AddEvent(MiscUtils.GetCodePath(), "Reading agent configuration from registry.");
             _configurationHelper.ReadAgentStartupConfiguration(IsEnvironmentRefreshContext());
         }
@@ -2119,7 +2118,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
         protected bool OpenDataConnection()
         {
-            OnProcessStepChangedEvt(AgentProcess.ProcessOpenConnections);
+            OnProcessStepChangedEvt(AgentProcess.InitialConnection);
             return _controllersHelper.OpenDataConnection();
         }
 
@@ -2185,7 +2184,7 @@ namespace Dravenor.Vuem.Agent.Controllers
         /// </summary>
         protected void WaitForAgentSplashscreenIfNeeded()
         {
-            if(_agentSettings.RuntimeValues.RunningAgentType != VuemAgentType.Logon)
+            if(_agentSettings.RuntimeValues.RunningAgentType != VuemAgentType.Ui)
                 return;
 
             // Raised for every logon agent before the splash decision, so the UI learns the
@@ -2350,7 +2349,7 @@ namespace Dravenor.Vuem.Agent.Controllers
         {
             Logger.AddEvent(MiscUtils.GetCodePath(), "Initiating Agent log file.");
             _agentSettings.AgentLogs.VuemAgentLogFile = _agentSettings.DataRepository.AgentConfigurationSettings
-                .FirstOrDefault(p => p.WebConsoleSetting == WebConsoleAgentConfigurationSetting.LogFile).Value;
+                .FirstOrDefault(p => p.Name == "AgentLogLocation").Value;
 
             Logger.InitLog();
         }

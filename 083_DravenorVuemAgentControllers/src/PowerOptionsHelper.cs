@@ -91,7 +91,7 @@ namespace Dravenor.Vuem.Agent.Controllers
                 case EndOfSession.Restart:
                     Restart();
                     break;
-                case EndOfSession.Shutdown:
+                case EndOfSession.Shudown:
                     Shutdown();
                     break;
             }
@@ -101,10 +101,10 @@ namespace Dravenor.Vuem.Agent.Controllers
         {
             string messageTitle = GetexitConfirmationTitle(action);
             string messageDetail = GetexitConfirmationDetail(action);
-            string yesBtnText = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.strUiAgentMenuItemYes);
-            string noBtnText = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.strUiAgentMenuItemNo);
+            string yesBtnText = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmYes);
+            string noBtnText = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmNo);
 
-            var msgBox = new flexMsgBox(messageTitle, messageDetail, MessageBoxIcon.Question, _agentSettings.Branding.UiAgentSkinName);
+            var msgBox = new flexMsgBox(messageDetail, messageTitle, MessageBoxIcon.Question, _agentSettings.Branding.UiAgentSkinName);
             // The buttons are labelled from localized text but return fixed Yes and No results, so
             // the check in ShutdownWindows does not depend on the language.
             msgBox.SetButtons(new[] {yesBtnText, noBtnText}, new[] {DialogResult.Yes, DialogResult.No}, 2);
@@ -116,10 +116,10 @@ namespace Dravenor.Vuem.Agent.Controllers
         private void ExitWindowsWithInterop()
         {
             String messageTitle = _agentSettings.LocalizationHelper.GetItemByName("strPowerOptionError");
-            String messageDetail = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.strUiAgentMenuItemShutdown);
+            String messageDetail = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmOk);
 
             // The detail text is a fixed English string and is not localized.
-            var msgBox = new flexMsgBox(messageTitle, "ExitWindowsWithInterop failed with the given action!", MessageBoxIcon.Exclamation, _agentSettings.Branding.UiAgentSkinName);
+            var msgBox = new flexMsgBox("ExitWindowsWithInterop failed with the given action!", messageTitle, MessageBoxIcon.Exclamation, _agentSettings.Branding.UiAgentSkinName);
             // One label is paired with two results; only the first result applies to the single
             // button shown.
             msgBox.SetButtons(new[] {messageDetail}, new[] {DialogResult.Yes, DialogResult.No}, 2);

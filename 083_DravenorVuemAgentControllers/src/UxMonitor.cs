@@ -75,7 +75,7 @@ namespace Dravenor.Vuem.Agent.Controllers
 
             // The path is rebuilt on every run, so changes to the settings take effect on the next
             // tick.
-            _uxmonTempDbPath = $"{_agentSettings.RuntimeValues.UserAppDataFolder}\\{_agentSettings.AgentRuntime.UxMonitorTempFolder}";
+            _uxmonTempDbPath = $"{_agentSettings.RuntimeValues.UserAppDataFolder}\\{_agentSettings.AgentValues.UxMonitorTempFolder}";
             _sessionId = _agentSettings.RuntimeValues.RdsSessionId;
             _userSid = _agentSettings.RuntimeValues.CurrentUserSid;
 

@@ -86,15 +86,15 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
                     // the action.
                     _runningstate = false;
 
-                    if (_kioskDesktopModeSettings.EndOfSession == EndOfSession.IsRestart)
+                    if (_kioskDesktopModeSettings.EndOfSession == EndOfSession.Restart)
                     {
                         powerOptionsHelper.Restart(false);
                     }
-                    else if (_kioskDesktopModeSettings.EndOfSession == EndOfSession.IsLogoff)
+                    else if (_kioskDesktopModeSettings.EndOfSession == EndOfSession.LogOff)
                     {
                         powerOptionsHelper.LogOff(false);
                     }
-                    else if (_kioskDesktopModeSettings.EndOfSession == EndOfSession.IsShutDown)
+                    else if (_kioskDesktopModeSettings.EndOfSession == EndOfSession.Shudown)
                     {
                         powerOptionsHelper.Shutdown(false);
                     }

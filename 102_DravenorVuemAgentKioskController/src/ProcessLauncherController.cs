@@ -89,7 +89,7 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
 
             // Only one hotkey is held at a time. While locked, Ctrl+Alt+U is the way to unlock.
             _agentApplicationContext.ReleaseHotKey();
-            _agentApplicationContext.RegisterHotKey(HotKeyModifierKeys.MOD_ALT | HotKeyModifierKeys.MOD_CONTROL, Keys.U);
+            _agentApplicationContext.RegisterHotKey(HotKeyModifierKeys.Alt | HotKeyModifierKeys.Control, Keys.U);
 
             // Reapplies settings and restarts the right watcher. This works because unlocking
             // stopped all of them, so their Stopped checks pass again.
@@ -114,7 +114,7 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
 
             // While unlocked, Ctrl+Alt+L is registered so the user can lock again.
             _agentApplicationContext.ReleaseHotKey();
-            _agentApplicationContext.RegisterHotKey(HotKeyModifierKeys.MOD_ALT | HotKeyModifierKeys.MOD_CONTROL, Keys.L);
+            _agentApplicationContext.RegisterHotKey(HotKeyModifierKeys.Alt | HotKeyModifierKeys.Control, Keys.L);
 
             // All watchers must be stopped here. Otherwise a close event would still relaunch the
             // application or apply the power action during the unlocked session.
@@ -136,7 +136,7 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
             _agentApplicationContext.ReleaseHotKey();
             if (IsProcessLauncherEnabled())
             {
-                _agentApplicationContext.RegisterHotKey(HotKeyModifierKeys.MOD_ALT | HotKeyModifierKeys.MOD_CONTROL, Keys.U);
+                _agentApplicationContext.RegisterHotKey(HotKeyModifierKeys.Alt | HotKeyModifierKeys.Control, Keys.U);
             }
 
             // Settings are rewritten in place. Later reads, including the monitor's matching, see
@@ -301,7 +301,7 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
         /// </summary>
         protected void OnProcessClosed()
         {
-            if (_agentSettings.Kiosk.DesktopMode.EndOfSession == EndOfSession.None)
+            if (_agentSettings.Kiosk.DesktopMode.EndOfSession == EndOfSession.Nothing)
             {
                 SafeStartNewProcess();
             }

@@ -50,7 +50,6 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
                     if (!CurrentProcess.WaitForExit(100))
                     {
                         //CurrentProcess is still running
-                        OnProcessClosed();
                         return;
                     }
 

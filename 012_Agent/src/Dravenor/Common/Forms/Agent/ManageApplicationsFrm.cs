@@ -22,6 +22,7 @@ namespace Dravenor.Common.Forms.Agent
 
         public ManageApplicationsFrm(ILogger logger, IAgentSettings agentSettings) : base(logger, agentSettings)
         {
+            InitializeComponent();
             _agentUtilitiesHelper = new AgentUtilitiesHelper(Logger, AgentSettings);
         }
 

@@ -17,6 +17,7 @@ namespace Dravenor.Common.Forms.Agent
 
         public ManagePrintersFrm(ILogger logger, IAgentSettings agentSettings) : base(logger, agentSettings)
         {
+            InitializeComponent();
         }
 
 

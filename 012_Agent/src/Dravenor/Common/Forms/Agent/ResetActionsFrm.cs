@@ -16,6 +16,7 @@ namespace Dravenor.Common.Forms.Agent
 
         public ResetActionsFrm(ILogger logger, IAgentSettings agentSettings) : base(logger, agentSettings)
         {
+            InitializeComponent();
         }
 
         protected override void Dispose(bool disposing)

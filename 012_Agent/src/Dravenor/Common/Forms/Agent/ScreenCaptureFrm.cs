@@ -16,6 +16,7 @@ namespace Dravenor.Common.Forms.Agent
     {
         public ScreenCaptureFrm(ILogger logger, IAgentSettings agentSettings) : base(logger, agentSettings)
         {
+            InitializeComponent();
         }
 
 
