@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Dravenor.Utilities.Telemetry;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Agent.Controllers;
 using Dravenor.Vuem.SelfServices;
