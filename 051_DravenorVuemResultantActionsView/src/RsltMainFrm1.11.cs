@@ -10,15 +10,6 @@ namespace Dravenor.Vuem.ResultantActionsViewer
 {
     public partial class RsltMainFrm1 : RibbonForm
     {
-        private readonly IAgentSettings _agentSettings;
-        
-        private TreeNode _agentProcessEnvSettings;
-        private TreeNode _agentProcessEnvSettingsForAdmins;
-
-        private readonly List<TreeNode> _agentEnvSettingsCat1List = new List<TreeNode>();
-        private readonly List<TreeNode> _agentEnvSettingsCat2List = new List<TreeNode>();
-        private readonly List<TreeNode> _agentEnvSettingsCat5List = new List<TreeNode>();
-        private readonly List<TreeNode> _agentEnvSettingsCat6List = new List<TreeNode>();
 
 
         #region Process Tabs TreeViews

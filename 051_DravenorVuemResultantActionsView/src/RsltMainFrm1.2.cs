@@ -9,12 +9,9 @@ using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using DevExpress.XtraBars.Ribbon;
-using Dravenor.Helpers;
 using Dravenor.Ui.Elements;
 using Dravenor.Utilities;
 using Dravenor.Vuem.Common.Libraries;
-using Dravenor.Vuem.Common.Libraries.HelperClasses;
-using Dravenor.Vuem.Common.Ui.XmlActionFilters;
 
 namespace Dravenor.Vuem.ResultantActionsViewer { 
     public partial class RsltMainFrm1 : RibbonForm {

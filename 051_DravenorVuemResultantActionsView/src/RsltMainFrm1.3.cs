@@ -1,49 +1,18 @@
-using DevExpress.XtraBars.Alerter;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Registrator;
 using Dravenor.Agents.Configuration;
 using Dravenor.Common.Data;
 using Dravenor.Utilities.Microsoft.Performances_Management;
+using Dravenor.Utilities.Microsoft.Windows.Win32APIs.ProcessMgmt;
 using Dravenor.Utilities.Microsoft.RDS;
-using Dravenor.Utilities.Ini;
-using Dravenor.Utilities.Registry.Extensions.TypeConverters;
-using Dravenor.Utilities.RegistryUtils.Elements.Services.Impl.Win32Impl;
-using Dravenor.Utilities.RegistryUtils.Helpers.Win32;
-using Dravenor.Utilities.RegistryUtils.Types.Services.Api.Win32Api;
-using Dravenor.Utilities.System.Security.Permissions;
-using Dravenor.Utilities.Type;
-using Dravenor.Utilities.UI;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Agent.Controllers;
 using Dravenor.Vuem.Agent.Filters.Controllers;
 using Dravenor.Vuem.Agent.History.Controllers;
 using Dravenor.Vuem.Agent.Logging;
-using Dravenor.Vuem.Agent.Logging.Interfaces;
-using Dravenor.Vuem.Agent.Logging.Types;
-using Dravenor.Vuem.Common.Configh_Handlers;
-using Dravenor.Vuem.Common.Configh_Handlers.Controllers;
-using Dravenor.Vuem.Common.Configh_Handlers.Helpers.Impl.VUEM;
-using Dravenor.Vuem.Common.Configh_Handlers.Types.Controller;
 using Dravenor.Vuem.Common.Libraries;
-using Dravenor.Vuem.Common.Libraries.ActionGroup;
-using Dravenor.Vuem.Common.Libraries.FileAssoc;
-using Dravenor.Vuem.Common.Libraries.FileSystem;
 using Dravenor.Vuem.Common.Libraries.GroupPolicy;
-using Dravenor.Vuem.Common.Libraries.IniFile;
-using Dravenor.Vuem.Common.Libraries.VUEM.Item;
-using Dravenor.Vuem.Common.Mappers;
-using Dravenor.Vuem.Common.Mappers.Container;
-using Dravenor.Vuem.Common.Mappers.Container.Targets;
-using Dravenor.Vuem.Common.Mappers.Controller.Targets.Os;
-using Dravenor.Vuem.Common.Mappers.Types;
-using Dravenor.Vuem.Common.Preferences;
-using Dravenor.Vuem.Common.Preferences.Controller;
 using Dravenor.Vuem.Common.Ui;
-using Dravenor.Vuem.Common.Ui.Interfaces;
-using Dravenor.Vuem.FilterRules.Engine;
-using Dravenor.Vuem.FilterRules.Engine.Checkers;
-using Dravenor.Vuem.FilterRules.Engine.Evaluators;
 using Dravenor.Vuem.ResultantActionsViewer.Properties;
 using System;
 using System.Collections.Concurrent;
@@ -853,7 +822,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
             try
             {
                 // Release as much memory as possible
-                ProcessMemory.EmptyWorkingSet(Process.GetCurrentProcess().Handle);
+                ProcessUtilities.EmptyProcessWorkingSetById((uint)Process.GetCurrentProcess().Id);
             }
             catch (Exception)
             {

@@ -188,7 +188,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
             var apps = _agentSettings.DataRepository.GetVuemAppsList().ToList();
             // Only properties whose ActionType is Application are used. Printer properties for the
             // same item are handled in DoPrintersLstInGroup.
-            var agProperties = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name).Where(t => t.ActionType == (int)VUEMActionType.Application).ToList();
+            var agProperties = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name).Where(t => t.ActionType == (int)VuemValues.ActionType.Apps).ToList();
             var newList = new List<VUEMAssignedActionGroupProperty>();
             //remove duplicates
             foreach (var temp in agProperties)
@@ -231,12 +231,12 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                     Parameters = appT.Parameters,
                     Hotkey = appT.Hotkey,
                     Reserved01 = appT.Reserved01,
-                    isAutoStart = int.Parse(agProperty.Properties) & (int)VUEMApplication.ShortcutProperties.AutoStart,
-                    isDesktop = int.Parse(agProperty.Properties) & (int)VUEMApplication.ShortcutProperties.DeskTop,
-                    isStartMenu = int.Parse(agProperty.Properties) & (int)VUEMApplication.ShortcutProperties.StartMenu,
-                    isPinToTaskBar = int.Parse(agProperty.Properties) & (int)VUEMApplication.ShortcutProperties.PinToTaskBar,
-                    isPinToStartMenu = int.Parse(agProperty.Properties) & (int)VUEMApplication.ShortcutProperties.PinToStartMenu,
-                    isQuickLaunch = int.Parse(agProperty.Properties) & (int)VUEMApplication.ShortcutProperties.QuickLaunch,
+                    isAutoStart = int.Parse(agProperty.Properties) & (int)VuemValues.ApplicationProperty.isAutoStart,
+                    isDesktop = int.Parse(agProperty.Properties) & (int)VuemValues.ApplicationProperty.isDesktop,
+                    isStartMenu = int.Parse(agProperty.Properties) & (int)VuemValues.ApplicationProperty.isStartMenu,
+                    isPinToTaskBar = int.Parse(agProperty.Properties) & (int)VuemValues.ApplicationProperty.isPinToTaskBar,
+                    isPinToStartMenu = int.Parse(agProperty.Properties) & (int)VuemValues.ApplicationProperty.isPinToStartMenu,
+                    isQuickLaunch = int.Parse(agProperty.Properties) & (int)VuemValues.ApplicationProperty.isQuickLaunch,
                     IdFilterRule = actionGroupItem.IdFilterRule,
                     RevisionId = actionGroupItem.RevisionId
                 };
@@ -431,7 +431,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
             // This loads the full printer catalogue. Each printer-type action group property is
             // resolved against it by IdPrinter.
             var printers = _agentSettings.DataRepository.GetVuemPrintersList().ToList();
-            var agProperties = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name).Where(t => t.ActionType == (int)VUEMActionType.Printer).ToList();
+            var agProperties = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name).Where(t => t.ActionType == (int)VuemValues.ActionType.Printers).ToList();
             var newList = new List<VUEMAssignedActionGroupProperty>();
             //remove duplicates
             foreach (var temp in agProperties)
@@ -465,7 +465,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                     TargetPath = prT.TargetPath,
                     ExtLogin = prT.ExtLogin,
                     ExtPassword = prT.ExtPassword,
-                    isDefault = int.Parse(agProperty.Properties) & (int)VUEMPrinter.PrinterProperties.IsDefault,
+                    isDefault = int.Parse(agProperty.Properties) & (int)VuemValues.PrinterProperty.isDefault,
                     IdFilterRule = actionGroupItem.IdFilterRule,
                     RevisionId = actionGroupItem.RevisionId
                 };

@@ -8,27 +8,13 @@ using Dravenor.Vuem.Common.Libraries;
 using DevExpress.XtraBars;
 using Dravenor.Vuem.Agent.Controllers;
 using Dravenor.Vuem.Agent.History.Controllers;
-using Dravenor.Common.Exceptions;
 using Dravenor.Vuem.Common.Ui;
-using Dravenor.Vuem.Agent.Common.Libraries;
-using DevExpress.XtraTreeList.Nodes;
-using Dravenor.Utilities.SystemUtils;
-using Dravenor.Utilities.Misc.Native.APIsHelpers;
 using Dravenor.Agents.Configuration;
-using Dravenor.Utilities.Misc.Native.APIsHelpers.BrowsePrinter.Controller;
-using Dravenor.Utilities.Misc.Native.APIsHelpers.BrowsePrinter.Model;
-using Dravenor.Utilities.Misc.Native.APIsHelpers.BrowsePrinter.View;
-using Dravenor.Vuem.Agent.Common.Helpers;
 using Dravenor.Common.Data.Agent;
-using Dravenor.Plugins.Filters.Helper;
 using Dravenor.Utilities.Utils;
-using Dravenor.Vuem.Agent.Plugins.Helpers;
-using Dravenor.Plugins.DriveMappingManager.Helper;
-using Dravenor.Utilities.Web;
 using Dravenor.Vuem.Agent.Logging;
-using Dravenor.Vuem.Agent.Enums;
-using DevExpress.XtraEditors.Filtering;
 using System.Drawing;
+using static Dravenor.Vuem.ResultantActionsViewer.UiResourceImagesManager;
 
 namespace Dravenor.Vuem.ResultantActionsViewer
 {
@@ -44,7 +30,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
             var netdevicesList = _agentSettings.DataRepository.GetVuemNetDrivesList().ToList();
 
             var agProperties = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name)
-                                                        .Where(t => t.ActionType == (int)Plugins.Filters.Helper.VUEMActionType.NetDrives).ToList();
+                                                        .Where(t => t.ActionType == (int)VuemValues.ActionType.NetDrives).ToList();
 
             var filterAgProperties = new List<VUEMAssignedActionGroupProperty>();
             foreach (var temp in agProperties)
@@ -71,7 +57,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                     Description = netdevice.Description,
                     Name = netdevice.Name,
                     DisplayName = netdevice.DisplayName,
-                    State = (int)VUEMDataState.Enabled,
+                    State = (int)VUEMActionState.Enabled,
                     UseExtCredentials = netdevice.UseExtCredentials,
                     TargetPath = netdevice.TargetPath,
                     ExtLogin = netdevice.ExtLogin,
@@ -156,7 +142,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
             var vDrivesList = _agentSettings.DataRepository.GetVuemVirtualDrivesList().ToList();
 
             var agProperties = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name)
-                                                        .Where(t => t.ActionType == (int)Plugins.Filters.Helper.VUEMActionType.VirtualDrives).ToList();
+                                                        .Where(t => t.ActionType == (int)VuemValues.ActionType.VirtualDrives).ToList();
 
             var filterAgProperties = new List<VUEMAssignedActionGroupProperty>();
             foreach (var temp in agProperties)
@@ -181,7 +167,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                     ActionType = vdrive.ActionType,
                     Description = vdrive.Description,
                     Name = vdrive.Name,
-                    State = (int)VUEMDataState.Enabled,
+                    State = (int)VUEMActionState.Enabled,
                     TargetPath = vdrive.TargetPath,
                     Reserved01 = vdrive.Reserved01,
                     DriveLetter = agProperty.Properties,
@@ -256,7 +242,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
         private void DoRegValuesLstInGroup(VUEMAssignedActionGroup actionGroupItem, KeyValuePair<VUEMItem, string> item, bool isApplied)
         {
             var regValuesList = _agentSettings.DataRepository.GetVuemRegValuesList().ToList();
-            var agProperties = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name).Where(t => t.ActionType == (int)Plugins.Filters.Helper.VUEMActionType.RegistryItem).ToList();
+            var agProperties = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name).Where(t => t.ActionType == (int)VuemValues.ActionType.RegValues).ToList();
 
             var filterAgProperties = new List<VUEMAssignedActionGroupProperty>();
             foreach (var temp in agProperties)
@@ -280,7 +266,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                     ActionType = regValue.ActionType,
                     Description = regValue.Description,
                     Name = regValue.Name,
-                    State = (int)VUEMDataState.Enabled,
+                    State = (int)VUEMActionState.Enabled,
                     RunOnce = regValue.RunOnce,
                     TargetPath = regValue.TargetPath,
                     TargetRoot = regValue.TargetRoot,

@@ -20,7 +20,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
             // Only properties of type EnvVariable assigned to this item's name are used; entries
             // of other action types are handled by the sibling methods.
             var fromList = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name)
-                .Where(t => t.ActionType == (int)VUEMenumActionType.EnvVariable).ToList();
+                .Where(t => t.ActionType == (int)VuemValues.ActionType.EnvVariables).ToList();
             var idsList = new List<VUEMAssignedActionGroupProperty>();
 
             foreach (var temp in fromList)
@@ -141,7 +141,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
         {
             var variablesListAll = _agentSettings.DataRepository.GetVuemPortsList().ToList();
             var fromList = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name)
-                .Where(t => t.ActionType == (int)VUEMenumActionType.Port).ToList();
+                .Where(t => t.ActionType == (int)VuemValues.ActionType.Ports).ToList();
             var idsList = new List<VUEMAssignedActionGroupProperty>();
             foreach (var temp in fromList)
             {
@@ -244,7 +244,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
         {
             var variablesListAll = _agentSettings.DataRepository.GetVuemIniFilesOpsList().ToList();
             var fromList = _agentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name)
-                .Where(t => t.ActionType == (int)VUEMenumActionType.IniFileOps).ToList();
+                .Where(t => t.ActionType == (int)VuemValues.ActionType.IniFilesOps).ToList();
             var idsList = new List<VUEMAssignedActionGroupProperty>();
             foreach (var temp in fromList)
             {

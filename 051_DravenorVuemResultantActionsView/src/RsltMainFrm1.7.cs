@@ -408,7 +408,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
             bool boolean = MiscUtils.IntToBool(fileassoc.RunOnce);
             List<VUEMUserAssignedFileAssoc> objects = new List<VUEMUserAssignedFileAssoc>();
             VuemAgentHistoryController historyController = _vuemAgentHistoryController;
-            VuemAgentTaskType type = VuemAgentTaskType.VuemFileAssocs;
+            VuemAgentTaskType type = VuemAgentTaskType.FileAssociation;
             key = item.Key;
             string itemName1 = key.Name;
             // When the history cannot be read, the failure is only logged and processing goes on.
@@ -548,7 +548,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
             bool boolean = MiscUtils.IntToBool(usrdsn.RunOnce);
             List<VUEMUserAssignedUserDSN> objects = new List<VUEMUserAssignedUserDSN>();
             VuemAgentHistoryController historyController = _vuemAgentHistoryController;
-            VuemAgentTaskType type = VuemAgentTaskType.VuemUserDsns;
+            VuemAgentTaskType type = VuemAgentTaskType.VuemUserDsn;
             key = item.Key;
             string itemName1 = key.Name;
             // If reading the history fails, it is only logged. The DSN is then treated according
@@ -687,7 +687,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
             bool boolean = MiscUtils.IntToBool(filesysop.RunOnce);
             List<VUEMUserAssignedFileSystemOp> objects = new List<VUEMUserAssignedFileSystemOp>();
             VuemAgentHistoryController historyController = _vuemAgentHistoryController;
-            VuemAgentTaskType type = VuemAgentTaskType.VuemFileSystemOps;
+            VuemAgentTaskType type = VuemAgentTaskType.DirectoryOperation;
             key = item.Key;
             string itemName1 = key.Name;
             // If reading the history fails, it is only logged. Matching then relies on whatever

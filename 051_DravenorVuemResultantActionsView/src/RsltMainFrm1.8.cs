@@ -96,7 +96,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
          var _appliedTasks = new List<VUEMUserAssignedExtTask>();
          // History is looked up by the source item's name, not by its display text. A failed
          // lookup is logged and processing continues with whatever list the call returned.
-         if (!_vuemAgentHistoryController.GetTaskHistory(VuemAgentTaskType.ExternalTask, item.Key.Name, out _appliedTasks))
+         if (!_vuemAgentHistoryController.GetTaskHistory(VuemAgentTaskType.VuemExtTasks, item.Key.Name, out _appliedTasks))
          {
             _logger.AddException(MiscUtils.GetCodePath(), "Error Retrieving External Tasks Actions History for Item -> " + item.Value);
          }
@@ -222,7 +222,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
          vgroup1Child4.Text = "Run Once";
          var _runOnce = MiscUtils.IntToBool(inifileop.RunOnce);
          var _appliedTasks = new List<VUEMUserAssignedIniFileOp>();
-         if (!_vuemAgentHistoryController.GetTaskHistory(VuemAgentTaskType.IniOperation, item.Key.Name, out _appliedTasks))
+         if (!_vuemAgentHistoryController.GetTaskHistory(VuemAgentTaskType.ProcessIniFileOperation, item.Key.Name, out _appliedTasks))
          {
             _logger.AddException(MiscUtils.GetCodePath(), "Error Retrieving Ini File Operations Actions History for Item -> " + item.Value);
          }
@@ -486,7 +486,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
          vgroup1Child4.Text = "Run Once";
          var _runOnce = MiscUtils.IntToBool(regval.RunOnce);
          var _appliedTasks = new List<VUEMUserAssignedRegValue>();
-         if (!_vuemAgentHistoryController.GetTaskHistory(VuemAgentTaskType.RegValue, item.Key.Name, out _appliedTasks))
+         if (!_vuemAgentHistoryController.GetTaskHistory(VuemAgentTaskType.RegistryData, item.Key.Name, out _appliedTasks))
          {
             _logger.AddException(MiscUtils.GetCodePath(), "Error Retrieving Registry Values Actions History for Item -> " + item.Value);
          }

@@ -6,8 +6,6 @@ using DevExpress.Utils;
 using DevExpress.Skins;
 using DevExpress.LookAndFeel;
 using DevExpress.UserSkins;
-using DevExpress.XtraBars.Alerter;
-using DevExpress.XtraBars.Helpers;
 using DevExpress.XtraBars.Ribbon;
 using System.Linq;
 using System.Windows;
