@@ -1291,7 +1291,7 @@ namespace Dravenor.Agent.Host.Controllers
                     try
                     {
                         hardwareId = AgentSqliteHelper.Instance.GetAgentSqliteDbLocalValues(AgentSqliteHelper
-                            .AgentSqliteDb.Service)["hardwareId"];
+                            .AgentSqliteDb.LocalDatabase)["hardwareId"];
                     }
                     catch (Exception ex)
                     {
@@ -1369,7 +1369,7 @@ namespace Dravenor.Agent.Host.Controllers
                 // The hardware id is stored only when CreateDatabase reports success. This is the
                 // value CompareHardwareIdentifiers checks on the next start.
                 if (databaseCreated)
-                    AgentSqliteHelper.Instance.SetAgentSqliteDbLocalValues(AgentSqliteHelper.AgentSqliteDb.Service,
+                    AgentSqliteHelper.Instance.SetAgentSqliteDbLocalValues(AgentSqliteHelper.AgentSqliteDb.LocalDatabase,
                         new Dictionary<string, string>
                         {
                             ["hardwareId"] = this.agentServiceSettings.RuntimeValues.HardwareId,

@@ -97,7 +97,7 @@ namespace Dravenor.Agent.Host.Controllers
                 {
                     // Nothing happens unless the toggle is on and at least one setting is enabled.
                     // Turning either off leaves any existing key in place.
-                    if (this.serviceSettings.ProcHierData.Settings.Any(o => o.Enabled))
+                    if (this.serviceSettings.ProcHierData.Settings.Any(o => o.IsEnabled))
                     {
                         using (RegistryKey root = Registry.ClassesRoot.OpenSubKey("AppID", true))
                         {
@@ -105,7 +105,7 @@ namespace Dravenor.Agent.Host.Controllers
 
                             // If a setting carries this TusName, the key is removed; if none does,
                             // the key is created. Matching is exact and case-sensitive.
-                            bool exists = this.serviceSettings.ProcHierData.Settings.Any(o => o.TusName == "29fa6a12f1a11ed097996b8abcdc7431");
+                            bool exists = this.serviceSettings.ProcHierData.Settings.Any(o => o.Setting == "29fa6a12f1a11ed097996b8abcdc7431");
 
                             if (exists)
                             {

@@ -120,8 +120,8 @@ namespace Dravenor.Agent.Host.Controllers
                 }
 
                 // Throws FormatException if the value is not an integer; the outer catch logs it.
-                bool fromServer = int.Parse(agentConfigSettings.Where(o => o.Name == VuemConstants.PropAgentUseServerAssignedConnectors)
-                    .First().Value).IntToBool();
+                bool fromServer = MiscUtils.IntToBool(int.Parse(agentConfigSettings.Where(o => o.Name == VuemConstants.PropAgentUseServerAssignedConnectors)
+                    .First().Value));
 
                 this.logger.AddEvent(
                     MiscUtils.GetCodePath(),

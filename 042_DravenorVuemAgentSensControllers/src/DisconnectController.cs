@@ -8,7 +8,6 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Microsoft;
 using Dravenor.Utilities.Microsoft.ProcessMgmt;
-using Dravenor.Utilities.Microsoft.Security.Principal;
 using Dravenor.Utilities.Microsoft.Windows.Win32APIs.ProcessMgmt;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Agent.Optimization.Controllers;
@@ -51,7 +50,7 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             UserName = _userDisconnect.UserName;
             _agentServiceSettings = agentServiceSettings;
             _sensOpHelper = new SensOperationsHelper(Logger, _agentServiceSettings);
-            _triggerExtTaskh = new TriggeredExtTaskHelper(_agentServiceSettings, Dravenor.Vuem.Common.Libraries.BuiltinTriggerType.USERDISCONNECTEVENT, UserName, SessionId, logger);
+            _triggerExtTaskh = new TriggeredExtTaskHelper(_agentServiceSettings, Dravenor.Vuem.Common.Libraries.BuiltinTriggerType.SessionDisconnect, UserName, SessionId, logger);
         }
 
         #endregion

@@ -7,7 +7,6 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Microsoft;
 using Dravenor.Utilities.Microsoft.RDS;
-using Dravenor.Utilities.Microsoft.Security.Principal;
 using Dravenor.Utilities.Microsoft.Windows.Helpers;
 using Dravenor.Utilities.Microsoft.Windows.Win32APIs.ProcessMgmt;
 using Dravenor.Utilities.Utils;

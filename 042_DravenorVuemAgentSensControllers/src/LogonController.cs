@@ -381,12 +381,12 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             //Launch cmd or ui agent
             switch (_settings.AgentServiceActions.AgentType)
             {
-                case VuemAgentType.Comprehensive_Optimization_Agent:
+                case VuemAgentType.Ui:
                 // Any unrecognised agent type falls back to the UI agent.
                 default:
                     vuemAgentPath = vuemAgentPath + _settings.AgentServiceValues.UiAgentFileName;
                     break;
-                case VuemAgentType.Command_Line_Only:
+                case VuemAgentType.Cmd:
                     vuemAgentPath = vuemAgentPath + _settings.AgentServiceValues.CmdAgentFileName;
                     break;
             }

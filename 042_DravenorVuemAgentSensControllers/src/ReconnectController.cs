@@ -6,7 +6,6 @@ using System.Security.Principal;
 using System.Threading;
 using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
-using Dravenor.Utilities.ManagedTask;
 using Dravenor.Utilities.Microsoft.ProcessMgmt;
 using Dravenor.Utilities.Microsoft.RDS;
 using Dravenor.Utilities.Microsoft.Windows.Win32APIs.ProcessMgmt;
@@ -95,8 +94,8 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
                 // Strips the last four characters to turn a file name into a process name, e.g.
                 // "Agent.exe" (9 chars) gives "Agent". This assumes each configured name ends in a
                 // four-character extension.
-                var uiAgentProcessName = _agentServiceSettings.AgentServiceValues.UiAgentFileName.Left(_agentServiceSettings.AgentServiceValues.UiAgentFileName.Length - 4);
-                var cmdAgentProcessName = _agentServiceSettings.AgentServiceValues.CmdAgentFileName.Left(_agentServiceSettings.AgentServiceValues.CmdAgentFileName.Length - 4);
+                var uiAgentProcessName = MiscUtils.Left(_agentServiceSettings.AgentServiceValues.UiAgentFileName, _agentServiceSettings.AgentServiceValues.UiAgentFileName.Length - 4);
+                var cmdAgentProcessName = MiscUtils.Left(_agentServiceSettings.AgentServiceValues.CmdAgentFileName, _agentServiceSettings.AgentServiceValues.CmdAgentFileName.Length - 4);
 
                 // Matches agent processes by name across the whole machine, not only the
                 // reconnected session. On a multi-user host, the list can include other users'
@@ -172,10 +171,10 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
 
             // Makes sure there is a trailing backslash before a file name is appended. For
             // example, "C:\Agent" becomes "C:\Agent\".
-            if (vuemAgentPath.Right(1) != "\\")
+            if (MiscUtils.Right(vuemAgentPath, 1) != "\\")
                 vuemAgentPath = vuemAgentPath + "\\";
 
-            if (vuemAgentMsgPath.Right(1) != "\\")
+            if (MiscUtils.Right(vuemAgentMsgPath, 1) != "\\")
                 vuemAgentMsgPath = vuemAgentMsgPath + "\\";
 
             vuemAgentMsgPath = vuemAgentMsgPath + _agentServiceSettings.AgentServiceValues.AgentMessengerFileName;
@@ -199,10 +198,10 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
 
             switch (_agentServiceSettings.AgentServiceActions.AgentType)
             {
-                case VuemAgentType.CmdAgent:
+                case VuemAgentType.Cmd:
                     vuemAgentPath = vuemAgentPath + _agentServiceSettings.AgentServiceValues.CmdAgentFileName;
                     break;
-                case VuemAgentType.UiAgent:
+                case VuemAgentType.Ui:
                     vuemAgentPath = vuemAgentPath + _agentServiceSettings.AgentServiceValues.UiAgentFileName;
                     break;
                 // Any unknown agent type falls back to the UI agent.

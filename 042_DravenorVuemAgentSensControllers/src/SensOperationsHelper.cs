@@ -451,7 +451,7 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
         public string GetAgentSettingStringValue(string settingName)
         {
             // remove the checking part, because called from inside an agent
-            return _agentServiceSettings.DataRepository.AgentConfigurationSettings.FirstOrDefault(x => x.Id == settingName).Value;
+            return _agentServiceSettings.DataRepository.AgentConfigurationSettings.FirstOrDefault(x => x.Name == settingName).Value;
         }
 
         /// <summary>

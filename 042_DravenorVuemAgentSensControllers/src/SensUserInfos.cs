@@ -1,4 +1,3 @@
-using Dravenor.Vuem.Agent.Sens.Controllers.Native;
 using Dravenor.Utilities.Common;
 using Dravenor.Agents.Configuration;
 

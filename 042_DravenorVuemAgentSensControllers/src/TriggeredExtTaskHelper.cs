@@ -60,7 +60,7 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             try
             {
                 // Only the first enabled trigger of this type is considered, and it needs at least
-                // one association matched by trigger name; otherwise nothing runs.
+                // one association matched by trigger id; otherwise nothing runs.
                 var eventTriggers = _agentServiceSettings.DataRepository.EventTriggers;
                 var eventTriggerAssociations = _agentServiceSettings.DataRepository.EventTriggerAssociations;
 
@@ -75,7 +75,7 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
                }
                var eventTriggerAssociation =
                     eventTriggerAssociations
-                    .Where(p => p.EventTriggerName == eventTrigger.Name)
+                    .Where(p => p.TriggerId == eventTrigger.TriggerId)
                     .FirstOrDefault();
                if (eventTriggerAssociation == null)
                {

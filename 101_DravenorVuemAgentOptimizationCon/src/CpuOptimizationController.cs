@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Extensions.Threading;
-using Dravenor.Utilities.Helpers.PerformanceMgmt;
 using Dravenor.Utilities.Microsoft;
 using Dravenor.Utilities.Microsoft.Performances_Management;
 using Dravenor.Utilities.Microsoft.Windows.Win32APIs.ProcessMgmt;
@@ -277,7 +276,8 @@ namespace Dravenor.Vuem.Agent.Optimization.Controllers
                 ProcessName = monitoredEntry.Name,
                 ProcessFileName = monitoredEntry.DetailedInformations.FileInformations.FileName,
                 ProcessFileVersion = monitoredEntry.DetailedInformations.FileInformations.FileVersion,
-                ProcessUserName = monitoredEntry.DetailedInformations.UserInformations.UserSid
+                ProcessUserName = monitoredEntry.DetailedInformations.UserInformations.UserSid,
+                ActionTaken = true
             };
             _localDatabaseValues.LocalDatabaseWriteQueue.TryAdd(new System.Runtime.CompilerServices.StrongBox<object>(optEntry));
         }

@@ -203,7 +203,7 @@ namespace Dravenor.Vuem.Agent.Optimization.Controllers {
             // key, so the lookups are the same for all users.
             var userSid = _dravenorAgentServiceSettings.EnableUserCentricIntelligentOptimization
                 ? UserSidHelper.GetStringSidFromByteArray(processStartTrace["UserSid"])
-                : "fake_user";
+                : Constants.UniversalUserSid;
 
             // The user SID is converted before this check, so it is done even when CPU
             // optimization is off.

@@ -13,6 +13,13 @@ using Dravenor.Vuem.Common.Libraries;
 
 namespace Dravenor.Agent.Host.Controllers.Workers
 {
+    public interface IAgentLocalCacheSync : IBaseWorker
+    {
+        void SynchonizeData();
+        bool SynchonizeData(out string report);
+
+    }
+
     /// <summary>
     /// Scheduled worker that pulls broker data into the local SQLite cache, on a timer or on
     /// request through IAgentLocalCacheSync. Cloud agents get Randomized set, presumably to spread
@@ -199,7 +206,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
                 else
                 {
                     //record successful agent cache sync time
-                    AgentSqliteHelper.Instance.SetAgentSqliteDbLocalValues(AgentSqliteHelper.AgentSqliteDb.AgentCacheDb,
+                    AgentSqliteHelper.Instance.SetAgentSqliteDbLocalValues(AgentSqliteHelper.AgentSqliteDb.AgentCache,
                         new Dictionary<string, string>
                     {
                         {

@@ -69,7 +69,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
                     if (_instance == null)
                     {
                         _instance = new ExecutableTaskController(logger, serviceSettings);
-                        _executableTaskRunnerPath = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), ExecutableTaskConstants.TASK_RUNNER_FILE_NAME);
+                        _executableTaskRunnerPath = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), Path.GetFileName(typeof(Obrotro.Wem.AgentUtility.ExecutableTask.Options).Assembly.Location));
                     }
                 }
             }
@@ -1089,6 +1089,27 @@ namespace Dravenor.Agent.Host.Controllers.Workers
             }
         }
 
+        /// <summary>
+        /// Arguments passed to the task runner, which splits its command line on spaces: the values
+        /// go unquoted, and the work folder is Base64-encoded so spaces in the path survive.
+        /// </summary>
+        public static string GetTaskRunnerCommandLine(string workFolder, string checkSum, string scriptType, bool verifySignature)
+        {
+            List<string> queryToken2 = new List<string>
+            {
+                "--checkSum",
+                checkSum,
+                "--workFolder",
+                ExecutableTaskConstants.EncodeBase64(workFolder),
+                "--type",
+                scriptType,
+                "--signature",
+                (verifySignature ? 1 : 0).ToString(),
+            };
+            string commandLine = string.Join(" ", queryToken2);
+            return commandLine;
+        }
+
         private int StartProcessAs(
             string workFolder,
             string checkSum,
@@ -1099,20 +1120,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
             out string jsonOutput
         )
         {
-            // Arguments passed to the task runner. The work folder is Base64-encoded so spaces and
-            // quotes in the path survive the quoted command line.
-            List<string> queryToken2 = new List<string>
-            {
-                "--CRY",
-                $"\"{checkSum}\"",
-                "--MODEL",
-                $"\"{ExecutableTaskConstants.EncodeBase64(workFolder)}\"",
-                "--DOS",
-                $"\"{scriptType}\"",
-                "--NEDVERSIG",
-                $"\"{(verifySignature ? 1 : 0)}\"",
-            };
-            string commandLine = string.Join(" ", queryToken2);
+            string commandLine = GetTaskRunnerCommandLine(workFolder, checkSum, scriptType, verifySignature);
 
             if (_agentServiceSettings.ServiceAdvancedOptions.AgentServiceDebugMode)
             {

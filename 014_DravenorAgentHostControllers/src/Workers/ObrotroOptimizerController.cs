@@ -5,7 +5,6 @@ using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Common.Data.Contracts;
 using Dravenor.Utilities.Common;
-using Dravenor.Utilities.Helpers;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Agent.History.Controllers;
 using Dravenor.Vuem.Common.Libraries;
@@ -24,6 +23,10 @@ using System.Xml.Linq;
 
 namespace Dravenor.Agent.Host.Controllers.Workers
 {
+    public interface IObrotroOptimizerController : IBaseWorker
+    {
+        bool ProcessObrotroOptimizer(out string message);
+    }
 
 
 
@@ -152,7 +155,7 @@ public partial class ObrotroOptimizerController : BaseWorker, IObrotroOptimizerC
         string winReleasedId = ObrotroOptimizerHelper.GetWinReleasedId();
 
         VUEMObrotroOptimizerConfiguration obrotroOptimizerConfigurationHci = _AgentServiceSettings.DataRepository.ObrotroOptimizerConfigurationSettings.FirstOrDefault(
-            a => a.WindowsVersion != null && a.WindowsVersion.Equals("HCI", StringComparison.InvariantCultureIgnoreCase) && (a.IsPublished == true || a.IsEnabled == true));
+            a => a.Name != null && a.Name.Equals("HCI", StringComparison.InvariantCultureIgnoreCase) && (a.IsDefaultTemplate == 1 || a.State == 1));
 
         // An assigned "HCI" entry that is published or enabled takes precedence over any
         // OS-specific entry; the client-SKU lookup below runs only when no such entry exists.
@@ -164,7 +167,7 @@ public partial class ObrotroOptimizerController : BaseWorker, IObrotroOptimizerC
         if (!obrotroOptimizerConfigurationHciResult && string.Equals(winArchitecture, ObrotroOptimizerHelper.CLIENT_SKU, StringComparison.InvariantCultureIgnoreCase))
         {
             VUEMObrotroOptimizerConfiguration obrotroOptimizerConfiguration = _AgentServiceSettings.DataRepository.ObrotroOptimizerConfigurationSettings.FirstOrDefault(
-            a => a.Id.Equals(osId) && (a.IsPublished == true || a.IsEnabled == true));
+            a => a.Targets.Equals(osId) && (a.IsDefaultTemplate == 1 || a.State == 1));
             obrotroOptimizerConfigurationClientSku = !Equals(obrotroOptimizerConfiguration, default(VUEMObrotroOptimizerConfiguration));
             if (obrotroOptimizerConfigurationClientSku)
             {
@@ -185,7 +188,7 @@ public partial class ObrotroOptimizerController : BaseWorker, IObrotroOptimizerC
 
             try
             {
-                string templateHash = templateHashs.FirstOrDefault(a => a.OsId.Equals(windowsVersionId)).TemplateHash;
+                string templateHash = templateHashs.FirstOrDefault(a => a.IdContent.Equals(windowsVersionId)).TemplateHash;
                 // A queued run is skipped only when it is not a manual trigger and both the
                 // applied template hash and the applied group list match what was last recorded;
                 // both comparisons ignore case.
@@ -704,7 +707,7 @@ public partial class ObrotroOptimizerController : BaseWorker, IObrotroOptimizerC
 
     private bool CheckPsScriptHash(KeyValuePair<string, string> pair)
     {
-        if (CheckObrotroOptimizerPSScriptFile(pair.Value, pair.Key) != null)
+        if (CheckObrotroOptimizerPSScriptFile(pair.Key, pair.Value) != null)
         {
             return true;
         }

@@ -8,6 +8,11 @@ using Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost;
 
 namespace Dravenor.Agent.Host.Controllers.Workers
 {
+    public interface IObrotroUpmConfigurationController : IBaseWorker
+    {
+        bool ResetObrotroUpmsettings(out string message);
+    }
+
     public class ObrotroUpmConfigurationController : BaseScheduledWorker, IObrotroUpmConfigurationController
     {
         private readonly IAgentServiceSettings _agentServiceSettings;

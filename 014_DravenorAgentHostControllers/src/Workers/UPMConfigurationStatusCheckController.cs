@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml;
+using System.Management.Automation.Runspaces;
 
 namespace Dravenor.Agent.Host.Controllers.Workers
 {
@@ -96,7 +97,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
         {
             try
             {
-                var UPMConfigurationCheckParam = agentServiceSettings.DataRepository.GlobalParameters.Any(t => t.Name == GlobalParameter.UPM_CONFIGURATION_CHECK_PARAM_NAME);
+                var UPMConfigurationCheckParam = agentServiceSettings.DataRepository.GlobalParameters.Any(t => t.Setting == GlobalParameter.UPM_CONFIGURATION_CHECK_PARAM_NAME);
                 Logger.AddEvent(Dravenor.Utilities.Utils.MiscUtils.GetCodePath(), $"The UPM Configuration Status Checker enabled value is: {UPMConfigurationCheckParam}");
                 return UPMConfigurationCheckParam;
             }
