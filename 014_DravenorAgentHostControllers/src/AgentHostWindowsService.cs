@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceProcess;
+using Dravenor.Agent.Host.Controllers.Services;
 using Dravenor.Agent.Host.Controllers.Logging;
 using Dravenor.Agent.Host.Controllers.Workers;
 using Dravenor.Agents.Configuration;
+using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Common.Data.Agent.Proxy.GroupPolicy;
 using Dravenor.Utilities.Common;
@@ -21,6 +24,8 @@ namespace Dravenor.Agent.Host.Controllers
         private readonly Logger logger = new Logger();
 
         private AgentHostService agentHostService;
+
+        private readonly List<WcfServiceHost> serviceHosts = new List<WcfServiceHost>();
 
         public AgentHostWindowsService()
         {
@@ -51,6 +56,57 @@ namespace Dravenor.Agent.Host.Controllers
                 new CentralConfigurationMonitor(logger, agentServiceSettings, localCacheSync));
         }
 
+        /// <summary>
+        /// The hosts of the pipe services the session agents and the cache utility call.
+        /// </summary>
+        public static IList<WcfServiceHost> CreateServiceHosts(ILogger logger, IAgentServiceSettings agentServiceSettings, IAgentHostService agentHostService)
+        {
+            return new List<WcfServiceHost>
+            {
+                new AgentHostProxyServiceHost(logger, new ServiceHostWrapper<AgentProxyService>(AgentHostProxyEndpoint.Create(),
+                    new InstanceProviderBehavior<AgentProxyService>(() => new AgentProxyService(logger, agentServiceSettings)))),
+                new AgentMessagingServiceHost(logger, new ServiceHostWrapper<AgentMessagingService>(AgentHostMessagingEndpoint.Create(),
+                    new InstanceProviderBehavior<AgentMessagingService>(() => new AgentMessagingService(logger, agentServiceSettings)))),
+                new CacheSyncInterfaceServiceHost(logger, new ServiceHostWrapper<CacheSyncProxyService>(AgentHostCacheSyncEndpoint.Create(),
+                    new InstanceProviderBehavior<CacheSyncProxyService>(() => new CacheSyncProxyService(agentHostService)))),
+            };
+        }
+
+        /// <summary>
+        /// A host that does not open is logged and left out; the service runs on without it.
+        /// </summary>
+        private void StartServiceHosts()
+        {
+            foreach (var serviceHost in CreateServiceHosts(this.logger, this.logger.Settings, this.agentHostService))
+            {
+                try
+                {
+                    serviceHost.Start();
+                    this.serviceHosts.Add(serviceHost);
+                }
+                catch (Exception ex)
+                {
+                    this.logger.AddException(MiscUtils.GetCodePath(), serviceHost.GetType().Name + " did not open: " + ex.Message);
+                }
+            }
+        }
+
+        private void StopServiceHosts()
+        {
+            foreach (var serviceHost in this.serviceHosts)
+            {
+                try
+                {
+                    serviceHost.Stop();
+                }
+                catch (Exception ex)
+                {
+                    this.logger.AddException(MiscUtils.GetCodePath(), serviceHost.GetType().Name + " did not close: " + ex.Message);
+                }
+            }
+            this.serviceHosts.Clear();
+        }
+
         protected override void OnStart(string[] args)
         {
             try
@@ -58,6 +114,7 @@ namespace Dravenor.Agent.Host.Controllers
                 this.logger.Settings = new AgentServiceSettings(this.logger);
                 this.agentHostService = CreateAgentHostService(this.logger, this.logger.Settings);
                 this.agentHostService.Start();
+                this.StartServiceHosts();
             }
             catch (Exception ex)
             {
@@ -70,6 +127,7 @@ namespace Dravenor.Agent.Host.Controllers
 
         protected override void OnStop()
         {
+            this.StopServiceHosts();
             this.agentHostService?.Stop();
             // The log entries still queued are written before the process ends.
             this.logger.TryCloseLogger(TimeSpan.FromSeconds(10));
