@@ -145,6 +145,8 @@ namespace Dravenor.Agents.Configuration
         {
             // The search is the top-level System32 directory only. Keys are file names without the
             // extension, for example "notepad" maps to "<SystemDirectory>\notepad.exe".
+            // Mono on Linux has no system directory (SystemDirectory is ""): nothing to add there.
+            if (!Directory.Exists(Environment.SystemDirectory)) return;
             var files = Directory.GetFiles(Environment.SystemDirectory, "*.Exe");
 
             foreach (var file in files)
