@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests.AgentHost014
 {
-    public class AgentHostServiceTests
+    public class AgentHostServiceTests : SingletonResettingTests
     {
         // The start sets up the singletons the startup sequence and the workers call through
         // Instance, then builds the host service. Under Mono the build itself stops in 091's

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests.AgentHost014
 {
-    public class BrokerStandInTests
+    public class BrokerStandInTests : SingletonResettingTests
     {
         // The client endpoint the agent host's configuration names for an on-premises broker.
         private const string ClientConfig =

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Tests.AgentHost014
 {
-    public class ProxyServiceTests
+    public class ProxyServiceTests : SingletonResettingTests
     {
         // A data provider answering the named methods; every other one returns a default value.
         private sealed class FakeProvider : RealProxy
