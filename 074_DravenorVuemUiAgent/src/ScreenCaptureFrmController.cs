@@ -5,6 +5,7 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Common.Forms.Agent;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
+using Dravenor.Vuem.Agent.Kiosk.Controller;
 using Dravenor.Vuem.Agent.Libraries;
 using Dravenor.Vuem.Common.Ui;
 

@@ -182,9 +182,9 @@ namespace Dravenor.Vuem.UiAgent
 
         protected void ShowOneInstanceAllowedMessage()
         {
-            var txtOkButton = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.OkButton);
+            var txtOkButton = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmOk);
 
-            var flexInstanceMsg = new flexMsgBox(_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.ProcessOneInstanceAllowed), "Workspace Environment Management Agent", MessageBoxIcon.Hand, _agentSettings.Branding.UiAgentSkinName);
+            var flexInstanceMsg = new flexMsgBox(_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.OnlyOneAgentInstanceAllowed), "Workspace Environment Management Agent", MessageBoxIcon.Hand, _agentSettings.Branding.UiAgentSkinName);
             flexInstanceMsg.SetButtons(new[] { txtOkButton }, new[] { DialogResult.OK }, 2);
             flexInstanceMsg.SetMinSize(200, 100);
             flexInstanceMsg.Icon = Resources.monitor_sidebar;
@@ -478,7 +478,7 @@ namespace Dravenor.Vuem.UiAgent
             {
                 var menuScreenCapture = new ToolStripMenuItem
                 {
-                    Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.TakeScreenCaptureShot),
+                    Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ScreenCaptureMenuItem),
                     Enabled = state
                 };
                 menuScreenCapture.Click += VuemAgentNotifyOnScreenCapture;
@@ -490,7 +490,7 @@ namespace Dravenor.Vuem.UiAgent
             {
                 var menuResetActions = new ToolStripMenuItem
                 {
-                    Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ResetCachedActions)
+                    Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ResetActions)
                 };
                 menuResetActions.Click += VuemAgentNotifyOnResetActions;
                 _vuemAgentContextMenu.Items.Add(menuResetActions);
@@ -499,7 +499,7 @@ namespace Dravenor.Vuem.UiAgent
             // Application Management
             var menuApplications = new ToolStripMenuItem
             {
-                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.Applications),
+                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ManageApplicationsMenuItem),
                 Enabled = _agentSettings.UiAgentOptions.AgentAllowUsersToManageApplications
                           && _agentSettings.RuntimeValues.ShellExecutionContext == ShellExecutionContext.WinLogonContext
                           && state
@@ -510,7 +510,7 @@ namespace Dravenor.Vuem.UiAgent
             // Printer Management
             var menuPrinters = new ToolStripMenuItem
             {
-                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.Printers),
+                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ManagePrintersMenuItem),
                 Enabled = _agentSettings.UiAgentOptions.AgentAllowUsersToManagePrinters && state
             };
             menuPrinters.Click += VuemAgentNotifyOnManagePrinters;
@@ -522,7 +522,7 @@ namespace Dravenor.Vuem.UiAgent
             // Refresh
             var menuRefresh = new ToolStripMenuItem
             {
-                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.Refresh)
+                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.RefreshMenuItem)
             };
             menuRefresh.Click += VuemAgentNotifyOnRefresh;
             _vuemAgentContextMenu.Items.Add(menuRefresh);
@@ -530,7 +530,7 @@ namespace Dravenor.Vuem.UiAgent
             // Help
             var menuHelp = new ToolStripMenuItem
             {
-                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.Help),
+                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.HelpMenuItem),
                 Enabled = string.IsNullOrEmpty(_agentSettings.Helpdesk.UiAgentHelpLink) == false && state
             };
             menuHelp.Click += VuemAgentNotifyOnHelp;
@@ -541,7 +541,7 @@ namespace Dravenor.Vuem.UiAgent
             {
                 var menuCustom = new ToolStripMenuItem
                 {
-                    Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.Custom),
+                    Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.CustomMenuItem),
                     Enabled = string.IsNullOrEmpty(_agentSettings.Helpdesk.UiAgentCustomLink) == false && state
                 };
                 menuCustom.Click += VuemAgentNotifyOnCustom;
@@ -558,7 +558,7 @@ namespace Dravenor.Vuem.UiAgent
                 {
                     var menuUpgrade = new ToolStripMenuItem()
                     {
-                        Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.Upgrade),
+                        Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.UpgradeMenuItem),
                         Visible = _agentSettings.RuntimeValues.IsCurrentUserLocalAdmin && _agentSettings.AgentUpgrade.EnableManualUpgrade
                     };
                     menuUpgrade.Click += VuemAgentNotifyOnUpgrade;
@@ -570,7 +570,7 @@ namespace Dravenor.Vuem.UiAgent
             // About
             var menuAbout = new ToolStripMenuItem
             {
-                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.About)
+                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.AboutMenuItem)
             };
             menuAbout.Click += VuemAgentNotifyOnAbout;
             _vuemAgentContextMenu.Items.Add(menuAbout);
@@ -578,7 +578,7 @@ namespace Dravenor.Vuem.UiAgent
             // Exit
             var menuExit = new ToolStripMenuItem()
             {
-                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.Exit)
+                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ExitMenuItem)
             };
             menuExit.Click += VuemAgentNotifyOnExit;
 
@@ -607,7 +607,7 @@ namespace Dravenor.Vuem.UiAgent
             // Icons Menus
             _appsMenuItem = new ToolStripMenuItem
             {
-                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.MyApplications),
+                Text = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ApplicationsShortcutsMenuItem),
                 Enabled = true
             };
             
@@ -756,12 +756,12 @@ namespace Dravenor.Vuem.UiAgent
         {
             // The timeout is 60000 ms, so the balloon asks to stay up to one minute. Windows may
             // apply its own limits.
-            ShowBalloonTip(60000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.ProcessFinishingUp)}", ToolTipIcon.Warning);
+            ShowBalloonTip(60000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.ProcessingAlreadyExecuting)}", ToolTipIcon.Warning);
         }
 
         public void ShowDefaultErrorOccuredMessage()
         {
-            ShowBalloonTip(60000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.ProcessDistractError)}", ToolTipIcon.Error);
+            ShowBalloonTip(60000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.ErrorOccured)}", ToolTipIcon.Error);
         }
 
         public void EnableContextMenu()
@@ -797,7 +797,7 @@ namespace Dravenor.Vuem.UiAgent
             try
             {
                 // Trims the working set of this process. A failure is only logged.
-                ProcessMemory.EmptyWorkingSet(System.Diagnostics.Process.GetCurrentProcess().Handle);
+                Dravenor.Utilities.Microsoft.Windows.Win32APIs.ProcessMgmt.ProcessUtilities.EmptyProcessWorkingSetById((uint)System.Diagnostics.Process.GetCurrentProcess().Id);
             }
             catch (Exception exception)
             {
@@ -862,18 +862,18 @@ namespace Dravenor.Vuem.UiAgent
 
             if (isSuccess == true)
             {
-                ShowBalloonTip(30000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.ProcessUpgradeUpToDate)}", ToolTipIcon.Info);
+                ShowBalloonTip(30000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.AgentUpToDateContent)}", ToolTipIcon.Info);
             }
         }
 
         public void UpgradeStart()
         {
-            ShowBalloonTip(30000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.ProcessUpgradeInProgress)}", ToolTipIcon.Info);
+            ShowBalloonTip(30000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.AgentUpgradeInProgressContent)}", ToolTipIcon.Info);
         }
 
         public void UpgradeRestart()
         {
-            ShowBalloonTip(30000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.ProcessUpgradeRestart)}", ToolTipIcon.Info);
+            ShowBalloonTip(30000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.AgentUpgradeRestartContent)}", ToolTipIcon.Info);
         }
 
         #endregion Helpers
@@ -904,13 +904,13 @@ namespace Dravenor.Vuem.UiAgent
 
         public DialogResult GetExitConfirmation()
         {
-            var captionConfirmExit = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.UiClosingTitle);
-            var textConfirmExit = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.UiClosingConfirmation);
-            var txtYesExitUi = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.YesButton);
-            var txtNoExitUi = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.NoButton);
+            var captionConfirmExit = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ExitdlgCaption);
+            var textConfirmExit = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.Exitdlg);
+            var txtYesExitUi = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmYes);
+            var txtNoExitUi = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmNo);
 
 
-            var flexExitMsg = new flexMsgBox(captionConfirmExit, textConfirmExit, MessageBoxIcon.Question, _agentSettings.Branding.UiAgentSkinName);
+            var flexExitMsg = new flexMsgBox(textConfirmExit, captionConfirmExit, MessageBoxIcon.Question, _agentSettings.Branding.UiAgentSkinName);
             flexExitMsg.SetButtons(new[] { txtYesExitUi, txtNoExitUi},new[] { DialogResult.Yes, DialogResult.No },2);
             flexExitMsg.SetMinSize(200, 100);
             flexExitMsg.Icon = _myNotifyIcon;
@@ -920,12 +920,12 @@ namespace Dravenor.Vuem.UiAgent
 
         public DialogResult GetRefreshConfirmation()
         {
-            var captionConfirmRefresh = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.RefreshTitle);
-            var textConfirmRefresh = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.RefreshConfirmation);
-            var txtYesExitUi = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.YesButton);
-            var txtNoExitUi = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.NoButton);
+            var captionConfirmRefresh = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.RefreshdlgCaption);
+            var textConfirmRefresh = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.Refreshdlg);
+            var txtYesExitUi = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmYes);
+            var txtNoExitUi = _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.DlgConfirmNo);
 
-            var flexExitMsg = new flexMsgBox(captionConfirmRefresh, textConfirmRefresh, MessageBoxIcon.Question, _agentSettings.Branding.UiAgentSkinName);
+            var flexExitMsg = new flexMsgBox(textConfirmRefresh, captionConfirmRefresh, MessageBoxIcon.Question, _agentSettings.Branding.UiAgentSkinName);
             flexExitMsg.SetButtons(new[] { txtYesExitUi, txtNoExitUi }, new[] { DialogResult.Yes, DialogResult.No }, 2);
             flexExitMsg.SetMinSize(200, 100);
             flexExitMsg.Icon = _myNotifyIcon;
@@ -952,11 +952,11 @@ namespace Dravenor.Vuem.UiAgent
             // Otherwise a change to offline shows nothing.
             if (_agentSettings.RuntimeValues.ConnectivityState == ConnectivityState.Online)
             {
-                ShowBalloonTip(30000, _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.OnlineTitle), _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.OnlineText), ToolTipIcon.Info);
+                ShowBalloonTip(30000, _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ConnectionRestoredTitle), _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ConnectionAvailableBalloonText), ToolTipIcon.Info);
             }
             else if (_agentSettings.OfflineMode.OfflineModeEnabled && _agentSettings.RuntimeValues.IsCacheReady)
             {
-                ShowBalloonTip(30000, _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.OfflineModeTitle), _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.OfflineModeText), ToolTipIcon.Warning);
+                ShowBalloonTip(30000, _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ConnectionLostTitle), _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.ConnectionNotAvailableBalloonText), ToolTipIcon.Warning);
             }
         }
 
@@ -1054,7 +1054,7 @@ namespace Dravenor.Vuem.UiAgent
                 //clear flag first.
                 ClearUpgradeFlag();
 
-                ShowBalloonTip(30000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.ProcessUpgradeDone)}", ToolTipIcon.Info);
+                ShowBalloonTip(30000, "Workspace Environment Management Agent", $"{_agentSettings.LocalizationHelper.GetstrAgentProcessState(AgentProcess.AgentUpgradeDoneContent)}", ToolTipIcon.Info);
             }
         }
         

@@ -14,6 +14,7 @@ using Dravenor.Vuem.Agent.Logging;
 using Dravenor.Vuem.Common.Libraries;
 using Dravenor.Vuem.Common.Ui;
 using Dravenor.Vuem.UiAgent.Workers;
+using CmdLineHelper = Dravenor.Utilities.Utils.CmdLineHelper;
 
 namespace Dravenor.Vuem.UiAgent
 {
@@ -55,7 +56,7 @@ namespace Dravenor.Vuem.UiAgent
             _shellHelper = shellHelper;
 
             // Define Running Agent Type
-            _agentSettings.RuntimeValues.RunningAgentType = VuemAgentType.UiAgent;
+            _agentSettings.RuntimeValues.RunningAgentType = VuemAgentType.Ui;
 
             // Get Command line arguments
             var args = new CmdLineHelper.Arguments(Environment.GetCommandLineArgs());
@@ -196,8 +197,8 @@ namespace Dravenor.Vuem.UiAgent
         {
             if (!_agentSettings.UiAgentOptions.DisableAdministrativeRefreshFeedback)
             {
-                _uiContext.ShowBalloonTip(10000, _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.Refresh),
-                    _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.unsRefreshMessage), ToolTipIcon.Warning);
+                _uiContext.ShowBalloonTip(10000, _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.RefreshMenuItem),
+                    _agentSettings.LocalizationHelper.GetstrUiAgentMenuItem(UiAgentMenuItems.AdministrativeRefreshBalloonTitleBalloonText), ToolTipIcon.Warning);
             }
 
             Logger.AddEvent(MiscUtils.GetCodePath(), "\r\n\r\nProcessing received silent refresh request -> Starting silent refresh\r\n\r\n");
