@@ -57,7 +57,9 @@ namespace Dravenor.Agent.Host.Controllers
         }
 
         /// <summary>
-        /// The hosts of the pipe services the session agents and the cache utility call.
+        /// The hosts of the pipe services the session agents and the cache utility call, and the
+        /// host's own TCP endpoint that serves the local monitoring data. No command has a
+        /// processor here, so commands sent to it are refused and logged.
         /// </summary>
         public static IList<WcfServiceHost> CreateServiceHosts(ILogger logger, IAgentServiceSettings agentServiceSettings, IAgentHostService agentHostService)
         {
@@ -69,6 +71,9 @@ namespace Dravenor.Agent.Host.Controllers
                     new InstanceProviderBehavior<AgentMessagingService>(() => new AgentMessagingService(logger, agentServiceSettings)))),
                 new CacheSyncInterfaceServiceHost(logger, new ServiceHostWrapper<CacheSyncProxyService>(AgentHostCacheSyncEndpoint.Create(),
                     new InstanceProviderBehavior<CacheSyncProxyService>(() => new CacheSyncProxyService(agentHostService)))),
+                new AgentWcfServiceHost(logger, new ServiceHostWrapper<AgentWcfService>(new AgentWcfService(logger,
+                    new AgentHostCommandProcessor(new Dictionary<AgentHostCommand, ICommandProcessor>()), agentServiceSettings.LocalDataRepository)),
+                    new PortChecker(), AgentHostServiceEndpoint.DefaultPortForAgentWcfService),
             };
         }
 

@@ -4,11 +4,13 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Dravenor.Agent.Host.Controllers;
+using Dravenor.Agent.Host.Controllers.Workers;
 using Dravenor.Agents.Configuration;
 using Dravenor.Broker.StandIn;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Utilities.Common;
+using Obrotro.Wem.Common.Data.Agent.Sqlite;
 using Xunit;
 
 namespace Tests.AgentHost014
@@ -22,14 +24,15 @@ namespace Tests.AgentHost014
               </client><bindings><netTcpBinding><binding name=""Broker"" maxReceivedMessageSize=""2147483647""><security mode=""None"" /></binding></netTcpBinding></bindings>
               </system.serviceModel></configuration>";
 
-        // The host opens its broker client from the settings and reads the agent configuration
-        // that the broker was given.
+        // The host's configuration refresh reads the agent configuration the broker was given
+        // into its data repository and reports the update.
         [Fact]
-        public void TheHostReadsTheAgentConfigurationTheBrokerServes()
+        public void TheHostRefreshesTheConfigurationTheBrokerServes()
         {
             var dir = Path.Combine(Path.GetTempPath(), "broker-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "data.json"), @"{ ""GetVuemAgentConfigurationSettings"": [ { ""Name"": ""AgentLogFile"", ""Value"": ""agent.log"", ""State"": 1 } ] }");
+            File.WriteAllText(Path.Combine(dir, "data.json"), @"{ ""GetVuemAgentConfigurationSettings"": [ { ""Name"": ""AgentLogFile"", ""Value"": ""agent.log"", ""State"": 1 } ],
+                ""GetVuemSite"": { ""IdSite"": 1, ""Name"": ""Site"" }, ""GetExecutableTaskSettings"": { ""Item1"": [], ""Item2"": [] } }");
             File.WriteAllText(Path.Combine(dir, "client.config"), ClientConfig);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -42,7 +45,7 @@ namespace Tests.AgentHost014
                 try
                 {
                     var host = (HostSide) domain.CreateInstanceAndUnwrap(typeof(HostSide).Assembly.FullName, typeof(HostSide).FullName);
-                    Assert.Equal(new[] { "AgentLogFile=agent.log" }, host.ReadAgentConfiguration(port));
+                    Assert.Equal(new[] { "Configuration has been updated", "AgentLogFile=agent.log" }, host.RefreshConfiguration(port));
                 }
                 finally
                 {
@@ -54,21 +57,14 @@ namespace Tests.AgentHost014
         // Runs in an application domain that carries the host's client configuration.
         public class HostSide : MarshalByRefObject
         {
-            public string[] ReadAgentConfiguration(int port)
+            public string[] RefreshConfiguration(int port)
             {
                 ILogger logger = new RecordingLogger();
                 var settings = new AgentServiceSettings(logger) { BrokerSvcName = "127.0.0.1", BrokerSvcPort = port.ToString() };
-                settings.RuntimeValues.ConnectivityState = ConnectivityState.Online;
-                var client = new AgentBrokerClient(logger);
-                new AgentServiceHelper(logger, settings, null).OpenDataConnection(client, null);
-                try
-                {
-                    return client.GetVuemAgentConfigurationSettings().Select(s => s.Name + "=" + s.Value).ToArray();
-                }
-                finally
-                {
-                    client.Close();
-                }
+                AgentSqliteHelper.Initialize(logger);
+                var monitor = new CentralConfigurationMonitor(logger, settings, new AgentCacheSyncWorker(logger, settings));
+                monitor.RefreshAgentHostConfiguration(out var message);
+                return new[] { message }.Concat(settings.DataRepository.AgentConfigurationSettings.Select(s => s.Name + "=" + s.Value)).ToArray();
             }
         }
     }

@@ -144,13 +144,14 @@ namespace Tests.AgentHost014
             Assert.False(settings.WorkspaceAgents.ConnectedListeningAgents.ContainsKey(1014));
         }
 
-        // Under Mono the pipe hosts do not open; the start logs that and goes on.
+        // Under Mono the pipe hosts do not open, nor the TCP host (its metadata endpoint needs a
+        // policy version setter Mono lacks); the start logs that and goes on.
         [Fact]
         public void PipeHostsThatDoNotOpenAreOnlyLogged()
         {
             var logger = new RecordingLogger();
             var hosts = AgentHostWindowsService.CreateServiceHosts(logger, new AgentServiceSettings(logger), null);
-            Assert.Equal(3, hosts.Count);
+            Assert.Equal(4, hosts.Count);
             foreach (var host in hosts)
             {
                 if (Record.Exception(() => host.Start()) != null)

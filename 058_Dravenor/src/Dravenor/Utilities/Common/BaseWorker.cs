@@ -6,7 +6,7 @@ namespace Dravenor.Utilities.Common
 {
     /// <summary>
     /// A worker that runs InternalRun once on its own thread, until the work returns or Stop
-    /// cancels its token.
+    /// cancels its token (and, after five seconds, aborts the thread).
     /// </summary>
     public abstract class BaseWorker : IBaseWorker, IDisposable
     {
@@ -53,7 +53,9 @@ namespace Dravenor.Utilities.Common
                 thread = _thread;
             }
 
-            if (thread != null && thread != Thread.CurrentThread) thread.Join();
+            // A run still blocked after the wait (on a queue nothing fills any more) is aborted;
+            // the workers catch ThreadAbortException for that.
+            if (thread != null && thread != Thread.CurrentThread && !thread.Join(TimeSpan.FromSeconds(5))) thread.Abort();
         }
 
         public void Restart()
@@ -67,6 +69,11 @@ namespace Dravenor.Utilities.Common
             try
             {
                 InternalRun(token);
+            }
+            catch (ThreadAbortException)
+            {
+                // Stop aborted the run.
+                Thread.ResetAbort();
             }
             catch (Exception ex)
             {
