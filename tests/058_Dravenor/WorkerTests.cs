@@ -71,6 +71,35 @@ namespace Tests.Dravenor058
             Assert.Equal(2, stops);
         }
 
+        // A consumer waiting on a queue that nothing fills any more ignores its token; Stop
+        // aborts it after its wait, so a service stop does not hang.
+        [Fact]
+        public void StopEndsARunThatIgnoresItsToken()
+        {
+            var worker = new BlockedWorker();
+            worker.Start();
+            Assert.True(worker.Running.Wait(5000));
+            worker.Stop();
+
+            Assert.True(SpinWait.SpinUntil(() => worker.Stopped, 5000));
+            Assert.True(worker.Aborted);
+        }
+
+        private sealed class BlockedWorker : BaseWorker
+        {
+            public readonly ManualResetEventSlim Running = new ManualResetEventSlim();
+            public volatile bool Aborted;
+
+            public BlockedWorker() : base(null) { }
+
+            protected override void InternalRun(CancellationToken token)
+            {
+                Running.Set();
+                try { new ManualResetEventSlim().Wait(); }
+                catch (ThreadAbortException) { Aborted = true; }
+            }
+        }
+
         private sealed class ListLogger : BaseLogger
         {
             public readonly List<LogParam> Entries = new List<LogParam>();
