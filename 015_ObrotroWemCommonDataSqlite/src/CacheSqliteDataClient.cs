@@ -1224,6 +1224,8 @@ namespace Obrotro.Wem.Common.Data.Sqlite
                 IconStream = o.IconStream ?? string.Empty,
                 RevisionId = o.RevisionId,
                 Reserved01 = o.Reserved01 ?? string.Empty,
+                // Every row of this table is an application, the kind the 096 controller takes.
+                Type = "application",
             }).ToList();
         }
 
@@ -1819,7 +1821,8 @@ namespace Obrotro.Wem.Common.Data.Sqlite
                 IdFilterRule = r.a.IdFilterRule,
                 RevisionId = r.a.RevisionId,
                 Reserved01 = r.a.Reserved01 ?? string.Empty,
-                ActionGroupName = r.g.Name ?? string.Empty
+                ActionGroupName = r.g.Name ?? string.Empty,
+                DistinctName = r.g.Name ?? string.Empty
             }).ToList();
         }
 
@@ -1835,9 +1838,13 @@ namespace Obrotro.Wem.Common.Data.Sqlite
                 orderby p.IdAssignedActionGroup
                 select new { p, a, g };
 
+            // Id carries the action: the 096 application controller matches it to the application's
+            // Id. DistinctName is the group's name, as in the groups list above. PropertyType,
+            // IdPropertyValue, IdTarget and ApplyOrder have nothing to come from and stay unset;
+            // PropertyName has nothing either and is empty, like the other strings here.
             return query.ToList().Select(r => new VUEMAssignedActionGroupProperty
             {
-                Id = r.p.Id,
+                Id = r.p.IdAction,
                 IdAssignedActionGroup = r.p.IdAssignedActionGroup,
                 ActionType = r.p.ActionType,
                 IdAction = r.p.IdAction,
@@ -1846,6 +1853,10 @@ namespace Obrotro.Wem.Common.Data.Sqlite
                 IdSite = r.a.IdSite,
                 IdFilterRule = r.a.IdFilterRule,
                 State = r.g.State,
+                ActionGroupValid = r.g.State == ActionState.Enabled,
+                GroupType = r.p.ActionType == (int)VuemValues.ActionType.Apps ? "application" : string.Empty,
+                DistinctName = r.g.Name ?? string.Empty,
+                PropertyName = string.Empty,
                 RevisionId = r.p.RevisionId,
                 Reserved01 = r.p.Reserved01 ?? string.Empty
             }).ToList();

@@ -67,7 +67,7 @@ namespace Dravenor.Common.Data.Agent
 
                 if (_processMonitor == null)
                 {
-                    _processMonitor = new DynamicProcessMonitor("start");
+                    _processMonitor = new DynamicProcessMonitor("SELECT * FROM Win32_ProcessStartTrace");
                     _processMonitor.Start();
                 }
                 _processStartSubscribersCount++;

@@ -68,7 +68,7 @@ namespace Dravenor.Common.Data.Agent
 
                 if (_processMonitor == null)
                 {
-                    _processMonitor = new DynamicProcessMonitor("stop");
+                    _processMonitor = new DynamicProcessMonitor("SELECT * FROM Win32_ProcessStopTrace");
                     _processMonitor.Start();
                 }
                 _processStopSubscribersCount++;

@@ -129,7 +129,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
 
                             stopEvent = pending.Item2;
                             processId = (uint)stopEvent[@"ProcessID"];
-                            string stopFilePath = (string)stopEvent[@"FilePath"];
+                            string stopFilePath = (string)stopEvent[@"ProcessName"];
                             // The start event has not been recorded yet. Keep the stop and retry
                             // it, since a stop can arrive before its start.
                             if (!startedProcesses.TryRemove(processId, out startEvent))
@@ -138,7 +138,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
                                 continue;
                             }
 
-                            startFilePath = (string)startEvent[@"FilePath"];
+                            startFilePath = (string)startEvent[@"ProcessName"];
                             // A prefix match, so the stop path may be a shortened form of the
                             // start path. An empty start path never matches, and the start entry
                             // has already been removed either way.
@@ -151,7 +151,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
                                 continue;
                             }
 
-                            parentId = (uint)startEvent[@"ParentID"];
+                            parentId = (uint)startEvent[@"SessionID"];
                             // A parent ID of 0 cannot belong to a registered agent.
                             if (parentId == 0)
                             {
@@ -215,10 +215,10 @@ namespace Dravenor.Common.Data.Agent.Proxy
                 uint processId = (uint)stopEvent[@"ProcessID"];
                 IDictionary<string, object> startEvent;
                 uint parentId;
-                string stopFilePath = (string)stopEvent[@"FilePath"];
+                string stopFilePath = (string)stopEvent[@"ProcessName"];
                 if (startedProcesses.TryRemove(processId, out startEvent))
                 {
-                    startFilePath = (string)startEvent[@"FilePath"];
+                    startFilePath = (string)startEvent[@"ProcessName"];
                     if (string.IsNullOrEmpty(startFilePath) || !startFilePath.StartsWith(stopFilePath, StringComparison.OrdinalIgnoreCase))
                     {
                         if (agentServiceSettings.ServiceAdvancedOptions.AgentServiceDebugMode)
@@ -229,7 +229,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
                         return;
                     }
 
-                    parentId = (uint)startEvent[@"ParentID"];
+                    parentId = (uint)startEvent[@"SessionID"];
                     if (parentId == 0)
                     {
                         return;
@@ -360,8 +360,8 @@ namespace Dravenor.Common.Data.Agent.Proxy
                         uint processId = trigger.StartMessage.ProcessID;
                         // Logoff triggers read the parent and path from StopMessage. Logon
                         // triggers read them from StartMessage.
-                        uint parentId = callbackName == @"TriggerManagedLogoff" ? trigger.StopMessage.ParentID : trigger.StartMessage.ParentID;
-                        string filePath = callbackName == @"TriggerManagedLogoff" ? trigger.StopMessage.FilePath : trigger.StartMessage.FilePath;
+                        uint parentId = callbackName == @"TriggerManagedLogoff" ? trigger.StopMessage.SessionID : trigger.StartMessage.SessionID;
+                        string filePath = callbackName == @"TriggerManagedLogoff" ? trigger.StopMessage.ProcessName : trigger.StartMessage.ProcessName;
                         // A parent ID of 0 means the process has no agent to notify.
                         if (string.IsNullOrEmpty(callbackName) || parentId == 0)
                         {
@@ -452,11 +452,11 @@ namespace Dravenor.Common.Data.Agent.Proxy
 
             try
             {
-                uint parentId = (uint)startEvent[@"ParentID"];
+                uint parentId = (uint)startEvent[@"SessionID"];
                 dynamic trigger;
                 uint processId = (uint)startEvent[@"ProcessID"];
                 string filePath;
-                filePath = (string)startEvent[@"FilePath"];
+                filePath = (string)startEvent[@"ProcessName"];
                 // FileName is set before any early return, so every start stored by the finally
                 // block carries it. The stop paths read FileName when checking the stop list.
                 startEvent[@"FileName"] = Path.GetFileNameWithoutExtension(filePath);

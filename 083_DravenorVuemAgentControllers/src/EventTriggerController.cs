@@ -126,7 +126,7 @@ namespace Dravenor.Vuem.Agent.Controllers
                         }
 
                         dynamic eventArgs = message.Item2;
-                        var propertyName = (string)eventArgs.PropertyName;
+                        var propertyName = (string)eventArgs.CallbackName;
                         
                         log.AddEvent(MiscUtils.GetCodePath(),
                             $"Processing started for {propertyName} event.");
@@ -472,9 +472,9 @@ namespace Dravenor.Vuem.Agent.Controllers
             {
                 // Pid is converted through its string form, so any numeric type or numeric text is
                 // accepted. A negative or non-numeric value throws.
-                uint pid = Convert.ToUInt32(startEvent.StartedProcess.Pid.ToString());
-                string processName = startEvent.StartedProcess.ProcessName;
-                string imageName = startEvent.StartedProcess.ImageName;
+                uint pid = Convert.ToUInt32(startEvent.StartMessage.ProcessID.ToString());
+                string processName = startEvent.StartMessage.ProcessName;
+                string imageName = startEvent.StartMessage.FileName;
 
                 if (settings.AgentLogs.AgentDebugMode)
                 {
@@ -524,9 +524,9 @@ namespace Dravenor.Vuem.Agent.Controllers
         {
             try
             {
-                uint pid = Convert.ToUInt32(stopEvent.StoppedProcess.Pid.ToString());
-                string processName = stopEvent.StoppedProcess.ProcessName;
-                string imageName = stopEvent.StoppedProcess.ImageName;
+                uint pid = Convert.ToUInt32(stopEvent.StopMessage.ProcessID.ToString());
+                string processName = stopEvent.StopMessage.ProcessName;
+                string imageName = stopEvent.StopMessage.FileName;
 
                 if (settings.AgentLogs.AgentDebugMode)
                 {

@@ -1,16 +1,22 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Dravenor.Agents.Configuration;
+using Dravenor.Common.Data;
 using Dravenor.Utilities.Common;
+using Dravenor.Vuem.Agent.Libraries.Tasks.Controllers;
 using Dravenor.Vuem.Common.Libraries;
 using Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Rules;
 using Dravenor.Vuem.Common.Libraries.PrivilegeMgmt;
 using Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Rules;
 using Microsoft.Data.Sqlite;
+using Obrotro.Wem.Common.Data.Agent.Sqlite;
 using Obrotro.Wem.Common.Data.Sqlite;
 using Obrotro.Wem.DBSync.Common;
 using Obrotro.Wem.DBSync.Common.Data.Cache;
+using Tests.AgentProxy029;
 using Xunit;
 
 namespace Tests.ObrotroWemCommonDataSqlite
@@ -165,6 +171,51 @@ namespace Tests.ObrotroWemCommonDataSqlite
                 Assert.Equal(5, property.IdFilterRule);
                 Assert.Equal(1, property.State);
                 Assert.Equal("33", property.Properties);
+            }
+        }
+
+        private sealed class Applications : VuemApplicationController
+        {
+            public Applications(AgentSettings settings) : base(new ListLogger(), settings, new ConcurrentDictionary<VUEMItem, string>(), AgentExecutionContext.Login, AgentRefreshType.Logon) { }
+
+            public IList<VUEMUserAssignedApplication> Assigned(VUEMItem item)
+            {
+                Assert.True(RetrieveAssignedEntityTasksList(item, out var assigned));
+                return assigned;
+            }
+        }
+
+        // The agent reads the cache as the host hands it over; an application of an assigned
+        // action group joins the directly assigned one, under the assignment's filter rule.
+        [Fact]
+        public void Application_controller_adds_the_applications_of_assigned_action_groups()
+        {
+            Fill(ctx =>
+            {
+                ctx.VUEMApps.Add(new VUEMAppDbItem { IdApplication = 12, IdSite = 1, Name = "Calc" });
+                ctx.VUEMItems.Add(new VUEMItemDbItem { IdItem = 1, IdSite = 1, Name = "S-1-5-21-15" });
+                ctx.VUEMAssignedApps.Add(new VUEMAssignedAppDbItem { IdAssignedApplication = 1, IdSite = 1, IdApplication = 10, IdItem = 1 });
+                ctx.VUEMActionGroups.Add(new VUEMActionGroupDbItem { IdActionGroup = 30, IdSite = 1, Name = "Group", State = 1 });
+                ctx.VUEMAssignedActionGroups.Add(new VUEMAssignedActionGroupDbItem { IdAssignedActionGroup = 7, IdActionGroup = 30, IdSite = 1, IdItem = 1, IdFilterRule = 5 });
+                ctx.VUEMAssignedActionGroupsProperties.Add(new VUEMAssignedActionGroupsPropertyDbItem { Id = 1, IdAssignedActionGroup = 7, ActionType = 0, IdAction = 12, Properties = "1" });
+            });
+            using (var cache = new AgentCacheDataProvider(new ListLogger(), 1, _cache, Key))
+            {
+                cache.Open();
+                var settings = new AgentSettings(new ListLogger());
+                settings.InitializeDataRepository(new FakeOf<IAgentDataProvider>(new Dictionary<string, Func<object[], object>>
+                {
+                    ["GetVuemUserAssignedAppsList"] = a => cache.GetVuemUserAssignedAppsList((string)a[0]),
+                    ["GetVuemUserAssignedActionGroupsPropertiesList"] = a => cache.GetVuemUserAssignedActionGroupsPropertiesList((string)a[0]),
+                    ["GetVuemUserAssignedActionGroupsList"] = a => cache.GetVuemUserAssignedActionGroupsList((string)a[0]),
+                    ["GetVuemAppsList"] = a => cache.GetVuemAppsList()
+                }).Object);
+
+                var apps = new Applications(settings).Assigned(new VUEMItem { IdItem = 1, IdSite = 1, Name = "S-1-5-21-15" });
+
+                Assert.Equal(new long[] { 10, 12 }, apps.Select(x => x.IdApplication));
+                Assert.Equal(5, apps[1].IdFilterRule);
+                Assert.Equal(1, apps[1].isDesktop);
             }
         }
 

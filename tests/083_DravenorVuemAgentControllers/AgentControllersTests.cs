@@ -219,7 +219,7 @@ namespace Tests.AgentControllers083
 
             _provider.Answers["GetEventTriggers"] = () => new List<EventTrigger>
             {
-                Trigger(1, 1, Processes(1, "editor.exe")), Trigger(2, 1, Processes(2, "viewer.exe")), Trigger(3, 0, Processes(1, "off.exe"))
+                Trigger(1, 1, Processes(1, "editor")), Trigger(2, 1, Processes(2, "viewer")), Trigger(3, 0, Processes(1, "off"))
             };
             _provider.Answers["GetEventTriggerAssociations"] = () => new List<EventTriggerAssociation> { Association(1, 10), Association(2, 20), Association(3, 30) };
             _settings.InitializeDataRepository((IAgentDataProvider)_provider.GetTransparentProxy());
@@ -235,18 +235,18 @@ namespace Tests.AgentControllers083
             try
             {
                 controller.RefreshEventTriggers();
-                Assert.Equal(new[] { "editor.exe" }, listener.Monitored[VuemValues.Registry.OnStartedHive]);
-                Assert.Equal(new[] { "viewer.exe" }, listener.Monitored[VuemValues.Registry.OnStoppedHive]);
+                Assert.Equal(new[] { "editor" }, listener.Monitored[VuemValues.Registry.OnStartedHive]);
+                Assert.Equal(new[] { "viewer" }, listener.Monitored[VuemValues.Registry.OnStoppedHive]);
 
                 dynamic Event(string name, string image)
                 {
                     dynamic process = new ExpandoObject();
-                    process.Pid = 42;
-                    process.ProcessName = Path.GetFileNameWithoutExtension(image);
-                    process.ImageName = image;
+                    process.ProcessID = 42;
+                    process.ProcessName = image;
+                    process.FileName = Path.GetFileNameWithoutExtension(image);
                     dynamic e = new ExpandoObject();
-                    e.PropertyName = name;
-                    e.StartedProcess = process;
+                    e.CallbackName = name;
+                    e.StartMessage = process;
                     return e;
                 }
 
