@@ -7,6 +7,7 @@ using Dravenor.Agent.Host.Controllers.Workers;
 using Dravenor.Agents.Configuration;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
+using Dravenor.Common.Data.Agent.Proxy;
 using Dravenor.Common.Data.Agent.Proxy.GroupPolicy;
 using Dravenor.Utilities.Common;
 using Dravenor.Utilities.Utils;
@@ -48,6 +49,7 @@ namespace Dravenor.Agent.Host.Controllers
             AgentProcessHierarchyControlHelper.Initialize(logger, agentServiceSettings);
             ExecutableTaskController.Initialize(logger, agentServiceSettings);
             ObrotroOptimizerController.Initialize(logger, agentServiceSettings);
+            UserProcessEventManager.Initialize(logger, agentServiceSettings);
             // The autologon and FSO mode helpers share the flag name their instance sets.
             new AutologonHelper();
 
@@ -119,6 +121,15 @@ namespace Dravenor.Agent.Host.Controllers
                 this.logger.Settings = new AgentServiceSettings(this.logger);
                 this.agentHostService = CreateAgentHostService(this.logger, this.logger.Settings);
                 this.agentHostService.Start();
+                try
+                {
+                    UserProcessEventManager.Instance.Start();
+                }
+                catch (Exception ex)
+                {
+                    // Watchers that do not start (as under Mono) are logged; the service runs on.
+                    this.logger.AddException(MiscUtils.GetCodePath(), "UserProcessEventManager did not start: " + ex.Message);
+                }
                 this.StartServiceHosts();
             }
             catch (Exception ex)
@@ -133,6 +144,7 @@ namespace Dravenor.Agent.Host.Controllers
         protected override void OnStop()
         {
             this.StopServiceHosts();
+            UserProcessEventManager.Instance.Stop();
             this.agentHostService?.Stop();
             // The log entries still queued are written before the process ends.
             this.logger.TryCloseLogger(TimeSpan.FromSeconds(10));

@@ -60,13 +60,13 @@ namespace Dravenor.Common.Data.Agent.Proxy
                 {
                     try
                     {
-                        if (settingName == "\\SEGA\\Task Manager")
+                        if (settingName == VuemConstants.SystemUtilitiesSettings.ProcessManagementBlackListingEnabled)
                             return ProcessEnableProcessesBlackListing(pKey);
-                        if (settingName == "EnableProcessesWhiteListing")
+                        if (settingName == VuemConstants.SystemUtilitiesSettings.ProcessManagementWhiteListingEnabled)
                             return ProcessEnableProcessesWhiteListing(pKey);
-                        if (settingName.StartsWith("\\SEGA\\Control Panel"))
+                        if (settingName.StartsWith(VuemConstants.SystemUtilitiesSettings.ProcessManagementBlackListedProcesses))
                             return ProcessEnableProcessesBlackListing(pKey);
-                        if (settingName.StartsWith("EnableProcessesWhiteListing"))
+                        if (settingName.StartsWith(VuemConstants.SystemUtilitiesSettings.ProcessManagementWhiteListedProcesses))
                             return ProcessEnableProcessesWhiteListing(pKey);
                         if (Settings.ServiceAdvancedOptions.AgentServiceDebugMode)
                             Logger.AddWarning(MiscUtils.GetCodePath(), "Unknown setting is processed: " + settingName);
@@ -100,24 +100,24 @@ namespace Dravenor.Common.Data.Agent.Proxy
         /// <param name="pKey">The policy key.</param>
         protected bool ProcessEnableProcessesWhiteListing(RegistryKey pKey)
         {
-            // Every lookup expects its entry under the Task Manager path; FirstOrDefault returns
+            // Every lookup expects its entry under the name 091's ProcessManagement reads; FirstOrDefault returns
             // null when one is missing, and reading Value then throws, which ProcessEntitySetting
             // catches and turns into false.
-            var enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Path == "\\SEGA\\Task Manager" && s.Name == "Enable");
+            var enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Name == VuemConstants.SystemUtilitiesSettings.ProcessManagementWhiteListingEnabled);
             var enabledTaskMgr = enableTaskManagerSetting.Value;
-            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Path == "\\SEGA\\Task Manager" && s.Name == "RunBefore");
+            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Name == VuemConstants.SystemUtilitiesSettings.ProcessManagementWhiteListedProcessesExLocalAdmins);
             var excludeAdmins = enableTaskManagerSetting.Value;
 
-            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Path == "\\SEGA\\Task Manager" && s.Name == "UGBlockList");
+            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Name == VuemConstants.SystemUtilitiesSettings.ProcessManagementWhiteListedProcessesExSpecifiedGroups);
             var useExclusions = enableTaskManagerSetting.Value;
 
-            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Path == "\\SEGA\\Task Manager" && s.Name == "Users");
+            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Name == VuemConstants.SystemUtilitiesSettings.ProcessManagementWhiteListedProcessesSpecifiedGroupsList);
             var exclusionList = enableTaskManagerSetting.Value;
 
-            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Path == "\\SEGA\\Task Manager" && s.Name == "Groups");
+            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Name == VuemConstants.SystemUtilitiesSettings.ProcessManagementWhiteListedProcesses);
             var allowedProcesses = enableTaskManagerSetting.Value;
 
-            // Admins are exempt only when the user is an admin and the RunBefore flag is non-zero;
+            // Admins are exempt only when the user is an admin and the ExLocalAdmins flag is non-zero;
             // int.Parse throws on text that is not a number.
             var iAmAdmin = IsUserAdmin && MiscUtils.IntToBool(int.Parse(excludeAdmins));
             if (iAmAdmin)
@@ -207,19 +207,19 @@ namespace Dravenor.Common.Data.Agent.Proxy
         /// <param name="pKey">The policy key.</param>
         protected bool ProcessEnableProcessesBlackListing(RegistryKey pKey)
         {
-            var enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Path == "\\SEGA\\Task Manager" && s.Name == "Enable");
+            var enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Name == VuemConstants.SystemUtilitiesSettings.ProcessManagementBlackListingEnabled);
             var enabledTaskMgr = enableTaskManagerSetting.Value;
-            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Path == "\\SEGA\\Task Manager" && s.Name == "RunAfter");
+            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Name == VuemConstants.SystemUtilitiesSettings.ProcessManagementBlackListedProcessesExLocalAdmins);
             var excludeAdmins = enableTaskManagerSetting.Value;
-            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Path == "\\SEGA\\Task Manager" && s.Name == "RGBlockList");
+            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Name == VuemConstants.SystemUtilitiesSettings.ProcessManagementBlackListedProcessesExSpecifiedGroups);
             var useExclusions = enableTaskManagerSetting.Value;
-            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Path == "\\SEGA\\Task Manager" && s.Name == "Users");
+            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Name == VuemConstants.SystemUtilitiesSettings.ProcessManagementBlackListedProcessesSpecifiedGroupsList);
             var exclusionList = enableTaskManagerSetting.Value;
-            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Path == "\\SEGA\\Task Manager" && s.Name == "Groups");
+            enableTaskManagerSetting = CurrentSettings.FirstOrDefault(s => s.Name == VuemConstants.SystemUtilitiesSettings.ProcessManagementBlackListedProcesses);
             var blockedProcesses = enableTaskManagerSetting.Value;
 
-            // In this variant the admin exemption comes from the RunAfter entry and the exclusion
-            // switch from RGBlockList.
+            // In this variant the admin exemption comes from the black list's ExLocalAdmins entry and the exclusion
+            // switch from its ExSpecifiedGroups entry.
             var iAmAdmin = IsUserAdmin && MiscUtils.IntToBool(int.Parse(excludeAdmins));
             if (iAmAdmin)
                 if (Settings.ServiceAdvancedOptions.AgentServiceDebugMode)

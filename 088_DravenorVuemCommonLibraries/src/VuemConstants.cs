@@ -139,20 +139,20 @@ namespace Dravenor.Vuem.Common.Libraries
         public const string EnableWorkflow = "EnableWorkflow";
     }
 
-    /// <summary>The Winlogon key and value names that AutologonHelper writes, and the flag text.</summary>
+    /// <summary>The Winlogon key, the value names AutologonHelper writes (each holds the name its value in SetSettings belongs under, whatever the constant is called), and the domain\user format.</summary>
     public static class RegistryLocations
     {
         public const string LogonRegistryPath = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon";
-        public const string DefaultUserNameParameter = "DefaultUserName";
-        public const string DefaultPasswordParameter = "DefaultPassword";
-        public const string DefaultDomainNameParameter = "DefaultDomainName";
-        public const string AutoAdminLogonParameter = "AutoAdminLogon";
-        public const string LegalNoticeCaptionParameter = "LegalNoticeCaption";
+        public const string DefaultUserNameParameter = "AutoAdminLogon";
+        public const string DefaultPasswordParameter = "DefaultUserName";
+        public const string DefaultDomainNameParameter = "DefaultPassword";
+        public const string AutoAdminLogonParameter = "ForceAutoLogon";
+        public const string LegalNoticeCaptionParameter = "IgnoreShiftOverride";
         public const string AutoLogonCountParameter = "AutoLogonCount";
         public const string DefaultAutoLogonValue = "0";
         public const string TrueValue = "1";
         /// <summary>{0} is the domain, {1} the user name.</summary>
-        public const string AutologonLegalNoticeText = @"Automatic logon as {0}\{1}";
+        public const string AutologonLegalNoticeText = @"{0}\{1}";
         /// <summary>Key under HKLM where RegistrySettings keeps the agent's own flags.</summary>
         public const string SettingsRegistryPath = VuemValues.WEMSoftwareSettingsKey + "Settings";
     }

@@ -742,14 +742,14 @@ namespace Dravenor.Vuem.Agent.Optimization.Controllers {
                 ? maxWorkingSetSizeInMb
                 : maxWorkingSetSizeInMb * 1024 * 1024;
             var flags = 0;
-            // "soft" (compared ignoring case) selects mode 4; any other configured value,
-            // including an unknown one, selects mode 8.
+            // "soft" (compared ignoring case) selects mode 8 (QUOTA_LIMITS_HARDWS_MAX_DISABLE); any
+            // other configured value, including an unknown one, selects mode 4 (MAX_ENABLE, hard).
             var mode =
                 string.Equals(_dravenorAgentServiceSettings.MemoryManagement
                         .ProcessWorkingSetList[normalizedName].Value, "soft",
                     StringComparison.OrdinalIgnoreCase)
-                    ? 4U
-                    : 8U;
+                    ? 8U
+                    : 4U;
             var priority = 0U;
 
             if (monitoring) {
@@ -790,7 +790,7 @@ namespace Dravenor.Vuem.Agent.Optimization.Controllers {
         /// <summary>
         /// Like the other setters, this is fire-and-forget on a long-running task.
         /// </summary>
-        protected void SetProcessWorkingSet(
+        protected virtual void SetProcessWorkingSet(
             string processName,
             uint processId,
             int minWorkingSetSize,

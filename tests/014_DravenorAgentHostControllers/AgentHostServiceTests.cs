@@ -4,6 +4,7 @@ using Dravenor.Agent.Host.Controllers.Workers;
 using Dravenor.Agents.Configuration;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
+using Dravenor.Common.Data.Agent.Proxy;
 using Dravenor.Common.Data.Agent.Proxy.GroupPolicy;
 using Dravenor.Vuem.Agent.Upgrade.Controllers;
 using Obrotro.Wem.Common.Data.Agent.Sqlite;
@@ -31,6 +32,7 @@ namespace Tests.AgentHost014
             Assert.NotNull(AgentProcessHierarchyControlHelper.Instance);
             Assert.NotNull(ExecutableTaskController.Instance);
             Assert.NotNull(ObrotroOptimizerController.Instance);
+            Assert.NotNull(UserProcessEventManager.Instance);
         }
 
         // With the broker unreachable the refresh falls back to the agent cache; with no cache

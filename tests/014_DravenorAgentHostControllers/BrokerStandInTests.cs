@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using Dravenor.Agent.Host.Controllers;
 using Dravenor.Agent.Host.Controllers.Workers;
 using Dravenor.Agents.Configuration;
@@ -10,6 +12,7 @@ using Dravenor.Broker.StandIn;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
 using Dravenor.Utilities.Common;
+using Dravenor.Vuem.Common.Libraries;
 using Obrotro.Wem.Common.Data.Agent.Sqlite;
 using Xunit;
 
@@ -24,15 +27,44 @@ namespace Tests.AgentHost014
               </client><bindings><netTcpBinding><binding name=""Broker"" maxReceivedMessageSize=""2147483647""><security mode=""None"" /></binding></netTcpBinding></bindings>
               </system.serviceModel></configuration>";
 
+        // What the broker serves: the agent configuration, the site, an optimizer configuration
+        // assigned to this agent and the acceptance of the statistics sent to it.
+        private const string Data = @"{ ""GetVuemAgentConfigurationSettings"": [ { ""Name"": ""AgentLogFile"", ""Value"": ""agent.log"", ""State"": 1 } ],
+            ""GetVuemSite"": { ""IdSite"": 1, ""Name"": ""Site"" }, ""GetExecutableTaskSettings"": { ""Item1"": [], ""Item2"": [] },
+            ""GetVuemObrotroOptimizerConfigurationSettings"": [ { ""Name"": ""HCI"", ""State"": 1 } ], ""RecordOrUpdateAgentStatistic"": true }";
+
         // The host's configuration refresh reads the agent configuration the broker was given
         // into its data repository and reports the update.
         [Fact]
         public void TheHostRefreshesTheConfigurationTheBrokerServes()
         {
+            Assert.Equal(new[] { "Configuration has been updated", "AgentLogFile=agent.log" }, OnHostSide((host, port) => host.RefreshConfiguration(port)));
+        }
+
+        // Online and not told to use the cache, the optimizer reads its script from the broker;
+        // offline it reads the cache (which is not ready here).
+        [Fact]
+        public void TheOptimizerReadsTheBrokerWhenOnlineAndTheCacheOtherwise()
+        {
+            var sources = OnHostSide((host, port) => host.OptimizerDataSources(port));
+
+            Assert.Equal(2, sources.Length);
+            Assert.Contains("(online) Broker Service successfully", sources[0]);
+            Assert.Contains("AgentSqliteHelper.Instance is not ready", sources[1]);
+        }
+
+        // Once the refresh has found the broker, the statistics updater sends the queued statistic.
+        [Fact]
+        public void TheStatisticsUpdaterSendsTheQueuedStatisticWhenConnected()
+        {
+            Assert.True(OnHostSide((host, port) => host.SendStatistic(port)));
+        }
+
+        private static T OnHostSide<T>(Func<HostSide, int, T> call)
+        {
             var dir = Path.Combine(Path.GetTempPath(), "broker-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "data.json"), @"{ ""GetVuemAgentConfigurationSettings"": [ { ""Name"": ""AgentLogFile"", ""Value"": ""agent.log"", ""State"": 1 } ],
-                ""GetVuemSite"": { ""IdSite"": 1, ""Name"": ""Site"" }, ""GetExecutableTaskSettings"": { ""Item1"": [], ""Item2"": [] } }");
+            File.WriteAllText(Path.Combine(dir, "data.json"), Data);
             File.WriteAllText(Path.Combine(dir, "client.config"), ClientConfig);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -44,8 +76,7 @@ namespace Tests.AgentHost014
                 var domain = AppDomain.CreateDomain("agent", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = Path.Combine(dir, "client.config") });
                 try
                 {
-                    var host = (HostSide) domain.CreateInstanceAndUnwrap(typeof(HostSide).Assembly.FullName, typeof(HostSide).FullName);
-                    Assert.Equal(new[] { "Configuration has been updated", "AgentLogFile=agent.log" }, host.RefreshConfiguration(port));
+                    return call((HostSide) domain.CreateInstanceAndUnwrap(typeof(HostSide).Assembly.FullName, typeof(HostSide).FullName), port);
                 }
                 finally
                 {
@@ -57,15 +88,54 @@ namespace Tests.AgentHost014
         // Runs in an application domain that carries the host's client configuration.
         public class HostSide : MarshalByRefObject
         {
-            public string[] RefreshConfiguration(int port)
+            private readonly RecordingLogger logger = new RecordingLogger();
+
+            private AgentServiceSettings Refresh(int port, out string message)
             {
-                ILogger logger = new RecordingLogger();
                 var settings = new AgentServiceSettings(logger) { BrokerSvcName = "127.0.0.1", BrokerSvcPort = port.ToString() };
                 AgentSqliteHelper.Initialize(logger);
                 var monitor = new CentralConfigurationMonitor(logger, settings, new AgentCacheSyncWorker(logger, settings));
-                monitor.RefreshAgentHostConfiguration(out var message);
+                monitor.RefreshAgentHostConfiguration(out message);
+                return settings;
+            }
+
+            public string[] RefreshConfiguration(int port)
+            {
+                var settings = Refresh(port, out var message);
                 return new[] { message }.Concat(settings.DataRepository.AgentConfigurationSettings.Select(s => s.Name + "=" + s.Value)).ToArray();
             }
+
+            public string[] OptimizerDataSources(int port)
+            {
+                var settings = Refresh(port, out _);
+                var optimizer = new Optimizer(logger, settings);
+                optimizer.Apply();
+                settings.RuntimeValues.ConnectivityState = ConnectivityState.Offline;
+                optimizer.Apply();
+                return logger.Entries.Where(e => e.Contains("Broker Service successfully") || e.Contains("is not ready")).ToArray();
+            }
+
+            public bool SendStatistic(int port)
+            {
+                var settings = Refresh(port, out _);
+                // Registration itself stops under Mono where it reads the machine's properties.
+                settings.RuntimeValues.IsAgentRegistered = true;
+                var statistic = new StrongBox<object>(new AgentStatistic { IdSite = 1 });
+                settings.SessionsMonitoringValues.StatisticsQueue.Enqueue(statistic);
+                var updater = new StatisticsUpdater(logger, settings);
+                updater.Start();
+                // A sent statistic's box is emptied; one that is not sent goes back to the queue.
+                var sent = SpinWait.SpinUntil(() => statistic.Value == null, 10000);
+                updater.Stop();
+                return sent;
+            }
+        }
+
+        // The optimizer's queue worker applies a queued task through this step.
+        private class Optimizer : ObrotroOptimizerController
+        {
+            public Optimizer(ILogger logger, IAgentServiceSettings settings) : base(logger, settings) { }
+            public void Apply() => ProcessObrotroOptimizerSettings(ObrotroOptimizerHelper.TaskType.SpecialTask);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Tests.AgentHost014
         public void Dispose()
         {
             foreach (var type in new[] { typeof(Obrotro.Wem.Common.Data.Agent.Sqlite.AgentSqliteHelper), typeof(Dravenor.Common.Data.Agent.Proxy.GroupPolicy.GroupPolicyStore),
-                typeof(Dravenor.Vuem.Agent.Upgrade.Controllers.AgentUpgradeHelper) })
+                typeof(Dravenor.Vuem.Agent.Upgrade.Controllers.AgentUpgradeHelper), typeof(Dravenor.Common.Data.Agent.Proxy.UserProcessEventManager) })
             {
                 foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 {

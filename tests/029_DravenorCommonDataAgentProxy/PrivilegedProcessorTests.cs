@@ -1,9 +1,18 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Principal;
 using System.ServiceModel;
+using Dravenor.Agent.Host.Controllers.Services;
+using Dravenor.Agents.Configuration;
+using Dravenor.Common.Data.Agent;
+using Dravenor.Common.Data.Agent.Proxy;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Faults;
 using Dravenor.Vuem.Common.Libraries;
 using Xunit;
 using Env = Dravenor.Vuem.Common.Libraries.VUEMEnvironmentalSetting;
+using U = Dravenor.Agents.Configuration.VuemConstants.SystemUtilitiesSettings;
 
 namespace Tests.AgentProxy029
 {
@@ -115,17 +124,50 @@ namespace Tests.AgentProxy029
                 hive.Create(@"Software\Policies").Close();
                 const string list = @"Software\Policies\Windows\EnableSystemLogon";
 
-                Assert.True(new SystemUtilitiesProcessor(hive.Sid, ("Enable", "1"), ("RunBefore", "0"), ("UGBlockList", "0"), ("Users", ""), ("Groups", "app1.exe;app2.exe"))
-                    .ProcessEntitySetting("EnableProcessesWhiteListing"));
+                Assert.True(new SystemUtilitiesProcessor(hive.Sid, (U.ProcessManagementWhiteListingEnabled, "1"), (U.ProcessManagementWhiteListedProcessesExLocalAdmins, "0"),
+                        (U.ProcessManagementWhiteListedProcessesExSpecifiedGroups, "0"), (U.ProcessManagementWhiteListedProcessesSpecifiedGroupsList, ""), (U.ProcessManagementWhiteListedProcesses, "app1.exe;app2.exe"))
+                    .ProcessEntitySetting(U.ProcessManagementWhiteListingEnabled));
                 Assert.Equal(1, hive.Read(@"Software\Policies\Windows", "EnableSystemLogon"));
                 Assert.Equal("app1.exe", hive.Read(list, "8"));
                 Assert.Equal("app2.exe", hive.Read(list, "9"));
 
                 var user = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
-                Assert.True(new SystemUtilitiesProcessor(hive.Sid, ("Enable", "1"), ("RunBefore", "0"), ("UGBlockList", "1"), ("Users", "other;" + user), ("Groups", "app1.exe"))
-                    .ProcessEntitySetting("EnableProcessesWhiteListing"));
+                Assert.True(new SystemUtilitiesProcessor(hive.Sid, (U.ProcessManagementWhiteListingEnabled, "1"), (U.ProcessManagementWhiteListedProcessesExLocalAdmins, "0"),
+                        (U.ProcessManagementWhiteListedProcessesExSpecifiedGroups, "1"), (U.ProcessManagementWhiteListedProcessesSpecifiedGroupsList, "other;" + user), (U.ProcessManagementWhiteListedProcesses, "app1.exe"))
+                    .ProcessEntitySetting(U.ProcessManagementWhiteListedProcessesSpecifiedGroupsList));
                 Assert.Equal(0, hive.Read(@"Software\Policies\Windows", "EnableSystemLogon"));
                 Assert.Null(Microsoft.Win32.Registry.Users.OpenSubKey(hive.Sid + "\\" + list));
+            }
+        }
+
+        // The host's proxy service as the tray agent calls it: 045 sends the name of each changed
+        // setting, and the host runs the processor on its repository's rows, which have no Path.
+        private sealed class HostProxyService : AgentProxyService
+        {
+            private readonly string _sid;
+            public HostProxyService(AgentServiceSettings settings, string sid) : base(new ListLogger(), settings) { _sid = sid; }
+            protected override AgentSystemUtilitiesProcessor CreateSystemUtilitiesProcessor(WindowsIdentity user) => new SystemUtilitiesProcessor(_sid);
+        }
+
+        [Fact]
+        public void BlockedProcessListSentByNameIsAppliedByTheHostAsProcessManagementReadsIt()
+        {
+            using (var hive = new TestHive())
+            {
+                hive.Create(@"Software\Policies").Close();
+                var rows = new[] { (U.ProcessManagementBlackListingEnabled, "1"), (U.ProcessManagementBlackListedProcessesExLocalAdmins, "0"), (U.ProcessManagementBlackListedProcessesExSpecifiedGroups, "0"),
+                    (U.ProcessManagementBlackListedProcessesSpecifiedGroupsList, ""), (U.ProcessManagementBlackListedProcesses, "game.exe;chat.exe") }
+                    .Select(s => new VUEMSystemUtilitiesSetting { Name = s.Item1, Value = s.Item2 }).ToList();
+                var settings = new AgentServiceSettings(new ListLogger());
+                settings.InitializeDataRepository(new FakeOf<IAgentBrokerHostDataProvider>(new Dictionary<string, Func<object[], object>> { ["GetVuemSystemUtilitiesSettings"] = a => rows }).Object);
+                settings.DataRepository.RefreshSystemUtilitiesSettings();
+                settings.ProcessManagement.ProcessFromRawValues(rows);
+
+                foreach (var row in rows)
+                    Assert.True(new HostProxyService(settings, hive.Sid).ProcessSystemUtilitiesSetting(row.Name));
+                Assert.Equal(1, hive.Read(@"Software\Policies\Windows", "DisableTaskMgr"));
+                Assert.Equal(settings.ProcessManagement.ProcessesManagementBlackListedProcesses.Split(';'),
+                    new[] { "1", "2" }.Select(n => hive.Read(@"Software\Policies\Windows\DisableTaskMgr", n)));
             }
         }
 

@@ -100,7 +100,7 @@ namespace Tests.AgentProxy029
             : base(new ListLogger(), new AgentServiceSettings(new ListLogger()), WindowsIdentity.GetCurrent())
         {
             _sid = sid;
-            foreach (var s in settings) CurrentSettings.Add(new VUEMSystemUtilitiesSetting { Path = "\\SEGA\\Task Manager", Name = s.name, Value = s.value });
+            foreach (var s in settings) CurrentSettings.Add(new VUEMSystemUtilitiesSetting { Name = s.name, Value = s.value });
         }
         protected override string UserStringSid => _sid;
     }

@@ -46,6 +46,9 @@ namespace Tests.Optimization101
         {
             public Monitor(ILogger logger, IAgentServiceSettings settings) : base(logger, settings) { }
             public void IntelligentCpu(uint pid, string sid, string name) => ProcessIntelligentCpuOptimization(pid, sid, name);
+            public readonly ConcurrentQueue<uint> WorkingSetFlags = new ConcurrentQueue<uint>();
+            public void WorkingSetStartup(Process p) => processWorkingSetStartup(p);
+            protected override void SetProcessWorkingSet(string name, uint pid, int min, int max, uint mode) => WorkingSetFlags.Enqueue(mode);
         }
 
         private readonly ListLogger _logger = new ListLogger();
@@ -239,6 +242,20 @@ namespace Tests.Optimization101
             monitor.IntelligentCpu((uint)pinned.Id, sid, "pinned");
             Thread.Sleep(300);
             Assert.Equal(PriorityClass.Normal, ProcessUtilities.GetProcessPriority((uint)pinned.Id));
+        }
+
+        [Fact]
+        public void WorkingSetLimit_SoftDisablesTheHardMaximum_OtherModesEnableIt()
+        {
+            var child = Child();
+            var flags = new[] { "Soft", "hard" }.Select(mode =>
+            {
+                var monitor = new Monitor(_logger, Settings(S("MemLimitPerAppEnabled", "1"), S("ProcessWorkingSetList", $"sleep:100:{mode}")));
+                monitor.WorkingSetStartup(child);
+                return Assert.Single(monitor.WorkingSetFlags);
+            }).ToArray();
+            // QUOTA_LIMITS_HARDWS_MAX_DISABLE (0x8) for soft, QUOTA_LIMITS_HARDWS_MAX_ENABLE (0x4) otherwise.
+            Assert.Equal(new uint[] { 8, 4 }, flags);
         }
 
         [Fact]

@@ -660,7 +660,7 @@ public partial class ObrotroOptimizerController : BaseWorker, IObrotroOptimizerC
     /// <returns></returns>
     private bool CanUseAgentBrokerService()
     {
-        return !IsConnectivityStateUnknownOrOnline() & !IfUseCacheEvenIfOnline();
+        return IsConnectivityStateUnknownOrOnline() & !IfUseCacheEvenIfOnline();
     }
 
     private bool IfUseCacheEvenIfOnline()

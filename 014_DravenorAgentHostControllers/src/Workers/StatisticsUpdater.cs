@@ -379,13 +379,13 @@ namespace Dravenor.Agent.Host.Controllers.Workers
 
         /// <summary>
         /// A new client is created on every run. It is opened only when the connectivity state is
-        /// Disconnected and the broker test passes, so in any other state the client stays unopened
+        /// Connected and the broker test passes, so in any other state the client stays unopened
         /// and nothing is sent.
         /// </summary>
         private void TryOpenBrokerConnection()
         {
             _agentBrokerClient = new AgentBrokerClient(Logger);
-            if (_settings.RuntimeValues.ConnectivityState == ConnectivityState.Disconnected)
+            if (_settings.RuntimeValues.ConnectivityState == ConnectivityState.Connected)
             {
                 if (!TestBrokerServiceConnection())
                 {
