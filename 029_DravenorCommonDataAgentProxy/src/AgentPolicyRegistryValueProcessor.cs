@@ -58,9 +58,9 @@ namespace Dravenor.Common.Data.Agent.Proxy
             CurrentSetting = setting;
 
             List<VUEMUserAssignedRegValue> taskSettings;
-            // Task type 13 selects the user registry value history for this user and assignment;
+            // The registry value history the agent keeps for this user and assignment;
             // on failure the check below relies on CurrentSettings alone.
-            if (!HistoryController.GetActionTaskHistory((VuemAgentTaskType)13, UserStringSid, assignedUserId, out taskSettings))
+            if (!HistoryController.GetActionTaskHistory(VuemAgentTaskType.RegistryData, UserStringSid, assignedUserId, out taskSettings))
             {
                 Logger.AddWarning(MiscUtils.GetCodePath(TypeName), "Cannot get user registry value task history. Processing but without CSE.");
             }

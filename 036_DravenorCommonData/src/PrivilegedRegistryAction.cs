@@ -11,12 +11,12 @@ namespace Dravenor.Common.Data
 		/// </summary>
 		Create,
 		Remove,
-		Revert,
 		UndoFromCurrent,
 		EnsureOwnership,
 
 		// Names other parts use for these values.
 		Apply = Create,
-		Delete = Remove
+		Delete = Remove,
+		Revert = Remove
 	}
 }

@@ -76,9 +76,7 @@ namespace Dravenor.Common.Data
         /// </summary>
         Unlock,
 
-        Startup,
         SessionEstablished,
-        Service,
         ExecuteTask,
         SystemUtilitiesOnly,
         AdhocRefresh,
@@ -86,14 +84,16 @@ namespace Dravenor.Common.Data
         AgentSession,
         User,
         ContextUser,
+        UserLogon,
+        SessionReconnect,
 
         // Names other parts use for these values.
         None = Unknown,
         LogOn = Login,
-        UserLogon = Login,
+        Startup = Login,
         Reconnect = Reconnection,
-        SessionReconnect = Reconnection,
         AgentRefreshMode = Refresh,
+        Service = Refresh,
         LogOff = Logoff,
         Triggered = EventTriggered
     }
@@ -140,15 +140,15 @@ namespace Dravenor.Common.Data
 
         UpgradeNotRequired,
         AGENTCOMMAND_PING,
-        Sync,
         CollectNow,
-        CheckForUpdate,
-        RestartAgents,
-        UpdateDownloadFailed,
 
         // Names other parts use for these values.
         CloseRefresh = Close,
-        UpgradeUpToDate = UpToDate
+        Sync = Close,
+        UpgradeUpToDate = UpToDate,
+        CheckForUpdate = UpToDate,
+        RestartAgents = UpgradeRestart,
+        UpdateDownloadFailed = UpgradeNotRequired
     }
 
     /// <summary>
@@ -186,12 +186,11 @@ namespace Dravenor.Common.Data
         /// </summary>
         Unknown,
 
-        ConnectedToNetwork,
-        UsingLocalHostCache,
-
         // Names other parts use for these values.
         Connected = Online,
-        Disconnected = Offline
+        ConnectedToNetwork = Online,
+        Disconnected = Offline,
+        UsingLocalHostCache = Offline
     }
 
     /// <summary>

@@ -391,14 +391,14 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
         }
 
         /// <summary>
-        /// An enabled trigger has State 1, and its TriggerType, read from the JSON in
+        /// An enabled trigger has State 1, and its BuiltInTrigger, read from the JSON in
         /// ExtendableData, must equal this helper's type.
         /// </summary>
         private bool IsStartChgPswTriggerEvent(EventTrigger p)
         {
             return
                 p.State == 1 &&
-                JsonHelper.GetSimpleJsonProperty<BuiltinTriggerType>(p.ExtendableData, @"TriggerType") == _type;
+                JsonHelper.GetSimpleJsonProperty<BuiltinTriggerType>(p.ExtendableData, @"BuiltInTrigger") == _type;
         }
     }
 }

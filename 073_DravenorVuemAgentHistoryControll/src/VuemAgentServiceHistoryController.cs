@@ -58,6 +58,7 @@ namespace Dravenor.Vuem.Agent.History.Controllers
                 { VuemAgentTaskType.ProcessOptimization, "LastAssignedProcessOptimization" },
                 { VuemAgentTaskType.ExecutableTask, "LastAssignedExecutableTask" },
                 { VuemAgentTaskType.AppLocker, "LastAssignedAppLocker" },
+                { VuemAgentTaskType.RegistryData, "PreviouslyProcessedRegistryValues" },
             };
 
         /// <summary>
@@ -86,6 +87,7 @@ namespace Dravenor.Vuem.Agent.History.Controllers
                 { VuemAgentTaskType.ProcessOptimization, "Process optimization" },
                 { VuemAgentTaskType.ExecutableTask, "Executable tasks" },
                 { VuemAgentTaskType.AppLocker, "AppLocker rules" },
+                { VuemAgentTaskType.RegistryData, "Registry values" },
             };
 
         public VuemAgentServiceHistoryController(ILogger logger, IAgentServiceSettings agentServiceSettings)

@@ -127,11 +127,15 @@ namespace Dravenor.Vuem.UiAgent
         // UiAgent - Automatic refresh methods
         public void DoAsyncSafeRefresh(AgentExecutionContext executionContext, AgentRefreshType refreshType = AgentRefreshType.Desktop)
         {
-            // Logon, session and reconnect triggers run on their own settings and logger, so they
-            // skip the busy check and never block or get blocked by a desktop refresh.
+            // Logon, session, reconnect, disconnect, lock and unlock triggers run on their own
+            // settings and logger, so they skip the busy check and never block or get blocked by a
+            // desktop refresh.
             if (executionContext == AgentExecutionContext.UserLogon ||
                 executionContext == AgentExecutionContext.SessionEstablished ||
-                executionContext == AgentExecutionContext.SessionReconnect)
+                executionContext == AgentExecutionContext.SessionReconnect ||
+                executionContext == AgentExecutionContext.Disconnect ||
+                executionContext == AgentExecutionContext.Lock ||
+                executionContext == AgentExecutionContext.Unlock)
             {
                 CreateMainWorkerAndRunAsyncForTriggeredExtTasks(executionContext);
                 return;
@@ -259,12 +263,21 @@ namespace Dravenor.Vuem.UiAgent
                 case BuiltinTriggerType.Reconnect:
                     executionContext = AgentExecutionContext.SessionReconnect;
                     break;
+                case BuiltinTriggerType.SessionDisconnect:
+                    executionContext = AgentExecutionContext.Disconnect;
+                    break;
+                case BuiltinTriggerType.SessionLock:
+                    executionContext = AgentExecutionContext.Lock;
+                    break;
+                case BuiltinTriggerType.SessionUnlock:
+                    executionContext = AgentExecutionContext.Unlock;
+                    break;
                 default:
                     executionContext = AgentExecutionContext.None;
                     break;
             }
 
-            // Only the three trigger types map to a context; anything else is logged and dropped.
+            // Only the six trigger types map to a context; anything else is logged and dropped.
             if (executionContext == AgentExecutionContext.None)
             {
                 Logger.AddWarning(MiscUtils.GetCodePath(), $"Invalid session state received. {type}");

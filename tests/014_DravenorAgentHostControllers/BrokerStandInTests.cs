@@ -11,6 +11,7 @@ using Dravenor.Agents.Configuration;
 using Dravenor.Broker.StandIn;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Agent;
+using Dravenor.Vuem.Agent.Monitoring.Controllers;
 using Dravenor.Utilities.Common;
 using Dravenor.Vuem.Common.Libraries;
 using Obrotro.Wem.Common.Data.Agent.Sqlite;
@@ -58,6 +59,13 @@ namespace Tests.AgentHost014
         public void TheStatisticsUpdaterSendsTheQueuedStatisticWhenConnected()
         {
             Assert.True(OnHostSide((host, port) => host.SendStatistic(port)));
+        }
+
+        // Connected after the refresh, the local data uploader opens its broker client and uploads.
+        [Fact]
+        public void TheLocalDataUploaderOpensTheBrokerWhenConnected()
+        {
+            Assert.Equal("All local changes were successfully uploaded to the server.", OnHostSide((host, port) => host.UploadLocalData(port)));
         }
 
         private static T OnHostSide<T>(Func<HostSide, int, T> call)
@@ -113,6 +121,14 @@ namespace Tests.AgentHost014
                 settings.RuntimeValues.ConnectivityState = ConnectivityState.Offline;
                 optimizer.Apply();
                 return logger.Entries.Where(e => e.Contains("Broker Service successfully") || e.Contains("is not ready")).ToArray();
+            }
+
+            public string UploadLocalData(int port)
+            {
+                var settings = Refresh(port, out _);
+                settings.InitializeLocalDatabaseRepository(new Tests.Monitoring099.FakeProvider().Object);
+                new LocalDataUploader(logger, settings).UploadLocalData(out var message);
+                return message;
             }
 
             public bool SendStatistic(int port)

@@ -9,6 +9,7 @@ using Dravenor.Common.Data.Agent;
 using Dravenor.Common.Data.Agent.Proxy;
 using Dravenor.Common.Data;
 using Dravenor.Common.Data.Faults;
+using Dravenor.Vuem.Agent.History.Controllers;
 using Dravenor.Vuem.Common.Libraries;
 using Xunit;
 using Env = Dravenor.Vuem.Common.Libraries.VUEMEnvironmentalSetting;
@@ -113,6 +114,29 @@ namespace Tests.AgentProxy029
                 Assert.Throws<FaultException<SecurityFault>>(() => new RegistryValueProcessor(hive.Sid, PolicyValue(@"Software\Classes\Test029")).ProcessEntitySetting(PolicyValue(@"Software\Classes\Test029"), "group", PrivilegedRegistryAction.Apply));
                 Assert.Throws<FaultException<SecurityFault>>(() => new RegistryValueProcessor(hive.Sid, PolicyValue()).ProcessEntitySetting(PolicyValue(name: "Other"), "group", PrivilegedRegistryAction.Apply));
                 Assert.Null(Microsoft.Win32.Registry.Users.OpenSubKey(hive.Sid + @"\Software\Policies\Test029"));
+            }
+        }
+
+        // The agent keeps its history under its own HKCU, which the host sees as HKU\<sid>; the
+        // key the real agent-side controller writes is carried over to the test hive as it is.
+        [Fact]
+        public void RevertOfValueOnlyInAgentHistoryRemovesItFromUserHive()
+        {
+            using (var hive = new TestHive())
+            {
+                var agentSettings = new AgentSettings(new ListLogger());
+                var root = agentSettings.AgentValues.TasksExecCacheLocation;
+                var agentRoot = agentSettings.AgentValues.TasksExecCacheLocation = @"Software\Tests029_" + hive.Sid;
+                Microsoft.Win32.Registry.CurrentUser.CreateSubKey(agentRoot).Close();
+                Assert.True(new VuemAgentHistoryController(new ListLogger(), agentSettings).SetTaskHistory(VuemAgentTaskType.RegistryData, hive.Sid, new List<VUEMUserAssignedRegValue> { PolicyValue() }));
+                using (var written = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(agentRoot + @"\RegistryData\" + hive.Sid))
+                using (var history = hive.Create(root + @"\RegistryData\" + hive.Sid))
+                    foreach (var name in written.GetValueNames()) history.SetValue(name, written.GetValue(name));
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(agentRoot);
+                using (var key = hive.Create(@"Software\Policies\Test029\Sub")) key.SetValue("Level", -1);
+
+                Assert.True(new RegistryValueProcessor(hive.Sid).ProcessEntitySetting(PolicyValue(), hive.Sid, PrivilegedRegistryAction.Revert));
+                Assert.Null(hive.Read(@"Software\Policies\Test029\Sub", "Level"));
             }
         }
 

@@ -167,10 +167,11 @@ namespace Tests.Sens042
             public void Close(params Process[] agents) => CloseAgentProcess(agents.ToList());
         }
 
-        private sealed class AgentCallback : IAgentCommands
+        internal sealed class AgentCallback : IAgentCommands
         {
             private readonly Process _agent;
             public readonly List<AgentCommand> Commands = new List<AgentCommand>();
+            public readonly List<BuiltinTriggerType> Triggers = new List<BuiltinTriggerType>();
             public AgentCallback(Process agent) { _agent = agent; }
 
             public void ExecuteCommand(AgentCommand command)
@@ -181,7 +182,7 @@ namespace Tests.Sens042
 
             public void NotifyConnectivityStateChange(ConnectivityState state) { }
             public void NotifyUserProcessEvent(string userProcessEvent) { }
-            public void NotifyTriggeredExtTaskEvent(BuiltinTriggerType type) { }
+            public void NotifyTriggeredExtTaskEvent(BuiltinTriggerType type) => Triggers.Add(type);
         }
 
         private static Process Agent() => Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
@@ -314,13 +315,47 @@ namespace Tests.Sens042
             var data = new Dictionary<string, object>
             {
                 ["get_GlobalParameters"] = new List<GlobalParameter> { new GlobalParameter { Setting = "Token", Value = globalValue } },
-                ["get_EventTriggers"] = new List<EventTrigger> { new EventTrigger { TriggerId = 7, Name = "Lock", State = triggerState, ExtendableData = "{\"TriggerType\":" + (int)triggerType + "}" } },
+                ["get_EventTriggers"] = new List<EventTrigger> { new EventTrigger { TriggerId = 7, Name = "Lock", State = triggerState, ExtendableData = "{\"BuiltInTrigger\":" + (int)triggerType + "}" } },
                 ["get_EventTriggerAssociations"] = new List<EventTriggerAssociation> { new EventTriggerAssociation { TriggerId = associatedTriggerId } },
             };
 
             new TriggeredExtTaskHelper(new SettingsWithData(settings, data).Object, BuiltinTriggerType.SessionLock, @"DOM\user", 2, logger).RunTriggeredExtTask();
 
             Assert.Equal(runs, logger.Exceptions.Any());
+        }
+
+        [Fact]
+        public void ALockIsSentToTheSessionsAgentRegisteredForIt()
+        {
+            var logger = new ListLogger();
+            var settings = Host.Settings(logger);
+            var session = (uint)Process.GetCurrentProcess().SessionId;
+            // A UI agent runs in the session.
+            var exe = System.IO.Path.Combine(System.IO.Path.GetTempPath(), settings.AgentServiceValues.UiAgentFileName);
+            System.IO.File.Copy("/bin/sleep", exe, true);
+            var agent = Process.Start(new ProcessStartInfo(exe, "60") { UseShellExecute = false });
+            try
+            {
+                var callback = new ReconnectControllerTests.AgentCallback(agent);
+                // The trigger as the agent's MainController reads it, and the mask it registers from it.
+                var registration = new WorkspaceAgentRegistration { CallbackChannel = callback };
+                registration.SetSessionEvents(1L << (int)BuiltinTriggerType.SessionLock);
+                settings.WorkspaceAgents.ConnectedListeningAgents[session] = registration;
+                var data = new Dictionary<string, object>
+                {
+                    ["get_GlobalParameters"] = new List<GlobalParameter> { new GlobalParameter { Setting = "Token", Value = "token" } },
+                    ["get_EventTriggers"] = new List<EventTrigger> { new EventTrigger { TriggerId = 7, State = 1, ExtendableData = "{\"BuiltInTrigger\":" + (int)BuiltinTriggerType.SessionLock + "}" } },
+                    ["get_EventTriggerAssociations"] = new List<EventTriggerAssociation> { new EventTriggerAssociation { TriggerId = 7 } },
+                };
+
+                new TriggeredExtTaskHelper(new SettingsWithData(settings, data).Object, BuiltinTriggerType.UserScreenLock, @"DOM\user", session, logger).RunTriggeredExtTask();
+
+                Assert.Equal(BuiltinTriggerType.SessionLock, Assert.Single(callback.Triggers));
+            }
+            finally
+            {
+                agent.Kill();
+            }
         }
     }
 }

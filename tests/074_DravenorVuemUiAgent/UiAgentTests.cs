@@ -330,5 +330,18 @@ namespace Tests.UiAgent074
             Assert.Same(before, field.GetValue(Controller));
             Assert.False(Controller.IsRefreshAlreadyInProgress());
         }
+
+        [Fact]
+        public void ALockEventStartsATriggeredTaskRunInTheLockContext()
+        {
+            // The triggered-task run logs to its own file, named after its context.
+            var log = Environment.ExpandEnvironmentVariables(string.Format(new AgentValues().TriggeredExtTasksLogFileTemplate, AgentExecutionContext.Lock));
+            System.IO.File.Delete(log);
+
+            Controller.OnTriggeredExtTaskEventReceived(BuiltinTriggerType.UserScreenLock);
+
+            for (var i = 0; i < 100 && !System.IO.File.Exists(log); i++) Thread.Sleep(100);
+            Assert.True(System.IO.File.Exists(log));
+        }
     }
 }

@@ -160,6 +160,8 @@ namespace Tests.AgentControllers083
             listener.RefreshRequestReceived += () => received.Add("refresh");
             listener.SilentRefreshRequestReceived += () => received.Add("silent");
             listener.UpgradeUpToDateReceived += upToDate => received.Add("upToDate:" + upToDate);
+            listener.CloseRefreshReceived += () => received.Add("close");
+            listener.UpgradeRestartReceived += () => received.Add("restart");
             listener.UserProcessEventReceived += e => received.Add("process:" + ((dynamic)e).CallbackName);
             listener.TriggeredExtTaskEventReceived += t => received.Add("trigger:" + t);
 
@@ -168,6 +170,10 @@ namespace Tests.AgentControllers083
             listener.ExecuteCommand(AgentCommand.UpgradeUpToDate);
             listener.ExecuteCommand(AgentCommand.UpgradeNotRequired);
             listener.ExecuteCommand((AgentCommand)999);
+            // As the host sends them: 042's reconnect check asks the agent to close (Sync), 066's
+            // upgrade helper restarts it, reports it up to date or re-enables it after a failed download.
+            foreach (var command in new[] { AgentCommand.Sync, AgentCommand.RestartAgents, AgentCommand.CheckForUpdate, AgentCommand.UpdateDownloadFailed })
+                listener.ExecuteCommand(command);
             // As the host's user process event manager sends it.
             dynamic processEvent = new ExpandoObject();
             processEvent.CallbackName = "TriggerManagedLogon";
@@ -178,7 +184,7 @@ namespace Tests.AgentControllers083
             listener.NotifyTriggeredExtTaskEvent(BuiltinTriggerType.None);
             listener.NotifyTriggeredExtTaskEvent(BuiltinTriggerType.SessionLock);
 
-            Assert.Equal(new[] { "refresh", "silent", "upToDate:True", "upToDate:False", "process:TriggerManagedLogon", "trigger:SessionLock" }, received);
+            Assert.Equal(new[] { "refresh", "silent", "upToDate:True", "upToDate:False", "close", "restart", "upToDate:True", "upToDate:False", "process:TriggerManagedLogon", "trigger:SessionLock" }, received);
         }
 
         [Fact]

@@ -259,6 +259,28 @@ namespace Tests.TaskControllers096
             Assert.Equal(2, _settings.DataRepository.AssignedExternalTaskList.Count);
         }
 
+        // The tray agent starts its first refresh as Startup and its menu refresh as Service:
+        // the first is a logon, the second a refresh, for the tasks' event settings.
+        [Fact]
+        public void ExternalTasks_TheTrayAgentsStartupIsALogonAndItsMenuRefreshARefresh()
+        {
+            VUEMUserAssignedExtTask Task(long id, string disabledEvent) => new VUEMUserAssignedExtTask
+            {
+                IdExtTask = id, Name = "Task" + id, ExecOrder = (int)id, IdFilterRule = 1, RunHidden = 1, WaitforFinish = 1, TimeOut = 30,
+                TargetPath = "/bin/sh", TargetArgs = "-c \"echo > " + Path.Combine(_dir, "task" + id) + "\"",
+                Reserved01 = XmlSerialization.SerializeObject(new List<VUEMActionAdvancedOption> { new VUEMActionAdvancedOption { Name = disabledEvent, Value = "0" } })
+            };
+            _provider.Answers["GetVuemUserAssignedExtTasksList"] = () => new List<VUEMUserAssignedExtTask> { Task(1, VuemValues.ActionAdvSettings.LogonEvt), Task(2, VuemValues.ActionAdvSettings.RefreshEvt) };
+
+            new VuemExternalTaskController(_logger, _settings, _workingSet, AgentExecutionContext.Startup, AgentRefreshType.Desktop).ProcessEntityActions();
+            Assert.False(File.Exists(Path.Combine(_dir, "task1")));
+            File.Delete(Path.Combine(_dir, "task2"));
+
+            new VuemExternalTaskController(_logger, _settings, _workingSet, AgentExecutionContext.Service, AgentRefreshType.Split).ProcessEntityActions();
+            Assert.True(File.Exists(Path.Combine(_dir, "task1")));
+            Assert.False(File.Exists(Path.Combine(_dir, "task2")));
+        }
+
         [Fact]
         public void SelfServiceList_KeepsTheFirstMatchingFilterLevelPerSiteAndSortsByFilter()
         {

@@ -56,9 +56,9 @@ namespace Dravenor.Vuem.Common.Libraries.Report
         // Names other parts use for these values.
         Normal = Queued,
         LocalDatabase = DelayedAsLocalData,
-        RealTime = 2,
+        RealTime = Queued,
         NextRefresh = 3,
-        Schedule = 4,
-        UploadSoon = 5,
+        Schedule = DelayedAsLocalData,
+        UploadSoon = Queued,
     }
 }
