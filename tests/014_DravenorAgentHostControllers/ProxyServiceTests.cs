@@ -15,6 +15,8 @@ using Dravenor.Common.Data.Agent.Proxy.GroupPolicy;
 using Dravenor.Common.Data.Faults;
 using Dravenor.Vuem.Common.Libraries;
 using Dravenor.Vuem.Common.Libraries.GroupPolicy;
+using Dravenor.Vuem.Agent.Upgrade.Controllers;
+using Obrotro.Wem.Agent.UniversalClaims.Controller;
 using Microsoft.Win32;
 using Xunit;
 
@@ -126,6 +128,88 @@ namespace Tests.AgentHost014
             Assert.Empty(other.GetAssignedGroupPolicyObjects());
             GroupPolicyStore.Instance.FilterCache.TryRemove("key014", out _);
             GroupPolicyStore.Instance.FilterResults.TryRemove("key014", out _);
+        }
+
+        // The resultant-actions viewer asks for an item's group policy objects by the item's name.
+        [Fact]
+        public void AssignedGroupPolicyObjectsAreThoseTheDataSourceServesForTheItem()
+        {
+            var policies = new List<AssignedGroupPolicyObject> { new AssignedGroupPolicyObject() };
+            var service = new TestProxyService(new AgentServiceSettings(new RecordingLogger()))
+            {
+                Source = new FakeProvider(new Dictionary<string, Func<object[], object>> { ["GetGroupPolicyObjects"] = a => (string)a[0] == "item" ? policies : null }).Object,
+            };
+
+            Assert.Single(service.GetVuemUserAssignedGpoList("item"));
+            Assert.Empty(service.GetVuemUserAssignedGpoList("other"));
+        }
+
+        // The elevation logs the session agents hand over wait in the local database queue.
+        [Fact]
+        public void ElevationLogsAreQueuedForTheLocalDatabase()
+        {
+            var settings = new AgentServiceSettings(new RecordingLogger());
+            var logs = new List<VUEMAgentLogItem> { new VUEMAgentLogItem() };
+
+            new AgentProxyService(new RecordingLogger(), settings).CreateElevationLog(logs);
+
+            Assert.True(settings.AgentLocalDatabaseValues.LocalDatabaseWriteQueue.TryTake(out var queued));
+            Assert.Same(logs, queued.Value);
+        }
+
+        // A local account mapped to a cloud user gives that user and its groups from the claim cache.
+        [Fact]
+        public void AssociatedIdentitiesAreThoseOfTheCloudUserTheLocalAccountIsMappedTo()
+        {
+            const string directory = "{\"TenantId\":\"t\",\"IdentityProvider\":2}", sid = "S-1-5-21-1014-2000-3000-1104";
+            var settings = new AgentServiceSettings(new RecordingLogger());
+            BaseLocalDataRepository.InitializeDataRepository(new Tests.Claims048.FakeOf<IAgentLocalDataProvider>(new Dictionary<string, Func<object[], object>>
+            {
+                ["GetCachedUniversalClaim"] = a => new UniversalClaimItem { Oid = "oid", DirectoryContext = directory, Timestamp = DateTime.UtcNow,
+                    ResponseData = "{\"Identity\":{\"Oid\":\"oid\"},\"Groups\":[{\"Oid\":\"group\"}]}" },
+            }).Object);
+            AgentLocalMappedAccountHelper.Initialize(new CvadLocalMappedAccountHelper(new RecordingLogger(), settings));
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Obrotro\Brokeragent\LocalMappedUsers"))
+            {
+                key.SetValue(sid + "_VC", "{\"UserOid\":\"oid\",\"DirectoryContext\":" + directory + "}");
+                try
+                {
+                    var (groups, cloudUser) = new TestProxyService(settings) { Source = new FakeProvider(new Dictionary<string, Func<object[], object>>()).Object }.GetUserAssociatedIdentities(sid);
+                    Assert.Equal(new[] { "group" }, groups);
+                    Assert.Equal("oid", cloudUser);
+                }
+                finally
+                {
+                    key.DeleteValue(sid + "_VC", false);
+                }
+            }
+        }
+
+        // The tray's Upgrade item asks the broker even outside the automatic window (the unopened
+        // client throws once asked); the flag that manual upgrade records is cleared on request.
+        [Fact]
+        public void UpgradeRequestIsAManualUpgradeAndItsFlagIsCleared()
+        {
+            var settings = new AgentServiceSettings(new RecordingLogger());
+            AgentUpgradeHelper.Initialize(new RecordingLogger(), settings);
+            settings.AgentUpgrade.AgentUpgradeFeatureToggleOn = true;
+            settings.AgentUpgrade.ProcessFromRawValues(new List<VUEMAgentConfigurationSetting>
+            {
+                new VUEMAgentConfigurationSetting { Name = "AgentUpgradeExecutionStartTime", Value = "23:59" },
+                new VUEMAgentConfigurationSetting { Name = "AgentUpgradeExecutionEndTime", Value = "23:59" },
+            });
+            const string framework = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4.5";
+            var frameworkExisted = Registry.LocalMachine.OpenSubKey(framework) != null;
+            Registry.LocalMachine.CreateSubKey(framework).Close();
+            var service = new TestProxyService(settings) { Source = new AgentBrokerClient(new RecordingLogger()) };
+
+            Assert.Equal("Broker service client must be opened", Assert.Throws<NullReferenceException>(() => service.ProcessUpgradeRequest()).Message);
+            if (!frameworkExisted) Registry.LocalMachine.DeleteSubKey(framework, false);
+
+            using (var key = Registry.LocalMachine.CreateSubKey(VuemServer.VDAPreInstallAgentKey))
+                key.SetValue("PreAgentVersion", "1.0.0.0");
+            Assert.True(service.ClearUpgradeFlag());
+            Assert.Equal(string.Empty, VuemValues.PreAgentVersion);
         }
 
         // A listening agent is registered under its session, where the monitored process lists

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Security.Principal;
 using System.ServiceModel;
 using System.Threading.Tasks;
@@ -18,6 +19,8 @@ using Dravenor.Vuem.Common.Libraries.Report;
 using Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Settings;
 using Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Settings;
 using Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Rules;
+using Dravenor.Vuem.Agent.DirectoryServices.Controller;
+using Dravenor.Vuem.Agent.Upgrade.Controllers;
 using Obrotro.Wem.Common.Data.Agent.Sqlite;
 
 namespace Dravenor.Agent.Host.Controllers.Services
@@ -230,9 +233,8 @@ namespace Dravenor.Agent.Host.Controllers.Services
 
         public IList<WemPrivilegeMgmtRule> GetElevationRules(uint sessionId, string sid) => settings.DataRepository.GetElevationRules();
 
-        public void CreateElevationLog(List<VUEMAgentLogItem> logs)
-        {
-        }
+        public void CreateElevationLog(List<VUEMAgentLogItem> logs) =>
+            settings.AgentLocalDatabaseValues.LocalDatabaseWriteQueue.Add(new StrongBox<object>(logs));
 
         public IList<ProcessHierarchyControlSetting> GetProcessHierarchyControlSettings() => settings.DataRepository.ProcessHierarchyControlSettings;
 
@@ -284,19 +286,20 @@ namespace Dravenor.Agent.Host.Controllers.Services
 
         public IAsyncResult BeginRetrieveUserDirectoryServiceGroups(AsyncCallback callback, object state)
         {
-            var completion = new TaskCompletionSource<IList<string>>(state);
-            completion.SetResult(new List<string>());
-            callback?.Invoke(completion.Task);
-            return completion.Task;
+            var user = CallerIdentity;
+            var task = Task.Factory.StartNew(_ => new HostDirectoryServicesController(logger, settings).RetrieveUserDirectoryServiceGroups(user), state);
+            task.ContinueWith(t => callback?.Invoke(t));
+            return task;
         }
 
         public IList<string> EndRetrieveUserDirectoryServiceGroups(IAsyncResult result) => ((Task<IList<string>>)result).Result;
 
-        public DomainType RetrieveDomainType() => default(DomainType);
+        public DomainType RetrieveDomainType() => new HostDirectoryServicesController(logger, settings).GetCurrentDomainType();
 
-        public (IList<string> sidList, string cloudUserId) GetCurrentUserAssociatedIdentities() => (new List<string>(), null);
+        public (IList<string> sidList, string cloudUserId) GetCurrentUserAssociatedIdentities() => GetUserAssociatedIdentities(CallerIdentity?.User?.Value);
 
-        public (IList<string> sidList, string cloudUserId) GetUserAssociatedIdentities(string localAccountSid) => (new List<string>(), null);
+        public (IList<string> sidList, string cloudUserId) GetUserAssociatedIdentities(string localAccountSid) =>
+            FromDataSource(s => (AgentLocalMappedAccountHelper.Instance.GetAssociatedIdentitiesOfLocalAccount(localAccountSid, out var mappedUser, s as AgentBrokerClient), mappedUser), (new List<string>(), null));
 
         public IList<GroupPolicyGlobalSetting> GetGroupPolicyGlobalSettings() => settings.DataRepository.GroupPolicyGlobalSettings;
 
@@ -338,13 +341,27 @@ namespace Dravenor.Agent.Host.Controllers.Services
             GroupPolicyStore.Instance.FilterResults[key] = result;
         }
 
-        public IList<AssignedGroupPolicyObject> GetVuemUserAssignedGpoList(string groupName) => new List<AssignedGroupPolicyObject>();
+        public IList<AssignedGroupPolicyObject> GetVuemUserAssignedGpoList(string groupName) => ListFromDataSource(s => s.GetGroupPolicyObjects(groupName));
 
         public bool ProcessLogoffScript(uint sessionId) => false;
 
-        public bool ProcessUpgradeRequest() => false;
+        /// <summary>
+        /// A manual upgrade asks the broker, so it fails with the cache as the data source.
+        /// </summary>
+        public bool ProcessUpgradeRequest() => FromDataSource(s =>
+        {
+            AgentUpgradeHelper.Instance.ProcessAgentUpgrade(s, true);
+            return true;
+        }, false);
 
-        public bool ClearUpgradeFlag() => false;
+        /// <summary>
+        /// The flag is the version a manual upgrade records before it installs.
+        /// </summary>
+        public bool ClearUpgradeFlag()
+        {
+            VuemValues.PreAgentVersion = string.Empty;
+            return true;
+        }
 
         public IList<EncryptedDataItem> GetEncryptedData() => ListFromDataSource(s => s.GetEncryptedData(AgentDataScope.Session));
 
