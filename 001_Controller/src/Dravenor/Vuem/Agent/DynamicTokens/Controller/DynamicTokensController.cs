@@ -467,7 +467,7 @@ namespace Dravenor.Vuem.Agent.DynamicTokens.Controller
             // Environment variables in the first group are expanded before the directory lookup.
             string strParentheses1 = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses1"].Value);
             string strParentheses2 = evalMatcher.Groups[DynamicTokensConstants.STRING_PARENTHESES].Value;
-            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_PRINTER_VARIABLE, strParentheses1, strParentheses2);
+            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_PRINTER_VARIABLE, evalMatcher.Groups["Parentheses1"].Value, strParentheses2);
 
             ////If agent debug mode is enabled in settings, detailed logs will be logged in agent event viewer logs.
             if (_agentSettings.AgentLogs.AgentDebugMode)
@@ -618,7 +618,7 @@ namespace Dravenor.Vuem.Agent.DynamicTokens.Controller
             // loaded.
             string strParentheses1 = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses1"].Value);
             string strParentheses2 = evalMatcher.Groups[DynamicTokensConstants.STRING_PARENTHESES].Value;
-            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_XMLENTRY_VARIABLE, strParentheses1, strParentheses2);
+            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_XMLENTRY_VARIABLE, evalMatcher.Groups["Parentheses1"].Value, strParentheses2);
 
             ////If agent debug mode is enabled in settings, detailed logs will be logged in agent event viewer logs.
             if (_agentSettings.AgentLogs.AgentDebugMode)
@@ -692,7 +692,7 @@ namespace Dravenor.Vuem.Agent.DynamicTokens.Controller
             string strParentheses1 = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses1"].Value);
             string strParentheses2 = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses2"].Value);
             string strParentheses3 = evalMatcher.Groups[DynamicTokensConstants.STRING_PARENTHESES].Value;
-            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_INIENTRY_VARIABLE, strParentheses1, strParentheses2, strParentheses3);
+            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_INIENTRY_VARIABLE, evalMatcher.Groups["Parentheses1"].Value, evalMatcher.Groups["Parentheses2"].Value, strParentheses3);
 
             ////If agent debug mode is enabled in settings, detailed logs will be logged in agent event viewer logs.
             if (_agentSettings.AgentLogs.AgentDebugMode)
