@@ -120,7 +120,7 @@ namespace Obrotro.Wem.AgentUtility.Configuration
             {
                 // Goes through sc.exe because ServiceController cannot change a service's start
                 // type. The exit code is not checked, so only a failure to launch sc is logged.
-                InvokeCommand("sc", "config SENS start=auto");
+                InvokeCommand("sc", "config SENS start= auto");
             }
             catch (Exception ex)
             {
