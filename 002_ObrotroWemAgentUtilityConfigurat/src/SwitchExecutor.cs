@@ -11,9 +11,8 @@ namespace Obrotro.Wem.AgentUtility.Configuration
     class SwitchExecutor
     {
         /// <summary>
-        /// Minimum agent version allowed to switch, compared as a string by ordinal-culture rules,
-        /// so "1912" passes and "1812" fails; a version with a different digit count or prefix
-        /// compares by characters, not by number.
+        /// Minimum agent version allowed to switch, compared by number against the leading digits
+        /// of the agent version, so "1912" passes and "1812" and "4.12" fail.
         /// </summary>
         private const string SwitchSupportedVersion = "1909";
 
@@ -192,7 +191,9 @@ namespace Obrotro.Wem.AgentUtility.Configuration
             Console.WriteLine(versionMessage);
             
             // Check version.
-            if (string.Compare(agentVersion, SwitchSupportedVersion) < 0)
+            int agentMajor;
+            string agentLeading = new string(agentVersion.TakeWhile(char.IsDigit).ToArray());
+            if (!int.TryParse(agentLeading, out agentMajor) || agentMajor < int.Parse(SwitchSupportedVersion))
             {
                 Logger.LogException("Current WEM agent version is not supported to switch.", nameof(Run));
                 string msg = "Current WEM agent version is not supported to switch.";

@@ -103,7 +103,10 @@ namespace Tests.ObrotroWemAgentUtilityConfigurat
         {
             var dir = Path.Combine(Path.GetTempPath(), "t002_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "Local Databases"));
-            File.Copy(typeof(object).Assembly.Location, Path.Combine(dir, "Obrotro.Wem.Agent.Service.exe"));
+            // The agent file carries a version that may switch (1912); mscorlib's 4.x may not.
+            new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                new System.CodeDom.Compiler.CompilerParameters { OutputAssembly = Path.Combine(dir, "Obrotro.Wem.Agent.Service.exe") },
+                "[assembly: System.Reflection.AssemblyFileVersion(\"1912.1.0.1\")]");
             File.WriteAllText(Path.Combine(dir, "Local Databases", "LocalAgentCache.sdf"), "");
             using (var key = Registry.LocalMachine.CreateSubKey(ControlKey)) key.SetValue("AgentLocation", dir);
 
@@ -113,6 +116,23 @@ namespace Tests.ObrotroWemAgentUtilityConfigurat
 
             Assert.Equal(new[] { "cc1.example.test" }, Value(PolicyKey, "CloudConnectorList"));
             Assert.False(File.Exists(Path.Combine(dir, "Local Databases", "LocalAgentCache.sdf")));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void SwitchRefusesAnAgentOlderThan1909()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "t002_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "Local Databases"));
+            // mscorlib carries a 4.x file version, as a 4.x agent does.
+            File.Copy(typeof(object).Assembly.Location, Path.Combine(dir, "Obrotro.Wem.Agent.Service.exe"));
+            File.WriteAllText(Path.Combine(dir, "Local Databases", "LocalAgentCache.sdf"), "");
+            using (var key = Registry.LocalMachine.CreateSubKey(ControlKey)) key.SetValue("AgentLocation", dir);
+
+            Assert.Equal(1, SwitchExecutor.Run((SwitchOptions)Parse("switch", "--cloud", "--connectors", "cc1.example.test")));
+
+            Assert.Null(Value(PolicyKey, "CloudConnectorList"));
+            Assert.True(File.Exists(Path.Combine(dir, "Local Databases", "LocalAgentCache.sdf")));
             Directory.Delete(dir, true);
         }
 
