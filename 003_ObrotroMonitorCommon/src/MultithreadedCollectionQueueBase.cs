@@ -17,6 +17,7 @@ namespace Obrotro.Monitor.Common
         #region Private data
 
         private Collection<T>           _queue;
+        private readonly object         _queueLock = new object();
         private bool                    maxQueueSizeExceeded;
         #endregion Private data
 
@@ -118,7 +119,7 @@ namespace Obrotro.Monitor.Common
                 // The count is only a snapshot. Items added after it stay queued for the next
                 // pass.
                 var counter = 0;
-                lock (_queue)
+                lock (_queueLock)
                 {
                     counter = _queue.Count;
                 }
@@ -164,7 +165,7 @@ namespace Obrotro.Monitor.Common
         /// <param name="payload">Data to add.</param>
         protected void AddToQueue(T payload)
         {
-            lock (_queue)
+            lock (_queueLock)
             {
                 // Once the queue holds MaxQueueItems, new items are discarded rather than blocking
                 // the caller.
@@ -211,7 +212,11 @@ namespace Obrotro.Monitor.Common
         private Collection<T> GetQueuedData()
         {
             // atomically replace the old data collection with a new one.
-            Collection<T> data = Interlocked.Exchange(ref _queue, new Collection<T>());
+            Collection<T> data;
+            lock (_queueLock)
+            {
+                data = Interlocked.Exchange(ref _queue, new Collection<T>());
+            }
             // The reset comes after the swap, so a signal raised by an add before the reset is
             // lost. That item then waits for the next add or CheckPeriod.
             this.DataReadyEvent.Reset();
