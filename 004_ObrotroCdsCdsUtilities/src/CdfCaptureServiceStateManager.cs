@@ -86,8 +86,8 @@ namespace Obrotro.Cds.CdsUtilities
 
         private void StartCdfCaptureService()
         {
-            // The controller's Status is cached from the first read and is not refreshed here. A
-            // stale Running value can skip the start.
+            // The controller's Status is cached, so it is refreshed before each check.
+            _cdfCaptureServiceController.Refresh();
             if (_cdfCaptureServiceController.Status == ServiceControllerStatus.Running ||
                 !AuthorizationTokenExists())
             {
