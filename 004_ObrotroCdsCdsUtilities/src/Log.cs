@@ -85,6 +85,7 @@ namespace Obrotro.Cds.CdsUtilities
             lock (LockObject)
             {
                 var sink = new List<LogSink>();
+                var readConfig = m_BaseSourceModule == null;
                 // Configuration is read only while no base module exists. If a configuration read
                 // throws, m_BaseSourceModule can stay null, and the next Init call reads the
                 // configuration again.
@@ -171,11 +172,13 @@ namespace Obrotro.Cds.CdsUtilities
                         TraceErr("Exception thrown during init {0}", e);
                     }
                 }
-                // Init always replaces the sink array, even on later calls. Those calls skip
-                // configuration because m_BaseSourceModule is already set, so they install an
-                // empty list and logging stops until StartFileLogging or FixedLogSink adds a sink
-                // again.
-                m_TraceSinks = sink.ToArray();
+                // Init replaces the sink array only on a call that reads the configuration. Later
+                // calls skip configuration because m_BaseSourceModule is already set, so they keep
+                // the sinks already installed.
+                if (readConfig)
+                {
+                    m_TraceSinks = sink.ToArray();
+                }
             }
         }
 
@@ -661,7 +664,7 @@ namespace Obrotro.Cds.CdsUtilities
                 {
                     // If the directory does not exist, m_TheFile stays null and Trace drops every
                     // message without reporting anything.
-                    if (Directory.Exists(Path.GetDirectoryName(fileName)))
+                    if (Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(fileName))))
                     {
                         if (!overwriteLogFile && File.Exists(fileName))
                         {
@@ -759,7 +762,7 @@ namespace Obrotro.Cds.CdsUtilities
                     try
                     {
                         // Move the old log file to another directory and start a new one
-                        string oldFilename = Path.GetDirectoryName(logPath) + "\\old\\" + Path.GetFileName(logPath);
+                        string oldFilename = Path.GetDirectoryName(Path.GetFullPath(logPath)) + "\\old\\" + Path.GetFileName(logPath);
                         Directory.CreateDirectory(Path.GetDirectoryName(oldFilename));
 
                         // The writer is closed before the copy so the file is not locked and its
@@ -849,7 +852,7 @@ namespace Obrotro.Cds.CdsUtilities
                 _logMessages = Channel.CreateUnbounded<AsyncLogMessage>(new UnboundedChannelOptions { SingleReader = true });
                 try
                 {
-                    if (Directory.Exists(Path.GetDirectoryName(fileName)))
+                    if (Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(fileName))))
                     {
                         // If the directory is missing, no writer task starts. Messages still
                         // queue, and Dispose would wait on a null task.
