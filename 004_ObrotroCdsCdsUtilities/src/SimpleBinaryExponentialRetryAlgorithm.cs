@@ -30,7 +30,7 @@ namespace Obrotro.Cds.CdsUtilities
                 throw new ArgumentOutOfRangeException("startValueUpperBound", "startValueUpperBound must be >= startValueLowerBound");
             // A maxRetryInterval of 0 passes this check even when the upper bound is positive, and
             // is then treated as unlimited.
-            if (maxRetryInterval >= 0 && startValueUpperBound > maxRetryInterval)
+            if (maxRetryInterval > 0 && startValueUpperBound > maxRetryInterval)
                 throw new ArgumentOutOfRangeException("maxRetryInterval", "maxRetryInterval must be >= startValueUpperBound or negative");
 
             // A maximum of 0 or below becomes Int32.MaxValue, so doubling can never exceed int
