@@ -501,7 +501,7 @@ namespace Obrotro.Cds.CdsUtilities
                 // m_CloseEvent has been set to null by Dispose, this array holds null and WaitAny
                 // throws.
                 index = WaitHandle.WaitAny(handles.ToArray(), 10 * 1000, false);
-            } while (index == WaitHandle.WaitTimeout);
+            } while (index == WaitHandle.WaitTimeout && m_Key != null);
 
             bool changed = index == 1;
             if (Log.IsEnabled(Trace.Category.API, LogLevel))
