@@ -146,8 +146,9 @@ namespace Dravenor.System_Helpers.Windows.Helpers.Specific_Helpers.Network
 
                 //notify clients only about real change of network availability
                 //NetworkChange raises events once for each network interface
-                if (availabilityChangedEvent != null)
-                    availabilityChangedEvent(sender, new NetworkStatusChangedArgs(isAvailable));
+                var handler = availabilityChangedEvent;
+                if (handler != null)
+                    handler(sender, new NetworkStatusChangedArgs(isAvailable));
             }
         }
     }
