@@ -199,7 +199,7 @@ namespace Dravenor.Utilities.Microsoft.Processes_Monitoring
 
             this.EventArrived += this.ProcessCreationWatcher_EventArrived;
             this.Query.QueryLanguage = "WQL";
-            // When processNames is null or empty, QueryString is not assigned here.
+            // When processNames is null or empty, only the session filter is used.
             if (processNames != null && processNames.Length > 0)
             {
                 foreach (string processName in processNames)
@@ -218,6 +218,10 @@ namespace Dravenor.Utilities.Microsoft.Processes_Monitoring
 
                 queryString = queryString + ")";
                 this.Query.QueryString = queryString;
+            }
+            else
+            {
+                this.Query.QueryString = string.Format("SELECT * FROM Win32_ProcessStartTrace WHERE (sessionId = ({0}))", session);
             }
         }
 
