@@ -1999,11 +1999,11 @@ public uint Terminate(uint Reason)
 			public virtual void CopyTo(System.Array array, int index)
 			{
 				// The copy first fills the array with raw objects and then wraps them. The loop
-				// starts at 0 and runs to the array's length rather than starting at index and
-				// stopping at Count, so every other slot is also cast to ManagementObject and
+				// starts at index and stops after Count items, so only the copied slots are
 				// wrapped.
 				colObj.CopyTo(array, index);
-				for ( int i=0; i < array.Length; i++ )
+				int end = index + colObj.Count;
+				for ( int i=index; i < end; i++ )
 				{
 					array.SetValue(new Win32_Process((System.Management.ManagementObject)array.GetValue(i)), i);
 				}	
