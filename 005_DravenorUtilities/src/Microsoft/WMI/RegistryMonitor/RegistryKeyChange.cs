@@ -685,11 +685,12 @@ namespace Dravenor.Utilities.Microsoft.WMI.RegistryMonitor
 
             public virtual void CopyTo(Array array, int index)
             {
-                // The array is filled with raw objects first, then every slot is rewrapped. This
-                // loop runs over the whole array, not only from index onward.
+                // The array is filled with raw objects first, then every copied slot is rewrapped.
+                // This loop runs only over the slots from index onward that were copied.
                 privColObj.CopyTo(array, index);
                 int nCtr;
-                for (nCtr = 0; nCtr < array.Length; nCtr++)
+                int nEnd = index + privColObj.Count;
+                for (nCtr = index; nCtr < nEnd; nCtr++)
                     array.SetValue(new RegistryKeyChangeEvent((ManagementObject)array.GetValue(nCtr)), nCtr);
             }
 
