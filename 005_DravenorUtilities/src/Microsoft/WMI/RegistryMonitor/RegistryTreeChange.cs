@@ -24,10 +24,10 @@ namespace Dravenor.Utilities.Microsoft.WMI.RegistryMonitor
         public RegistryTreeChange(RegistryKey Hive, List<string> RootPathCollection) : this(Hive.Name, RootPathCollection) { }
 
         /// <summary>
-        /// Each root becomes a __RELPATH equality inside the OR condition that BuildOrString
-        /// produces.
+        /// Each root becomes a RootPath equality inside the OR condition that BuildOrString
+        /// produces; this is the property name put into its {0}.
         /// </summary>
-        private static readonly string RootExpressionFormat = @"(TargetInstance.__RELPATH = ""{0}"")";
+        private static readonly string RootExpressionFormat = "RootPath";
 
         private string BuildQuery(string hive, List<string> roots)
         {
