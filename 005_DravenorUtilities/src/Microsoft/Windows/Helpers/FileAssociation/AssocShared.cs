@@ -8,8 +8,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers.FileAssociation
     public static class AssocShared
     {
         /// <summary>
-        /// Process-wide static that starts as Unknown, which AssocsRoot maps to HKEY_CLASSES_ROOT
-        /// just like Machine. Changing it redirects all later reads and writes.
+        /// Process-wide static that starts as Unknown, which AssocsRoot maps to HKEY_CLASSES_ROOT.
+        /// Changing it redirects all later reads and writes.
         /// </summary>
         private static AssocsTypes assocsType = AssocsTypes.Unknown;
 
@@ -70,9 +70,9 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers.FileAssociation
                         rkAssocsRoot = Registry.CurrentUser.OpenSubKey(@"Software\Classes", true);
                         break;
                     case AssocsTypes.Machine:
-                        // HKEY_CLASSES_ROOT is the merged view of per-user and machine classes, so
-                        // Machine and Unknown read the same data.
-                        rkAssocsRoot = Registry.ClassesRoot;
+                        // Machine classes only, without the per-user overrides merged into
+                        // HKEY_CLASSES_ROOT.
+                        rkAssocsRoot = Registry.LocalMachine.OpenSubKey(@"Software\Classes", true);
                         break;
                     case AssocsTypes.Unknown:
                         rkAssocsRoot = Registry.ClassesRoot;
