@@ -1,12 +1,12 @@
 namespace Dravenor.Utilities.Microsoft.Windows.Helpers.Misc_Helpers
 {
     /// <summary>
-    /// All three members are declared as int, so the pointer fields are 32 bits wide.
+    /// The pointer fields are declared as IntPtr, so they match the native pointer width.
     /// </summary>
     public struct PRINTER_DEFAULTS
     {
-        public int pDatatype;
-        public int pDevMode;
+        public System.IntPtr pDatatype;
+        public System.IntPtr pDevMode;
         public int DesiredAccess;
     }
 

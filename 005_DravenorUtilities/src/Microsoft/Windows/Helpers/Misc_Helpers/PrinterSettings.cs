@@ -112,8 +112,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers.Misc_Helpers
         /// </summary>
         private DEVMODE GetPrinterSetting(string printerName)
         {
-            pDefaults.pDatatype = 0;
-            pDefaults.pDevMode = 0;
+            pDefaults.pDatatype = IntPtr.Zero;
+            pDefaults.pDevMode = IntPtr.Zero;
             pDefaults.DesiredAccess = 0xF000C; //Standard rights required to change the printer setting
             iSuccess = Convert.ToInt32(OpenPrinter(printerName, out mHPrinter, ref pDefaults));
             if (iSuccess == 0L)
