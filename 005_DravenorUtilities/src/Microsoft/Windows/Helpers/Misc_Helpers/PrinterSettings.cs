@@ -96,8 +96,12 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers.Misc_Helpers
             if (iSuccess == 0L)
             {
                 iLastError = Marshal.GetLastWin32Error();
-                throw new Win32Exception(Marshal.GetLastWin32Error());
+                Marshal.FreeHGlobal(pData);
+                Marshal.FreeHGlobal(phPrinter);
+                throw new Win32Exception(iLastError);
             }
+            Marshal.FreeHGlobal(pData);
+            Marshal.FreeHGlobal(phPrinter);
             if (mHPrinter != IntPtr.Zero)
             {
                 ClosePrinter(mHPrinter);
