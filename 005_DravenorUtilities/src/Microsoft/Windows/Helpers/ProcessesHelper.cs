@@ -41,7 +41,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         
         /// <summary>
         /// Writes Input plus a newline to stdin and returns everything stdout held. Stderr is
-        /// redirected but never read. Any exception, including a failed start, yields an empty
+        /// redirected and drained but not returned. Any exception, including a failed start, yields an empty
         /// string, so "" can mean failure or a program that printed nothing.
         /// </summary>
         public static string StartExtProcessWithInputAndGetOutput(string process, string ProcessArgs, bool hidden, string Input)
@@ -70,11 +70,13 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 StreamWriter writer = p.StandardInput;
                 StreamReader reader = p.StandardOutput;
                 StreamReader reader2 = p.StandardError;
+                var errorRead = reader2.ReadToEndAsync();
                 // The trailing newline lets programs that read a whole line get the answer. Stdin
-                // stays open after this write.
+                // is closed after this write.
                 writer.Write(Input + Environment.NewLine);
-                p.WaitForExit();
+                writer.Close();
                 string Output = reader.ReadToEnd();
+                p.WaitForExit();
                 p.Close();
                 reader.Close();
                 return Output;
@@ -114,8 +116,9 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 p.Start();
                 StreamReader reader = p.StandardOutput;
                 StreamReader reader2 = p.StandardError;
-                p.WaitForExit();
+                var errorRead = reader2.ReadToEndAsync();
                 string Output = reader.ReadToEnd();
+                p.WaitForExit();
                 p.Close();
                 reader.Close();
                 return Output;
