@@ -112,7 +112,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         public delegate void UtilitiesEventHandler(object sender, Library_Events.UtilitiesEventArgs e);
 
         /// <summary>
-        /// Collects the last path segment of each value name under ProfileGuid. Names equal to
+        /// Collects the last path segment of each value name under hivelist. Names equal to
         /// PROFILE, _CLASSES, KEY or CONV are skipped case-insensitively. A name containing
         /// "Classes" anywhere after its first character is also skipped.
         /// </summary>
@@ -123,7 +123,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             var SuffixSubKeys = new List<string>();
             try
             {
-                using (var VueKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileGuid"))
+                using (var VueKeys = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\hivelist"))
                 {
                     if (VueKeys.ValueCount != 0)
                     {
@@ -217,7 +217,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         }
         
         /// <summary>
-        /// The next four getters read HKLM CurrentVersion values. Registry.GetValue returns null
+        /// The next four getters read HKLM values. Registry.GetValue returns null
         /// for a missing value, so ToString throws, and the catch returns an empty string.
         /// </summary>
         public static string GetAllUsersFolder()
@@ -236,7 +236,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         {
             try
             {
-                return Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion", "Public", null).ToString();
+                return Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList", "Public", null).ToString();
             }
             catch (Exception ex)
             {
@@ -257,8 +257,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         }
         
         /// <summary>
-        /// Pre-Vista systems store the default profile under "Default" and later ones under
-        /// "DefaultUserProfile".
+        /// Pre-Vista systems store the default profile under "DefaultUserProfile" and later ones under
+        /// "Default".
         /// </summary>
         public static string GetDefaultUserFolder()
         {
@@ -267,11 +267,11 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 string DefaultProfilePath = string.Empty;
                 if (!Utilities.Utils.VersionInfo.IsWindowsVistaOrGreater())
                 {
-                    DefaultProfilePath = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "Default", null).ToString();
+                    DefaultProfilePath = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList", "DefaultUserProfile", null).ToString();
                 }
                 else
                 {
-                    DefaultProfilePath = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "DefaultUserProfile", null).ToString();
+                    DefaultProfilePath = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList", "Default", null).ToString();
                 }
 
                 return DefaultProfilePath;
@@ -286,7 +286,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         {
             try
             {
-                return Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProfilesDirectory", null).ToString();
+                return Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList", "ProfilesDirectory", null).ToString();
             }
             catch (Exception ex)
             {
@@ -599,6 +599,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             bool hasVaildFiles = true;
             string profilesreport;
             var cleanDirSuccess = false;
+            var folderSuccess = true;
             profilesreport = string.Empty;
             bool CanDelete = false;
             try
@@ -613,6 +614,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                     {
                         CanDelete = true;
                         cleanDirSuccess = false;
+                        folderSuccess = true;
                         // A folder that holds either marker file is treated as a live profile and
                         // kept.
                         if ((!System.IO.File.Exists(string.Format(@"{0}\{1}", sp.FullName, ".profile.mem"))) && (!System.IO.File.Exists(string.Format(@"{0}\{1}", sp.FullName, ".registry.HDE"))))
@@ -628,7 +630,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                         // substring.
                         if (!Dravenor.Utilities.Utils.VersionInfo.IsWindowsVistaOrGreater())
                         {
-                            if (sp.Name.ToLower() == ProfilesHelper.GetAllUsersFolder().ToLower())
+                            if (sp.Name.ToLower() == Convert.ToString(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList", "AllUsersProfile", string.Empty)).ToLower())
                             {
                                 CanDelete = false;
                             }
@@ -667,6 +669,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                             catch (Exception ex)
                             {
                                 cleanSuccess = false;
+                                folderSuccess = false;
                             }
                             // The delete runs even if the rights reset failed. If it throws, the
                             // catch below records the failure.
@@ -681,10 +684,11 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                     catch (Exception ex)
                     {
                         cleanSuccess = false;
+                        folderSuccess = false;
                     }
                     finally
                     {
-                        if ((cleanSuccess && !hasVaildFiles && CanDelete))
+                        if ((folderSuccess && !hasVaildFiles && CanDelete))
                         {
                             profilesreport += @"................................[PASSED]" + Environment.NewLine;
                         }
