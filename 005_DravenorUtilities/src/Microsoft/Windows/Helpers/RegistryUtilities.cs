@@ -33,11 +33,13 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         public bool CopyKey(RegistryKey parentKey, string keyNameToCopy, string newKeyName)
         {
 
-            //Create new key
-            RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
-
             //Open the sourceKey we are copying from
             RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
+            if (sourceKey == null)
+                return false;
+
+            //Create new key
+            RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
 
             RecurseCopyKey(sourceKey, destinationKey);
 
@@ -53,7 +55,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             //copy all the values
             foreach (string valueName in sourceKey.GetValueNames())
             {
-                object objValue = sourceKey.GetValue(valueName);
+                object objValue = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 RegistryValueKind valKind = sourceKey.GetValueKind(valueName);
                 destinationKey.SetValue(valueName, objValue, valKind);
             }
