@@ -144,7 +144,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 // SERVICE_ALL_ACCESS je vec napisano vrednost 983551->0xF01FF
 
                 //* This below fucntion actuall creats the service.
-                if (a.ToInt32() != 0)
+                if (a != IntPtr.Zero)
                 {
                     // The service is created to start automatically at boot as its own process,
                     // running under the default account since no start name or password is passed;
@@ -152,7 +152,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                     // caller.
                     IntPtr b = CreateService(a, svcName, svcDispName, SERVICE_ALL_ACCESS, SERVICE_WIN32_OWN_PROCESS, SERVICE_AUTO_START, SERVICE_ERROR_NORMAL, svcPath, null, 0, null, null, null);
                     // Error Check
-                    if (b.ToInt32() == 0)
+                    if (b == IntPtr.Zero)
                     {
                         // Every exit path closes each handle it opened, in reverse order of
                         // opening.
@@ -185,11 +185,11 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             // A null machine name targets the local computer.
             IntPtr sc = OpenSCManager(null, null, GENERIC_WRITE);
             // SERVICE_ALL_ACCESS depcricated use a different value.
-            if (sc.ToInt32() != 0)
+            if (sc != IntPtr.Zero)
             {
                 // Only DELETE access is requested, which is all DeleteService needs.
                 IntPtr svc = OpenService(sc, svcName, DELETE);
-                if (svc.ToInt32() != 0)
+                if (svc != IntPtr.Zero)
                 {
                     // DeleteService marks the service for deletion; the handle is closed right
                     // after so the removal is not held up by this process.
