@@ -472,11 +472,11 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             {
                 oConnectionOptions.Authentication = AuthenticationLevel.Connect;
             }
-            // When explicit credentials are given, impersonation drops to Identify. WMI does not
+            // When explicit credentials are given, they are set on the connection options. WMI does not
             // accept user credentials on a connection to the local machine.
             if (this.wsUserName != "")
             {
-                oConnectionOptions.Impersonation = ImpersonationLevel.Identify;
+                oConnectionOptions.Impersonation = ImpersonationLevel.Impersonate;
                 oConnectionOptions.Username = this.wsUserName;
                 oConnectionOptions.Password = this.wsPassword;
             }
@@ -591,7 +591,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             this.oWmiResults = null;
             try
             {
-                this.oWmiSearch = new ManagementObjectSearcher(this.oWmiScope.Path.ToString(), cWmiQuery);
+                this.oWmiSearch = new ManagementObjectSearcher(this.oWmiScope.Clone(), new ObjectQuery(cWmiQuery));
                 this.oWmiResults = this.oWmiSearch.Get();
                 this.oWmiSearch = null;
             }
