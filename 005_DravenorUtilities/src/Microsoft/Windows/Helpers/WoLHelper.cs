@@ -32,14 +32,14 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 
                     // Only Azure RDP virtual adapters and Hyper-V adapters are considered. Their
                     // GUID is compared to nicId case-insensitively.
-                    using (ManagementObjectSearcher objMOS = new ManagementObjectSearcher("Select * from Win32_NetworkAdapter",
+                    using (ManagementObjectSearcher objMOS = new ManagementObjectSearcher("Select * from Win32_NetworkAdapter WHERE " +
                         "Description LIKE '%Virtual Ethernet Adapter (Azure RDP)%' OR Description LIKE '%Microsoft Hyper-V Network Adapter%'"))
                     {
                         foreach (ManagementObject oManObject in objMOS.Get())
                         {
                             if (string.Equals((string)oManObject["GUID"], nicId, StringComparison.OrdinalIgnoreCase))
                             {
-                                settingId = (string)oManObject["SettingID"];
+                                settingId = (string)oManObject["GUID"];
 
                                 deviceId = (string)oManObject["DeviceID"];
                                 break;
@@ -52,7 +52,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                     if (string.IsNullOrWhiteSpace(settingId) || !int.TryParse(deviceId, out nicIndex))
                         throw new ArgumentException("Invalid network adapter id");
 
-                    using (ManagementObjectSearcher objMOS = new ManagementObjectSearcher("Select * from Win32_NetworkAdapterConfiguration",
+                    using (ManagementObjectSearcher objMOS = new ManagementObjectSearcher("Select * from Win32_NetworkAdapterConfiguration WHERE " +
                         "Description LIKE '%Virtual Ethernet Adapter (Azure RDP)%' OR Description LIKE '%Microsoft Hyper-V Network Adapter%'"))
                     {
                         foreach (ManagementObject oManObject in objMOS.Get())
@@ -76,7 +76,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 
                     // Same step as above, restricted to adapters whose description is exactly this
                     // text. An adapter already enabled above stops at the IPEnabled check.
-                    using (ManagementObjectSearcher objMOS = new ManagementObjectSearcher("Select * from Win32_NetworkAdapterConfiguration",
+                    using (ManagementObjectSearcher objMOS = new ManagementObjectSearcher("Select * from Win32_NetworkAdapterConfiguration WHERE " +
                         "Description LIKE 'Microsoft Hyper-V Network Adapter'"))
                     {
                         foreach (ManagementObject oManObject in objMOS.Get())
