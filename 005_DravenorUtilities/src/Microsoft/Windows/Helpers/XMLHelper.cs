@@ -39,8 +39,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 _MyDataSet = new DataSet("LocalSettings");
                 if (File.Exists(configFile))
                 {
-                    // Read with the same ASCII encoding that Store writes with.
-                    StreamReader objSR = new StreamReader(configFile, System.Text.Encoding.ASCII);
+                    // Read with the same UTF-8 encoding that Store writes with.
+                    StreamReader objSR = new StreamReader(configFile, System.Text.Encoding.UTF8);
                     _MyDataSet.ReadXml(objSR);
                     objSR.Close();
                 }
@@ -72,7 +72,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         public static void Store(string configFile)
         {
             _ConfigFileName = configFile;
-            StreamWriter objSW = new StreamWriter(configFile, false, System.Text.Encoding.ASCII);
+            StreamWriter objSW = new StreamWriter(configFile, false, System.Text.Encoding.UTF8);
             _MyDataSet.WriteXml(objSW);
             objSW.Close();
         }
