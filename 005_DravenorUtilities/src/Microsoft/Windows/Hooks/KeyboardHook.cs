@@ -166,8 +166,12 @@ namespace Dravenor.Utilities.Microsoft.Windows.Hooks
         {
             return
                 (uint)kbData.flags == 0 &&
-                kbData.vkCode == (int)System.Windows.Forms.Keys.Escape;
+                kbData.vkCode == (int)System.Windows.Forms.Keys.Escape &&
+                (GetAsyncKeyState((int)System.Windows.Forms.Keys.ControlKey) & 0x8000) != 0;
         }
+
+        [DllImport("user32.dll")]
+        private static extern short GetAsyncKeyState(int vKey);
 
         private static bool IsWin(KeyboardHook.KBDLLHOOKSTRUCT kbData)
         {
