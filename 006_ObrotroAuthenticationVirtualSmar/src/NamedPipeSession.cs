@@ -78,7 +78,7 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
 
                     case NamedPipeMessage.NamedPipeMessageId.GetSmartcardCertificate:
                         var getReceived = (GetSmartcardCertificateMessage)_message;
-                        // An unknown handle throws KeyNotFoundException; the catch below swallows
+                        // An unknown handle throws KeyNotFoundException; the catch below logs
                         // it and no reply is written.
                         var getContext = CspContexts[getReceived.ProcessSecret];
                         byte[] certificate;
@@ -112,8 +112,13 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                 _message.Serialize(_stream);
                 _stream.Flush();
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                Logging.TraceSecurity(
+                    ErrorCodes.VirtualSmartcardOperationFailed,
+                    "NamedPipeSession::Process failed [MessageId={0}]: {1}",
+                    _message.MessageNumber,
+                    ex.Message);
             }
         }
 
