@@ -784,7 +784,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                         if (
                             (isElevateRule && MatchRules(inputfiles, rulesSE, out matchedRuleName, out ruleId, out ruleGuid))
                             ||
-                            (!isElevateRule && !MatchRules(inputfiles, rulesSE, out matchedRuleName, out ruleId, out ruleGuid))
+                            (!isElevateRule && MatchRules(inputfiles, rulesSE, out matchedRuleName, out ruleId, out ruleGuid))
                         )
                         {
                             NamedPipeResponseError("The process is self-elevated by a allow-once rule or normal user rule: " + ruleId.ToString());
