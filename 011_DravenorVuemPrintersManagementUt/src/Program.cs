@@ -24,8 +24,8 @@ namespace Dravenor.Vuem.PrintersManagementUtility
             Application.Run( new ManagePrintersFrm());
         }
         /// <summary>
-        /// Not subscribed in Main, so this handler only runs if it is attached to an unhandled
-        /// exception event.
+        /// Not subscribed in Main; also called from HandleThreadError to record UI-thread
+        /// exceptions.
         /// </summary>
         static void myCurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
@@ -78,7 +78,8 @@ namespace Dravenor.Vuem.PrintersManagementUtility
 
         static void HandleThreadError(object sender, ThreadExceptionEventArgs e)
         {
-            // Any UI-thread exception closes the application without logging or showing it.
+            // Any UI-thread exception is logged and shown, then the application closes.
+            myCurrentDomain_UnhandledException(sender, new UnhandledExceptionEventArgs(e.Exception, true));
             Application.Exit();
         }
     }
