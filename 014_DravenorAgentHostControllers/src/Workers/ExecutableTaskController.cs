@@ -305,12 +305,13 @@ namespace Dravenor.Agent.Host.Controllers.Workers
                 _agentServiceSettings.DataRepository.ExecutableTaskSetting.ToList().ForEach(taskSetting =>
                 {
                     ExecutableTask task = ets.FirstOrDefault(p => p.IdExecutableTask == taskSetting.IdExecutableTask);
-                    // A miss triggers a refresh, but the second lookup below searches the same ets
-                    // list captured before that refresh.
+                    // A miss triggers a refresh, and the second lookup below searches the ets
+                    // list re-read after that refresh.
                     if (task.Equals(default(ExecutableTask)))
                     {
                         RefreshExecutableTaskDefinitonSetting();
 
+                        ets = _agentServiceSettings.DataRepository.ExecutableTaskDefinition.ToList();
                         task = ets.FirstOrDefault(i => i.IdExecutableTask == taskSetting.IdExecutableTask);
                         if (task.Equals(default(ExecutableTask)))
                         {
@@ -536,6 +537,11 @@ namespace Dravenor.Agent.Host.Controllers.Workers
                     {
                         CloseDataConnection(dataRepository);
                     }
+                }
+                else
+                {
+                    Logger.AddWarning(MiscUtils.GetCodePath(), $"No data repository available to get executable task {setting.ExecutableTaskName}, skip this task...");
+                    return false;
                 }
             }
 
