@@ -79,7 +79,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
 
         /// <summary>
         /// Unlike the timer path, this one does not check the UPM or optimizer switches. The
-        /// message is "Update done." even when processing reported false without throwing.
+        /// message is "Update done." only when processing succeeded.
         /// </summary>
         public bool ProcessObrotroOptimizer(out string message)
         {
@@ -110,8 +110,12 @@ namespace Dravenor.Agent.Host.Controllers.Workers
                 result = new VuemObrotroOptimizerController(Logger, agentServiceSettings).ProcessEntitySettings();
             }
 
-            // A false result is only logged, never thrown, so callers still see success.
-            if (!result) Logger.AddException(MiscUtils.GetCodePath(), "An exception has occurred while processing Obrotro Optimizer settings.");
+            // A false result is logged and thrown, so callers see the failure.
+            if (!result)
+            {
+                Logger.AddException(MiscUtils.GetCodePath(), "An exception has occurred while processing Obrotro Optimizer settings.");
+                throw new InvalidOperationException("An exception has occurred while processing Obrotro Optimizer settings.");
+            }
         }
 
 
