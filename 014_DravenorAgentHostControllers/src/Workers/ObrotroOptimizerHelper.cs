@@ -188,13 +188,13 @@ namespace Dravenor.Agent.Host.Controllers.Workers
             {
                 if (ReadRegistry(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "InstallationType", out var registryValue))
                 {
-                    // Server Core ("Server") gives an empty string. Any other value gives the
+                    // Server Core ("Server Core") gives an empty string. Any other value gives the
                     // padded text that is placed between the keyword and the version.
-                    return Convert.ToString(registryValue) == "Server" ? string.Empty : " Desktop Experience ";
+                    return Convert.ToString(registryValue) == "Server Core" ? string.Empty : " Desktop Experience ";
                 }
 
                 // A missing InstallationType gives null, which differs from the empty string used
-                // for "Server".
+                // for "Server Core".
                 return null;
             }
             catch (Exception)
