@@ -25,6 +25,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
         private readonly ManualResetEvent _isNetworkAvailableWaitHandle = new ManualResetEvent(false);
         private readonly object _registrySettingsCheckTimerLock = new object();
         private readonly object _registrySettingsCheckTimerReEnableLock = new object();
+        private volatile bool _stopped;
 
         /// <summary>
         /// The configuration helper is built with the base-class Logger, so base(logger) must run
@@ -46,6 +47,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
         {
             try
             {
+                _stopped = false;
                 InitializeConfigWatcher();
                 var waitHandles = new WaitHandle[] { token.WaitHandle, _isNetworkAvailableWaitHandle };
                 // Start the watchers
@@ -53,18 +55,35 @@ namespace Dravenor.Agent.Host.Controllers.Workers
                 SetupRegistrySettingsWatchTimer();
                 WaitHandle.WaitAny(waitHandles);
                 // Cancellation may release the wait before the watcher ever listens. In that case
-                // the method returns without reading the configuration or stopping the watcher.
+                // the method returns without reading the configuration.
                 if (token.IsCancellationRequested) return;
                 Logger.AddEvent(MiscUtils.GetCodePath(), LoggingMessages.LOG_MSG_REGISTRY_CHANGE_MONITORING);
                 PerformConfigurationUpdate();
                 token.WaitHandle.WaitOne();
-                StopConfigWatcher();
                 Logger.AddEvent(MiscUtils.GetCodePath(), LoggingMessages.LOG_MSG_REGISTRY_MONITORING_STOPPED);
             }
             catch (ThreadAbortException) { }
             catch (Exception ex)
             {
                 Logger.AddException(MiscUtils.GetCodePath(), ex.Message);
+            }
+            finally
+            {
+                StopRegistrySettingsTimers();
+                if (_groupPolicyWatcher != null) StopConfigWatcher();
+            }
+        }
+
+        private void StopRegistrySettingsTimers()
+        {
+            lock (_registrySettingsCheckTimerLock)
+            {
+                _stopped = true;
+                _registrySettingsCheckTimer?.Dispose();
+            }
+            lock (_registrySettingsCheckTimerReEnableLock)
+            {
+                _registrySettingsCheckTimerReEnable?.Dispose();
             }
         }
 
@@ -82,6 +101,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
             {
                 // This is a one-shot timer that fires once after 5000 ms with no period. Each
                 // retry creates a new timer instead of changing this one.
+                if (_stopped) return;
                 _registrySettingsCheckTimer = new Timer(OnRegistrySettingsCheckTimer, null, 5000, Timeout.Infinite);
             }
         }
@@ -116,6 +136,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
         {
             lock (_registrySettingsCheckTimerReEnableLock)
             {
+                if (_stopped) return;
                 _registrySettingsCheckTimerReEnable = new Timer(OnRegistryConfigurationTimerReEnable, null, 30000, Timeout.Infinite);
             }
         }
@@ -138,7 +159,11 @@ namespace Dravenor.Agent.Host.Controllers.Workers
         private void OnRegistryConfigurationTimerReEnable(object state)
         {
             DisableRegistryConfigurationTimerReEnable();
-            StartConfigWatcher();
+            lock (_registrySettingsCheckTimerReEnableLock)
+            {
+                if (_stopped) return;
+                StartConfigWatcher();
+            }
             SetupRegistrySettingsWatchTimer();
         }
 
