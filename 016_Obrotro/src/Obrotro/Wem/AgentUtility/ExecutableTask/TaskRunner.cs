@@ -50,7 +50,8 @@ namespace Obrotro.Wem.AgentUtility.ExecutableTask
 
             // Empty until the account is recognised, so failures before that point (-3 on
             // checksum, -2 on account) write no result file.
-            if (string.IsNullOrEmpty(folderNameWithPermission) == false)
+            if (string.IsNullOrEmpty(folderNameWithPermission) == false
+                && Directory.Exists(Path.Combine(cacheFolder, CommandOptions.CheckSum, folderNameWithPermission)))
             {
                 // Result goes to <cache>\<checksum>\<account folder>\<checksum>.tmp, beside the
                 // script.
