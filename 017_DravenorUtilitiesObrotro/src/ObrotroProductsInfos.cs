@@ -668,9 +668,9 @@ namespace Dravenor.Utilities.Obrotro
 
         #endregion
         /// <summary>
-        /// This is only the first character of DisplayVersion, so a two-digit major such as "10.x"
-        /// gives 1. A first character that is not a digit makes int.Parse throw, and nothing here
-        /// catches it. An empty or missing version gives 0.
+        /// This is the part of DisplayVersion before the first dot, so a two-digit major such as
+        /// "10.x" gives 10. A part that is not a whole number gives 0, and so does an empty or
+        /// missing version.
         /// </summary>
         public static int XaMajorVersion
         {
@@ -680,7 +680,7 @@ namespace Dravenor.Utilities.Obrotro
                 if (!string.IsNullOrEmpty(GetExactXaVer()))
                 { 
                     // GetExactXaVer is called a second time here, which reads the registry again.
-                    major = int.Parse(Utils.MiscUtils.Left(GetExactXaVer(), 1));
+                    int.TryParse(GetExactXaVer().Split('.')[0], out major);
                 }
                 return major;
             }
