@@ -342,7 +342,7 @@ namespace Dravenor.Vuem.Common.Ui
             this.rb_s.Size = new System.Drawing.Size(111, 17);
             this.rb_s.TabIndex = 27;
             this.rb_s.TabStop = true;
-            this.rb_s.Tag = "D";
+            this.rb_s.Tag = "T";
             this.rb_s.Text = "10 GPO Drive (T:)";
             this.rb_s.UseVisualStyleBackColor = true;
             // 
