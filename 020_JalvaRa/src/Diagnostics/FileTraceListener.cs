@@ -401,10 +401,10 @@ namespace JalvaRa.Diagnostics
                 if (counter == 1)
                 {
                     var logFileName = FileSearchPattern;
-                    // The prefix is the pattern up to its first underscore, for example
+                    // The prefix is the pattern up to its "_*" wildcard, for example
                     // "sync_*.log" gives "sync". A base name that itself contains an underscore is
-                    // cut short here.
-                    var index = FileSearchPattern.IndexOf('_');
+                    // kept whole.
+                    var index = FileSearchPattern.LastIndexOf("_*", StringComparison.Ordinal);
                     if (index > 0)
                     {
                         logFileName = FileSearchPattern.Substring(0, index);
