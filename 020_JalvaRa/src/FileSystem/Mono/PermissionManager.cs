@@ -39,6 +39,7 @@ namespace JalvaRa.FileSystem.Mono
 
         private IDictionary<long, PermissionGuard> _permissionGuards;
         private ObjectIDGenerator _objectIdGenerator;
+        private long _lastGuardId;
         private IDictionary<string, Permissions> _basePermissions;
 
         [DllImport("libSFFileMonitor.I", CharSet = CharSet.Ansi, EntryPoint = "SfLockDirectory")]
@@ -214,7 +215,7 @@ namespace JalvaRa.FileSystem.Mono
             {
                 try
                 {
-                    // The id is the ObjectIDGenerator id that GuaranteeFolderPermissions stored as
+                    // The id is the counter value that GuaranteeFolderPermissions stored as
                     // the guard's ObjId. An unknown id still returns true, while an id that cannot
                     // be parsed is logged and returns false.
                     long id = Convert.ToInt64(permissionGuardId);
@@ -291,10 +292,9 @@ namespace JalvaRa.FileSystem.Mono
                 }
 
                 var firstTime = false;
-                // ObjectIDGenerator holds a strong reference to every guard it has seen, so each
-                // guard stays reachable for the generator's lifetime. Ids are unique per guard
-                // object.
-                long id = this._objectIdGenerator.GetId(guard, out firstTime);
+                // Ids come from a counter, so no reference to the guard is kept beyond the guard
+                // map. Ids are unique per guard object.
+                long id = ++this._lastGuardId;
                 guard.ObjId = id.ToString();
                 this._permissionGuards[id] = guard;
             }
@@ -315,7 +315,7 @@ namespace JalvaRa.FileSystem.Mono
                 try
                 {
                     var firstTime = false;
-                    long id = this._objectIdGenerator.GetId(guard, out firstTime);
+                    long id = Convert.ToInt64(guard.ObjId);
                     // The guard is removed before the sibling check below, so that check does not
                     // match the guard being released.
                     this._permissionGuards.Remove(id);
