@@ -267,17 +267,25 @@ namespace JalvaRa.FileSystem.Windows
                             // so that it will override anything that was previously set by inheritance.
                             if (final != 0)
                             {
-                                // The rule is rewritten to the guard's rights minus those being
-                                // dropped; for example, guard rights Read | Write with Read still
+                                // The rule is rewritten to its current rights minus those being
+                                // dropped; for example, current rights Read | Write with Read still
                                 // needed elsewhere gives final = Write and a new rule of Read.
-                                FileSystemAccessRule passThru = new FileSystemAccessRule(
-                                       removeRule.IdentityReference,
-                                       removeRule.FileSystemRights & ~final,
-                                       removeRule.InheritanceFlags,
-                                       removeRule.PropagationFlags,
-                                       removeRule.AccessControlType);
+                                FileSystemRights remaining = rule.FileSystemRights & ~final;
+                                if (remaining == 0)
+                                {
+                                    directorySecurity.RemoveAccessRuleSpecific(rule);
+                                }
+                                else
+                                {
+                                    FileSystemAccessRule passThru = new FileSystemAccessRule(
+                                           removeRule.IdentityReference,
+                                           remaining,
+                                           removeRule.InheritanceFlags,
+                                           removeRule.PropagationFlags,
+                                           removeRule.AccessControlType);
 
-                                directorySecurity.SetAccessRule(passThru);
+                                    directorySecurity.SetAccessRule(passThru);
+                                }
                             }
                         }
                     }
