@@ -18,6 +18,15 @@ namespace JalvaRa.Interop.Mono.Mac.CoreFoundation
         [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint="CFPreferencesCopyAppValue")]
         private static extern IntPtr CFPreferencesCopyAppValue(IntPtr key, IntPtr applicationID);
 
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+        private static extern IntPtr CFGetTypeID(IntPtr cf);
+
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+        private static extern IntPtr CFStringGetTypeID();
+
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+        private static extern void CFRelease(IntPtr cf);
+
         // This public prototype for CFPreferencesCopyAppValues takes managed strings and
         // returns the value as a managed string.
         public static string CFPreferencesCopyAppValue(string key, string applicationID) {
@@ -37,6 +46,13 @@ namespace JalvaRa.Interop.Mono.Mac.CoreFoundation
 
             // A zero handle means the preference is not set.
             if (anyRef == IntPtr.Zero) {
+                return null;
+            }
+
+            // Only string values can be returned as a managed string; other types are
+            // released and treated as not set.
+            if (CFGetTypeID(anyRef) != CFStringGetTypeID()) {
+                CFRelease(anyRef);
                 return null;
             }
 
