@@ -44,15 +44,15 @@ namespace JalvaRa.SyncEngine.Dashboard
     {
         private object cicoUpdate;
         private DeltaDictionary<string, CheckedOutFile> checkedOutFiles;
+        private Timer expiryTimer;
 
         internal CICO()
         {
             cicoUpdate = new object();
             checkedOutFiles = new DeltaDictionary<string, CheckedOutFile>();
 
-            // The timer is not kept in a field, so nothing here holds a reference to it once the
-            // constructor returns.
-            new Timer(delegate
+            // The timer is kept in a field so it stays referenced for the lifetime of this object.
+            expiryTimer = new Timer(delegate
             {
                 RemoveExpiredEntires();
             }, null, TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(5));
@@ -121,9 +121,9 @@ namespace JalvaRa.SyncEngine.Dashboard
             List<CheckedOutFile> myCheckedOutFiles;
             lock(cicoUpdate)
             {
-                // Count is applied before the self filter, so fewer than count items can come back
-                // even when more of the user's files exist.
-                myCheckedOutFiles = GetCheckedOutFiles(count).Where(co => co.CheckedOutBySelf).ToList();
+                // The self filter is applied before count, so up to count of the user's own files
+                // come back.
+                myCheckedOutFiles = GetCheckedOutFiles().Where(co => co.CheckedOutBySelf).Take(count).ToList();
             }
             return new ReadOnlyCollection<CheckedOutFile>(myCheckedOutFiles);
         }
