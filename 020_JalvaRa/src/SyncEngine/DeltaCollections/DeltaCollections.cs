@@ -155,9 +155,14 @@ namespace JalvaRa.SyncEngine.DeltaCollections
 
             // ToDictionary throws on duplicate keys; a key whose old and new pairs were both
             // touched since the last checkpoint and remain present cannot occur in added, but
+            // removed may hold several pairs under one key, of which the last one is kept, and
             // replaced values land in both dictionaries under the same key.
             addedElements   = added.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
-            removedElements = removed.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+            removedElements = new Dictionary<TKey, TValue>();
+            foreach (var kvp in removed)
+            {
+                removedElements[kvp.Key] = kvp.Value;
+            }
         }
 
         #region IDictionary overrides
@@ -199,8 +204,13 @@ namespace JalvaRa.SyncEngine.DeltaCollections
         public bool Remove(TKey key)
         {
             // Looks up the current value first because pairs compare by key and value; a missing
-            // key throws KeyNotFoundException instead of returning false.
-            return Remove(new KeyValuePair<TKey, TValue>(key, innerCollection[key]));
+            // key returns false.
+            TValue value;
+            if (!innerCollection.TryGetValue(key, out value))
+            {
+                return false;
+            }
+            return Remove(new KeyValuePair<TKey, TValue>(key, value));
         }
 
         public bool TryGetValue(TKey key, out TValue value)
