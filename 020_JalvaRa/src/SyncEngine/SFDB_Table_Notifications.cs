@@ -140,7 +140,7 @@ namespace JalvaRa.SyncEngine
                 return new DbParameter[] { 
                                     new DbParameter("@ITEM_ID", DbType.String, notification.MeldaRixItemId),
                                     //Mono only reads nullable if we give it value as string
-                                    new DbParameter("@VIEWED_TICKS", DbType.String, (notification.ViewedAtUtc.HasValue ? notification.ViewedAtUtc.Value.Ticks.ToString() : "null" )),
+                                    new DbParameter("@VIEWED_TICKS", DbType.String, (notification.ViewedAtUtc.HasValue ? (object)notification.ViewedAtUtc.Value.Ticks.ToString() : DBNull.Value )),
                                     new DbParameter("@ITEM_PATH", DbType.String, notification.LocalPath)
                                 };
             });
