@@ -198,7 +198,10 @@ namespace JalvaRa.SyncEngine
                         else if (this.SFDB_VersionInDisk > SFDB_Version)
                         {
                             // if version is greater than the app version we must have downgraded so reset the database
-                            ResetDatabase(additionalConnectionStringOptions);
+                            _sqldb.Dispose();
+                            _sqldb = null;
+                            File.Delete(_databaseFilename);
+                            this.CreateEmptyDatabase(additionalConnectionStringOptions);
 
                             trace.Log(FunctionTraceLevel.Activity, "Global Prime database is downgrading, resetting database");
                         }
