@@ -808,7 +808,7 @@ namespace JalvaRa.WindowsRegistry
 
         /// <summary>
         /// Deletes keyName and everything under it within registryParentKey. A missing parent key
-        /// counts as success, but a missing keyName throws inside DeleteSubKeyTree and gives false.
+        /// counts as success, and so does a missing keyName.
         /// </summary>
         private static bool RemoveKey(RegistryHive registryHive, RegistryView registryView, string registryParentKey, string keyName)
         {
@@ -836,7 +836,7 @@ namespace JalvaRa.WindowsRegistry
 
             try
             {
-                orkey.DeleteSubKeyTree(keyName);
+                orkey.DeleteSubKeyTree(keyName, false);
             }
             catch (Exception)
             {
@@ -989,9 +989,13 @@ namespace JalvaRa.WindowsRegistry
             
             try
             {
-                // Like GetObject64, this always targets HKEY_LOCAL_MACHINE. baseKey is checked for
-                // null but otherwise ignored.
-                orkey64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                // Unlike GetObject64, this works on baseKey itself, seen through the 64-bit view.
+                orkey64 = RegistryKey.FromHandle(baseKey.Handle, RegistryView.Registry64);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no key handles and a single view, which baseKey already is.
+                orkey64 = baseKey;
             }
             catch (Exception)
             {
