@@ -34,9 +34,8 @@ namespace Dravenor.Common.Data.Agent
 
 
         /// <summary>
-        /// Returns the live list, not a copy: the read lock is released as soon as the getter
-        /// returns, so callers enumerate it unguarded while RefreshLocalTestEntries may clear and
-        /// refill it.
+        /// Returns a copy taken under the read lock, so callers can enumerate it safely while
+        /// RefreshLocalTestEntries may clear and refill the underlying list.
         /// </summary>
         public IList<LocalSystemMonitoringEntry> LocalTestEntries
         {
@@ -44,7 +43,7 @@ namespace Dravenor.Common.Data.Agent
             {
                 using (_localTestEntriesLocker.GetReadLock())
                 {
-                    return _localTestEntries;
+                    return _localTestEntries.ToList();
                 }
             }
         }
