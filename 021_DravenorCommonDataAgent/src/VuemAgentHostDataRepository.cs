@@ -123,10 +123,9 @@ namespace Dravenor.Common.Data.Agent
 
 
         /// <summary>
-        /// The lock covers only reading the reference: callers get the live list, not a copy, and
-        /// iterate it without the lock.
+        /// Returns a copy taken under the read lock, so callers can iterate while a refresh runs.
         /// </summary>
-        public IList<VUEMAgentConfigurationSetting> AgentConfigurationSettings { get { using (_vuemAgentConfigurationSettingsLocker.GetReadLock()) return _vuemAgentConfigurationSettings; } }
+        public IList<VUEMAgentConfigurationSetting> AgentConfigurationSettings { get { using (_vuemAgentConfigurationSettingsLocker.GetReadLock()) return _vuemAgentConfigurationSettings.ToList(); } }
 
         public void RefreshAgentConfigurationSettings()
         {
