@@ -41,12 +41,11 @@ namespace Dravenor.Common.Data.Agent
         {
             get
             {
-                // The read lock is held only while the list reference is fetched. The caller gets
-                // the same list object that RefreshList fills, not a copy, unlike
-                // LocalProcessEntries and LocalUserEntries.
+                // The copy is made under the read lock, as in LocalProcessEntries and
+                // LocalUserEntries, so callers can enumerate it while RefreshList refills the list.
                 using (systemMonitoringEntriesReaderWriterLockSlim.GetReadLock())
                 {
-                    return systemMonitoringEntries;
+                    return systemMonitoringEntries.ToList();
                 }
             }
         }
