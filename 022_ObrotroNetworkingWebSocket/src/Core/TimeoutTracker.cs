@@ -120,11 +120,11 @@ namespace Obrotro.Networking.WebSocket.Core
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool Equals(TimeoutTracker left, TimeoutTracker right)
         {
-            // Elapsed is read separately for each side at call time, so the result reflects those
-            // two readings.
+            // The stopwatches are compared by reference, so copies sharing one stopwatch are equal,
+            // consistent with GetHashCode.
             return left.m_timeout == right.m_timeout 
                 && left.m_minTimeLeft == right.m_minTimeLeft
-                && left.m_stopwatch.Elapsed == right.m_stopwatch.Elapsed;
+                && ReferenceEquals(left.m_stopwatch, right.m_stopwatch);
         }
 
         /// <summary>
