@@ -40,10 +40,8 @@ namespace Obrotro.Networking.WebSocket.Hub
                         }
                         else
                         {
-                           m_connectionsByHostId.TryRemove(rpcHubConnection.HostId, out _);
-                           connections = Interlocked.Exchange(ref m_connections,
-                              m_connectionsByHostId.Select(i => i.Value).ToArray());
-                           connectionsRevision = ++this.m_connectionsRevision;
+                           connections = null;
+                           connectionsRevision = rpcHubConnection.GetConnectionsRevision();
                            var tcNotSame = new TC(this.m_tcms, 2209, "RpcClient_ClientDisconnectedAsync", "C:\\tc\\work\\7f780e55774f1d3e\\libs\\csharp\\websocket\\src\\hub\\RpcHubClient.cs");
                            tcNotSame.Add("*Event");
                            tcNotSame.Add("Guid", "45DBFF1A-32E7-4919-93BB-E4BA14E1D56A");
