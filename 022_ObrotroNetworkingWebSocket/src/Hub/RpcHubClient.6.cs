@@ -558,7 +558,7 @@ namespace Obrotro.Networking.WebSocket.Hub
             m_serversListRevisionNumberToFetch = 0;
             m_isGatewayClient = false;
             m_connectSequence = -1;
-            m_connectedClients = new MovingAverage();
+            m_connectedClients = new MovingAverage(10);
 
             // Service entries whose ServiceId starts with "*" (ordinal match) are dropped from
             // both lists, and all others are kept.
