@@ -100,7 +100,7 @@ namespace Obrotro.Networking.WebSocket.Hub
             var uriHostsConnectedTo =
                 m_connectionsByHostId
                 .Where(item => !item.Key.StartsWith("virtual:", StringComparison.OrdinalIgnoreCase))
-                .Select(item => item.Value.Ip).Where(ip => ip != null)
+                .Select(item => item.Value.Ip).Where(ip => ip != null).Distinct()
                 .ToDictionary(ip => ip, ip => ip);
             var uriInfos =
                 (
@@ -122,7 +122,7 @@ namespace Obrotro.Networking.WebSocket.Hub
             (
                 from uriInfo in uriInfos
                 where !uriHostsConnectedTo.ContainsKey(uriInfo.Uri.Host) // Skip already connected to this host via a different uri.
-                where !uriHostsConnectedTo.ContainsKey(uriInfo.HostId) // Skip already connected to this host via a different uri.
+                where uriInfo.HostId == null || !m_connectionsByHostId.ContainsKey(uriInfo.HostId) // Skip already connected to this host via a different uri.
                 select ConnectAgainIfNeededAsync(uriInfo)
             ).ToArray();
             await Task.WhenAll(tasks).ConfigureAwait(false);
