@@ -162,7 +162,7 @@ namespace Obrotro.Networking.WebSocket.Hub
                 // SegmentByteSize were 4096, a value of 5000 gives ceil(5000 / 4096) = 2 segments
                 // and is stored as 8192, while 4096 stays 4096. Zero or negative input rounds to
                 // zero or below and is then raised to LowestMaxMessageSize, which is one segment.
-                value = (int)Math.Ceiling((double)value / ArraySegmentPool.SegmentByteSize) * ArraySegmentPool.SegmentByteSize;
+                value = (int)Math.Min(Math.Ceiling((double)value / ArraySegmentPool.SegmentByteSize) * ArraySegmentPool.SegmentByteSize, HighestMaxMessageSize);
                 // Clamping runs after rounding, so a value at the lower bound is always exactly
                 // one segment. At the upper end the result is HighestMaxMessageSize as given,
                 // whether or not that is a multiple of the segment size.
