@@ -467,7 +467,7 @@ namespace Obrotro.Networking.WebSocket.Hub
             // for us to connect to it, so it is refused with 409 and the same description the
             // caller checks for. The refusal works as a wake-up call: it runs our sequenced timer
             // at once, so this side starts its own outgoing connects now.
-            if (string.Compare(eventArgs.HostId, this.m_hostId, StringComparison.OrdinalIgnoreCase) < 0)
+            if (string.CompareOrdinal(eventArgs.HostId, this.m_hostId) < 0)
             {
                eventArgs.Reject(409, RpcGatewayServerAcceptConnectionRejectedDescription);
                Log.Hub.TraceInformation(m_tcms, "RpcHubClient.OnServerAcceptConnectionAsync - Wakeup call received");
