@@ -399,10 +399,14 @@ namespace Obrotro.Networking.WebSocket.Hub
                                                     // Each connection gets a delay one interval larger
                                                     // than the last, so clients refresh in a staggered
                                                     // order. For example, with 500 ms the delays are
-                                                    // 500, 1000, 1500 ms. The shared request object is
-                                                    // mutated, so a reply may carry whichever delay was
-                                                    // written last before it was sent.
-                                                    request.Delay = TimeSpan.FromMilliseconds(Interlocked.Add(ref delay, interval));
+                                                    // 500, 1000, 1500 ms. Each connection is sent its own
+                                                    // request object carrying its own delay.
+                                                    var itemRequest = new RpcHubRefreshServersListRequest
+                                                    {
+                                                        NewRevisionNumber = newRevisionNumber,
+                                                        Force = force,
+                                                        Delay = TimeSpan.FromMilliseconds(Interlocked.Add(ref delay, interval))
+                                                    };
                                                     var currentRevisionNumber = 0L;
                                                     Log.Hub.TraceInformation(new TC(m_tcms),
                                                         "RpcHubServer.RefreshServersListAsync - [HostId=\"{0}\", ConnectionId=\"{1}\"] Sending...",
@@ -417,7 +421,7 @@ namespace Obrotro.Networking.WebSocket.Hub
                                                         var reply =
                                                             await
                                                                 item.Connection.GetProxy<IRpcHubClient>(RpcHubClientServiceId)
-                                                                    .RefreshServersListAsync(request).ConfigureAwait(false);
+                                                                    .RefreshServersListAsync(itemRequest).ConfigureAwait(false);
                                                         currentRevisionNumber = reply.CurrentRevisionNumber;
                                                         results.TryAdd(item, currentRevisionNumber);
                                                     }
