@@ -43,9 +43,18 @@ namespace Obrotro.Networking.WebSocket.Rpc
 			}
 
 			Reply = reply;
-			// The cast runs before any inspector is called, so a reply of the wrong type throws
-			// here and leaves the task unsettled.
-			var result = (TResult)reply.Result;
+			// The cast runs before any inspector is called, so a reply of the wrong type settles
+			// the task with the cast failure instead.
+			TResult result;
+			try
+			{
+				result = (TResult)reply.Result;
+			}
+			catch (Exception ex)
+			{
+				Target = null;
+				return TrySetException(reply, ex);
+			}
 
 			// The connection inspector runs before the context inspector; each failure is only
 			// logged so completion still happens.
