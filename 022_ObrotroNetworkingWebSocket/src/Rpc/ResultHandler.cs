@@ -231,9 +231,11 @@ namespace Obrotro.Networking.WebSocket.Rpc
 
             Reply = reply;
 
-            // The cast happens before the inspectors run; a reply of the wrong type throws here
-            // after Target is taken, so Tcs is never completed.
-            TResult result = (TResult)reply.Result;
+            // The cast happens before the inspectors run; a reply of the wrong type completes
+            // Tcs with the cast error.
+            TResult result;
+            try { result = (TResult)reply.Result; }
+            catch(Exception e) { Tcs.SetException(e); return true; }
 
             if( Connection.m_replyInInspector!=null )
             {
