@@ -14,7 +14,14 @@ namespace Obrotro.Networking.WebSocket.Rpc
 			// single Read call may return fewer bytes than Length.
 			stream.Position = 0;
 			var bytes = new byte[stream.Length];
-			stream.Read(bytes, 0, bytes.Length);
+			var offset = 0;
+			while (offset < bytes.Length)
+			{
+				var read = stream.Read(bytes, offset, bytes.Length - offset);
+				if (read <= 0)
+					break;
+				offset += read;
+			}
 
 			return bytes;
 		}
