@@ -426,9 +426,10 @@ namespace Obrotro.Networking.WebSocket.Rpc
 			var webSocketTransport = CreateTransport(webSocket);
 
 			string rejectReason;
+			ConnectHandler connectHandler = null;
 			try
 			{
-				var connectHandler = new ConnectHandler(this, receiveStream =>
+				connectHandler = new ConnectHandler(this, receiveStream =>
 				{
 					// Broken out so exceptions are attributed to correct call.
 					if (m_options.m_dumpSerialization)
@@ -526,6 +527,7 @@ namespace Obrotro.Networking.WebSocket.Rpc
 			}
 			catch(Exception exception)
 			{
+				connectHandler?.SetNoConnection();
 				// Once the client has been disposed during a connect, the socket is closed with
 				// ClientDisposed and ObjectDisposedException replaces the original error.
 				if (IsDisposed)
@@ -1864,6 +1866,11 @@ namespace Obrotro.Networking.WebSocket.Rpc
 				m_connectionTcs.SetResult(connection);
 			}
 
+			public void SetNoConnection()
+			{
+				m_connectionTcs.TrySetResult(null);
+			}
+
 			bool IDatagramHandler.IsClient
 			{
 				get { return true; }
@@ -1894,8 +1901,9 @@ namespace Obrotro.Networking.WebSocket.Rpc
 				else
 				{
 					// Datagrams that arrive after the accept packet wait here on Task.Result until
-					// SetConnection supplies the connection. They are forwarded, not dropped.
-					m_connectionTcs.Task.Result.DatagramReceived(receiveStream);
+					// SetConnection supplies the connection. They are forwarded, and dropped only
+					// when the connect failed.
+					m_connectionTcs.Task.Result?.DatagramReceived(receiveStream);
 				}
 			}
 
