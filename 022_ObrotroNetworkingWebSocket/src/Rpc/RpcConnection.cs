@@ -553,7 +553,7 @@ namespace Obrotro.Networking.WebSocket.Rpc
 
         /// <summary>
         /// The lock only orders this read against the writers. Because writers replace the array
-        /// rather than modify it, the wrapper stays a stable snapshot. It wraps a null array when
+        /// rather than modify it, the wrapper stays a stable snapshot. It wraps an empty array when
         /// no stream has been added.
         /// </summary>
         public IReadOnlyList<IRpcBytesSourceStream> GetSourceStreams()
@@ -562,7 +562,7 @@ namespace Obrotro.Networking.WebSocket.Rpc
             lock (m_connectionId)
             {
                 // m_sourceStreams is copy-on write
-                return Array.AsReadOnly(m_sourceStreams);
+                return Array.AsReadOnly(m_sourceStreams ?? new RpcBytesSourceStream[0]);
             }
         }
 
@@ -691,7 +691,7 @@ namespace Obrotro.Networking.WebSocket.Rpc
                 // because m_targetStreams in copy-on-write, in this scenario there are no concerns about returning the same instance
                 lock (m_sendQueue)
                 {
-                    return Array.AsReadOnly(m_targetStreams);
+                    return Array.AsReadOnly(m_targetStreams ?? new RpcBytesTargetStream[0]);
                 }
             }
             catch (Exception exception)
@@ -1136,6 +1136,8 @@ namespace Obrotro.Networking.WebSocket.Rpc
             try
             {
                 string message = string.Format(CultureInfo.InvariantCulture, "RpcConnection.TimeoutAsyncCall - [MessageId={0}, ServiceId=\"{1}\", OperationId=\"{2}\"] Timed out!", handler.Request.MessageId, handler.Request.ServiceId, handler.Request.OperationId);
+                ResultHandlerBase dummy;
+                m_owner.m_resultHandlers?.TryRemove(handler.Request.MessageId, out dummy);
                 handler.TrySetException(null, new TimeoutException(message));
             }
             catch (Exception exception)
@@ -3272,7 +3274,9 @@ namespace Obrotro.Networking.WebSocket.Rpc
                         }
                         else
                         {
+                            rpcItem.ItemType = RpcItemType.Fault;
                             rpcItem.Result = new RpcFault { Code = RpcFaultCode.Other, Message = exception2.ToString() };
+                            m_owner.m_encoder.Encode(sendStream, singleItemPacket);
                             itemsWrittenSuccessfully.Add(rpcItem);
                         }
                     }
