@@ -169,8 +169,8 @@ namespace Obrotro.Networking.WebSocket.Rpc
 
                 foreach (var i in sources)
                 {
-                    if (i.Key.Contains(@"..\") || i.Key.Contains("../"))
-                        throw new InvalidOperationException($"Invalid source: \"{i.Key}\". Path traversal (two dots) not allowed.");
+                    if (i.Key.Contains(@"..\") || i.Key.Contains("../") || Path.IsPathRooted(i.Key) || i.Key.Split('\\', '/').Contains(".."))
+                        throw new InvalidOperationException($"Invalid source: \"{i.Key}\". Path traversal (two dots) or rooted path not allowed.");
                 }
                 if (maxReceiveConcurrency <= 0)
                     maxReceiveConcurrency = DefaultMaxReceiveConcurrency;
