@@ -322,7 +322,7 @@ namespace Obrotro.Networking.WebSocket.Rpc
 			List<Exception> exceptionList = null;
 
 			// Takes the listener and clears the field in one step, so a second concurrent stop
-			// finds null and does nothing.
+			// finds null and only runs the base stop.
 			WebSocketListener webSocketListener = Interlocked.CompareExchange(ref m_webSocketListener, null, m_webSocketListener);
 			if (webSocketListener != null)
 			{
@@ -350,6 +350,8 @@ namespace Obrotro.Networking.WebSocket.Rpc
 				webSocketListener = null;
 				exceptionList = null;
 			}
+			else
+				await base.InternalStopAsync(timeoutTracker.TimeLeft).ConfigureAwait(false);
 		}
 	}
 }
