@@ -116,10 +116,10 @@ namespace Obrotro.Networking.WebSocket.Rpc
         TimeSpan IRpcTimesCallerSide.TotalLatency => Reply!=null ? SendStopwatch.Elapsed - Reply.MethodTime : TimeSpan.Zero;
         /// <summary>
         /// What remains after removing method time, dispatch overhead and local send time, e.g. 50
-        /// ms elapsed, 9 ms method, 3 ms dispatch overhead (12 ms dispatch) and 4 ms send gives 25
+        /// ms elapsed, 9 ms method, 3 ms dispatch overhead (12 ms dispatch) and 4 ms send gives 34
         /// ms.
         /// </summary>
-        TimeSpan IRpcTimesCallerSide.NetworkLatency => Reply!=null ? SendStopwatch.Elapsed - Reply.MethodTime - Reply.DispatchTime - SendTime : TimeSpan.Zero;
+        TimeSpan IRpcTimesCallerSide.NetworkLatency => Reply!=null ? SendStopwatch.Elapsed - Reply.DispatchTime - SendTime : TimeSpan.Zero;
         TimeSpan IRpcTimesDispatchSide.MethodTime => Reply!=null ? Reply.MethodTime : TimeSpan.Zero;
         /// <summary>
         /// ReplyStopwatch is only set on the dispatch side; reading this without it throws.
