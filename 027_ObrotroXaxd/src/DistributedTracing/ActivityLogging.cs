@@ -11,13 +11,13 @@ namespace Obrotro.Xaxd.DistributedTracing
 {
     /// <summary>
     /// Writes activity properties as comma-separated key=value text, quoting values that contain
-    /// space, quote or '='.
+    /// space, quote, comma or '='.
     /// </summary>
     public static class ActivityLoggingCdfHelper
     {
         private const char Separator = ',';
 
-        private static readonly char[] UnsafeCharsInProperty = new[] {' ', '"', '='};
+        private static readonly char[] UnsafeCharsInProperty = new[] {' ', '"', '=', Separator};
         
         public static void AppendActivity(this StringBuilder sb, Activity activity, bool structuredLogging, bool fullActivityCapture)
         {
