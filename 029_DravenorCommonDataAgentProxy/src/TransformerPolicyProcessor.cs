@@ -27,6 +27,8 @@ namespace Dravenor.Common.Data.Agent.Proxy
         /// </summary>
         private bool m_IsSaverEnabled = true;
         private bool m_IsHotKeysEnabled = true;
+        private bool m_IsSaverSaved;
+        private bool m_IsHotKeysSaved;
         /// <summary>
         /// Holds the screen-saver value saved by EnableScreenSaver. It starts at 1, so a restore
         /// made before any save writes 1.
@@ -71,6 +73,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
                 return true;
             }
             SetTimeout(m_HotKeyMask);
+            m_IsSaverSaved = false;
             return true;
         }
 
@@ -79,6 +82,10 @@ namespace Dravenor.Common.Data.Agent.Proxy
         /// </summary>
         private bool EnableScreenSaver()
         {
+            if (m_IsSaverSaved)
+            {
+                return true;
+            }
             m_IsSaverEnabled = IsScreenSaverEnabled();
             if (!m_IsSaverEnabled)
             {
@@ -88,6 +95,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
             // back. For example, 2 is saved, 0 is written, and 2 is written back later.
             m_HotKeyMask = GetTimeout();
             SetTimeout(0);
+            m_IsSaverSaved = true;
             return true;
         }
 
@@ -101,6 +109,7 @@ namespace Dravenor.Common.Data.Agent.Proxy
                 return true;
             }
             EnableShortCuts(1);
+            m_IsHotKeysSaved = false;
             return true;
         }
 
@@ -110,12 +119,17 @@ namespace Dravenor.Common.Data.Agent.Proxy
         private bool EnableHotKeys()
         {
             // The value is set to 0 only when it currently reads 1. DisableHotKeys writes 1.
+            if (m_IsHotKeysSaved)
+            {
+                return true;
+            }
             m_IsHotKeysEnabled = IsHotKeysEnabled();
             if (!m_IsHotKeysEnabled)
             {
                 return true;
             }
             EnableShortCuts(0);
+            m_IsHotKeysSaved = true;
             return true;
         }
 
