@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Win32;
 using Dravenor.Utilities.Microsoft.RDS;
@@ -196,7 +197,7 @@ namespace Dravenor.Vuem.Agent.Libraries
                 {
                     // Entries are joined with one trailing space each, then the last space is
                     // removed: ["app.exe","a","b"] gives "a b".
-                    cmdLineArgs = cmdLineArgs + GetInputArgs()[i] + MiscUtils.Space(1);
+                    cmdLineArgs = cmdLineArgs + QuoteArg(GetInputArgs()[i]) + MiscUtils.Space(1);
                 }
                 if (!string.IsNullOrEmpty(cmdLineArgs))
                 {
@@ -240,6 +241,18 @@ namespace Dravenor.Vuem.Agent.Libraries
                 Console.WriteLine(@"Got Exception while executing an application" + ex.Message);
                 Console.WriteLine(string.Empty);
             }
+        }
+
+        private static string QuoteArg(string arg)
+        {
+            // Entries with whitespace are wrapped in quotes so they stay a single argument.
+            if (arg.IndexOf(' ') < 0 && arg.IndexOf('\t') < 0)
+            {
+                return arg;
+            }
+            var escaped = Regex.Replace(arg, @"(\\*)""", @"$1$1\""");
+            escaped = Regex.Replace(escaped, @"(\\+)$", @"$1$1");
+            return "\"" + escaped + "\"";
         }
 
         protected virtual void Dispose(bool disposing)
