@@ -57,10 +57,10 @@ namespace Dravenor.Vuem.Agent.Libraries.Common
             Mutex myMtx;
             try
             {
-                // Only Synchronize rights are requested, which is enough to wait on the mutex. If
-                // no mutex with that name exists, the cache refresh service is taken as not
-                // running and the method returns at once.
-                myMtx = Mutex.OpenExisting(ToolsAndDefs.MtxCacheRefreshSvc, MutexRights.Synchronize);
+                // Synchronize rights are requested to wait on the mutex, and Modify rights to
+                // release it afterwards. If no mutex with that name exists, the cache refresh
+                // service is taken as not running and the method returns at once.
+                myMtx = Mutex.OpenExisting(ToolsAndDefs.MtxCacheRefreshSvc, MutexRights.Synchronize | MutexRights.Modify);
             }
             catch (WaitHandleCannotBeOpenedException)
             {
@@ -495,7 +495,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Common
                 {
                     try
                     {
-                        File.Copy(existingShortcutPath, string.Format(@"{0}\{1}", localCacheFolder, Path.GetFileName(existingShortcutPath)), true);
+                        File.Copy(existingShortcutPath, string.Format(@"{0}\{1}\{2}", localCacheFolder, ToolsAndDefs.ImplicitAppShortcutsPinnedIconsFolder, Path.GetFileName(existingShortcutPath)), true);
                     }
                     catch (Exception ex)
                     {
