@@ -81,8 +81,11 @@ namespace Dravenor.Common.Data
         {
             // Reports Unknown whenever the channel is not open, so a type left over from an
             // earlier, now closed channel never shows through. This getter takes no lock.
-            get => 
-                this.InternalIsOpened ? this._serviceCredentialsType : BrokerChannelCredentialsType.Unknown;
+            get
+            {
+                BaseWcfProxy<T> client = this.BrokerServiceClient;
+                return ((client != null) && (client.State == CommunicationState.Opened)) ? this._serviceCredentialsType : BrokerChannelCredentialsType.Unknown;
+            }
             set => 
                 this._serviceCredentialsType = value;
         }
