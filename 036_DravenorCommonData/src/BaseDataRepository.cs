@@ -801,7 +801,7 @@ namespace Dravenor.Common.Data
                         var result = new Tuple<string, string>(name, ou.Id);
                         using (dictionnaryLocker.GetWriteLock())
                         {
-                            dictionnary.Add(key, result);
+                            dictionnary[key] = result;
                         }
 
                         return result;
@@ -812,7 +812,7 @@ namespace Dravenor.Common.Data
                         var result = new Tuple<string, string>(cnSplitted[cnSplitted.Length - 1], ou.Id);
                         using (dictionnaryLocker.GetWriteLock())
                         {
-                            dictionnary.Add(key, result);
+                            dictionnary[key] = result;
                         }
 
                         return result;
@@ -839,7 +839,7 @@ namespace Dravenor.Common.Data
                         var result = new Tuple<string, string>(name, ou.Id);
                         using (dictionnaryLocker.GetWriteLock())
                         {
-                            dictionnary.Add(key, result);
+                            dictionnary[key] = result;
                         }
 
                         return result;
@@ -850,7 +850,7 @@ namespace Dravenor.Common.Data
                         var result = new Tuple<string, string>(cnSplitted[cnSplitted.Length - 1], ou.Id);
                         using (dictionnaryLocker.GetWriteLock())
                         {
-                            dictionnary.Add(key, result);
+                            dictionnary[key] = result;
                         }
 
                         return result;
@@ -871,7 +871,7 @@ namespace Dravenor.Common.Data
 
             using (dictionnaryLocker.GetWriteLock())
             {
-                dictionnary.Add(key, value);
+                dictionnary[key] = value;
             }
 
             return value;
