@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.ServiceModel.Description;
 
 namespace Dravenor.Common.Data.Faults
@@ -35,7 +36,8 @@ namespace Dravenor.Common.Data.Faults
 				{
 					// This runs during validation, so every operation gets the faults before the
 					// channel is built.
-					opdesc.Faults.Add(CreateFault(exceptionFault));
+					if (!opdesc.Faults.Any(f => f.DetailType == exceptionFault))
+						opdesc.Faults.Add(CreateFault(exceptionFault));
 				}
 			}
 		}
