@@ -9,9 +9,11 @@ namespace Dravenor.Common.Data
         {
             var ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
             var tcpConnectionInformations = ipGlobalProperties.GetActiveTcpConnections();
-            // Only local ports of active TCP connections are compared. With no connections at all,
+            var tcpListeners = ipGlobalProperties.GetActiveTcpListeners();
+            // Local ports of active TCP connections and TCP listeners are compared. With none at all,
             // All returns true.
-            return tcpConnectionInformations.All(p => p.LocalEndPoint.Port != port);
+            return tcpConnectionInformations.All(p => p.LocalEndPoint.Port != port)
+                && tcpListeners.All(l => l.Port != port);
         }
     }
 }
