@@ -125,7 +125,15 @@ namespace Dravenor.Common.Data
                 this.CreateManagerTask();
                 // Rethrows the first startup failure so the caller of Start sees why the host did
                 // not open.
-                this.EnsurenNoException();
+                try
+                {
+                    this.EnsurenNoException();
+                }
+                catch
+                {
+                    this._managerTask = null;
+                    throw;
+                }
             }
             finally
             {
@@ -185,6 +193,9 @@ namespace Dravenor.Common.Data
 
         private void CreateManagerTask()
         {
+            this._taskCompleted.Reset();
+            this._taskStarted.Reset();
+            this._wakeUp.Reset();
             this._managerTask = new Task(this.ManageProc, TaskCreationOptions.LongRunning);
             // The continuation runs only on faults and releases every waiter, including the Wait
             // in CreateManagerTask.
