@@ -206,11 +206,11 @@ namespace Dravenor.Common.Data
                 // The proxy field is assigned before Open is attempted. If Open then throws, the
                 // field keeps a proxy that is not in the Opened state. IsOpened reports false,
                 // while the wrappers' null check still passes.
-                WemApiBrokerServiceClient = new BaseWcfProxy<T>(EndpointConfigurationName, _message);
+                WemApiBrokerServiceClient = new BaseWcfProxy<T>(EndpointConfigurationName, EndPointUri);
 
                 // The tenant and request identifiers travel as address headers, so every message
                 // sent through this proxy carries them without any per-call code.
-                var builder = new EndpointAddressBuilder(new EndpointAddress(_message));
+                var builder = new EndpointAddressBuilder(new EndpointAddress(EndPointUri));
                 builder.Headers.Add(AddressHeader.CreateAddressHeader("CustomerId", "http://www.obrotro.com/WemApi/2012/10", _customerId));
                 builder.Headers.Add(AddressHeader.CreateAddressHeader("RequestId", "http://www.obrotro.com/WemApi/2012/10", _requestId));
 
