@@ -77,7 +77,18 @@ namespace Obrotro.Wem.DBSync.Client.Agent
             }
             else
             {
-                if (!@lock.WaitOne(0))
+                bool acquired;
+
+                try
+                {
+                    acquired = @lock.WaitOne(0);
+                }
+                catch (AbandonedMutexException)
+                {
+                    acquired = true;
+                }
+
+                if (!acquired)
                 {
                     ConsoleLogger.Log(LogLevel.Warning, "Cannot sync agent cache. Another sync task is in progress.", nameof(this.Run));
                     return SyncError.AnotherTaskInProgress;
