@@ -249,9 +249,20 @@ namespace Dravenor.Vuem.Agent.DirectoryServices.Controller
         /// <returns></returns>
         public bool IsCurrentDomainReachable(int? timeoutOverride = null)
         {
-            // GetComputerDomain throws when no domain is reachable. That exception is rethrown as
-            // an AggregateException from Wait or Result, so it is not mapped to false here.
-            var task = Task.Run(() => System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain() != null);
+            // GetComputerDomain throws when no domain is reachable. That exception is caught
+            // inside the task and mapped to false.
+            var task = Task.Run(() =>
+            {
+                try
+                {
+                    return System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain() != null;
+                }
+                catch (ActiveDirectoryObjectNotFoundException ex)
+                {
+                    m_logger.AddException(MiscUtils.GetCodePath(), ex.Message);
+                    return false;
+                }
+            });
 
             var timeoutValue = timeoutOverride ?? m_settings.ExtraFeatures.AgentDirectoryServiceTimeoutValue / 2;
 
