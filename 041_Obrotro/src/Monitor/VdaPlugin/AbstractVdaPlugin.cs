@@ -36,6 +36,7 @@ namespace Obrotro.Monitor.VdaPlugin
             SessionNotifications.DeRegisterLogonEventHandler(sessionEventListener.OnLogon);
             SessionNotifications.DeRegisterPrepareSessionEventHandler(sessionEventListener.OnPrepareSession);
             SessionNotifications.DeRegisterRegistrationEventHandler(sessionEventListener.OnVdaRegistration);
+            SessionNotifications.DeRegisterValidateSessionEventHandler(sessionEventListener.OnVdaValidateSession);
             PluginLog.TraceMsg("Session event handlers unregistered");
         }
     }
