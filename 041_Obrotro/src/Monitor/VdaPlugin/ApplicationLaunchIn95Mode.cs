@@ -45,7 +45,14 @@ namespace Obrotro.Monitor.VdaPlugin
                 PluginLog.TraceErr("GetSessionObject failed with error:{0}", retVal);
             }
 
-            return (ISessionObject)Marshal.GetObjectForIUnknown(pIUnknown);
+            try
+            {
+                return (ISessionObject)Marshal.GetObjectForIUnknown(pIUnknown);
+            }
+            finally
+            {
+                if (pIUnknown != IntPtr.Zero) Marshal.Release(pIUnknown);
+            }
         }
 
         /// <summary>
