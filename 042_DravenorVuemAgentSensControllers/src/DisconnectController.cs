@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Threading;
 using System.Timers;
@@ -57,12 +58,16 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
 
         #region PinvokeMethods
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
+
         #endregion
 
         #region Internal Run Method
 
         protected override void InternalRun(CancellationToken token)
         {
+            IntPtr remoteUsrToken = IntPtr.Zero;
             try
             {
                 if (!_agentServiceSettings.ConfigurationLoadedEvent.IsSet)
@@ -76,7 +81,7 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
 
                     //Check if target user
 
-                    IntPtr remoteUsrToken = default(IntPtr);
+                    remoteUsrToken = default(IntPtr);
                     // The session's user token is needed both for the group exclusion check and
                     // for the SID that keys the optimization list. Without it nothing is
                     // scheduled. Returning here leaves the method early, so the triggered external
@@ -145,6 +150,13 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             catch (Exception ex)
             {
                 Logger.AddException(MiscUtils.GetCodePath(), ex.Message);
+            }
+            finally
+            {
+                if (remoteUsrToken != IntPtr.Zero)
+                {
+                    CloseHandle(remoteUsrToken);
+                }
             }
             // Reached after a normal pass, a caught exception or an already-optimized user, but
             // not after the early returns inside the try.

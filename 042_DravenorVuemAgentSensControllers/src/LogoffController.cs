@@ -53,6 +53,7 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
 
         protected override void InternalRun(CancellationToken token)
         {
+            IntPtr remoteUsrToken = IntPtr.Zero;
             try
             {
                 if (!_agentServiceSettings.ConfigurationLoadedEvent.IsSet)
@@ -78,7 +79,7 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
                 }
 
                 //Check if target user
-                IntPtr remoteUsrToken = default(IntPtr);
+                remoteUsrToken = default(IntPtr);
                 // A token is required for the admin and group checks. Without it the session is
                 // left alone.
                 if (!ProcessUtilities.GetRemoteUserToken(_logoffUserInfo.SessionId, ref remoteUsrToken))
@@ -121,6 +122,11 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             catch (Exception ex)
             {
                 Logger.AddException(MiscUtils.GetCodePath(), ex.Message);
+            }
+            finally
+            {
+                if (remoteUsrToken != IntPtr.Zero)
+                    ProcessUtilities.CloseHandle(remoteUsrToken);
             }
         }
         #endregion

@@ -408,6 +408,8 @@ namespace Profile.Container.Controllers
                 return;
             }
             WindowsIdentity securityID = new WindowsIdentity(pToken);
+            // WindowsIdentity holds its own copy of the token, so the session token is closed here.
+            Dravenor.Utilities.Microsoft.Windows.Win32APIs.ProcessMgmt.ProcessUtilities.CloseHandle(pToken);
             userSid = securityID.User.Value;
             Logger.AddEvent(MiscUtils.GetCodePath(), String.Format("New Logon Sid = {0}(username={1})", userSid, username));
             // Hive loading is awaited before the delay. The profile tools write their per-user
