@@ -264,6 +264,8 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             finally
             {
                 //Close
+                if (hRemoteUserToken != default)
+                    ProcessUtilities.CloseHandle(hRemoteUserToken);
                 lock (_finalizeLocker)
                 {
                     // The timer is stopped, disposed and marked finished in one locked step, so a
