@@ -36,13 +36,13 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
 
         protected override void InternalRun(CancellationToken token)
         {
+            nint reconnectedUserToken = 0;
             try
             {
                 // Waits up to 10 seconds for configuration and then continues even if it has still
                 // not loaded. Every later check reads whatever settings are present at that point.
                 if (!_agentServiceSettings.ConfigurationLoadedEvent.IsSet) _agentServiceSettings.ConfigurationLoadedEvent.Wait(10000);
                 var sensUserInfos = _reconnectedUser;
-                nint reconnectedUserToken = 0;
                 // Without the session's user token there is no identity to resolve the SID from
                 // and nothing to check rights against, so the whole reconnect handling stops here.
                 if (!ProcessUtilities.GetRemoteUserToken(sensUserInfos.SessionId, ref reconnectedUserToken))
@@ -97,10 +97,10 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
                 var uiAgentProcessName = MiscUtils.Left(_agentServiceSettings.AgentServiceValues.UiAgentFileName, _agentServiceSettings.AgentServiceValues.UiAgentFileName.Length - 4);
                 var cmdAgentProcessName = MiscUtils.Left(_agentServiceSettings.AgentServiceValues.CmdAgentFileName, _agentServiceSettings.AgentServiceValues.CmdAgentFileName.Length - 4);
 
-                // Matches agent processes by name across the whole machine, not only the
-                // reconnected session. On a multi-user host, the list can include other users'
-                // agents.
-                var agentProcessList = Process.GetProcesses().Where(p => p.ProcessName == uiAgentProcessName || p.ProcessName == cmdAgentProcessName || p.ProcessName == uiAgentProcessName || p.ProcessName == cmdAgentProcessName).ToList();
+                // Matches agent processes by name, limited to the reconnected session so that
+                // other users' agents on a multi-user host are left alone.
+                var reconnectedSessionId = Convert.ToInt32(_reconnectedUser.SessionId);
+                var agentProcessList = Process.GetProcesses().Where(p => (p.ProcessName == uiAgentProcessName || p.ProcessName == cmdAgentProcessName || p.ProcessName == uiAgentProcessName || p.ProcessName == cmdAgentProcessName) && p.SessionId == reconnectedSessionId).ToList();
 
                 // Existing agents are closed before the new one starts, so the new instance does
                 // not show up in this list.
@@ -117,6 +117,11 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             catch (Exception e)
             {
                 Logger.AddException(MiscUtils.GetCodePath(), e.Message);
+            }
+            finally
+            {
+                if (reconnectedUserToken != default)
+                    ProcessUtilities.CloseHandle(reconnectedUserToken);
             }
         }
 
