@@ -251,7 +251,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                                         {
                                             Logger.LogMessage("GetIcon #3");
                                             Logger.LogMessage(string.Format(CultureInfo.InvariantCulture, "Retrieving icon data stream from unc path '{0}'", strIconLocation));
-                                            iconStream = new FileStream(strIconLocation, FileMode.Open);
+                                            iconStream = new FileStream(strIconLocation, FileMode.Open, FileAccess.Read);
                                         }
                                         else
                                         {
