@@ -191,7 +191,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                                 // Each stored entry may hold several extensions separated by ';',
                                 // and callers get one AppFta per extension.
                                 var ftaList = SplitFtas(lapnftaFtaList);
-                                arapFtaArray = ftaList.ToArray();
+                                arapFtaArray = ftaList != null ? ftaList.ToArray() : null;
                             }
                         }
                     }
