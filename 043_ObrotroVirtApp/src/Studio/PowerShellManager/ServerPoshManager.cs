@@ -70,7 +70,13 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
         {
             Logger.LogEntry("Reuse");
 
-            m_SzAppVManagementServer = ResolveHostNameAlias(managementServerName);
+            string resolvedServer = ResolveHostNameAlias(managementServerName);
+            if (!string.Equals(resolvedServer, m_SzAppVManagementServer, StringComparison.OrdinalIgnoreCase))
+            {
+                CloseServerSession();
+                m_UriManagementServer = null;
+            }
+            m_SzAppVManagementServer = resolvedServer;
             m_IsManagementServer = isManagementServer;
             m_PublishingServerPort = publishingServerPort;
             m_IsHTTPS = isHttps;
@@ -140,6 +146,8 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                         {
                             foreach (PSObject obj in results)
                             {
+                                if (obj.Properties["Transport"] != null && !string.Equals(Convert.ToString(obj.Properties["Transport"].Value, CultureInfo.InvariantCulture), "HTTP", StringComparison.OrdinalIgnoreCase))
+                                    continue;
                                 m_PowerShellRemotingPort = obj.Properties["Port"].Value.ToString();
                             }
                         }
@@ -240,7 +248,13 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
 
                                         string mSslOutput = mOutputResult.ToString();
 
-                                        mSslOutput = mSslOutput.Substring(mSslOutput.IndexOf("https/*:", StringComparison.OrdinalIgnoreCase) + 8);
+                                        int httpsIndex = mSslOutput.IndexOf("https/*:", StringComparison.OrdinalIgnoreCase);
+                                        if (httpsIndex < 0)
+                                        {
+                                            throw new InvalidAppVPublishingServerException(
+                                                string.Format(CultureInfo.InvariantCulture, Resources.AppVInvalidPublishingServerError, m_SzAppVManagementServer));
+                                        }
+                                        mSslOutput = mSslOutput.Substring(httpsIndex + 8);
                                         string currentPort = mSslOutput.Substring(0, mSslOutput.IndexOf(":", StringComparison.OrdinalIgnoreCase));
 
                                         if (currentPort != m_PublishingServerPort)
@@ -420,6 +434,34 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
         /// <returns>Returns a valid alias.</returns>
         private static string RecurseHostNameResolution(PowerShell ps, string hostNameOrAlias)
         {
+            return RecurseHostNameResolution(ps, hostNameOrAlias, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Gets the host name for the given address, or null if it cannot be resolved.
+        /// </summary>
+        private static string ReverseLookupHostName(IPAddress ip)
+        {
+            try
+            {
+                return Dns.GetHostEntry(ip).HostName;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Gets a valid alias corresponding to a given hostnameOrAlias, skipping names already visited.
+        /// </summary>
+        private static string RecurseHostNameResolution(PowerShell ps, string hostNameOrAlias, HashSet<string> visited)
+        {
+            if (!visited.Add(hostNameOrAlias))
+            {
+                return hostNameOrAlias;
+            }
+
             IPHostEntry hostEntry;
             try
             {
@@ -448,7 +490,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
 
             Logger.LogMessage(string.Format(CultureInfo.InvariantCulture, "Attempting to resolve host name aliases for '{0}'.", hostEntry.HostName), "RecurseHostNameResolution");
 
-            foreach (String ipHostnameAlias in hostEntry.AddressList.Select(ip => Dns.GetHostEntry(ip).HostName).Distinct())
+            foreach (String ipHostnameAlias in hostEntry.AddressList.Select(ReverseLookupHostName).Where(name => name != null).Distinct())
             {
                 Logger.LogMessage(string.Format(CultureInfo.InvariantCulture, "Aliased host name = '{0}'", ipHostnameAlias), "RecurseHostNameResolution");
 
@@ -461,7 +503,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                     return ipHostnameAlias;
                 }
 
-                string check = RecurseHostNameResolution(ps, ipHostnameAlias);
+                string check = RecurseHostNameResolution(ps, ipHostnameAlias, visited);
                 if (string.Equals(ipHostnameAlias, check, StringComparison.OrdinalIgnoreCase))
                     continue;
 
@@ -816,6 +858,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                     return 0;
                 }
                 string powerShellQuery = "(Get-AppVServerPackage |where {$_.Enabled -eq $true} |measure).count";
+                m_PowerShellAppVServer.Commands.Clear();
                 m_PowerShellAppVServer.AddScript(powerShellQuery);
                 Collection<PSObject> results = PowerShellInvoke();
 
@@ -875,6 +918,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
 
             FileLogger.TraceMessage(string.Format(CultureInfo.InvariantCulture, "GetAppVPackage:Looking for Package Guid {0} Package Id {1} ",
                     packageGuid, packageServerId), Globals.ModuleName);
+            m_PowerShellAppVServer.Commands.Clear();
             m_PowerShellAppVServer.AddScript(powerShellQuery);
             Collection<PSObject> results = PowerShellInvoke();
 
@@ -908,7 +952,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                             string foundPackageGuid = obj.Properties["PackageGuid"].Value.ToString();
                             string versionGuid = obj.Properties["VersionGuid"].Value.ToString();
                             string version = obj.Properties["Version"].Value.ToString();
-                            string description = obj.Properties["Description"].Value.ToString();
+                            string description = obj.Properties["Description"].Value == null ? string.Empty : obj.Properties["Description"].Value.ToString();
                             StringBuilder keyBuilder = new StringBuilder();
                             keyBuilder.Append(foundPackageGuid).Append('_').Append(serverId);
                             packageID_packageServerId = keyBuilder.ToString();
