@@ -24,7 +24,8 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
         public static void ControlService(string serviceName, ServiceCommands command)
         {
             // Blocks the calling thread until the service reaches the requested state. There is no
-            // timeout, so a service that never gets there keeps this loop polling.
+            // timeout, so a service that never gets there keeps this loop polling; a service that
+            // falls back to Stopped while starting ends the wait with an exception.
             Logger.LogEntry("ControlService");
             try
             {
@@ -66,6 +67,12 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                                         "Current SC status is {0}",
                                         scControlServ.Status.ToString()),
                                         "ControlService");
+                                    if (scControlServ.Status == ServiceControllerStatus.Stopped)
+                                    {
+                                        string failMsg = "The service stopped before reaching the Running state.";
+                                        Logger.LogError(failMsg, null, "ControlService", null);
+                                        throw new InvalidOperationException(failMsg);
+                                    }
                                 }
                             }
 
