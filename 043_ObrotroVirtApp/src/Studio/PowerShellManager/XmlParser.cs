@@ -282,7 +282,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
           windowsPath.Append(matchResults.Groups[3].Value);
         }
         else if ((matchResults.Groups[2].Value.Equals("AppData", StringComparison.OrdinalIgnoreCase)
-            || (matchResults.Groups[2].Value.Equals("Local AppData", StringComparison.OrdinalIgnoreCase) && !targetInPackage)))
+            || matchResults.Groups[2].Value.Equals("Local AppData", StringComparison.OrdinalIgnoreCase)) && !targetInPackage)
         {
           windowsPath.Length = 0;
           windowsPath.Append(NativeMethods.GetSystemPath(NativeMethods.CSIDL.CSIDL_APPDATA));
@@ -1386,7 +1386,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                 }
                 else
                 {
-                  returnDictionary.Add(appid, ftaList);
+                  returnDictionary.Add(appid, new List<FileTypeAssociation>(ftaList));
                 }
               }
 
