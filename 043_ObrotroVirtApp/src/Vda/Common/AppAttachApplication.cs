@@ -89,12 +89,24 @@ namespace Obrotro.VirtApp.Vda.Common
         {
             // The path is walked upward: for "X:\a\b\c" the package full name is "c", the parent
             // folder is "b", and the source path is "X:\a".
-            var parent = new DirectoryInfo(packageRootPath);
-            // A path with fewer than two parent levels leaves Parent null and throws
-            // NullReferenceException here.
-            SourcePath = parent.Parent.Parent.FullName; // $SHARE$/MSIX/package_d78283d1-16e3-4429-87ca-a96d03978bfd/appname.vhd
-            ParentFolder = parent.Parent.Name; // In PackageManager Grid, ParentFolder is first column..
-            PackageFullName = parent.Name;
+            if (Uri.TryCreate(packageRootPath, UriKind.Absolute, out var webUri) && webUri.Scheme.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+            {
+                var trimmed = packageRootPath.TrimEnd('/');
+                var nameIndex = trimmed.LastIndexOf('/');
+                var parentIndex = trimmed.LastIndexOf('/', nameIndex - 1);
+                SourcePath = trimmed.Substring(0, parentIndex);
+                ParentFolder = trimmed.Substring(parentIndex + 1, nameIndex - parentIndex - 1);
+                PackageFullName = trimmed.Substring(nameIndex + 1);
+            }
+            else
+            {
+                var parent = new DirectoryInfo(packageRootPath);
+                // A path with fewer than two parent levels leaves Parent null and throws
+                // NullReferenceException here.
+                SourcePath = parent.Parent.Parent.FullName; // $SHARE$/MSIX/package_d78283d1-16e3-4429-87ca-a96d03978bfd/appname.vhd
+                ParentFolder = parent.Parent.Name; // In PackageManager Grid, ParentFolder is first column..
+                PackageFullName = parent.Name;
+            }
 
             // Validation runs on the derived source path, two levels up, not on the path as given.
             if (!Uri.TryCreate(SourcePath, UriKind.Absolute, out var uri))
