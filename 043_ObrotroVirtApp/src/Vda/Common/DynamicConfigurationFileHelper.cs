@@ -311,8 +311,8 @@ namespace Obrotro.VirtApp.Vda.Common
             {
                 // Only a downloaded copy lives in the temp directory, so only that copy is
                 // deleted; a mapping file found on the file system is left alone. The comparison
-                // assumes GetTempPath and Directory.FullName agree on the trailing separator.
-                if (mappingFile != null && mappingFile.Directory.FullName.Equals(Path.GetTempPath(), StringComparison.OrdinalIgnoreCase))
+                // ignores a trailing separator on either path.
+                if (mappingFile != null && mappingFile.Directory.FullName.TrimEnd(Path.DirectorySeparatorChar).Equals(Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                 {
                     try
                     {
@@ -369,7 +369,7 @@ namespace Obrotro.VirtApp.Vda.Common
             }
             finally
             {
-                if (mappingFile != null && mappingFile.Directory.FullName.Equals(Path.GetTempPath(), StringComparison.OrdinalIgnoreCase))
+                if (mappingFile != null && mappingFile.Directory.FullName.TrimEnd(Path.DirectorySeparatorChar).Equals(Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                 {
                     try
                     {
