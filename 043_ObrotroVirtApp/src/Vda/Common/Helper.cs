@@ -67,6 +67,7 @@ namespace Obrotro.VirtApp.Vda.Common
 
                 // Print stream of errors from PIPE
                 PrintPipeLineErrors(pipelineErrorsEncountered, package);
+                return false;
             }
 
             return true;
