@@ -794,7 +794,7 @@ namespace Obrotro.VirtApp.Vda.Common
             // Get packages from the registry
             List<IsolationGroup> regValsAsIsolationGroups = existingIsolationGroups.Count > 0 ? existingIsolationGroups : GetIsolationGroupsFromRegistry();
 
-            return regValsAsIsolationGroups.Select(ig => ig.RawPolicyString).Any(p => p.Contains(identifier));
+            return regValsAsIsolationGroups.Select(ig => ig.RawPolicyString).Any(p => p != null && p.Contains(identifier));
         }
 
         /// <summary>
@@ -826,7 +826,7 @@ namespace Obrotro.VirtApp.Vda.Common
             foreach (var existing in existingIsolationGroupsOnVda)
             {
                 // If the we have some registry value that matches the connection group name, skip - so we keep iso groups that we have in registry
-                if (isolationGroupsInRegistry.Exists(eigir => eigir.Name == existing.Name))
+                if (isolationGroupsInRegistry.Exists(eigir => eigir.Name.Trim().Equals(existing.Name, StringComparison.OrdinalIgnoreCase)))
                 {
                     continue;
                 }
@@ -851,7 +851,7 @@ namespace Obrotro.VirtApp.Vda.Common
             for (int index = 0; index < arr.Length; index++)
             {
                 IsolationGroup existingConnectionGroup = arr[index];
-                if (isolationGroupsInRegistry.Exists(ig => ig.Name == existingConnectionGroup.Name))
+                if (isolationGroupsInRegistry.Exists(ig => ig.Name.Trim().Equals(existingConnectionGroup.Name, StringComparison.OrdinalIgnoreCase)))
                 {
                     continue;
                 }
