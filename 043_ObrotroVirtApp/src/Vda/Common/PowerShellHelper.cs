@@ -81,7 +81,7 @@ namespace Obrotro.VirtApp.Vda.Common
                 // The package store is laid out as root\packageGuid\versionGuid. Each version
                 // folder yields one entry.
                 string packageRoot = GetAppVConfigurationSetting("PackageInstallationRoot");
-                if (packageRoot != null)
+                if (!string.IsNullOrEmpty(packageRoot))
                 {
                     packageRoot = Environment.ExpandEnvironmentVariables(packageRoot);
 
@@ -326,9 +326,9 @@ namespace Obrotro.VirtApp.Vda.Common
                 if (diskImage == null)
                     throw new InvalidOperationException("The specified disk could not be read");
 
-                // Single throws if the disk image object has no IsAttached property, or more than
+                // Single throws if the disk image object has no Attached property, or more than
                 // one.
-                return (bool)diskImage.Properties.Single(p => p.Name == "IsAttached").Value;
+                return (bool)diskImage.Properties.Single(p => p.Name == "Attached").Value;
             }
             finally
             {
@@ -817,7 +817,7 @@ While(-Not $task.IsCompleted)
             var results = RunScript.Invoke(script, out pipelineErrorsEncountered);
             foreach (var psObject in results)
             {
-                var sid = psObject.ToString();
+                var sid = psObject.ToString().Trim();
                 if (!string.IsNullOrEmpty(sid) && !sid.Equals("SID", StringComparison.OrdinalIgnoreCase))
                 {
                     // Values are trimmed because wmic pads its columns with spaces. This is also
