@@ -87,6 +87,11 @@ namespace Obrotro.VirtApp.Vda.Common
                 this.ApplicationId);
         }
 
+        public override bool Equals(object obj)
+        {
+            return ((IEquatable<Shortcut>)this).Equals(obj as Shortcut);
+        }
+
         bool IEquatable<Shortcut>.Equals(Shortcut other)
         {
             // File and ShowCommand are left out, so shortcuts differing only in those count as
