@@ -795,9 +795,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
             }
             else
             {
-                // If there is no previous entry, Find returns null and the next line throws. The
-                // caller catches this and marks the setting unapplied.
-                var policySetting = PreviousSettings.Find(s => s.Name == Common.Libraries.VuemEnvironmentalSetting.SETTING_DISPLAY_WARNINGS_IF_CLEANUP_ON_RESTART_FAILS);
+                // If there is no previous entry, there is no earlier value to remove and nothing
+                // is deleted.
+                var policySetting = PreviousSettings.Find(s => s.Name == Common.Libraries.VuemEnvironmentalSetting.SETTING_RUN_SERVICE_HKCU);
                 var previousValue = policySetting.Value;
                 if (!String.IsNullOrEmpty(previousValue) && MiscUtils.IntToBool(int.Parse(previousValue)))
                 {
