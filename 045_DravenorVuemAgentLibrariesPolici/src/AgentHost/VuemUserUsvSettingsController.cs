@@ -76,6 +76,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
                         {
                             case "ProfileRoamingEnabled":
                             case "ProfileLocalCacheEnabled":
+                            case "ProfileLocalCacheDirectory":
 
                                 // Both roaming and local-cache settings are handled by one pass
                                 // over all current settings, so it runs at most once per call even
