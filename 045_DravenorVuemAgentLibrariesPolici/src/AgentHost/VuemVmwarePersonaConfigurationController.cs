@@ -773,9 +773,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
             string cachingValue = CurrentSettings.FirstOrDefault(x => x.Name.ToLower() == "redirectioncachingenableunsupportedplatformsvalue").Value;
 
             w.SetValue("RedirectionEnableForUnsupportedPlatforms", (uint)(MiscUtils.IntToBool(int.Parse(redirectionValue)) == true ? 2 : uint.Parse(redirectionValue)), RegistryValueKind.DWord);
-            // While redirection is on, caching is written as 4096 (0x1000) and cachingValue is
-            // ignored. Only when redirection is off is the parsed cachingValue written.
-            w.SetValue("RedirectionCachingEnableForUnsupportedPlatforms", (uint)(MiscUtils.IntToBool(int.Parse(redirectionValue)) == true ? 4096 : uint.Parse(cachingValue)), RegistryValueKind.DWord);
+            // When cachingValue is true, caching is written as 4096 (0x1000). Otherwise the
+            // parsed cachingValue is written.
+            w.SetValue("RedirectionCachingEnableForUnsupportedPlatforms", (uint)(MiscUtils.IntToBool(int.Parse(cachingValue)) == true ? 4096 : uint.Parse(cachingValue)), RegistryValueKind.DWord);
         }
 
         /// <summary>
