@@ -33,31 +33,38 @@ namespace ObdaVik.Commands
         {
             RegisterEventHandlers();
 
-            var result = updateService.StartUpdate(canaryVersion, clientSessionId);
-            if (result != StartUpdateResult.Started)
+            try
             {
-                UnregisterEventHandlers();
-                return GetErrorResponse(result);
+                var result = updateService.StartUpdate(canaryVersion, clientSessionId);
+                if (result != StartUpdateResult.Started)
+                {
+                    UnregisterEventHandlers();
+                    return GetErrorResponse(result);
+                }
+
+                using (CancellationTokenSource cts = new CancellationTokenSource())
+                {
+                    Threads.Task progressTask = MonitorDownloadProgress(writer, cts.Token);
+
+                    var installResult = await installCompletionSource.Task;
+                    cts.Cancel();
+                    await progressTask;
+
+                    UnregisterEventHandlers();
+
+                    if (installResult.Success)
+                    {
+                        return new CommandResponse();
+                    }
+                    else
+                    {
+                        return new CommandResponse(installResult.Exception);
+                    }
+                }
             }
-
-            using (CancellationTokenSource cts = new CancellationTokenSource())
+            finally
             {
-                Threads.Task progressTask = MonitorDownloadProgress(writer, cts.Token);
-
-                var installResult = await installCompletionSource.Task;
-                cts.Cancel();
-                await progressTask;
-
                 UnregisterEventHandlers();
-
-                if (installResult.Success)
-                {
-                    return new CommandResponse();
-                }
-                else
-                {
-                    return new CommandResponse(installResult.Exception);
-                }
             }
         }
 
