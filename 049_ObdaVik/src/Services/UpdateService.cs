@@ -77,13 +77,21 @@ namespace ObdaVik.Services
 
             updateInProgress = true;
 
-            InitNetSparkle(canaryVersionOverride ?? canaryVersion);
-
-            if (!netSparkle.IsUpdateRequired(out appCastItem))
+            try
             {
-                logger.Warning($"{LogPrefix} No update found");
+                InitNetSparkle(canaryVersionOverride ?? canaryVersion);
+
+                if (!netSparkle.IsUpdateRequired(out appCastItem))
+                {
+                    logger.Warning($"{LogPrefix} No update found");
+                    updateInProgress = false;
+                    return StartUpdateResult.NoUpdateAvailable;
+                }
+            }
+            catch
+            {
                 updateInProgress = false;
-                return StartUpdateResult.NoUpdateAvailable;
+                throw;
             }
 
             this.clientSessionId = clientSessionId;
@@ -245,6 +253,8 @@ namespace ObdaVik.Services
             catch (Exception ex)
             {
                 logger.Warning(ex, $"{LogPrefix} Error downloading update installation package");
+                updateInProgress = false;
+                InstallCompleteEvent?.Invoke(this, new InstallCompleteEventArgs(false, ex));
             }
         }
 
