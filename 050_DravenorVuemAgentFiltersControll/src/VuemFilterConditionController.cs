@@ -1457,6 +1457,9 @@ namespace Dravenor.Vuem.Agent.Filters.Controllers
             if (_myAgentSettings.AgentLogs.AgentDebugMode)
                 _myLogger.AddEvent(MiscUtils.GetCodePath(), Resources.retrievedFileVersion + resolvedFileVersion.FileVersion);
 
+            if (IsConditionResultNullOrEmpty(resolvedFileVersion.FileVersion))
+                return false;
+
             return myResult.Split(';').Where(IsConditionResultNotNullOrWhiteSpace).Any(tstResult => TestForWildcardAndCompareStringValues(resolvedFileVersion.FileVersion, tstResult));
         }
         #endregion
