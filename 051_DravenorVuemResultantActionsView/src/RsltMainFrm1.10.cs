@@ -99,7 +99,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                 Text = @"Shutdown When Idle (Seconds):"
             };
 
-            if (_agentSettings.AgentPowerSettings.ShutdownAfterEnabled)
+            if (_agentSettings.AgentPowerSettings.ShutdownAfterIdleEnabled)
             {
                 tn.ImageIndex = 244;
                 tn.SelectedImageIndex = 244;
