@@ -200,9 +200,8 @@ namespace Obrotro.Diagnostics.LoggerService.Client
                     {
                         Log.TraceWarning(exceptionErrorMessage);
                         // An exception on every attempt, such as a network failure or an
-                        // unreadable file, also turns uploading off by clearing the token.
-                        RemoveLogServiceToken();
-                        return false;
+                        // unreadable file, leaves the token and the file in place for a later run.
+                        return true;
                     }
                 }
 
@@ -288,7 +287,7 @@ namespace Obrotro.Diagnostics.LoggerService.Client
                     fileStreamContent.Headers.Add("Content-Disposition", "form-data; name=\"logfile\"; filename=\"" + Path.GetFileName(loggerFilePath) + "\"");
                     formData.Add(fileStreamContent, "File", Path.GetFileName(loggerFilePath));
                     // VdaVersion is null when the agent version value is absent from the registry.
-                    formData.Add(new StringContent(vdaInformation.VdaVersion), "vdaVersion");
+                    formData.Add(new StringContent(vdaInformation.VdaVersion ?? string.Empty), "vdaVersion");
                     Log.TraceInformation("vdaInformation vdaVersion : {0}", vdaInformation.VdaVersion);
                     formData.Add(new StringContent(vdaInformation.VdaSid), "vdaSid");
                     Log.TraceInformation("vdaInformation vdaSid : {0}", vdaInformation.VdaSid);
