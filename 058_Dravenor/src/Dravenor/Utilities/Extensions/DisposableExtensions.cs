@@ -13,11 +13,11 @@ namespace Dravenor.Utilities.Extensions
 		public static IEnumerable<TResult> DoAndDispose<T, TResult>(this T item, Func<T, TResult> func)
 			where T : class, IDisposable
 		{
-			// The item is disposed only after the caller enumerates the single result, or when
-			// enumeration is abandoned and the enumerator disposed.
+			// The func runs and the item is disposed immediately; the single result is returned
+			// in a sequence.
 			using (item)
 			{
-				yield return func(item);
+				return new[] { func(item) };
 			}
 		}
 
