@@ -25,7 +25,7 @@ namespace Dravenor.Utilities.Utils
                 // The bytes written in UTF-8 are decoded back with UTF8Encoding, so the string is
                 // the XML text as serialized.
                 using (var memoryStream = new MemoryStream())
-                using (var xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8))
+                using (var xmlTextWriter = new XmlTextWriter(memoryStream, new UTF8Encoding(false)))
                 {
                     var xmlSerializer = new XmlSerializer(typeof(T));
                     xmlSerializer.Serialize(xmlTextWriter, obj);
