@@ -85,19 +85,18 @@ namespace Obrotro.UpdateServices.UpdateAgent
 
             //Add System allow full control
             SecurityIdentifier systemSid = new SecurityIdentifier(WellKnownSidType.LocalSystemSid,null);
-            // InheritOnly with no inheritance flags affects neither the folder itself nor its
-            // children, so these rules grant no effective access as written.
+            // These rules apply to the folder itself and are inherited by its files and subfolders.
             security.AddAccessRule(new FileSystemAccessRule(systemSid,
                                                             FileSystemRights.FullControl,
-                                                            InheritanceFlags.None,
-                                                            PropagationFlags.InheritOnly,
+                                                            InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                                                            PropagationFlags.None,
                                                             AccessControlType.Allow));
             //Add Administrator allow full control
             SecurityIdentifier adminSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
             security.AddAccessRule(new FileSystemAccessRule(adminSid,
                                                             FileSystemRights.FullControl,
-                                                            InheritanceFlags.None,
-                                                            PropagationFlags.InheritOnly,
+                                                            InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                                                            PropagationFlags.None,
                                                             AccessControlType.Allow));
 
             //SetAccessRuleProtection is used here to prevent inheritance of permissions
