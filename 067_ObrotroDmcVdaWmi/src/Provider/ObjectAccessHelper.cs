@@ -578,9 +578,29 @@ namespace Obrotro.Dmc.Vda.Wmi.Provider
 
         public override Object ChangeSign(Object data)
         {
-            // Converts to T0 and then casts the result to T1. The unboxing cast succeeds only when
-            // T0 and T1 are the same type, so a real sign change throws InvalidCastException.
-            return (T1)Convert.ChangeType(data, typeof(T0), CultureInfo.InvariantCulture);
+            // Converts to T0 and then reinterprets its bits as T1, so -1 as Int32 becomes
+            // 4294967295 as UInt32.
+            return ReinterpretAs(Convert.ChangeType(data, typeof(T0), CultureInfo.InvariantCulture), typeof(T1));
+        }
+
+        private static Object ReinterpretAs(Object value, Type type)
+        {
+            ulong bits = (value is SByte || value is Int16 || value is Int32 || value is Int64)
+                ? unchecked((ulong)Convert.ToInt64(value, CultureInfo.InvariantCulture))
+                : Convert.ToUInt64(value, CultureInfo.InvariantCulture);
+            switch (Type.GetTypeCode(type))
+            {
+                case TypeCode.Byte: return unchecked((byte)bits);
+                case TypeCode.SByte: return unchecked((sbyte)bits);
+                case TypeCode.Int16: return unchecked((short)bits);
+                case TypeCode.UInt16: return unchecked((ushort)bits);
+                case TypeCode.Char: return unchecked((char)bits);
+                case TypeCode.Int32: return unchecked((int)bits);
+                case TypeCode.UInt32: return unchecked((uint)bits);
+                case TypeCode.Int64: return unchecked((long)bits);
+                case TypeCode.UInt64: return bits;
+            }
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
         public override Object ChangeType(Object data, Type type)
