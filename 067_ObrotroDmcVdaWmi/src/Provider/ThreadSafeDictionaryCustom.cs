@@ -32,10 +32,16 @@ namespace Obrotro.Dmc.Vda.Wmi.Provider
             {
                 readerWriterLock.AcquireReaderLock(-1);
 
-                // A missing key throws KeyNotFoundException while the reader lock is still held.
-                TValue returnValue = dictionary[key];
-
-                readerWriterLock.ReleaseReaderLock();
+                // A missing key throws KeyNotFoundException; the reader lock is released in the finally.
+                TValue returnValue;
+                try
+                {
+                    returnValue = dictionary[key];
+                }
+                finally
+                {
+                    readerWriterLock.ReleaseReaderLock();
+                }
 
                 return returnValue;
             }
