@@ -117,7 +117,7 @@ namespace Obrotro.Dmc.Vda.Wmi.Provider
                         StringBuilder sbCond = new StringBuilder();
                         // The loop stops at the matching ')', leaving i on that bracket; reaching
                         // the end first means the brackets are unbalanced.
-                        while (brackets > 0 && i < cnt)
+                        while (brackets > 0 && i < cnt - 1)
                         {
                             i++;
                             if (line[i] == '(')
