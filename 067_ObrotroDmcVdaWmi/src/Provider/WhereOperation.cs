@@ -259,9 +259,9 @@ namespace Obrotro.Dmc.Vda.Wmi.Provider
                 }
             }
 
-            // This also runs after a numeric or bool block when one side is a string, and its
-            // textual comparison replaces the earlier result. It is case-sensitive and ordinal.
-            if (leftParameter is string || rightParameter is string)
+            // This runs only when no numeric or bool block produced a result, so a string operand
+            // never replaces an earlier result. It is case-sensitive and ordinal.
+            if (result == null && (leftParameter is string || rightParameter is string))
             {
                 // Compare strings - equal only
                 string left = Convert.ToString(leftParameter, CultureInfo.InvariantCulture);
