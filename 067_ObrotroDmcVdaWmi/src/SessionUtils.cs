@@ -33,7 +33,14 @@ namespace Obrotro.Dmc.Vda.Wmi
                 throw new WmiProviderException("Unable to create the instance of Session DCOM server",hr);
             }
 
-            return (ISessionObject)Marshal.GetObjectForIUnknown(comObject);
+            try
+            {
+                return (ISessionObject)Marshal.GetObjectForIUnknown(comObject);
+            }
+            finally
+            {
+                Marshal.Release(comObject);
+            }
         }
 
     }
