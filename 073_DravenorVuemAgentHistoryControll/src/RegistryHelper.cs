@@ -24,10 +24,9 @@ namespace Dravenor.Vuem.Agent.History.Controllers
             }
 
             // Delete previously set values
-            foreach (var item in key.GetValueNames().Where(i => i.Contains(valueName)))
+            foreach (var item in key.GetValueNames().Where(i => i == valueName || (i.Length > valueName.Length + 1 && i.StartsWith($"{valueName}\\", StringComparison.Ordinal) && i.Substring(valueName.Length + 1).All(char.IsDigit))))
             {
-                // This removes every value whose name contains valueName, including unrelated
-                // names that merely contain it.
+                // This removes the plain valueName and its numbered parts only.
                 key.DeleteValue(item);
             }
 
