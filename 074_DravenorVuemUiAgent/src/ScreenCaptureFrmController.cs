@@ -26,6 +26,7 @@ namespace Dravenor.Vuem.UiAgent
 
         private bool _isSaveButtonDisabled;
         private bool _inSeparateThread;
+        private bool _isStarting;
 
         // Constructor
         public ScreenCaptureFrmController(ILogger logger, IAgentSettings agentSettings, IAgentApplicationContext uiContext)
@@ -39,7 +40,7 @@ namespace Dravenor.Vuem.UiAgent
         {
             lock (_lock)
             {
-                if (_screenCapture != null && !_screenCapture.IsDisposed)
+                if (_isStarting || (_screenCapture != null && !_screenCapture.IsDisposed))
                 {
                     return;
                 }
@@ -56,11 +57,12 @@ namespace Dravenor.Vuem.UiAgent
         {
             lock (_lock)
             {
-                if (_screenCapture != null && !_screenCapture.IsDisposed)
+                if (_isStarting || (_screenCapture != null && !_screenCapture.IsDisposed))
                 {
                     return;
                 }
 
+                _isStarting = true;
                 _isSaveButtonDisabled = false;
                 _inSeparateThread = true;
                 // The form gets its own STA thread because Windows Forms needs one, and ShowDialog
@@ -81,8 +83,11 @@ namespace Dravenor.Vuem.UiAgent
                     return;
                 }
 
-                // Closing fires FormClosing, which disposes the form and clears the field.
-                _screenCapture.Close();
+                // Closing, on the form's own thread, fires FormClosing, which clears the field.
+                if (_screenCapture.InvokeRequired)
+                    _screenCapture.BeginInvoke(new Action(_screenCapture.Close));
+                else
+                    _screenCapture.Close();
                 _isSaveButtonDisabled = false;
             }
         }
@@ -95,13 +100,25 @@ namespace Dravenor.Vuem.UiAgent
         {
             try
             {
-                CreateNewFormInstance();
+                lock (_lock)
+                {
+                    try
+                    {
+                        CreateNewFormInstance();
+                    }
+                    finally
+                    {
+                        _isStarting = false;
+                    }
+                }
                 if (_inSeparateThread)
                 {
                     // A new thread does not take the theme applied on the main thread, so it is
                     // applied again here before the form is shown.
                     DevExpressHelper.ApplyThemeFromRegistry();
-                    _screenCapture.ShowDialog();
+                    var form = _screenCapture;
+                    form.ShowDialog();
+                    form.Dispose();
                 }
                 else
                 {
@@ -131,12 +148,13 @@ namespace Dravenor.Vuem.UiAgent
 
         private void OnScreenCaptureShownFormClosing(object sender, FormClosingEventArgs e)
         {
-            // The field may already be null if Close raced with this handler; the check stops a
-            // second Dispose.
-            if (_screenCapture != null && !_screenCapture.IsDisposed)
+            // Only the field is cleared here; the form is disposed once its close has finished.
+            lock (_lock)
             {
-                _screenCapture.Dispose();
-                _screenCapture = null;
+                if (_screenCapture == sender)
+                {
+                    _screenCapture = null;
+                }
             }
             _uiContext.MinimizeUsedMemory();
         }
