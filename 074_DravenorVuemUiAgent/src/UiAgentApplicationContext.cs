@@ -353,7 +353,7 @@ namespace Dravenor.Vuem.UiAgent
             _vuemAgentNotify = new NotifyIcon(_notifyIconContainer)
             {
                 Visible = false,
-                Icon = _myNotifyIcon,
+                Icon = (Icon)_myNotifyIcon.Clone(),
                 ContextMenuStrip = _vuemAgentContextMenu
             };
             
