@@ -1134,13 +1134,13 @@ namespace Obrotro.VirtApp.Vda.Launcher
 
                         return null;
                     })
-                    .Where(p => p != null);
+                    .Where(p => p != null).ToList();
 
                 // Processes known to be left behind after the application has been closed
                 var problemProcessNames = new[] { "VDARedirector.exe", "rundll32.exe" };
                 var orphanedProcesses = ourPossiblyOrphanedProcesses
                     .Where((process) => problemProcessNames.Any((name) => process.ProcessName.Equals(name, StringComparison.OrdinalIgnoreCase)));
-                // The query is deferred, so each enumeration below runs the process lookup again.
+                // The process list is taken once, so the queries below see the same Process objects.
                 // Any process of this package other than the known leftovers counts as the user
                 // still running the app.
                 var blockingProcesses = ourPossiblyOrphanedProcesses.Except(orphanedProcesses);
