@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Text;
 using Dravenor.Utilities.Utils;
 
 namespace Dravenor.Vuem.HiddenLauncher
@@ -28,9 +29,9 @@ namespace Dravenor.Vuem.HiddenLauncher
                     return;
                 for (var i = 2; i < objCommandLineArgs.Length; i++ )
                 {
-                    // Arguments from index 2 are rejoined with spaces, e.g. "a", "b c" gives "a b
-                    // c". Quoting is lost.
-                    strArgs += objCommandLineArgs[i] + MiscUtils.Space(1);
+                    // Arguments from index 2 are rejoined with spaces, each quoted where needed so
+                    // that it reaches the target whole.
+                    strArgs += QuoteArgument(objCommandLineArgs[i]) + MiscUtils.Space(1);
                 }
                 if(!string.IsNullOrEmpty(strArgs))
                 {
@@ -60,6 +61,23 @@ namespace Dravenor.Vuem.HiddenLauncher
             {
                 Environment.Exit(0);
             }
+        }
+
+        private static string QuoteArgument(string arg)
+        {
+            if (arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
+                return arg;
+            var sb = new StringBuilder("\"");
+            var backslashes = 0;
+            foreach (var c in arg)
+            {
+                if (c == '\\') { backslashes++; continue; }
+                sb.Append('\\', c == '"' ? backslashes * 2 + 1 : backslashes);
+                backslashes = 0;
+                sb.Append(c);
+            }
+            sb.Append('\\', backslashes * 2).Append('"');
+            return sb.ToString();
         }
 
         public void Dispose()
