@@ -86,6 +86,10 @@ namespace Obrotro.ShareFile.Sync.ProxyConfig
 
         private void btOk_Click(object sender, EventArgs e)
         {
+            // Enter runs OK while focus is still in the address box, before its Leave handler
+            // has stored the typed address.
+            if (tbProxyAddress.Focused)
+                _model.SetProxyServerAddress(tbProxyAddress.Text);
             // The dialog stays open when the user declines after a failed test, or when saving
             // throws.
             if (!_model.SaveNewConfiguration())
