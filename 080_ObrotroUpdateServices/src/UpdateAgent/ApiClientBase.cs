@@ -68,7 +68,7 @@ namespace Obrotro.UpdateServices.UpdateAgent
         {
             // A null result means signing failed and the cause was already logged; callers must
             // treat null as "no header", not as an empty one.
-            var authHeader = CreateServiceKey(requestUrl, SigningAlgorithm.ES256);
+            var authHeader = CreateServiceKey(requestUrl, SigningAlgorithm.RS256);
             if (authHeader != null)
             {
                 return CCAuthHandle.CreateAuthorizationHeader(null, authHeader);
