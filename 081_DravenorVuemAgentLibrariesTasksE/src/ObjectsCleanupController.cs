@@ -200,7 +200,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
 
         /// <summary>
         /// Disconnects every network drive except the one whose two-character name equals the
-        /// expanded %LOGONSERVER% value. Each drive has its own try block, so one bad drive does
+        /// expanded %HOMEDRIVE% value. Each drive has its own try block, so one bad drive does
         /// not stop the rest.
         /// </summary>
         public bool DeleteUserNetworkDrives()
@@ -209,7 +209,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
             try
             {
                 // first mapped drvie must not be deleted
-                var sFirstMappedDriveLetter = _dynamicTokensController.ExpandEnvironmentVariables("%LOGONSERVER%");
+                var sFirstMappedDriveLetter = _dynamicTokensController.ExpandEnvironmentVariables("%HOMEDRIVE%");
 
                 if (_agentSettings.AgentLogs.AgentDebugMode) _logger.AddEvent(MiscUtils.GetCodePath(), "FirstMappedDrive: " + sFirstMappedDriveLetter);
 
