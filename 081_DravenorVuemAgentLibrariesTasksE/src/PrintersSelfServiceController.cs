@@ -177,9 +177,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
 
         try
         {
-          // OpenSubKey never creates the key. If it is absent, nothing is written and the method
-          // still returns true.
-          using (RegistryKey subKey = Registry.CurrentUser.OpenSubKey(this._agentSettings.AgentValues.UserPrintersManagementLocation, RegistryKeyPermissionCheck.ReadWriteSubTree))
+          // CreateSubKey opens the key, or creates it when it is absent, before the value is
+          // written.
+          using (RegistryKey subKey = Registry.CurrentUser.CreateSubKey(this._agentSettings.AgentValues.UserPrintersManagementLocation, RegistryKeyPermissionCheck.ReadWriteSubTree))
           {
             if (subKey != null)
             {
