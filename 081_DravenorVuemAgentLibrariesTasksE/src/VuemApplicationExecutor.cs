@@ -1699,7 +1699,10 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                     ret = false;
                 }
 
-                RemoveFile(ref ret, fname);
+                // The taskbar pin shares this cached link and unpins through it, so the link is
+                // kept for the taskbar removal when that pin is set.
+                if (!CurrentAction.isPinToTaskBar.IntToBool())
+                    RemoveFile(ref ret, fname);
             }
 
             // In the LocalAppData setup, the copy in the "always" folder is removed as well.
