@@ -867,13 +867,17 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                 List<string> output = new List<string>();
                 string[] extsToCheck = { CurrentAction.FileExt };
                 string[] urlExts = { ".html", ".htm" };
-                // For link actions the loop runs over ".html" and ".htm", but every pass opens the
-                // key named by CurrentAction.FileExt.
+                // For link actions the loop runs over ".html" and ".htm", and each pass opens the
+                // key named by that extension.
                 string[] targetExts = IsUrlAssoc ? urlExts : extsToCheck;
                 foreach (string targetExt in targetExts)
                 {
-                    using (RegistryKey Key2 = Registry.ClassesRoot.OpenSubKey(CurrentAction.FileExt))
+                    using (RegistryKey Key2 = Registry.ClassesRoot.OpenSubKey(targetExt))
                     {
+                        if (Key2 == null)
+                        {
+                            continue;
+                        }
                         foreach (string valueName in Key2.GetSubKeyNames())
                         {
                             if (string.Equals(valueName, "OpenWithProgids", StringComparison.OrdinalIgnoreCase))
@@ -886,7 +890,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                                         // marker, matched case-insensitively, are collected.
                                         if (0 <= progId.IndexOf("_CTXWEM_", StringComparison.OrdinalIgnoreCase))
                                         {
-                                            output.Add(@"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts\" + progId + "," + CurrentAction.FileExt);
+                                            output.Add(@"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts\" + progId + "," + targetExt);
                                         }
                                     }
                                 }
@@ -900,7 +904,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                                 {
                                     foreach (string ValueNameName in Key4.GetSubKeyNames())
                                     {
-                                        output.Add(ValueNameName + "," + CurrentAction.FileExt);
+                                        output.Add(ValueNameName + "," + targetExt);
                                     }
                                 }
                             }
