@@ -230,7 +230,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
 
             Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Volatile Environment", true).
                                     SetValue("HomePath",
-                                             (Environment.ExpandEnvironmentVariables(@"%homepath%").Substring(2)),
+                                             (Environment.ExpandEnvironmentVariables(@"%homepath%")),
                                              Microsoft.Win32.RegistryValueKind.String);
 
 
