@@ -2147,12 +2147,12 @@ namespace Dravenor.Vuem.Agent.Controllers
         }
 
         /// <summary>
-        ///     Tries to take the processing evidence lock without waiting.
+        ///     Takes the processing evidence lock, waiting until it is available.
         /// </summary>
         protected void LockProcessingEvidence()
         {
             var acquiredLock = false;
-            Monitor.TryEnter(AgentProcessingEvidence, 0, ref acquiredLock);
+            Monitor.Enter(AgentProcessingEvidence, ref acquiredLock);
         }
 
         /// <summary>
