@@ -96,6 +96,10 @@ namespace Dravenor.Utilities.Sens
 		  {
 			throw new Win32Exception();
 		  }
+		  if (status.batteryFlag == byte.MaxValue)
+		  {
+			return Sens.BatteryStatusValue.Unknown;
+		  }
 		  // The byte is cast directly, so combined flags such as High and Charging (9) are
 		  // returned together.
 		  return (Sens.BatteryStatusValue) status.batteryFlag;
