@@ -125,8 +125,8 @@ namespace GfxStatusIndicator
                         if (exceptionHandlerInfo.Exists)
                         {
                             // The registered file only locates the folder; the DLL picked is the
-                            // one that matches the OS bitness.
-                            ctxExceptionHandlerInfo = new FileInfo(Path.Combine(exceptionHandlerInfo.Directory.FullName, Environment.Is64BitOperatingSystem ? "CCtxExceptionHandler64.dll" : "CCtxExceptionHandler.dll"));
+                            // one that matches the process bitness.
+                            ctxExceptionHandlerInfo = new FileInfo(Path.Combine(exceptionHandlerInfo.Directory.FullName, Environment.Is64BitProcess ? "CCtxExceptionHandler64.dll" : "CCtxExceptionHandler.dll"));
                             if (ctxExceptionHandlerInfo.Exists)
                                 return ctxExceptionHandlerInfo;
                         }
