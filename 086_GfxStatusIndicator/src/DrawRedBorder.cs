@@ -89,9 +89,20 @@ namespace GfxStatusIndicator
 
         public void CloseBorders()
         {
+            StopDrawBorder();
+            if(forceDrawBorder != null && forceDrawBorder.ThreadState != ThreadState.Unstarted)
+                forceDrawBorder.Join();
+
             foreach(Form form in borderForm)
                 if(form != null)
-                    form.Close();
+                {
+                    // A form without a handle (e.g. closed by an earlier CloseBorders) has no loop to
+                    // post to, so it is closed directly.
+                    if(form.IsHandleCreated)
+                        form.BeginInvoke((Action)(() => form.Close()));
+                    else
+                        form.Close();
+                }
 
             // The forms are closed first so each ShowDialog returns; Join then waits for its
             // thread to end.
@@ -184,7 +195,7 @@ namespace GfxStatusIndicator
                 foreach(Form form in borderForm)
                 {
                     if(form != null)
-                        form.TopMost = true;
+                        form.BeginInvoke((Action)(() => form.TopMost = true));
                 }
             }
         }
