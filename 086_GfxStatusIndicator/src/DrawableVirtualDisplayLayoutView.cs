@@ -320,6 +320,7 @@ namespace GfxStatusIndicator
             //Adding and initializing the DPIsettingsDialog  
             dpiSettingsDialog.Add(new DpiSettingsDialog(monitor.DPI));
             var monitorRect = denormalize(monitor.LayoutRect);
+            PointF dialogDisplayLocation = monitor.LayoutRect.Location;
             // 2% of height is the margin distance from left and up of the monitor co ordinate
             margin = (int)(0.02f * this.Height);
             dpiSettingsDialog[monIndex].Location = new Point(monitorRect.X + margin, monitorRect.Y + margin);
@@ -327,9 +328,8 @@ namespace GfxStatusIndicator
             {
                 GfxStatusIndicatorTracer.Cdf.TraceEntryExit("DrawableVirtualDisplayLayoutView::addDPIDialog Event Handler : Entry");
 
-                // Updates the display last hovered, found by location, and not the one this dialog
-                // was created for.
-                int splittedVirtualDisplayIndex = virtualDisplays.FindIndex(mon => mon.LayoutRect.Location == splittedVirtualDisplay.LayoutRect.Location);
+                // Updates the display this dialog was created for, found by its layout location.
+                int splittedVirtualDisplayIndex = virtualDisplays.FindIndex(mon => mon.LayoutRect.Location == dialogDisplayLocation);
                 var toBeUpdatedMonitor = virtualDisplays[splittedVirtualDisplayIndex];
                 // Builds a new VirtualDisplay with the chosen DPI in place of the old one.
                 toBeUpdatedMonitor = new VirtualDisplay(toBeUpdatedMonitor.LayoutRect, (sender as DpiSettingsDialog).DPI);
