@@ -791,7 +791,7 @@ namespace GfxStatusIndicator
                     pixelPerfectToggleStripMenuItem.Enabled = false;
                     virtDispConfigStripMenuItem.Enabled = false;
                     // This early return also skips InitializeScreenShare. The watcher thread is
-                    // then never started, and Disconnect waits on its start event.
+                    // then never started, and Disconnect does not wait for it.
                     return;
                 }
 
@@ -879,8 +879,11 @@ namespace GfxStatusIndicator
                     ctxPolicyRegListener.StopRegistryListener();
             }
             // Makes sure the watcher thread has started before Join.
-            startScreenShareMemThreadEvent.WaitOne();
-            screenShareMemThread.Join();
+            if (screenShareMemThread != null)
+            {
+                startScreenShareMemThreadEvent.WaitOne();
+                screenShareMemThread.Join();
+            }
             // The watcher has exited, so the handle it waited on can be closed.
             notifyFromConsumer.Close();
 
