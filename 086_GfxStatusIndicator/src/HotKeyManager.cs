@@ -49,8 +49,14 @@ namespace GfxStatusIndicator
                 key);
 
             // RegisterHotKey must run on the thread that owns hwnd, because WM_HOTKEY is posted to
-            // that thread's queue. The result is not checked.
-            wnd.Invoke(new RegisterHotKeyDelegate(RegisterHotKey), new object[] { hwnd, id, modifiers, (uint)key });
+            // that thread's queue. A false result means the combination could not be registered,
+            // and 0 (no hotkey registered) is returned.
+            bool registered = (bool)wnd.Invoke(new RegisterHotKeyDelegate(RegisterHotKey), new object[] { hwnd, id, modifiers, (uint)key });
+            if (!registered)
+            {
+                GfxStatusIndicatorTracer.Cdf.TraceErr("RegisterHotKey failed for hotkeyid {0}", id);
+                return 0;
+            }
             
             GfxStatusIndicatorTracer.Cdf.TraceMsg("Registering hotkeyid {0}", 
                 id );
