@@ -99,9 +99,17 @@ namespace GfxStatusIndicator
                     }
                     else if (key.Length == 4 && (key.Contains("x") || key.Contains("X")))
                     {
-                        // Bad hex digits throw FormatException here, and nothing in this method
-                        // catches it.
-                        int val = Convert.ToInt32(key, 16);
+                        // Bad hex digits throw FormatException here, which rejects the whole value.
+                        int val;
+                        try
+                        {
+                            val = Convert.ToInt32(key, 16);
+                        }
+                        catch (FormatException)
+                        {
+                            GfxStatusIndicatorTracer.Cdf.TraceErr("ParseHotKeys::ProcessInputString: Incorrect shortcut key configuration {0}", value);
+                            return null;
+                        }
                         key = Enum.GetName(typeof(Keys), val);
                     }
                     else
