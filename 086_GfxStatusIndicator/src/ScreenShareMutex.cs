@@ -49,6 +49,12 @@ namespace GfxStatusIndicator
                         state = true;
                     }
                 }
+                catch (AbandonedMutexException exception)
+                {
+                    // The mutex is still acquired by this thread when it was abandoned.
+                    CdfModules.GfxStatusIndicatorTracer.Cdf.TraceErr("Mutex waitone Exception", exception.ToString());
+                    state = true;
+                }
                 catch (Exception exception)
                 {
                     CdfModules.GfxStatusIndicatorTracer.Cdf.TraceErr("Mutex waitone Exception", exception.ToString());
