@@ -94,13 +94,19 @@ namespace GfxStatusIndicator
                 // record.
                 if (_ssMutex.ScreenShareLock())
                 {
-                    if (_accessor.CanWrite)
+                    try
                     {
-                        // fDeleteOld is false because ptr is freshly allocated and holds nothing
-                        // to free.
-                        Marshal.StructureToPtr(screenShareMem, ptr, false);
-                        Marshal.Copy(ptr, arr, 0, size);
-                        _accessor.WriteArray(0, arr, 0, arr.Length);
+                        if (_accessor.CanWrite)
+                        {
+                            // fDeleteOld is false because ptr is freshly allocated and holds nothing
+                            // to free.
+                            Marshal.StructureToPtr(screenShareMem, ptr, false);
+                            Marshal.Copy(ptr, arr, 0, size);
+                            _accessor.WriteArray(0, arr, 0, arr.Length);
+                        }
+                    }
+                    finally
+                    {
                         _ssMutex.ScreenShareUnlock();
                     }
                 }
