@@ -80,10 +80,13 @@ namespace GfxStatusIndicator
             GfxStatusIndicatorTracer.Cdf.TraceEntryExit("VirtualDisplayConfigurationUI::OnFormClosing : Entry");
             // Without this cancel the form would be disposed and the static instance would point
             // at a dead window.
-            e.Cancel = true;  // this cancels the close event.
-            // OnFormClosing always cancels the close, so the one instance lives on and Close()
-            // from OK or Cancel only hides it.
-            Instance.Hide();
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;  // this cancels the close event.
+                // OnFormClosing cancels a user close, so the one instance lives on and Close()
+                // from OK or Cancel only hides it.
+                Instance.Hide();
+            }
             GfxStatusIndicatorTracer.Cdf.TraceEntryExit("VirtualDisplayConfigurationUI::OnFormClosing : Exit");
         }
 
