@@ -291,8 +291,8 @@ namespace GfxStatusIndicator
                         //i.e. {25,60,125,160}:{10,11,12,13}:{96}
                         string sMonitor = (string)clientConfigKey.GetValue(string.Format("MonitorTable_Monitor[{0}]", i));
 
-                        Regex regexMonitors = new Regex(Regex.Escape("{") + "(\\d+),(\\d+),(\\d+),(\\d+)" + Regex.Escape("}") + ":" +
-                              Regex.Escape("{") + "(\\d+),(\\d+),(\\d+),(\\d+)" + Regex.Escape("}") + ":" +
+                        Regex regexMonitors = new Regex(Regex.Escape("{") + "(-?\\d+),(-?\\d+),(-?\\d+),(-?\\d+)" + Regex.Escape("}") + ":" +
+                              Regex.Escape("{") + "(-?\\d+),(-?\\d+),(-?\\d+),(-?\\d+)" + Regex.Escape("}") + ":" +
                               Regex.Escape("{") + "(\\d+)" + Regex.Escape("}"));
 
                         Match matchMonitor = regexMonitors.Match(sMonitor);
