@@ -83,8 +83,6 @@ namespace GfxStatusIndicator
 
             drawLayout(graphics);
 
-            graphics.Dispose();
-
             GfxStatusIndicatorTracer.Cdf.TraceEntryExit("VirtualDisplayLayoutView::OnPaint : Exit");
         }
 
