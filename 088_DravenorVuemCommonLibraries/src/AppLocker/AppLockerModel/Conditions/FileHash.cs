@@ -26,6 +26,7 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
         private const int SHA1DataLength = 20;
 
         private byte[] _hash;
+        private bool _deserializing;
 
         #region Constructors
 
@@ -96,14 +97,20 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
         public FileHashType HashType { get; set; }
 
         /// <summary>
-        /// The setter validates against the current HashType, so HashType must be set before this
-        /// value for a SHA1 hash to be accepted.
+        /// Outside deserialization the setter validates against the current HashType, so HashType
+        /// must be set before this value for a SHA1 hash to be accepted.
         /// </summary>
         [DataMember]
         public string HashDataString
         {
             get { return HashDataToString(Hash); }
-            set { SetHash(HashType, HashDataFromString(value)); }
+            set
+            {
+                if (_deserializing)
+                    _hash = HashDataFromString(value);
+                else
+                    SetHash(HashType, HashDataFromString(value));
+            }
         }
 
         [DataMember]
@@ -120,7 +127,8 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
             // array do not affect the hash.
             set
             {
-                ValidateHash(HashType, value.ToArray());
+                if (!_deserializing)
+                    ValidateHash(HashType, value.ToArray());
                 _hash = value.ToArray();
             }
         }
@@ -135,7 +143,6 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
         {
             get
             {
-                yield return new SqlBulkCopyColumnMapping();
                 yield return new SqlBulkCopyColumnMapping("IdHash", "IdHash");
                 yield return new SqlBulkCopyColumnMapping("IdCondition", "IdCondition");
                 yield return new SqlBulkCopyColumnMapping("HashType", "HashType");
@@ -232,6 +239,20 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
         public BulkDataProviderBase<FileHash> GetDataTable()
         {
             return new FileHashBulkDataProvider(this);
+        }
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            _deserializing = true;
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            _deserializing = false;
+            if (_hash != null)
+                ValidateHash(HashType, _hash);
         }
 
         private void SetHash(FileHashType type, byte[] data)

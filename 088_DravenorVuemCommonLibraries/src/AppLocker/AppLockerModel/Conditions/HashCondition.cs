@@ -44,7 +44,6 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
         {
             get
             {
-                yield return new SqlBulkCopyColumnMapping();
                 yield return new SqlBulkCopyColumnMapping("IdCondition", "IdCondition");
                 yield return new SqlBulkCopyColumnMapping("RevisionId", "RevisionId");
                 yield return new SqlBulkCopyColumnMapping("IdRule", "IdRule");

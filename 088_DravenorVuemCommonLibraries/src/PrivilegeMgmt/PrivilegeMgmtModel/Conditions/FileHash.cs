@@ -32,6 +32,8 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
 
         private byte[] _hash;
 
+        private bool _deserializing;
+
         #endregion Instance Variables
 
         #region Constructors
@@ -150,9 +152,12 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
 
             set
             {
-                // Validated against the current HashType. If deserialization sets HashType after
-                // this property, the length check may use the wrong type.
-                SetHash(HashType, HashDataFromString(value));
+                // Validated against the current HashType. During deserialization, which sets
+                // HashType after this property, the check waits until all members are set.
+                if (_deserializing)
+                    _hash = HashDataFromString(value);
+                else
+                    SetHash(HashType, HashDataFromString(value));
             }
         }
 
@@ -183,7 +188,8 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
             {
                 // Both validation and storage use a copy, so later changes to the caller's array
                 // do not reach the stored hash.
-                ValidateHash(HashType, value.ToArray());
+                if (!_deserializing)
+                    ValidateHash(HashType, value.ToArray());
                 _hash = value.ToArray();
             }
         }
@@ -345,6 +351,20 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
         #endregion Public Methods
 
         #region My Methods
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            _deserializing = true;
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            _deserializing = false;
+            if (_hash != null)
+                ValidateHash(HashType, _hash);
+        }
 
         /// <summary>
         ///     Sets the hash data.
