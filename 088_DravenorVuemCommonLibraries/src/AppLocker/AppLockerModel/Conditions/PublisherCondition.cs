@@ -52,7 +52,6 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
         {
             get
             {
-                yield return new SqlBulkCopyColumnMapping();
                 yield return new SqlBulkCopyColumnMapping("IdCondition", "IdCondition");
                 yield return new SqlBulkCopyColumnMapping("FilePath", "FilePath");
                 yield return new SqlBulkCopyColumnMapping("LowSection", "LowSection");
