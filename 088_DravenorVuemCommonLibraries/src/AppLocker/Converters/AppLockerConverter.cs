@@ -77,8 +77,10 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.Converters
             IEnumerable<RuleCollectionType> ruleCollectionTypes = Enum.GetValues(typeof(RuleCollectionType)).Cast<RuleCollectionType>();
 
             // Groups rules by collection type, and each group is converted with that type through
-            // the overload below. ToList runs the conversion once, up front.
-            List<IEnumerable<AppLockerRule>> microsoftRules = wemAppLockerRules.GroupBy(x => x.RuleCollectionType, ConvertRuleCollection).ToList();
+            // the overload below. ToDictionary runs the conversion once, up front.
+            Dictionary<RuleCollectionType, IEnumerable<AppLockerRule>> microsoftRules = wemAppLockerRules
+                .GroupBy(x => x.RuleCollectionType)
+                .ToDictionary(g => g.Key, g => ConvertRuleCollection(g.Key, g));
 
             foreach (RuleCollectionType ruleCollectionType in ruleCollectionTypes)
             {
@@ -88,12 +90,9 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.Converters
                 {
                     RuleCollection ruleCollection = appLockerPolicy.CreateRuleCollection(ruleCollectionType.ToString());
 
-                    foreach (IEnumerable<AppLockerRule> appRules in microsoftRules)
+                    foreach (AppLockerRule rule in microsoftRules[ruleCollectionType])
                     {
-                        foreach (AppLockerRule rule in appRules)
-                        {
-                            ruleCollection.Add(rule);
-                        }
+                        ruleCollection.Add(rule);
                     }
                 }
             }
