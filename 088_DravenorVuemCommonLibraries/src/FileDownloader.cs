@@ -199,7 +199,14 @@ namespace Dravenor.Vuem.Common.Libraries
                 _isSuccessful = true;
             }
 
-            _flag.Release();
+            try
+            {
+                _flag.Release();
+            }
+            catch (ObjectDisposedException)
+            {
+                // StartDownload has already returned after its wait timed out.
+            }
         }
     }
 }
