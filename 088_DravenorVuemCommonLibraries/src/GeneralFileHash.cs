@@ -23,6 +23,8 @@ namespace Dravenor.Vuem.Common.Libraries
         private const int SHA256FlatDataLength = 256 / 8;
         private const int SHA1DataLength = 160 / 8;
         private byte[] _hash;
+        [NonSerialized]
+        private bool _deserializing;
         #region Constructors
         internal GeneralFileHash()
         {
@@ -78,9 +80,12 @@ namespace Dravenor.Vuem.Common.Libraries
             }
             set
             {
-                // Uses the current HashType, so when deserializing, HashType must be set before
-                // this value for the length check to use the right type.
-                SetHash(HashType, HashDataFromString(value));
+                // Uses the current HashType; during deserialization, which sets HashType after
+                // this value, the length check waits until all members are set.
+                if (_deserializing)
+                    _hash = HashDataFromString(value);
+                else
+                    SetHash(HashType, HashDataFromString(value));
             }
         }
 
@@ -101,7 +106,8 @@ namespace Dravenor.Vuem.Common.Libraries
             {
                 // The value is copied before storing, so later changes to the caller's array do
                 // not reach this object; a null value throws from ToArray.
-                ValidateHash(HashType, value.ToArray());
+                if (!_deserializing)
+                    ValidateHash(HashType, value.ToArray());
                 _hash = value.ToArray();
             }
         }
@@ -186,6 +192,20 @@ namespace Dravenor.Vuem.Common.Libraries
             return result;
         }
 
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            _deserializing = true;
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            _deserializing = false;
+            if (_hash != null)
+                ValidateHash(HashType, _hash);
+        }
+
         private void SetHash(GeneralFileHashType type, byte[] data)
         {
             ValidateHash(type, data);
@@ -230,11 +250,12 @@ namespace Dravenor.Vuem.Common.Libraries
         /// </summary>
         private static byte[] HashDataFromString(string hexadecimalString)
         {
-            // Only the prefix is stripped; spaces written by HashDataToString stay, so its output
-            // does not parse back here.
+            // The prefix and the spaces written by HashDataToString are stripped, so its output
+            // parses back here.
             string hs = hexadecimalString.StartsWith(HexadecimalPrefix, StringComparison.OrdinalIgnoreCase) 
                 ? hexadecimalString.Substring(2) 
                 : hexadecimalString;
+            hs = hs.Replace(" ", string.Empty);
             // An odd-length string drops its last character, since 5 / 2 = 2 bytes.
             int numBytes = hs.Length / 2;
             byte[] result = new byte[numBytes];
