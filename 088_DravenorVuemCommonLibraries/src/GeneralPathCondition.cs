@@ -113,7 +113,7 @@ namespace Dravenor.Vuem.Common.Libraries
                 try
                 {
                     string dir = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(env)).TrimEnd(new char[] { '\\' });
-                    string filePattern = System.IO.Path.GetFileName(env);
+                    string filePattern = System.IO.Path.GetFileName(env).Replace("ANY_FILE", "*");
 
                     string fileName = System.IO.Path.GetFullPath(fi.Path);
                     string fileNameDir = System.IO.Path.GetDirectoryName(fileName);
