@@ -28,7 +28,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt
             // The sequence is lazy and rebuilt on each call, so it reflects the rule's conditions
             // at that time. Output order is always paths, then publishers, then one hash condition
             // for every hash in each hash condition.
-            Conditions = () => (from condition in t.Conditions
+            Conditions = (first, second, flag) => (from condition in t.Conditions
                                 let PathConditions = condition as PathCondition
                                 where PathConditions != null
                                 select new FilePathCondition(PathConditions.Path) as RuleCondition)
