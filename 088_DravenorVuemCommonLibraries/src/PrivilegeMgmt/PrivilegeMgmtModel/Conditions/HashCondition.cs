@@ -13,7 +13,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
     ///     against.
     /// </summary>
     [DataContract]
-    public class HashCondition : ConditionBase, ICloneable, IBulkDataProviderBase<HashCondition>
+    public partial class HashCondition : ConditionBase, ICloneable, IBulkDataProviderBase<HashCondition>
     {
         public HashCondition()
         {
