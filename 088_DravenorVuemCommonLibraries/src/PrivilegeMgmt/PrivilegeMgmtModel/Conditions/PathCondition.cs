@@ -13,7 +13,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
     ///     their paths.
     /// </summary>
     [DataContract]
-    public class PathCondition : ConditionBase, ICloneable, IBulkDataProviderBase<PathCondition>
+    public partial class PathCondition : ConditionBase, ICloneable, IBulkDataProviderBase<PathCondition>
     {
         /// <summary>
         ///     Initializes a new instance of the <see cref="PathCondition" /> class.
