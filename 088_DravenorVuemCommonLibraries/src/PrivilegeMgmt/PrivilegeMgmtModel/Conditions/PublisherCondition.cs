@@ -14,7 +14,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
     ///     and file attributes signed by the certificate subject.
     /// </summary>
     [DataContract]
-    public class PublisherCondition : ConditionBase, ICloneable, IBulkDataProviderBase<PublisherCondition>
+    public partial class PublisherCondition : ConditionBase, ICloneable, IBulkDataProviderBase<PublisherCondition>
     {
         public PublisherCondition()
         {
