@@ -139,10 +139,9 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Rules
             var ret = true;
             _hashConditions.ForEach(hc =>
             {
-                // Each own condition must equal every condition of the other rule by value, not
-                // just one of them, so with two or more distinct conditions the result is false
-                // even for identical lists.
-                if (other.HashConditions.TrueForAll(hc.IsEqualByValue))
+                // Each own condition must equal at least one condition of the other rule by
+                // value.
+                if (other.HashConditions.Exists(hc.IsEqualByValue))
                 {
                     return;
                 }
