@@ -42,7 +42,11 @@ namespace Obrotro.GroupPolicy.Utilities
         {
             Log.Tracer.TraceEntry(string.Format("{0}", cb));
             // read into the buffer and report the number of bytes read
-            Marshal.WriteInt32(pcbRead, _stream.Read(pv, 0, cb));
+            int bytesRead = _stream.Read(pv, 0, cb);
+            if (pcbRead != IntPtr.Zero)
+            {
+                Marshal.WriteInt32(pcbRead, bytesRead);
+            }
         }
 
         /// <summary>
@@ -61,12 +65,40 @@ namespace Obrotro.GroupPolicy.Utilities
         /// </summary>
         public void CopyTo(IStream  pstm, long cb, IntPtr pcbRead, IntPtr pcbWritten)
         {
-            // Allocates a buffer of cb bytes all at once, and casting cb to int limits a single
-            // copy to the int range.
-            byte[] data = new byte[cb];
-            int cbRead = _stream.Read(data, 0, (int)cb);
-            Marshal.WriteInt32(pcbRead, cbRead);
-            pstm.Write(data, cbRead, pcbWritten);
+            // Copies in chunks until cb bytes have been copied or the end of the stream is reached.
+            ulong remaining = unchecked((ulong)cb);
+            byte[] data = new byte[(int)Math.Min(remaining, 81920UL)];
+            long totalRead = 0;
+            long totalWritten = 0;
+            IntPtr written = Marshal.AllocHGlobal(sizeof(int));
+            try
+            {
+                while (remaining > 0)
+                {
+                    int cbRead = _stream.Read(data, 0, (int)Math.Min(remaining, (ulong)data.Length));
+                    if (cbRead == 0)
+                    {
+                        break;
+                    }
+                    Marshal.WriteInt32(written, 0);
+                    pstm.Write(data, cbRead, written);
+                    totalRead += cbRead;
+                    totalWritten += (uint)Marshal.ReadInt32(written);
+                    remaining -= (ulong)cbRead;
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(written);
+            }
+            if (pcbRead != IntPtr.Zero)
+            {
+                Marshal.WriteInt64(pcbRead, totalRead);
+            }
+            if (pcbWritten != IntPtr.Zero)
+            {
+                Marshal.WriteInt64(pcbWritten, totalWritten);
+            }
             Log.Tracer.TraceExit(string.Format("{0}", cb));
         }
 
@@ -80,7 +112,7 @@ namespace Obrotro.GroupPolicy.Utilities
 
             // Reports the change in position, not cb. This needs a seekable stream that reports
             // Position.
-            Marshal.WriteIntPtr(pcbWritten, new IntPtr( _stream.Position - originalPosition));
+            Marshal.WriteInt32(pcbWritten, (int)(_stream.Position - originalPosition));
             Log.Tracer.TraceExit(string.Format("{0}", cb));
         }
 
