@@ -126,7 +126,6 @@ namespace Obrotro.GroupPolicy.Utilities
             Log.Tracer.TraceExit(address??"");
             return System.Net.IPAddress.Parse(address)
                 .GetAddressBytes()
-                .SkipWhile(b => b == 0)
                 .ToArray();
         }
 
