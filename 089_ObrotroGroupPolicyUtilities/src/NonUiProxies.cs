@@ -52,7 +52,7 @@ namespace Obrotro.GroupPolicy.Utilities
             
             if (win32Ex != NativeMethods.ERROR_INSUFFICIENT_BUFFER)
             {
-                Marshal.ThrowExceptionForHR(win32Ex);
+                Marshal.ThrowExceptionForHR(HResultFromWin32(win32Ex));
 
                 Log.Tracer.TraceError(new TC(), $"{win32Ex}");
 
@@ -70,7 +70,7 @@ namespace Obrotro.GroupPolicy.Utilities
             }
 
             win32Ex = Marshal.GetLastWin32Error();
-            Marshal.ThrowExceptionForHR(win32Ex);
+            Marshal.ThrowExceptionForHR(HResultFromWin32(win32Ex));
 
             Log.Tracer.TraceError(new TC(), $"{win32Ex}");
 
@@ -116,7 +116,7 @@ namespace Obrotro.GroupPolicy.Utilities
             if (win32Ex != NativeMethods.ERROR_INSUFFICIENT_BUFFER)
             {
                 Log.Tracer.TraceError(new TC(), $"{win32Ex}");
-                Marshal.ThrowExceptionForHR(win32Ex);
+                Marshal.ThrowExceptionForHR(HResultFromWin32(win32Ex));
 
                 return null;
             }
@@ -135,7 +135,7 @@ namespace Obrotro.GroupPolicy.Utilities
             }
 
             win32Ex = Marshal.GetLastWin32Error();
-            Marshal.ThrowExceptionForHR(win32Ex);
+            Marshal.ThrowExceptionForHR(HResultFromWin32(win32Ex));
             
             Log.Tracer.TraceError(new TC(), $"{win32Ex}");
 
@@ -156,10 +156,13 @@ namespace Obrotro.GroupPolicy.Utilities
             {
                 searcher = new DirectorySearcher
                 {
-                    Filter = "(&(Name=" + EscapeLdapFilterValue(name).Replace(",", "\\,").Replace("=", "\\=") + ")(objectcategory=organizationalUnit))"
+                    Filter = "(&(Name=" + EscapeLdapFilterValue(name).Replace(",", "\\2c").Replace("=", "\\3d") + ")(objectcategory=organizationalUnit))"
                 };
 
-                return searcher.FindAll().Cast<SearchResult>().Select(r => r.Path).ToList();
+                using (var results = searcher.FindAll())
+                {
+                    return results.Cast<SearchResult>().Select(r => r.Path).ToList();
+                }
             }
             finally
             {
@@ -174,6 +177,14 @@ namespace Obrotro.GroupPolicy.Utilities
         private static string EscapeLdapFilterValue(string value)
         {
             return value.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
+        }
+
+        /// <summary>
+        /// Maps a Win32 error code to the equivalent failure HRESULT.
+        /// </summary>
+        private static int HResultFromWin32(int error)
+        {
+            return error <= 0 ? error : unchecked((int)(((uint)error & 0x0000FFFF) | 0x80070000));
         }
 
         /// <summary>
@@ -193,7 +204,7 @@ namespace Obrotro.GroupPolicy.Utilities
                 {
                     var win32Ex = Marshal.GetLastWin32Error();
                     Log.Tracer.TraceError(new TC(), $"{win32Ex}");
-                    Marshal.ThrowExceptionForHR(win32Ex);
+                    Marshal.ThrowExceptionForHR(HResultFromWin32(win32Ex));
                 }
 
                 // The copy length comes from the SID itself, so exactly the SID's bytes are taken.
@@ -231,7 +242,7 @@ namespace Obrotro.GroupPolicy.Utilities
                 {
                     var win32Ex = Marshal.GetLastWin32Error();
                     Log.Tracer.TraceError(new TC(), $"{win32Ex}");
-                    Marshal.ThrowExceptionForHR(win32Ex);
+                    Marshal.ThrowExceptionForHR(HResultFromWin32(win32Ex));
 
                     return Marshal.PtrToStringAuto(pointer);
                 }
