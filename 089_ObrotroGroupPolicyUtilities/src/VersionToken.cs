@@ -134,12 +134,18 @@ namespace Obrotro.GroupPolicy.Utilities
         }
 
         /// <summary>
-        /// Reference-based BitArray hashes, so equal tokens built separately usually hash
-        /// differently.
+        /// Hashes the scope and version bits, so tokens that compare equal hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return this.ScopeStorage.GetHashCode() ^ this.VersionStorage.GetHashCode();
+            int hash = 17;
+            for (int i = 0; i < MaxNumberOfVersions; i++)
+            {
+                hash = unchecked(hash * 31 + (this.ScopeStorage[i] ? 1 : 0));
+                hash = unchecked(hash * 31 + (this.VersionStorage[i] ? 1 : 0));
+            }
+
+            return hash;
         }
 
         /// <summary>
