@@ -61,5 +61,15 @@ namespace Tests.ObrotroCdsCdsUtilities
             Assert.Contains("EntryExit enter", sink.Calls);
             Assert.Contains(sink.Calls, call => call.StartsWith("Err Message format \"{1}\" failed"));
         }
+
+        [Fact]
+        public void InitAgainKeepsTheInstalledSinks()
+        {
+            var sink = new Sink();
+            Log.FixedLogSink = sink;
+            Log.Init(typeof(AoTracing), "T004");
+            Log.TraceMsg("after {0}", "init");
+            Assert.Contains("Msg T004 after init", sink.Calls);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Win32;
 using Dravenor.Utilities.Microsoft.Windows.Helpers;
 using Xunit;
 
@@ -112,6 +113,38 @@ namespace Tests.DravenorUtilities
             var file = Make("c.txt", "c");
             Assert.True(IOHelper.DeleteFile(file));
             Assert.False(File.Exists(file));
+        }
+
+        [Fact]
+        public void XmlSettingsKeepNonAsciiValues()
+        {
+            var file = Path.Combine(_root, "settings.xml");
+            var xml = new XMLHelper();
+            xml.Initialize(file);
+            xml.SetOption("Path", "C:\\Donn\u00e9es\\M\u00fcller");
+            xml.Store();
+
+            xml.Initialize(file);
+            Assert.Equal("C:\\Donn\u00e9es\\M\u00fcller", xml.GetOption("Path"));
+        }
+
+        [Fact]
+        public void ProfileWithLoadedHiveCountsAsLoaded()
+        {
+            var sid = "S-1-5-21-5005-" + Guid.NewGuid().GetHashCode().ToString("X");
+            using (var hives = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\hivelist"))
+            {
+                hives.SetValue(@"\REGISTRY\USER\" + sid, @"\Device\HarddiskVolume2\Users\t005\NTUSER.DAT");
+                try
+                {
+                    Assert.True(ProfilesHelper.IsProfileLoaded(sid));
+                    Assert.False(ProfilesHelper.IsProfileLoaded(sid + "0"));
+                }
+                finally
+                {
+                    hives.DeleteValue(@"\REGISTRY\USER\" + sid);
+                }
+            }
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Threading.Tasks;
+using Dravenor.Utilities.Microsoft.Windows.Helpers;
 using Dravenor.Utilities.Microsoft.Performances_Management;
 using Xunit;
 
@@ -34,6 +36,18 @@ namespace Tests.DravenorUtilities
 
             infos.ClearProcessDataRecord();
             Assert.Empty(infos.ProcessData);
+        }
+
+        [Fact]
+        public void ExternalProcessOutputDoesNotHangOnStdinOrFullStderr()
+        {
+            var withInput = Task.Run(() => ProcessesHelper.StartExtProcessWithInputAndGetOutput("/bin/cat", "", true, "hello"));
+            Assert.True(withInput.Wait(20000));
+            Assert.Equal("hello" + Environment.NewLine, withInput.Result);
+
+            var noisy = Task.Run(() => ProcessesHelper.StartExtProcessAndGetOutput("/bin/sh", "-c \"head -c 200000 /dev/zero >&2; echo done\"", true));
+            Assert.True(noisy.Wait(20000));
+            Assert.Equal("done\n", noisy.Result);
         }
     }
 }
