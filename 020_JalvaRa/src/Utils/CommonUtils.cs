@@ -677,9 +677,11 @@ namespace JalvaRa.Utils
                 using (FileStream fs = fileinfo.Open(FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read))
                 {
                     byte[] contents = new byte[fs.Length];
-                    // A single Read can return fewer bytes than requested, and the return value is
-                    // not checked.
-                    fs.Read(contents, 0, (int)fs.Length);
+                    // A single Read can return fewer bytes than requested, so reading repeats
+                    // until the whole file is in.
+                    int offset = 0, read;
+                    while (offset < contents.Length && (read = fs.Read(contents, offset, contents.Length - offset)) > 0)
+                        offset += read;
 
                     fileContents = GetFileContentEncoding(contents).GetString(contents);
                     fs.Close();
