@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Net;
 using JalvaRa.Network;
+using JalvaRa.WindowsRegistry;
 using Microsoft.Win32;
 using Xunit;
 
@@ -49,6 +50,39 @@ namespace Tests.JalvaRa
             var proxy = config.GetProxyFromCurrentConfig();
             Assert.Equal(new System.Uri("http://proxy.example:8080/"), proxy.GetProxy(new System.Uri("http://site.example/")));
             Assert.True(proxy.IsBypassed(new System.Uri("http://direct.example/")));
+        }
+
+        [Fact]
+        public void RemoveKeyFromRegistry_ReportsSuccessWhenBothViewsShareTheKey()
+        {
+            Registry.CurrentUser.CreateSubKey(@"t020reg\gone").Close();
+            try
+            {
+                Assert.True(RegistryHelper.RemoveKeyFromRegistry(RegistryHive.CurrentUser, "t020reg", "gone"));
+                Assert.Null(Registry.CurrentUser.OpenSubKey(@"t020reg\gone"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree("t020reg", false);
+            }
+        }
+
+        [Fact]
+        public void RemoveValueFromRegistry_OnTheUserHive_KeepsTheMachineValue()
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey("t020reg")) key.SetValue("v", "user");
+            using (var key = Registry.LocalMachine.CreateSubKey("t020reg")) key.SetValue("v", "machine");
+            try
+            {
+                Assert.True(RegistryHelper.RemoveValueFromRegistry(Registry.CurrentUser, "t020reg", "v"));
+                Assert.Null(Registry.CurrentUser.OpenSubKey("t020reg").GetValue("v"));
+                Assert.Equal("machine", Registry.LocalMachine.OpenSubKey("t020reg").GetValue("v"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree("t020reg", false);
+                Registry.LocalMachine.DeleteSubKeyTree("t020reg", false);
+            }
         }
     }
 }
