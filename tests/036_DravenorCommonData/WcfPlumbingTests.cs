@@ -96,6 +96,41 @@ namespace Tests.DravenorCommonData
             Assert.Equal(new[] { typeof(ConnectionFault), typeof(DataReaderFault), typeof(SecurityFault) }, faults.Select(f => f.DetailType));
         }
 
+        private class BusyOncePortChecker : PortChecker
+        {
+            private int _calls;
+            public override bool IsPortFree(int port) => ++_calls > 1;
+        }
+
+        private class CountingHostWrapper : IServiceHostWrapper
+        {
+            public int Opens;
+            public void AddServiceEndpoint(ServiceEndpoint endpoint) { }
+            public void Open() => Opens++;
+            public void AddMetadataEndpoint(EndpointAddress address) { }
+            public ServiceHost Host => null;
+            public void Dispose() { }
+        }
+
+        private class TestServiceHost : WcfServiceHost
+        {
+            public TestServiceHost(IServiceHostWrapper host, PortChecker checker)
+                : base(new Tests.AgentHost014.RecordingLogger(), host, checker, 1) { }
+            protected override void SetServiceHostProperties() { }
+        }
+
+        [Fact]
+        public void HostStartRetriedAfterABusyPortOpensTheHost()
+        {
+            var wrapper = new CountingHostWrapper();
+            var host = new TestServiceHost(wrapper, new BusyOncePortChecker());
+            Assert.Throws<PortAlreadyInUseException>(() => host.Start());
+
+            host.Start();
+            Assert.Equal(1, wrapper.Opens);
+            host.Stop();
+        }
+
         private class Processor : ICommandProcessor
         {
             public readonly ManualResetEventSlim Ran = new ManualResetEventSlim();

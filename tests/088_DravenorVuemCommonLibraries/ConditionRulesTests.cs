@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization;
+using Dravenor.Vuem.Common.Libraries;
 using Xunit;
 using AL = Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions;
 using PM = Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Conditions;
@@ -32,6 +35,43 @@ namespace Tests.DravenorVuemCommonLibraries
             var h = new AL.FileHash(AL.FileHashType.SHA1, "0xAB" + new string('0', 38));
             Assert.Equal("0xab" + new string('0', 38), h.HashDataString);
             Assert.Equal(h, new AL.FileHash(AL.FileHashType.SHA1, h.HashDataString));
+        }
+
+        private static T RoundTrip<T>(T value)
+        {
+            var serializer = new DataContractSerializer(typeof(T));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, value);
+                stream.Position = 0;
+                return (T)serializer.ReadObject(stream);
+            }
+        }
+
+        [Fact]
+        public void FileHash_Sha1SurvivesDataContractRoundTrip()
+        {
+            var h = new AL.FileHash(AL.FileHashType.SHA1, "0xAB" + new string('0', 38));
+            var copy = RoundTrip(h);
+            Assert.Equal(AL.FileHashType.SHA1, copy.HashType);
+            Assert.Equal(h.Hash, copy.Hash);
+        }
+
+        [Fact]
+        public void GeneralFileHash_SurvivesDataContractRoundTrip()
+        {
+            var data = new byte[32];
+            data[0] = 0xAB;
+            Assert.Equal(data, RoundTrip(new GeneralFileHash(data)).Hash);
+        }
+
+        [Fact]
+        public void GeneralPathCondition_AnyFileMarkerMatchesFilesOfItsFolder()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "apps");
+            var condition = new GeneralPathCondition(Path.Combine(dir, "ANY_FILE"));
+            Assert.Equal(0, condition.MatchFile(new GeneralFileMatchInfo { Path = Path.Combine(dir, "tool.exe") }));
+            Assert.Equal(1, condition.MatchFile(new GeneralFileMatchInfo { Path = Path.Combine(dir, "sub", "tool.exe") }));
         }
 
         [Fact]
