@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Text;
 using Obrotro.Xaxd.DistributedTracing;
 using Xunit;
 
@@ -18,6 +19,12 @@ namespace Tests.ObrotroXaxd
             Assert.Equal(transactionId, activity.TransactionGuid());
             Assert.True(activity.IsCasActivity());
             Assert.False(new Activity("plain").SetParentId(ActivityContextFactory.Create(transactionId).TraceId, default(ActivitySpanId)).IsCasActivity());
+        }
+
+        [Fact]
+        public void LoggedValueWithACommaIsQuoted()
+        {
+            Assert.Equal("tags=\"a,b\"", new StringBuilder().AppendKvp("tags", "a,b").ToString());
         }
 
         [Fact]

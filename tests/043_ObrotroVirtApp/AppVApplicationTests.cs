@@ -1,4 +1,5 @@
 using System;
+using Obrotro.VirtApp.Studio.PowerShellManager;
 using Obrotro.VirtApp.Vda.Common;
 using Xunit;
 
@@ -25,6 +26,22 @@ namespace Tests.ObrotroVirtApp
         {
             Assert.Throws<ArgumentException>(() => new AppVApplication($"lib1;\\\\server\\share\\pkg.appv;not-a-guid;{VersionGuid};Notepad"));
             Assert.Throws<ArgumentException>(() => new AppVApplication($"lib1;relative\\pkg.appv;{PackageGuid};{VersionGuid};Notepad"));
+        }
+
+        [Fact]
+        public void AppAttachPackageOnAWebUrlIsAccepted()
+        {
+            var app = new AppAttachApplication("https://storage.example/msix/app.vhd/Apps/Contoso.App_1.0.0.0_x64__abc", "App");
+
+            Assert.Equal("https://storage.example/msix/app.vhd", app.SourcePath);
+            Assert.Equal("Apps", app.ParentFolder);
+            Assert.Equal("Contoso.App_1.0.0.0_x64__abc", app.PackageFullName);
+        }
+
+        [Fact]
+        public void AppDataPathInThePackageMapsToTheVfs()
+        {
+            Assert.Equal("Root\\Vfs\\AppData\\App\\a.ico", XmlParser.ConvertToWindowsPath("[{AppData}]\\App\\a.ico", true));
         }
     }
 }

@@ -29,6 +29,15 @@ namespace Tests.ObrotroDmcVdaWmi
         }
 
         [Fact]
+        public void StringPropertyComparedWithANumber_UsesTheNumericResult()
+        {
+            ParseResult result = QueryParser.ParseWMQ("SELECT * FROM Obrotro_Process WHERE SessionId > 2");
+
+            Assert.True(result.Evaluate(new Instance("SessionId", "3")));
+            Assert.False(result.Evaluate(new Instance("SessionId", "1")));
+        }
+
+        [Fact]
         public void QueryWithoutClass_IsRejected()
         {
             Assert.Throws<QueryParseException>(() => QueryParser.ParseWMQ("SELECT *"));

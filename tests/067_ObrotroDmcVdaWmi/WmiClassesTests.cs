@@ -76,6 +76,16 @@ namespace Tests.ObrotroDmcVdaWmi
         }
 
         [Fact]
+        public void ReadingAMissingKey_DoesNotBlockLaterWriters()
+        {
+            var table = new ThreadSafeDictionaryCustom<Guid, WmiClassesTests>();
+            Assert.Throws<KeyNotFoundException>(() => table[Guid.NewGuid()]);
+
+            var write = System.Threading.Tasks.Task.Run(() => table[Guid.NewGuid()] = this);
+            Assert.True(write.Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public void PerformanceCounters_AreReturnedAsNameValuePairs()
         {
             string counters;
