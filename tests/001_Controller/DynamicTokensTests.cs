@@ -116,5 +116,15 @@ namespace Tests.Tokens001
             Assert.Equal(missing, Process(missing));
             Assert.NotEmpty(_logger.Warnings);
         }
+
+        [Fact]
+        public void XmlTokenWithAnEnvironmentVariableInItsPathIsReplaced()
+        {
+            // As VuemApplicationExecutor calls it when expansion is off: the tokens alone.
+            Environment.SetEnvironmentVariable("T001_DIR", _dir);
+            File.WriteAllText(Path.Combine(_dir, "conf.xml"), "<properties><property><name>Server</name><value>srv02</value></property></properties>");
+
+            Assert.Equal("srv02", _controller.ReplaceDynamicTokens("[XmlEntry(%T001_DIR%" + Path.DirectorySeparatorChar + "conf.xml,Server)]"));
+        }
     }
 }

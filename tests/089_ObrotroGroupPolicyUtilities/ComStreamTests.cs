@@ -33,5 +33,25 @@ namespace Tests.ObrotroGroupPolicyUtilities
                 Marshal.FreeHGlobal(count);
             }
         }
+
+        [Fact]
+        public void CopyToWithTheMaximumLengthCopiesTheWholeStream()
+        {
+            var target = new MemoryStream();
+            var read = Marshal.AllocHGlobal(8);
+            try
+            {
+                using (var stream = new ComStream(new MemoryStream(new byte[] { 1, 2, 3 })))
+                {
+                    stream.CopyTo(new ComStream(target), long.MaxValue, read, IntPtr.Zero);
+                }
+                Assert.Equal(3L, Marshal.ReadInt64(read));
+                Assert.Equal(new byte[] { 1, 2, 3 }, target.ToArray());
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(read);
+            }
+        }
     }
 }

@@ -22,6 +22,12 @@ namespace Tests.ObrotroGroupPolicyUtilities
         }
 
         [Fact]
+        public void AnAddressStartingWithZeroKeepsAllFourBytes()
+        {
+            Assert.Equal("0.0.0.0-255.255.255.255", Range("0.0.0.0/0"));
+        }
+
+        [Fact]
         public void RejectsBadInput()
         {
             Assert.Equal("Enter an IP address, range or subnet.", Assert.Throws<ArgumentException>(() => Range("")).Message);
