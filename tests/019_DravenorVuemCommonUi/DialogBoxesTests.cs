@@ -60,6 +60,16 @@ namespace Tests.CommonUi019
         }
 
         [Fact]
+        public void NoFilterDriveLetterInputBox_returns_T_for_the_preselected_T_drive_button()
+        {
+            string drive = null;
+            DialogDriver.OnNextDialog(f => DialogDriver.Press(f, DialogResult.OK));
+            var result = VuemDialogBoxes.NoFilterDriveLetterInputBox("t", "p", new List<string>(), ref drive);
+            Assert.Equal(DialogResult.OK, result);
+            Assert.Equal("T", drive);
+        }
+
+        [Fact]
         public void FilterDriveLetterInputBox_preselects_first_rule_and_first_free_letter()
         {
             string filter = null, drive = null;

@@ -114,6 +114,32 @@ namespace Tests.ResultantActions051
             }
         }
 
+        // Only the timed shutdown is on: the idle shutdown entry shows off, with no idle-time child.
+        [Fact]
+        public void PowerSettings_TimedShutdownOn_IdleShutdownShowsOff()
+        {
+            var provider = new Provider();
+            provider.Answers["GetVuemAgentConfigurationSettings"] = () => new List<VUEMAgentConfigurationSetting> { new VUEMAgentConfigurationSetting { Name = "AgentShutdownAfter", Value = "22:00", State = 1 } };
+            var settings = new AgentSettings(new NullLogger());
+            settings.InitializeDataRepository((IAgentDataProvider)provider.GetTransparentProxy());
+            settings.DataRepository.RefreshAgentConfigurationSettings();
+
+            using (var form = new RsltMainFrm1())
+            {
+                Field<IAgentSettings>(form, "_agentSettings").AgentPowerSettings.ProcessFromRawValues(new List<VUEMAgentConfigurationSetting>
+                {
+                    new VUEMAgentConfigurationSetting { Name = "ShutdownAfterEnabled", Value = "1", State = 1 },
+                    new VUEMAgentConfigurationSetting { Name = "ShutdownAfterIdleEnabled", Value = "0", State = 1 }
+                });
+
+                Call(form, "ProcessPowerSettingsTreeNode");
+
+                var idle = Field<List<TreeNode>>(form, "_agentSqlSettingsCat9List").Single(n => (string)n.Tag == "AgentShutdownAfterIdleEnabled");
+                Assert.Equal(215, idle.ImageIndex);
+                Assert.Empty(idle.Nodes);
+            }
+        }
+
         // A run-once external task that 096 has recorded in the item's history is listed under
         // the excluded actions; one not yet run is listed under the applied actions.
         [Fact]

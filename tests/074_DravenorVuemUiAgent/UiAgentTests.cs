@@ -273,6 +273,17 @@ namespace Tests.UiAgent074
         }
 
         [Fact]
+        public void TrayIconShownAgainAfterItWasRemovedCanStillBeDrawn()
+        {
+            _context.ShowNotificationIcon();
+            _context.RemoveNotificationIcon();
+            _context.ShowNotificationIcon();
+
+            var notify = (NotifyIcon)typeof(UiAgentApplicationContext).GetField("_vuemAgentNotify", Private).GetValue(_context);
+            OnUi(() => notify.Icon.ToBitmap()).Dispose();
+        }
+
+        [Fact]
         public void ScreenCaptureOpensOnItsOwnThread()
         {
             Settings.ScreenCapture.ProcessFromRawValues(new List<VUEMAgentConfigurationSetting>

@@ -30,6 +30,18 @@ namespace Tests.HiddenLauncher078
         }
 
         [Fact]
+        public void AnArgumentWithASpaceReachesTheProgramWhole()
+        {
+            var marker = Path.Combine(Path.GetTempPath(), "hidden launcher 078.txt");
+            File.Delete(marker);
+
+            Assert.Equal(0, RunLauncher("/usr/bin/touch \"" + marker + "\""));
+            for (var i = 0; i < 50 && !File.Exists(marker); i++) System.Threading.Thread.Sleep(100);
+
+            Assert.True(File.Exists(marker));
+        }
+
+        [Fact]
         public void AProgramThatCannotStartStillExitsWithZero()
         {
             Assert.Equal(0, RunLauncher("/nonexistent/program"));

@@ -33,6 +33,7 @@ namespace Tests.GfxStatusIndicator086
         [InlineData("A=1,,K=1", null, 1u)]
         [InlineData("K=ab", null, 0u)]
         [InlineData("K=%", null, 0u)]
+        [InlineData("K=0xzz", null, 0u)]
         public void HotKeySettingGivesKeyNameAndModifierMask(string setting, string key, uint modifiers)
         {
             var parser = new ParseHotKeys();
