@@ -77,5 +77,27 @@ namespace Tests.AgentHost014
             Assert.Null(controller.ReadRequest(new MemoryStream(request.Take(14).ToArray())));
             Assert.True(logger.Has("Warning", "Incomplete elevation request of length 16"));
         }
+
+        // A full server install ("Server") has the Desktop Experience; a core install has none.
+        [Fact]
+        public void OnlyServerCoreLacksTheDesktopExperienceLabel()
+        {
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
+            {
+                var saved = key.GetValue("InstallationType");
+                try
+                {
+                    key.SetValue("InstallationType", "Server Core");
+                    Assert.Equal(string.Empty, ObrotroOptimizerHelper.GetWinInstallationType());
+                    key.SetValue("InstallationType", "Server");
+                    Assert.Equal(" Desktop Experience ", ObrotroOptimizerHelper.GetWinInstallationType());
+                }
+                finally
+                {
+                    if (saved != null) key.SetValue("InstallationType", saved);
+                    else key.DeleteValue("InstallationType", false);
+                }
+            }
+        }
     }
 }

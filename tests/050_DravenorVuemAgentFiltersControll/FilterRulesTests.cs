@@ -203,6 +203,16 @@ namespace Tests.Filters050
         }
 
         [Fact]
+        public void FileVersionOfAFileWithoutVersionIsNotNewer()
+        {
+            var file = Path.Combine(_dir, "plain.txt");
+            File.WriteAllText(file, "no version resource");
+
+            Assert.False(Check(52, file, "1.0"));
+            Assert.True(Check(53, file, "1.0"));
+        }
+
+        [Fact]
         public void SchedulingMatchesTodaysEnglishDayName()
         {
             var today = DateTime.Now.DayOfWeek.ToString();

@@ -276,5 +276,17 @@ namespace Tests.History073
                 Assert.Equal("short", RegistryHelper.ReadRegValue(key, "History"));
             }
         }
+
+        [Fact]
+        public void ARewriteKeepsOtherValuesWhoseNameContainsTheValueName()
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey(_userRoot))
+            {
+                key.SetValue("OldHistoryNotes", "kept");
+                RegistryHelper.WriteRegValue(key, "History", "short");
+
+                Assert.Equal("kept", key.GetValue("OldHistoryNotes"));
+            }
+        }
     }
 }
