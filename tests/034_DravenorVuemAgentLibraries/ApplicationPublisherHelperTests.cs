@@ -51,6 +51,16 @@ namespace Tests.AgentLibraries034
         }
 
         [Fact]
+        public void AnArgumentWithASpaceReachesTheProgramWhole()
+        {
+            var folder = Path.Combine(_dir, "my docs");
+            Directory.CreateDirectory(folder);
+            var file = Path.Combine(folder, "file");
+            new ApplicationPublisherHelper(new[] { "/usr/bin/touch", file }).Dispose();
+            Assert.True(Appears(file));
+        }
+
+        [Fact]
         public void RegistryDelayHoldsTheLaunchAndABadDelayCancelsIt()
         {
             var launched = Path.Combine(_dir, "launched");

@@ -125,6 +125,19 @@ namespace Tests.Policies045
         }
 
         [Fact]
+        public void UserUsv_WritesANewCacheDirectory_WhenOnlyTheDirectoryChanged()
+        {
+            Registry.Users.CreateSubKey($@"{_sid}\{EnvironmentKey}").Dispose();
+            _usv = new List<VUEMUSVConfigurationSetting> { Usv("ProfileRoamingEnabled", "1"), Usv("ProfileLocalCacheDirectory", @"D:\Cache") };
+            Assert.True(new VuemUserUsvSettingsController(_sid, "user", _logger, HostSettings()).ProcessEntitySettings());
+
+            _usv[1] = Usv("ProfileLocalCacheDirectory", @"E:\Cache");
+            Assert.True(new VuemUserUsvSettingsController(_sid, "user", _logger, HostSettings()).ProcessEntitySettings());
+            using (var key = UserKey(EnvironmentKey))
+                Assert.Equal(@"E:\Cache", key.GetValue("LocalProfileCacheDirectory"));
+        }
+
+        [Fact]
         public void UserUsv_FailedSetting_IsTriedAgainOnTheNextPass()
         {
             Registry.Users.CreateSubKey($@"{_sid}\{EnvironmentKey}").Dispose();

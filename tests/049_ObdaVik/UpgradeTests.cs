@@ -30,6 +30,7 @@ namespace Tests.ObdaVik049
             File.WriteAllText(Path.Combine(folder, "appcast.xml"),
                 "<rss xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel>" +
                 Item("1.0.0.0", "setup-1.cmd") + Item("2.0.0.0", "setup-2.cmd") + Item("3.0.0.0", "missing-3.cmd") +
+                "<item><title>4.0.0.0</title><enclosure url=\"setup-4.cmd\" sparkle:version=\"4.0.0.0\" /></item>" +
                 "</channel></rss>");
             registry.AppCastUrl = new Uri(Path.Combine(folder, "appcast.xml")).AbsoluteUri;
         }
@@ -69,6 +70,7 @@ namespace Tests.ObdaVik049
         [Theory]
         [InlineData(true, "3.0.0.0", "missing-3")]       // package missing at its link
         [InlineData(false, "2.0.0.0", "DSA signature")]  // unsigned package while the check is on
+        [InlineData(true, "4.0.0.0", "URI")]             // link that is not an absolute address
         public async Task BadPackageFailsWithoutLaunching(bool dsaCheckDisabled, string canaryVersion, string error)
         {
             registry.DsaCheckDisabled = dsaCheckDisabled;
