@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Threading;
 using System.Timers;
@@ -57,9 +56,6 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
         #endregion
 
         #region PinvokeMethods
-
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool CloseHandle(IntPtr hObject);
 
         #endregion
 
@@ -155,7 +151,7 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             {
                 if (remoteUsrToken != IntPtr.Zero)
                 {
-                    CloseHandle(remoteUsrToken);
+                    ProcessUtilities.CloseHandle(remoteUsrToken);
                 }
             }
             // Reached after a normal pass, a caught exception or an already-optimized user, but
