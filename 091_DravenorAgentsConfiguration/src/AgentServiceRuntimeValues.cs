@@ -144,7 +144,7 @@ namespace Dravenor.Agents.Configuration
                     string ntAccountName = cleanItems[i];
                     string sid = sidsFromStringNtAccounts[i];
 
-                    m_itemsNamesDictionary.Add(ntAccountName, sid);
+                    m_itemsNamesDictionary[ntAccountName] = sid;
                 }
             }
         }
@@ -172,8 +172,8 @@ namespace Dravenor.Agents.Configuration
             }
 
             // The read lock is released before the lookup, so two threads missing the same name
-            // can both reach GetFromDictionaryNoLoad. The second IDictionary.Add then throws on
-            // the duplicate key.
+            // can both reach GetFromDictionaryNoLoad. The second one then overwrites the entry
+            // stored by the first.
             return GetFromDictionaryNoLoad(item, rwLockSlim, dictionary);
         }
 
@@ -186,7 +186,7 @@ namespace Dravenor.Agents.Configuration
 
             using (rwLockSlim.GetWriteLock())
             {
-                dictionary.Add(item, dictionaryValue);
+                dictionary[item] = dictionaryValue;
             }
 
             return dictionaryValue;
