@@ -338,12 +338,12 @@ namespace Dravenor.Agents.Configuration
             var path = AgentCacheRoot(componentPath);
             if (string.IsNullOrEmpty(path)) return string.Empty;
 
-            // The matched "Data Source=..." text, including the key, is replaced with the bare
-            // cache root path.
+            // The matched "Data Source=..." text, including the key, is replaced with the key and
+            // the local cache file under the cache root.
             return Regex.Replace(
                 VuemValues.LocalCacheClientConnectionStringTemplate,
                 @"Data Source=(\\\\)?(.*sdf|.*db3)",
-                path,
+                m => string.Format("Data Source={0}", AgentCacheLocalFile(componentPath)),
                 RegexOptions.IgnoreCase
             );
         }
@@ -361,7 +361,7 @@ namespace Dravenor.Agents.Configuration
             return Regex.Replace(
                 VuemValues.LocalAgentDatabaseClientConnectionStringTemplate,
                 @"Data Source=(\\\\)?(.*sdf|.*db3)",
-                path,
+                m => string.Format("Data Source={0}", AgentDatabaseLocalFile(componentPath)),
                 RegexOptions.IgnoreCase
             );
         }
