@@ -98,9 +98,9 @@ namespace Dravenor.Agents.Configuration.Kiosk
                 return new List<WebSite>();
             }
 
-            string[] names = GetValueSettings(vuemKioskSetting);
+            string[] names = GetNameSettings(vuemKioskSetting);
 
-            return ConvertToNewFormat(GetNameSettings(vuemKioskSetting), names);
+            return ConvertToNewFormat(GetValueSettings(vuemKioskSetting), names);
         }
 
         /// <summary>
