@@ -249,32 +249,32 @@ namespace Dravenor.Agents.Configuration
         /// <summary>
         /// Global execution average
         /// </summary>
-        public long GlobalExecutionAverage => GlobalExecutionTotal / _sampleCount;
+        public long GlobalExecutionAverage => _sampleCount == 0 ? 0 : GlobalExecutionTotal / _sampleCount;
 
         /// <summary>
         /// data copy average
         /// </summary>
-        public long DataCopyAverage => DataCopyTotal / _sampleCount;
+        public long DataCopyAverage => _sampleCount == 0 ? 0 : DataCopyTotal / _sampleCount;
         /// <summary>
         /// data open average
         /// </summary>
-        public long DataOpenAverage => DataOpenTotal / _sampleCount;
+        public long DataOpenAverage => _sampleCount == 0 ? 0 : DataOpenTotal / _sampleCount;
         /// <summary>
         /// data read average
         /// </summary>
-        public long DataReadAverage => DataReadTotal / _sampleCount;
+        public long DataReadAverage => _sampleCount == 0 ? 0 : DataReadTotal / _sampleCount;
         /// <summary>
         /// data create average
         /// </summary>
-        public long DataCreateAverage => DataCreateTotal / _sampleCount;
+        public long DataCreateAverage => _sampleCount == 0 ? 0 : DataCreateTotal / _sampleCount;
         /// <summary>
         /// data compute average
         /// </summary>
-        public long DataComputeAverage => DataComputeTotal / _sampleCount;
+        public long DataComputeAverage => _sampleCount == 0 ? 0 : DataComputeTotal / _sampleCount;
         /// <summary>
         /// data write average
         /// </summary>
-        public long DataWriteAverage => DataWriteTotal / _sampleCount;
+        public long DataWriteAverage => _sampleCount == 0 ? 0 : DataWriteTotal / _sampleCount;
 
         /// <summary>
         /// Last global execution time
