@@ -2,6 +2,7 @@ namespace Dravenor.Agents.Configuration.Settings
 {
     #region Using Directives
 
+    using System;
     using System.Collections.Generic;
     using System.Linq;
     using Dravenor.Vuem.Common.Libraries;
@@ -60,7 +61,7 @@ namespace Dravenor.Agents.Configuration.Settings
                         // wins; a part without a comma or a non-numeric number throws.
                         foreach (
                             var processAffinityConfigSplited in
-                                processAffinityListString.Split(new[] { ';' }).Select(
+                                processAffinityListString.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(
                                     processAffinityConfig => processAffinityConfig.Split(',')).Where(
                                         processAffinityConfigSplited => !_mProcessAffinityList.ContainsKey(processAffinityConfigSplited[0].ToLower())))
                         {
@@ -68,8 +69,8 @@ namespace Dravenor.Agents.Configuration.Settings
                                 int.Parse(processAffinityConfigSplited[1]));
                         }
                     }
-                    // Returns the shared instance, which the next read clears and refills.
-                    return _mProcessAffinityList;
+                    // Returns a copy, so the next read's clear and refill does not touch it.
+                    return new Dictionary<string, int>(_mProcessAffinityList);
                 }
             }
         }
