@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dravenor.Vuem.Common.Libraries;
@@ -36,13 +37,13 @@ namespace Dravenor.Agents.Configuration.Settings
         {
             get
             {
-                // The lock only covers the rebuild. Callers reading the returned dictionary while
-                // another thread rebuilds it are not protected by it.
+                // The lock covers the rebuild. Callers get their own copy of the dictionary, so a
+                // rebuild on another thread does not change what they read.
                 lock (_synObj)
                 {
-                    // The dictionary is rebuilt from the stored string on every read. The same
-                    // instance is always returned, so a reference a caller kept from an earlier
-                    // read changes contents on the next read.
+                    // The dictionary is rebuilt from the stored string on every read. A new copy
+                    // is returned each time, so a reference a caller kept from an earlier read
+                    // keeps its contents.
                     _processClampingList.Clear();
                     var processClampingList = ProcessClampingListStringValue;
                     // An empty string yields an empty dictionary. A null value is not handled here
@@ -53,7 +54,7 @@ namespace Dravenor.Agents.Configuration.Settings
                         // below. A repeated process name is therefore skipped and the first entry
                         // wins. For example, "Notepad.exe,20;notepad.exe,30" gives {"notepad.exe":
                         // 20}.
-                        var parts = from part in processClampingList.Split(';') select part.Split(',')
+                        var parts = from part in processClampingList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries) select part.Split(',')
                             into items where !_processClampingList.ContainsKey(items[0].ToLower()) select items;
 
                         // ReSharper disable once LoopCanBeConvertedToQuery
@@ -67,7 +68,7 @@ namespace Dravenor.Agents.Configuration.Settings
                         }
                     }
 
-                    return _processClampingList;
+                    return new Dictionary<string, uint>(_processClampingList);
                 }
             }
         }
