@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dravenor.Vuem.Common.Libraries;
@@ -38,9 +39,8 @@ namespace Dravenor.Agents.Configuration.Settings
             {
                 lock (_synObj)
                 {
-                    // The dictionary is rebuilt on every read, and the same shared instance is
-                    // always returned. An earlier reference a caller kept therefore changes
-                    // contents too.
+                    // The dictionary is rebuilt on every read, and a copy of it is returned.
+                    // A reference a caller kept earlier is therefore not changed by later reads.
                     _processCpuPriorityList.Clear();
                     var processCpuPriorityList = ProcessCpuPriorityListStringValue;
                     // An empty string yields an empty dictionary. A null value throws on Length.
@@ -49,7 +49,7 @@ namespace Dravenor.Agents.Configuration.Settings
                         // The query is lazy, so the ContainsKey filter runs between the Add calls
                         // below. A repeated process name keeps its first value, compared without
                         // case.
-                        var parts = from part in processCpuPriorityList.Split(';')
+                        var parts = from part in processCpuPriorityList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                             select part.Split(',')
                             into items
                             where !_processCpuPriorityList.ContainsKey(items[0].ToLower())
@@ -63,7 +63,7 @@ namespace Dravenor.Agents.Configuration.Settings
                             _processCpuPriorityList.Add(part[0].ToLower(), part[1]);
                         }
                     }
-                    return _processCpuPriorityList;
+                    return new Dictionary<string, string>(_processCpuPriorityList);
                 }
             }
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dravenor.Utilities.Utils;
@@ -24,8 +25,8 @@ namespace Dravenor.Agents.Configuration.Settings
         public string ProcessIoPriorityListStringValue => this["ProcessIoPriorityList"];
 
         /// <summary>
-        /// Reuses one shared dictionary, so a returned reference changes on the next read. The lock
-        /// only serialises rebuilding. Names are lowercased and the first occurrence wins:
+        /// Rebuilds one shared dictionary under the lock and returns a copy, so a returned reference
+        /// keeps its contents. Names are lowercased and the first occurrence wins:
         /// "A:x;a:y" keeps "a" mapped to "x". An entry without ':' throws IndexOutOfRangeException.
         /// </summary>
         public IDictionary<string, string> ProcessIoPriorityList
@@ -39,15 +40,15 @@ namespace Dravenor.Agents.Configuration.Settings
                     // Assumes a non-null value, since Length on null would throw.
                     if (list.Length <= 0)
                     {
-                        return _dWorkingList;
+                        return new Dictionary<string, string>(_dWorkingList);
                     }
 
-                    foreach (var itemArray in list.Split(new[]{';'}).Select(item => item.Split(new[]{':'})).Where(itemArray => !_dWorkingList.ContainsKey(itemArray[0].ToLower())))
+                    foreach (var itemArray in list.Split(new[]{';'}, StringSplitOptions.RemoveEmptyEntries).Select(item => item.Split(new[]{':'})).Where(itemArray => !_dWorkingList.ContainsKey(itemArray[0].ToLower())))
                     {
                         _dWorkingList.Add(itemArray[0].ToLower(), MiscUtils.RemoveWhiteSpaces(itemArray[1]));
                     }
 
-                    return _dWorkingList;
+                    return new Dictionary<string, string>(_dWorkingList);
                 }
             }
         }

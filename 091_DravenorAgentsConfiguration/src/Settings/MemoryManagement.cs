@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dravenor.Utilities.Utils;
@@ -155,7 +156,7 @@ namespace Dravenor.Agents.Configuration.Settings
         /// Entries have the form name:number:text and are keyed by lowercased name, first
         /// occurrence winning, so "App.exe:200:x" maps "app.exe" to (200, "x"). Fewer than three
         /// parts or a non-numeric middle part throws. The shared dictionary is rebuilt on each
-        /// read.
+        /// read, and a copy of it is returned.
         /// </summary>
         public IDictionary<string, KeyValuePair<int, string>> ProcessWorkingSetList
         {
@@ -167,16 +168,16 @@ namespace Dravenor.Agents.Configuration.Settings
                     var list = ProcessWorkingSetListStringValue;
                     if (list.Length <= 0)
                     {
-                        return _dWorkingList;
+                        return new Dictionary<string, KeyValuePair<int, string>>(_dWorkingList);
                     }
 
                     foreach (var itemArray in
-                        list.Split(new[] {';'}).Select(item => item.Split(new[] {':'})).Where(itemArray => !_dWorkingList.ContainsKey(itemArray[0].ToLower())))
+                        list.Split(new[] {';'}, StringSplitOptions.RemoveEmptyEntries).Select(item => item.Split(new[] {':'})).Where(itemArray => !_dWorkingList.ContainsKey(itemArray[0].ToLower())))
                     {
                         _dWorkingList.Add(itemArray[0].ToLower(), new KeyValuePair<int, string>(int.Parse(itemArray[1]), itemArray[2]));
                     }
 
-                    return _dWorkingList;
+                    return new Dictionary<string, KeyValuePair<int, string>>(_dWorkingList);
                 }
             }
         }
