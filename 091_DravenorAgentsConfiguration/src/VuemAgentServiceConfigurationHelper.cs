@@ -255,12 +255,12 @@ namespace Dravenor.Agents.Configuration
         {
             // Path to file association registry keys, keyed off of Extension
             string[] registryRoots = {
-                @"Directory\shell", //Right clicking on a directory, not right clicking in a directory
-                @".exe\shell",
-                @".bat\shell",
-                @"batfile\shell",
-                @"cmdfile\shell",
-                @".com\shell"
+                @"Directory", //Right clicking on a directory, not right clicking in a directory
+                @".exe",
+                @".bat",
+                @"batfile",
+                @"cmdfile",
+                @".com"
             };
 
             // Create sub-keys to give administrators a shortcut to start the editor
@@ -1225,6 +1225,7 @@ namespace Dravenor.Agents.Configuration
             catch (Exception ex)
             {
                 _logWriter.AddException(MiscUtils.GetCodePath(), ex.Message);
+                return false;
             }
 
             return true;
