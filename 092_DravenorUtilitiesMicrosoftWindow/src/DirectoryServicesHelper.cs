@@ -28,6 +28,10 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         [DllImport("Netapi32.dll")]
         private static extern int NetApiBufferFree(IntPtr buffer);
 
+        // Groups whose members are being expanded further up the current thread's call chain.
+        [ThreadStatic]
+        private static HashSet<string> adGroupsInProgress;
+
         /// <summary>
         /// Escapes the characters that carry meaning in an LDAP search filter value as a backslash
         /// followed by two hex digits. For example, "a*(b)" becomes "a\2a\28b\29". Null or empty
@@ -604,7 +608,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
                         queryForUser.PropertiesToLoad.Add("MemberOf");
                         SearchResult foundUser = queryForUser.FindOne();
 
@@ -682,17 +686,17 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
                         SearchResult foundUser = queryForUser.FindOne();
 
                         if (foundUser != null)
                         {
                             using (DirectoryEntry dEntry = foundUser.GetDirectoryEntry())
                             {
-                                dEntry.RefreshCache(new[] { "tokenGroups" });
+                                dEntry.RefreshCache(new[] { "tokenGroupsGlobalAndUniversal" });
 
                                 IdentityReferenceCollection refCollection = new IdentityReferenceCollection();
-                                foreach (byte[] sid in dEntry.Properties["tokenGroups"])
+                                foreach (byte[] sid in dEntry.Properties["tokenGroupsGlobalAndUniversal"])
                                 {
                                     refCollection.Add(new SecurityIdentifier(sid, 0));
                                 }
@@ -738,7 +742,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
                         SearchResult foundUser = queryForUser.FindOne();
 
                         if (foundUser != null)
@@ -789,7 +793,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
                         SearchResult foundUser = queryForUser.FindOne();
 
                         if (foundUser != null)
@@ -888,7 +892,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
                         SearchResult foundUser = queryForUser.FindOne();
 
                         if (foundUser != null)
@@ -932,7 +936,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                     {
                         // Groups are matched by cn, not by sAMAccountName, and FindOne takes the
                         // first match only.
-                        queryForUser.Filter = String.Format("(&(objecttype=group)(cn={0}))", EscapeLdapFilterValue(GroupName));
+                        queryForUser.Filter = String.Format("(&(objectClass=group)(cn={0}))", EscapeLdapFilterValue(GroupName));
                         queryForUser.PropertiesToLoad.Add("member");
                         SearchResult foundUser = queryForUser.FindOne();
 
@@ -965,16 +969,26 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                                         string strDomainName = GetADNetbiosDomainNamefromNamingContext(StrImmediateParentNamingContext);
 
                                         // A member that is itself a group is expanded recursively.
-                                        // A group that is a member of itself, directly or
-                                        // indirectly, recurses without any cycle check.
+                                        // A group already being expanded further up the same
+                                        // chain is skipped, so a nesting cycle ends there.
                                         if (IsAValidADGroup(memberString, strDomainName))
                                         {
                                             List<string> LocalADGroupMembers;
-                                            // The recursive call is given the group name resolved
-                                            // by cn, because this method searches by cn.
-                                            if (!GetActiveDirectoryGroupMembers(GetActiveDirectoryGroupSamAccountName(memberString, strDomainName), strDomainName, out LocalADGroupMembers))
+                                            string nestedGroupKey = strDomainName.ToUpper() + "\\" + memberString.ToUpper();
+                                            if (adGroupsInProgress == null) adGroupsInProgress = new HashSet<string>();
+                                            if (!adGroupsInProgress.Add(nestedGroupKey)) continue;
+                                            try
                                             {
-                                                rVal = false;
+                                                // The recursive call is given the group name resolved
+                                                // by cn, because this method searches by cn.
+                                                if (!GetActiveDirectoryGroupMembers(GetActiveDirectoryGroupSamAccountName(memberString, strDomainName), strDomainName, out LocalADGroupMembers))
+                                                {
+                                                    rVal = false;
+                                                }
+                                            }
+                                            finally
+                                            {
+                                                adGroupsInProgress.Remove(nestedGroupKey);
                                             }
                                             List<string> processingList = new List<string>(LocalADGroupMembers);
 
@@ -1052,11 +1066,11 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             }
             else
             {
-                // If the machine name appears anywhere in the path, a three-segment WinNT path of
-                // the form domain/machine/account is assumed, and the machine segment is used as
+                // If the machine name appears anywhere in a path of three or more segments, the
+                // form domain/machine/account is assumed, and the machine segment is used as
                 // the domain. This is a substring test, so a domain or account containing the
                 // machine name also matches.
-                if (str.ToUpper().IndexOf(Environment.MachineName.ToUpper(), StringComparison.Ordinal) >= 0)
+                if (str.ToUpper().IndexOf(Environment.MachineName.ToUpper(), StringComparison.Ordinal) >= 0 && str.Split('/').Length > 2)
                 {
                     Domain = str.Split('/')[1];
                     Account = str.Split('/')[2];
@@ -1104,7 +1118,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 
             // This uses the same substring test on the machine name as
             // GetSamAccountNamefromObjPath.
-            if (str.ToUpper().IndexOf(Environment.MachineName.ToUpper(), StringComparison.Ordinal) >= 0)
+            if (str.ToUpper().IndexOf(Environment.MachineName.ToUpper(), StringComparison.Ordinal) >= 0 && str.Split('/').Length > 2)
             {
                 Domain = str.Split('/')[1];
                 Account = str.Split('/')[2];
@@ -1128,7 +1142,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(cn={0}))", EscapeLdapFilterValue(UserCName));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(cn={0}))", EscapeLdapFilterValue(UserCName));
 
                         SearchResult foundUser = queryForUser.FindOne();
 
@@ -1161,7 +1175,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName));
                         SearchResult foundUser = queryForUser.FindOne();
 
                         if (foundUser != null)
@@ -1191,7 +1205,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName));
                         SearchResult foundUser = queryForUser.FindOne();
 
                         if (foundUser != null)
@@ -1221,7 +1235,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName));
                         SearchResult foundUser = queryForUser.FindOne();
 
                         if (foundUser != null)
@@ -1251,7 +1265,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName));
                         SearchResult foundUser = queryForUser.FindOne();
 
                         if (foundUser != null)
@@ -1346,7 +1360,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=group)(cn={0}))", EscapeLdapFilterValue(GroupCName));
+                        queryForUser.Filter = String.Format("(&(objectClass=group)(cn={0}))", EscapeLdapFilterValue(GroupCName));
                         SearchResult foundUser = queryForUser.FindOne();
 
                         if (foundUser != null)
@@ -1376,7 +1390,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
                         SearchResult foundUser = queryForUser.FindOne();
                         if (foundUser != null)
                         {
@@ -1402,7 +1416,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=group)(cn={0}))", EscapeLdapFilterValue(GroupName));
+                        queryForUser.Filter = String.Format("(&(objectClass=group)(cn={0}))", EscapeLdapFilterValue(GroupName));
                         SearchResult foundUser = queryForUser.FindOne();
 
                         if (foundUser != null)
@@ -1709,7 +1723,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     try
                     {
-                        queryForUser.Filter = String.Format("(&(objecttype=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
+                        queryForUser.Filter = String.Format("(&(objectClass=user)(SAMAccountName={0}))", EscapeLdapFilterValue(UserName.Trim()));
                         queryForUser.PropertiesToLoad.Add("primaryGroupID");
 
                         SearchResult foundUser = queryForUser.FindOne();
@@ -1728,9 +1742,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                                 foreach (string propName in (ICollection)foundUser.Properties.PropertyNames)
                                 {
                                     // Property names in a SearchResult are returned in lower case,
-                                    // so this case-sensitive check may never match, which leaves
-                                    // the output empty while still returning true.
-                                    if (propName == "primaryGroupID")
+                                    // so the name is compared without regard to case.
+                                    if (string.Equals(propName, "primaryGroupID", StringComparison.OrdinalIgnoreCase))
                                     {
                                         propValue = foundUser.Properties[propName][0];
                                         groupId = propValue.ToString();
