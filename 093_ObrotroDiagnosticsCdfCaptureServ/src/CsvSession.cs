@@ -708,7 +708,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                             {
                                 var zipFilePathName = Path.ChangeExtension(filePathname, ".zip");
                                 var entryName = Path.GetFileNameWithoutExtension(filePathname) + _csvProvider.FileExtension;
-                                CreateZipFile(filePathname, zipFilePathName, entryName);
+                                var zipped = CreateZipFile(filePathname, zipFilePathName, entryName);
 
                                 if (_archiverThread != null)
                                     Thread.Sleep(1000);
@@ -716,9 +716,10 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                                 try
                                 {
                                     Log.Default.TraceInformation("CsvSession.ArchiverThread - Delete: \"{0}\"...", filePathname);
-                                    // The source is deleted even if CreateZipFile swallowed an
-                                    // error, so a failed compression loses that log.
-                                    File.Delete(filePathname);
+                                    // The source is deleted only when its zip was written, so a failed
+                                    // compression keeps the log for the next pass.
+                                    if (zipped)
+                                        File.Delete(filePathname);
                                 }
                                 catch (Exception ex)
                                 {
@@ -744,12 +745,13 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                             {
                                 var zipFilePathName = Path.ChangeExtension(filePathname, ".zip");
                                 var entryName = Path.GetFileNameWithoutExtension(filePathname) + _csvProvider.FileExtension;
-                                CreateZipFile(filePathname, zipFilePathName, entryName);
+                                var zipped = CreateZipFile(filePathname, zipFilePathName, entryName);
 
                                 try
                                 {
                                     Log.Default.TraceInformation("CsvSession.ArchiverThread - Delete: \"{0}\"...", filePathname);
-                                    File.Delete(filePathname);
+                                    if (zipped)
+                                        File.Delete(filePathname);
                                 }
                                 catch (Exception ex)
                                 {
@@ -766,7 +768,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService
             }
         }
 
-        private void CreateZipFile(string sourceFilePathName, string zipFilePathname, string entryName)
+        private bool CreateZipFile(string sourceFilePathName, string zipFilePathname, string entryName)
         {
             try
             {
@@ -790,6 +792,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService
 
                 // Signal the AzureStorageThread:
                 SetAzureStorageUploadEvent();
+                return true;
             }
             catch (Exception ex)
             {
@@ -811,6 +814,8 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                 {
                     try {Log.Default.TraceError("CsvSession.ArchiverThread - Error: {0}", ex); InMemoryTracing.Flush();}catch{}// ignored
                 }
+
+                return false;
             }
         }
 
@@ -1344,14 +1349,13 @@ namespace Obrotro.Diagnostics.CdfCaptureService
         }
 
         /// <summary>
-        /// Wraps a handler so every event it forwards is delivered under a private lock. Flush and
+        /// Wraps a handler so every event it forwards is delivered under a lock on the wrapper. Flush and
         /// Rotate install it for the duration of the file swap and always put the original handler
         /// back afterwards.
         /// </summary>
         private sealed class RecordHandlerWithLock : IEtwTraceEventHandler
         {
             private readonly IEtwTraceEventHandler _traceRecordHandler;
-            private readonly object _lock = new object();
 
             public RecordHandlerWithLock(IEtwTraceEventHandler traceRecordHandler)
             {
@@ -1360,7 +1364,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService
 
             public void OnHandleTraceEvent(TraceEvent traceEvent)
             {
-                lock (_lock)
+                lock (this)
                 {
                     _traceRecordHandler.OnHandleTraceEvent(traceEvent);
                 }
