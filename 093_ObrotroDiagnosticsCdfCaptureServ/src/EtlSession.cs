@@ -188,10 +188,11 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                         using (Log.Default.TraceEntryExit(new TC(145, "OnNewEtlFile", SourceFilePath), "EtlSession.OnNewEtlFile - EtlFileName=\"{0}\"", fileName))
                         {
                             FileInfo fileInfo = new FileInfo(fileName);
+                            string archivePrefix = _fileSystemWatcher.Filter.Substring(0, _fileSystemWatcher.Filter.Length - "-*.etl".Length) + ".";
                             // The archive name comes from the last write time to the second. Two
                             // files with the same second would collide, which is why the existence
                             // check below exists.
-                            string temporaryFileName = Path.Combine(Path.GetDirectoryName(fileName), "CdfCapture." + fileInfo.LastWriteTime.ToString("yyyy-MM-dd.HH.mm.ss", CultureInfo.InvariantCulture) + ".archiving");
+                            string temporaryFileName = Path.Combine(Path.GetDirectoryName(fileName), archivePrefix + fileInfo.LastWriteTime.ToString("yyyy-MM-dd.HH.mm.ss", CultureInfo.InvariantCulture) + ".archiving");
 
                             string zipArchiveTemporaryFileName = Path.ChangeExtension(temporaryFileName, ".zip");
                             // On a clash the name is rebuilt with milliseconds. It is not checked
@@ -201,7 +202,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                                 Thread.Sleep(500);
 
                                 // An archive with that name already exists, so use millisecond precision in the name
-                                temporaryFileName = Path.Combine(Path.GetDirectoryName(fileName), "CdfCapture." + fileInfo.LastWriteTime.ToString("yyyy-MM-dd.HH.mm.ss.fff", CultureInfo.InvariantCulture) + ".archiving");
+                                temporaryFileName = Path.Combine(Path.GetDirectoryName(fileName), archivePrefix + fileInfo.LastWriteTime.ToString("yyyy-MM-dd.HH.mm.ss.fff", CultureInfo.InvariantCulture) + ".archiving");
                                 zipArchiveTemporaryFileName = Path.ChangeExtension(temporaryFileName, ".zip");
                             }
 
