@@ -21,6 +21,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
         Thread _captureThread;
         private readonly Dictionary<string, TraceProviderInfo> _traceProviderInfosByName;
         private TraceEventSession _traceEventSession;
+        private int _stopped;
         private readonly Boolean _dockerEtwEnabled;
         #endregion //Private membere
 
@@ -93,7 +94,17 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
                 // TraceEventSessionOptions.Create replaces any existing session of the same name,
                 // for example one left behind by a previous run. StopOnDispose ends the ETW
                 // session when the object is disposed.
-                _traceEventSession = new TraceEventSession(sessionName, null, TraceEventSessionOptions.Create) { StopOnDispose = true };
+                var newSession = new TraceEventSession(sessionName, null, TraceEventSessionOptions.Create) { StopOnDispose = true };
+                Interlocked.Exchange(ref _traceEventSession, newSession);
+                if (Interlocked.CompareExchange(ref _stopped, 0, 0) != 0)
+                {
+                    newSession = Interlocked.Exchange(ref _traceEventSession, null);
+                    if (newSession != null)
+                    {
+                        newSession.Dispose();
+                    }
+                    return;
+                }
                 int buffQuantKB = 0;
                 // A missing, non-numeric or below-1 setting keeps the session default. The
                 // property is only set when the value actually differs.
@@ -351,6 +362,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
         {
             try
             {
+                Interlocked.Exchange(ref _stopped, 1);
                 if (_traceEventSession != null)
                 {
                     var session = Interlocked.Exchange(ref _traceEventSession, null);
