@@ -32,7 +32,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
                     process.StartInfo = new ProcessStartInfo(executablePathname, cmdArgs)
                     {
                         UseShellExecute = false,
-                        RedirectStandardOutput = true,
+                        RedirectStandardOutput = readStandardOutput,
                         CreateNoWindow = true,
                         WindowStyle = ProcessWindowStyle.Hidden
                     };
@@ -41,9 +41,8 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
                     // Let's read it so that it does not hang the shell.
                     if (readStandardOutput)
                     {
-                        // Standard output is always redirected. If it is not read and the child
-                        // fills the pipe, InstallUtil can block, so skipping this risks
-                        // WaitForExit never returning.
+                        // Standard output is redirected only when it is read here, so InstallUtil
+                        // cannot block on a full pipe and WaitForExit can return.
                         for (string line = process.StandardOutput.ReadLine(); line != null; line = process.StandardOutput.ReadLine())
                         {
                             Log.Default.TraceInformation(line);
