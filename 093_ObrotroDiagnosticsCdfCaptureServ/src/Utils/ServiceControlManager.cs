@@ -455,8 +455,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
         }
         /// <summary>
         /// Besides setting the logon account, this also forces the start type to automatic. It
-        /// returns true even when noThrow has swallowed an error, so the result does not show
-        /// success.
+        /// returns false when noThrow has swallowed an error.
         /// </summary>
         public static bool ChangeServiceCredentials(string serverName, string serviceName, string accountName,
             string accountPassword, bool noThrow)
@@ -498,12 +497,13 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
                     accountName, noThrow);
                 Trace.TraceError(ex.ToString());
                 if (!noThrow) throw;
+                return false;
             }
 
             return true;
         }
         /// <summary>
-        /// Changes only the start type. It returns true even when an error was swallowed under
+        /// Changes only the start type. It returns false when an error was swallowed under
         /// noThrow.
         /// </summary>
         public static bool SetServiceStartType(string serverName, string serviceName, NativeMethods.START_TYPE startType,
@@ -542,6 +542,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
                     startType, noThrow);
                 Trace.TraceError(ex.ToString());
                 if (!noThrow) throw;
+                return false;
             }
 
             return true;
@@ -582,6 +583,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
                 Trace.TraceError("Exception in: DeleteService(\"{0}\", \"{1}\", {2})", serverName, serviceName, noThrow);
                 Trace.TraceError(ex.ToString());
                 if (!noThrow) throw;
+                return false;
             }
 
             return true;
@@ -593,7 +595,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
 
         /// <summary>
         /// Grants an LSA account right or privilege to an account on the local machine. Returns
-        /// true even when an error was swallowed under noThrow.
+        /// false when an error was swallowed under noThrow.
         /// </summary>
         public static bool AddAccountPrivilege(string fullUserName, string privilegeName, bool noThrow)
         {
@@ -687,6 +689,7 @@ namespace Obrotro.Diagnostics.CdfCaptureService.Utils
                     privilegeName, noThrow);
                 Trace.TraceError(ex.ToString());
                 if (!noThrow) throw;
+                return false;
             }
 
             return true;
