@@ -69,13 +69,13 @@ namespace Obrotro.Service.PackageDiscovery
 
 				try
 				{
-					// Packages are taken in discovery order while their sizes stay strictly under
-					// the limit; the first one that would reach it ends the batch and waits for
+					// Packages are taken in discovery order while their sizes stay within
+					// the limit; the first one that would exceed it ends the batch and waits for
 					// the next call.
 					while (!(Status < DiscoveryStatus.Discovering) && DiscoveredPackages.Any())
 					{
 						var peeked =  DiscoveredPackages.Peek();
-						if (MaxProgressResultSize > discoveryProgressResult.CompressedDataSize + peeked.CompressedDataSize)
+						if (MaxProgressResultSize >= discoveryProgressResult.CompressedDataSize + peeked.CompressedDataSize)
 						{
 							var dequeued = DiscoveredPackages.Dequeue();
 							discoveryProgressResult.Packages.Add(dequeued);
