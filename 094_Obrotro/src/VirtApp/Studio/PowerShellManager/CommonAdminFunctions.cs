@@ -760,12 +760,12 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
             // All three values are single-quote escaped before being placed inside quoted
             // arguments.
             var command = string.Format(CultureInfo.CurrentCulture, @"Set-AppvClientPackage -Path '{0}' -PackageId '{1}' -VersionId '{2}'", EscapeSingleQuoted(package.SourcePath), EscapeSingleQuoted(package.PackageGuid), EscapeSingleQuoted(package.VersionGuid));
-            if (!string.IsNullOrEmpty(candidateFilePath) && !File.Exists(candidateFilePath))
+            if (!string.IsNullOrEmpty(candidateFilePath) && File.Exists(candidateFilePath))
             {
-                /* In the case where XenDesktop has deleted an invalid dynamic deployment config path (ie it will no longer be valid or exist on the client)
+                /* The file is only passed when it exists. In the case where XenDesktop has deleted an invalid dynamic deployment config path (ie it will no longer be valid or exist on the client)
                  * then we want to just set it to no file.
                  */
-                command = string.Format(CultureInfo.CurrentCulture, @"-DynamicDeploymentConfiguration '{0}'", EscapeSingleQuoted(candidateFilePath));
+                command = string.Format(CultureInfo.CurrentCulture, @"{0} -DynamicDeploymentConfiguration '{1}'", command, EscapeSingleQuoted(candidateFilePath));
             }
 
             List<string> encountered;
