@@ -105,7 +105,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
 
 
                 //Retrieve the full list of assigned Tasks Properties (GPPrefs)
-                var assignedTasksProperties = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Name).Where(x => ((VuemValues.ActionType)x.ActionType) != VuemValues.ActionType.ExternalTask).ToList();
+                var assignedTasksProperties = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Name).Where(x => ((VuemValues.ActionType)x.ActionType) == VuemValues.ActionType.ExternalTask).ToList();
                 if (AgentSettings.AgentLogs.AgentDebugMode)
                     Logger.AddEvent(MiscUtils.GetCodePath(),
                         $@"For site {item.IdSite}, objetct: {item.Name} - Number of retrieved tasks properties: {assignedTasksProperties.Count}");
@@ -157,10 +157,10 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                             IdFilterRule = assignedActionGroups.FirstOrDefault(x => x.IdActionGroup == task.PrefParentGroup).IdFilterRule,
                             RevisionId = assignedActionGroups.FirstOrDefault(x => x.IdActionGroup == task.PrefGroup).RevisionId
                         };
-                        // Only the first task seen for a given ExecOrder is kept. That includes
-                        // tasks already returned by GetVuemUserAssignedExtTasksList. If two tasks
-                        // share ExecOrder 5, the later one is dropped silently.
-                        if (!assignedActions.Any(x => x.ExecOrder == enabledTask.ExecOrder))
+                        // Only the first task seen for a given IdExtTask is kept. That includes
+                        // tasks already returned by GetVuemUserAssignedExtTasksList. Distinct
+                        // tasks sharing an ExecOrder are all kept.
+                        if (!assignedActions.Any(x => x.IdExtTask == enabledTask.IdExtTask))
                         {
                             assignedActions.Add(enabledTask);
                         }
