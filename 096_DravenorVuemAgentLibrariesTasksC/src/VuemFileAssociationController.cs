@@ -105,14 +105,13 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 var vuemAssignedActionGrpsForItem = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsList(item.Name).ToList();
                 foreach (var ruleset in filterRulesUnique)
                 {
-                    // Only the first Assignable association whose IdActionGroup matches the rule's
-                    // property value is taken. Any further associations in the same group are not
-                    // added by this loop.
-                    var srcFileAssocAssignment =
-                        vuemFileAssocSource.FirstOrDefault(c => c.IdActionGroup.Equals(ruleset.IdPropertyValue));
+                    // Every Assignable association whose IdActionGroup matches the rule's
+                    // property value is taken, so all associations in the same group are added.
+                    foreach (var srcFileAssocAssignment in
+                        vuemFileAssocSource.Where(c => c.IdActionGroup.Equals(ruleset.IdPropertyValue)))
 
-                    // This compares against the type's default, so the branch is skipped when
-                    // FirstOrDefault found no match.
+                    // This compares against the type's default, so the branch is skipped for a
+                    // default entry.
                     if (!Equals(srcFileAssocAssignment, default(VUEMFileAssoc)))
                     {
                         // The new entry copies the source association and is marked Assigned.

@@ -100,13 +100,12 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 var userAssignedActionGrps = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsList(item.Name).ToList();
                 foreach (var ruleset in filterRules)
                 {
-                    // Only the first Assignable operation in the matching action group is used for
-                    // each rule.
-                    var srcActionAssignmentForFilter =
-                        fsOpsSource.FirstOrDefault(c => c.IdActionGroup.Equals(ruleset.IdPropertyValue));
+                    // Every Assignable operation in the matching action group is used for each
+                    // rule.
+                    foreach (var srcActionAssignmentForFilter in
+                        fsOpsSource.Where(c => c.IdActionGroup.Equals(ruleset.IdPropertyValue)))
 
-                    // A default result from FirstOrDefault means there is no matching operation,
-                    // so nothing is added for that rule.
+                    // A default entry adds nothing for that rule.
                     if (!Equals(srcActionAssignmentForFilter, default(VUEMFileSystemOp)))
                     {
                         // The new entry copies the source operation and is set to Assigned.
