@@ -79,9 +79,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
 
                 foreach (var actionGroup in assignedActionGroups)
                 {
-                    // Only the first property seen for each action group ID is kept, so a group
-                    // that lists several ports adds only one of them.
-                    if (!resultAssignedActionGroups.Any(_ => _.IdActionGroup == actionGroup.IdActionGroup))
+                    // Only the first copy of each action group ID and property pair is kept, so a
+                    // group that lists several ports adds each of them.
+                    if (!resultAssignedActionGroups.Any(_ => _.IdActionGroup == actionGroup.IdActionGroup && string.Equals(_.Properties, actionGroup.Properties)))
                     {
                         resultAssignedActionGroups.Add(actionGroup);
                     }
