@@ -74,14 +74,14 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 if (AgentSettings.AgentLogs.AgentDebugMode)
                     Logger.AddEvent(MiscUtils.GetCodePath(), string.Format(Resources.GetValue(Vuem.Agent.Libraries.Properties.Strings.UserPrinterTaskPart2), item.IdSite, item.Name, assignedActionGroups.Count));
 
-                // Remove duplicate action group IDs
+                // Remove duplicate action group properties
                 List<VUEMAssignedActionGroupProperty> resultAssignedActionGroups = new List<VUEMAssignedActionGroupProperty>();
 
                 foreach (var actionGroup in assignedActionGroups)
                 {
-                    // Only the first property seen for each action group ID is kept, so a group
-                    // that lists several printers adds only one.
-                    if (!resultAssignedActionGroups.Any(_ => _.IdActionGroup == actionGroup.IdActionGroup))
+                    // Only the first occurrence of each action group ID and property pair is kept,
+                    // so a group that lists several printers adds each of them.
+                    if (!resultAssignedActionGroups.Any(_ => _.IdActionGroup == actionGroup.IdActionGroup && string.Equals(_.Properties, actionGroup.Properties, StringComparison.CurrentCultureIgnoreCase)))
                     {
                         resultAssignedActionGroups.Add(actionGroup);
                     }
@@ -98,10 +98,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 // Add remaining Printers from action groups to the list of assigned Printers
                 foreach (var actionGroup in resultAssignedActionGroups)
                 {
-                    // The ID is cut after five characters, the length of "Port_", although the
-                    // filter above matches "Printer_" (eight), so the taken text starts inside the
-                    // prefix.
-                    var printer = printers.FirstOrDefault(_ => _.IdPrinter.Equals(actionGroup.Properties.Substring(5, actionGroup.Properties.Length - 5)));
+                    // The ID is taken after the eight characters of the "Printer_" prefix matched
+                    // by the filter above.
+                    var printer = printers.FirstOrDefault(_ => _.IdPrinter.Equals(actionGroup.Properties.Substring(8, actionGroup.Properties.Length - 8)));
 
                     // VUEMPrinter is compared with its default, so no match in this site skips the
                     // group.
