@@ -111,7 +111,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 //
                 //  Filter valid Action's Assigned Action Group Properties.
                 //
-                var assignedActionGroupsRoProperties = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Name).Where(x => x.ActionGroupValid).ToList();
+                var assignedActionGroupsRoProperties = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Name).Where(x => x.ActionGroupValid && x.ActionType == (int)VuemValues.ActionType.UserDSNs).ToList();
 
                 if (AgentSettings.AgentLogs.AgentDebugMode)
                     Logger.AddEvent(MiscUtils.GetCodePath(), $"Site {item.IdSite} - User {item.Name} - Groups properties valid: {assignedActionGroupsRoProperties.Count()} before Group filter");
@@ -119,11 +119,10 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 var distictAssignedActionGroupsRoProperties = new List<VUEMAssignedActionGroupProperty>();
                 foreach (var ag in assignedActionGroupsRoProperties)
                 {
-                    // This keeps only the first valid property row for each action group, so later
-                    // rows with the same IdActionGroup are dropped even when their IdAction
-                    // differs. For example, rows (group 7, action 3) and (group 7, action 9) leave
-                    // only action 3. The Any scan makes this quadratic in the number of rows.
-                    if (distictAssignedActionGroupsRoProperties.Any(x => x.IdActionGroup == ag.IdActionGroup)) continue;
+                    // This keeps only the first valid property row for each action group and action
+                    // pair, so later rows repeating both IdActionGroup and IdAction are dropped.
+                    // The Any scan makes this quadratic in the number of rows.
+                    if (distictAssignedActionGroupsRoProperties.Any(x => x.IdActionGroup == ag.IdActionGroup && x.IdAction == ag.IdAction)) continue;
                     distictAssignedActionGroupsRoProperties.Add(ag);
                 }
 
