@@ -110,7 +110,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 //
                 //  Filter valid Action's Assigned Action Group Properties.
                 //
-                var assignedActionGroupsRoProperties = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Name).Where(x => x.ActionGroupValid).ToList();
+                var assignedActionGroupsRoProperties = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Name).Where(x => x.ActionGroupValid && x.ActionType == (int)VuemValues.ActionType.VirtualDrives).ToList();
 
                 if (AgentSettings.AgentLogs.AgentDebugMode)
                     Logger.AddEvent(MiscUtils.GetCodePath(), $"Site {item.IdSite} - User {item.Name} - Groups properties valid: {assignedActionGroupsRoProperties.Count()} before Group filter");
@@ -118,9 +118,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 var distictAssignedActionGroupsRoProperties = new List<VUEMAssignedActionGroupProperty>();
                 foreach (var ag in assignedActionGroupsRoProperties)
                 {
-                    // Only the first valid row per action group survives, so a group that lists
-                    // several drives contributes just one of them.
-                    if (distictAssignedActionGroupsRoProperties.Any(x => x.IdActionGroup == ag.IdActionGroup)) continue;
+                    // Only the first valid row per action group and action survives, so each drive
+                    // a group lists contributes once.
+                    if (distictAssignedActionGroupsRoProperties.Any(x => x.IdActionGroup == ag.IdActionGroup && x.IdAction == ag.IdAction)) continue;
                     distictAssignedActionGroupsRoProperties.Add(ag);
                 }
 
