@@ -267,8 +267,8 @@ namespace Dravenor.Vuem.Agent.Monitoring.Controllers
 
             try
             {
-                // Taking the entries removes them from the local store. If the push throws, they
-                // are written back below so they are not lost.
+                // Taking the entries removes them from the local store. If the push throws or
+                // fails, they are written back below so they are not lost.
                 List<VUEMAgentLogItem> logs = this.localDataRepository.TakeLocalAgentLogEntries();
 
                 Logger.AddEvent(MiscUtils.GetCodePath(), $"About to push the log entries to the broker service [{logs.Count}].");
@@ -277,9 +277,15 @@ namespace Dravenor.Vuem.Agent.Monitoring.Controllers
                 {
                     try
                     {
-                        // Only an exception triggers the write-back. The return value of the
-                        // update is not checked.
-                        this.configHelper.TryUpdateAgentLogs(this.brokerClient, logs);
+                        // An exception or a false result from the update triggers the write-back.
+                        if (!this.configHelper.TryUpdateAgentLogs(this.brokerClient, logs))
+                        {
+                            Logger.AddWarning(MiscUtils.GetCodePath(), "Failed pushing logs to the database.");
+
+                            // We failed to push the log, store them to local DB.
+                            this.localDataRepository.CreateLocalAgentLogEntries(logs);
+                            return;
+                        }
 
                         if (this.agentSettings.ServiceAdvancedOptions.AgentServiceDebugMode)
                         {
