@@ -73,7 +73,7 @@ namespace Dravenor.Vuem.Agent.Optimization.Controllers
                     if (useless.HasExited)
                     {
                         if (agentServiceSettings.ServiceAdvancedOptions.AgentServiceDebugMode)
-                            Logger.AddEvent(MiscUtils.GetCodePath(), "Reselect user pid found with no process : " + useless.ProcessName);
+                            Logger.AddEvent(MiscUtils.GetCodePath(), "Reselect user pid found with no process : " + thisprocess.Key);
                     }
                     else
                     {
@@ -109,7 +109,7 @@ namespace Dravenor.Vuem.Agent.Optimization.Controllers
                     if (useless.HasExited)
                     {
                         if (agentServiceSettings.ServiceAdvancedOptions.AgentServiceDebugMode)
-                            Logger.AddEvent(MiscUtils.GetCodePath(), "Reselect user pid found with no process : " + useless.ProcessName);
+                            Logger.AddEvent(MiscUtils.GetCodePath(), "Reselect user pid found with no process : " + thisprocess.Key);
                     }
                     else
                     {
