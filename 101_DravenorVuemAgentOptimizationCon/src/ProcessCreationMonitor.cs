@@ -737,10 +737,10 @@ namespace Dravenor.Vuem.Agent.Optimization.Controllers {
                     .ProcessWorkingSetList[normalizedName].Key; //MB
             // A configured size of 0 is passed through unchanged; any other value is converted
             // from MB to bytes, e.g. 512 MB gives 512 * 1024 * 1024 = 536870912. The product is
-            // int arithmetic, so values of 2048 MB or more overflow the int range.
+            // computed as long and capped at int.MaxValue, the largest value the int setter takes.
             var maxWorkingSetSize = maxWorkingSetSizeInMb == 0
                 ? maxWorkingSetSizeInMb
-                : maxWorkingSetSizeInMb * 1024 * 1024;
+                : (int)Math.Min((long)maxWorkingSetSizeInMb * 1024 * 1024, int.MaxValue);
             var flags = 0;
             // "soft" (compared ignoring case) selects mode 8 (QUOTA_LIMITS_HARDWS_MAX_DISABLE); any
             // other configured value, including an unknown one, selects mode 4 (MAX_ENABLE, hard).
