@@ -62,9 +62,9 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
 
                         if (_bminimiseonDesktopLaunch)
                         {
-                            _frmWindow.Hide();
-                            // When both flags are set, minimise wins and the form is only hidden,
-                            // once.
+                            _frmWindow.WindowState = FormWindowState.Minimized;
+                            // When both flags are set, minimise wins and the form is only
+                            // minimised.
                             break;
                         }
 
@@ -100,9 +100,12 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
                     }
                     else
                     {
-                        // The form is shown again only when it was hidden because of the
-                        // hide-on-launch option.
-                        if (_bhideonDesktopLaunch && !_frmWindow.Visible)
+                        // The form is restored to its configured state (maximised unless in window
+                        // mode) when it was minimised, or shown again when it was hidden because of
+                        // the hide-on-launch option.
+                        if (_bminimiseonDesktopLaunch && _frmWindow.WindowState == FormWindowState.Minimized)
+                            _frmWindow.ApplySettings();
+                        else if (_bhideonDesktopLaunch && !_frmWindow.Visible)
                             _frmWindow.Show();
                     }
                     break;
