@@ -181,6 +181,8 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
 
                     return;
                 }
+
+                return;
             }
 
             if (_kioskModeProcessLauncherSettings.EnableMicrosoftRdsMode && _remoteDesktopWatcher.Stopped)
