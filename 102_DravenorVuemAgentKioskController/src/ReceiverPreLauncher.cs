@@ -54,19 +54,19 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
         }
 
         /// <summary>
-        /// The path is chosen by platform. On W32 the folder segment is "x86".
+        /// The path is chosen by platform. On W32 there is no "(x86)" folder suffix.
         /// </summary>
         private static string GetObrotroInstallationPath()
         {
             var win32 = GetSysInfos.GetPlatform() == GetSysInfos.Platform.W32;
             var folder = string.Empty;
 
-            if (win32)
+            if (!win32)
             {
-                folder = "x86";
+                folder = " (x86)";
             }
 
-            return $@"C:\Program Files ({folder})\Obrotro\ICA Client\";
+            return $@"C:\Program Files{folder}\Obrotro\ICA Client\";
         }
 
         private void LaunchHereConnectC(string obrotroInstallationPath)
