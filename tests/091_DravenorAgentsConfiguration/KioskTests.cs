@@ -58,6 +58,19 @@ namespace Tests.DravenorAgentsConfiguration
         }
 
         [Fact]
+        public void SiteListTakesUrlsFromValueAndNamesFromReserved01()
+        {
+            var sites = new KioskModeSites();
+            sites.ProcessSingleSetting(new VUEMKioskSettings
+            {
+                Name = KioskModeConst.LIST_OF_WEBSITES, Value = "site.org;1|other.org;0", Reserved01 = "Site|Other"
+            });
+            Assert.Equal(new[] { "site.org", "other.org" }, sites.SiteList.ConvertAll(s => s.Url));
+            Assert.Equal(new[] { "Site", "Other" }, sites.SiteList.ConvertAll(s => s.Name));
+            Assert.Equal(new[] { true, false }, sites.SiteList.ConvertAll(s => s.IsEnabled));
+        }
+
+        [Fact]
         public void ToolThatCannotStartIsLoggedAndReportsFalse()
         {
             var logger = new ListLogger();

@@ -119,6 +119,33 @@ namespace Tests.DravenorAgentsConfiguration
         }
 
         [Fact]
+        public void CpuPriorityListSkipsTrailingSeparatorAndKeepsEarlierReadsIntact()
+        {
+            var priority = new CpuPriority();
+            priority.ProcessFromRawValues(new List<VUEMSystemUtilitiesSetting> { new VUEMSystemUtilitiesSetting { Name = "ProcessCpuPriorityList", Value = "Notepad.exe,High;" } });
+            var first = priority.ProcessCpuPriorityList;
+            Assert.Equal("High", first["notepad.exe"]);
+
+            priority.ProcessFromRawValues(new List<VUEMSystemUtilitiesSetting> { new VUEMSystemUtilitiesSetting { Name = "ProcessCpuPriorityList", Value = "" } });
+            Assert.Empty(priority.ProcessCpuPriorityList);
+            Assert.Equal("High", first["notepad.exe"]);
+        }
+
+        [Fact]
+        public void RunAsAdministratorItemIsAddedDirectlyUnderEachShellKey()
+        {
+            var item = "Test Item " + Guid.NewGuid().ToString("N");
+            var helper = new VuemAgentServiceConfigurationHelper(null, null);
+            try
+            {
+                helper.AddRemoveRunWithAdministratorPrivilegesItem(true, item);
+                using (var key = Registry.ClassesRoot.OpenSubKey($@".exe\shell\{item}\command"))
+                    Assert.NotNull(key);
+            }
+            finally { helper.AddRemoveRunWithAdministratorPrivilegesItem(false, item); }
+        }
+
+        [Fact]
         public void ProcessHierarchyControlIsEnabledByItsFeatureRow()
         {
             var data = new ProcessHierarchyControlData();

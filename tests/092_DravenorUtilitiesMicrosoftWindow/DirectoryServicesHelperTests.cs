@@ -14,5 +14,13 @@ namespace Tests.DravenorUtilitiesMicrosoftWindow092
             Assert.Equal(Environment.MachineName + @"\Administrators",
                 DirectoryServicesHelper.GetSamAccountNamefromObjPath("WinNT://WORKGROUP/" + Environment.MachineName + "/Administrators"));
         }
+
+        [Fact]
+        public void TwoSegmentWinNtPathOfLocalAccountIsParsed()
+        {
+            string path = "WinNT://" + Environment.MachineName + "/Administrator";
+            Assert.Equal(Environment.MachineName + @"\Administrator", DirectoryServicesHelper.GetSamAccountNamefromObjPath(path));
+            Assert.NotNull(DirectoryServicesHelper.GetSidfromObjPath(path));
+        }
     }
 }

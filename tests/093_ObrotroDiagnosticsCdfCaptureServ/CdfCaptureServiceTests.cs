@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using Obrotro.Diagnostics.CdfCaptureService;
 using Obrotro.Diagnostics.CdfCaptureService.Utils;
 using Obrotro.Diagnostics.Tracing;
 using Xunit;
@@ -31,6 +33,28 @@ namespace Tests.ObrotroDiagnosticsCdfCaptureServ
             Assert.Equal("/LogFile= /LogToConsole=true /ShowCallStack /Site=VDA /LogsFolder=\"C:\\My Logs\" /SCM /u",
                 InstallUtilHelper.BuildInstallUtilArgs("/u"));
             Assert.Throws<FormatException>(() => commandLine.ProcessArgs(new[] { "/Uninstall=yes" }));
+        }
+
+        [Fact]
+        public void ServiceChangesOnAMissingServiceReportFailureUnderNoThrow()
+        {
+            Assert.False(ServiceControlManager.ChangeServiceCredentials(null, "NoSuchService093", "NoSuchUser093", "x", true));
+            Assert.False(ServiceControlManager.SetServiceStartType(null, "NoSuchService093", NativeMethods.START_TYPE.SERVICE_DEMAND_START, true));
+            Assert.False(ServiceControlManager.DeleteService(null, "NoSuchService093", true));
+            Assert.False(ServiceControlManager.AddAccountLogonAsServiceRight("NoSuchUser093", true));
+        }
+
+        [Fact]
+        public void EtlArchivesKeepTheConfiguredBaseNameSoTheUploaderFindsThem()
+        {
+            Directory.CreateDirectory(_folder);
+            File.WriteAllBytes(Path.Combine(_folder, "MyCapture-1.etl"), new byte[1 << 20]);
+            var session = new EtlSession(null);
+            typeof(EtlSession).GetField("_fileSystemWatcher", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(session, new FileSystemWatcher(_folder, "MyCapture-*.etl"));
+
+            typeof(EtlSession).GetMethod("OnNewEtlFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(session, new object[] { null });
+
+            Assert.Single(Directory.GetFiles(_folder, "MyCapture*.zip"));
         }
 
         private static CdfTraceRecord Record(string message)

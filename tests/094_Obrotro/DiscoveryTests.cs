@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Obrotro.Service;
@@ -38,6 +40,22 @@ namespace Tests.Obrotro094
             Assert.Equal(new[] { "[{AppVPackageRoot}]\\editor.exe", "[{AppVPackageRoot}]\\viewer.exe" }, package.AppIds.Split(',').Select(a => a.Trim()));
             Assert.Equal("1.0.0.0", ((AppVPackageManifest)package.PackageManifest).PackageVersion);
             File.Delete(path);
+        }
+
+        [Fact]
+        public void APackageOfExactlyTheMaximumSizeIsReportedAndDiscoveryFinishes()
+        {
+            var session = (DiscoverySession)Activator.CreateInstance(typeof(PackageDiscoverySession), true);
+            session.Status = DiscoveryStatus.FinishedWithDataWaiting;
+            var package = (DiscoveredPackage)Activator.CreateInstance(typeof(DiscoveredSingleAdminPackage), true);
+            package.CompressedDataSize = session.MaxProgressResultSize;
+            ((Queue<DiscoveredPackage>)typeof(DiscoverySession).GetField("DiscoveredPackages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session)).Enqueue(package);
+            var result = (DiscoveryProgressResult)Activator.CreateInstance(typeof(DiscoveryProgressResult), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { session }, null);
+
+            session.ReportDiscoveryProgress(result);
+
+            Assert.Same(package, Assert.Single(result.Packages));
+            Assert.Equal(DiscoveryStatus.Finished, session.Status);
         }
     }
 }
