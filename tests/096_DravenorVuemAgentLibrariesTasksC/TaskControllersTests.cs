@@ -282,6 +282,63 @@ namespace Tests.TaskControllers096
         }
 
         [Fact]
+        public void ExternalTasks_OfAnActionGroupAllRunThoughTheyShareAnOrder()
+        {
+            VUEMExtTask Task(long id) => new VUEMExtTask
+            {
+                IdExtTask = id, Name = "Task" + id, ExecOrder = 1, State = 1, RunHidden = 1, WaitforFinish = 1, TimeOut = 30,
+                TargetPath = "/bin/sh", TargetArgs = "-c \"echo > " + Path.Combine(_dir, "task" + id) + "\""
+            };
+            _provider.Answers["GetVuemExtTasksList"] = () => new List<VUEMExtTask> { Task(1), Task(2), Task(3) };
+            _provider.Answers["GetVuemUserAssignedActionGroupsList"] = () => new List<VUEMAssignedActionGroup> { new VUEMAssignedActionGroup { IdActionGroup = 7, IdFilterRule = 1 } };
+            _provider.Answers["GetVuemUserAssignedActionGroupsPropertiesList"] = () => new List<VUEMAssignedActionGroupProperty>
+            {
+                new VUEMAssignedActionGroupProperty { IdActionGroup = 7, ActionType = (int)VuemValues.ActionType.Apps, IdAction = 3, Properties = "37" },
+                new VUEMAssignedActionGroupProperty { IdActionGroup = 7, ActionType = (int)VuemValues.ActionType.ExtTasks, IdAction = 1 },
+                new VUEMAssignedActionGroupProperty { IdActionGroup = 7, ActionType = (int)VuemValues.ActionType.ExtTasks, IdAction = 2 }
+            };
+
+            new VuemExternalTaskController(_logger, _settings, _workingSet, AgentExecutionContext.Refresh, AgentRefreshType.Manual).ProcessEntityActions();
+
+            Assert.True(File.Exists(Path.Combine(_dir, "task1")));
+            Assert.True(File.Exists(Path.Combine(_dir, "task2")));
+            Assert.False(File.Exists(Path.Combine(_dir, "task3")));
+        }
+
+        // A group holding an application, two virtual drives and two user DSNs, and a group
+        // reached through a filter rule that holds two file associations and two file operations.
+        [Fact]
+        public void ActionGroupsWithSeveralActionsOfAKind_AssignEachOfThem()
+        {
+            List<T> Assigned<T>(IVuemTasksController controller)
+            {
+                controller.RetrieveEntityActions();
+                var list = (List<KeyValuePair<T, VUEMItem>>)controller.GetType().GetProperty("ActionList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller, null);
+                return list.Select(a => a.Key).ToList();
+            }
+            VUEMAssignedActionGroupProperty Property(VuemValues.ActionType type, long id, string properties) =>
+                new VUEMAssignedActionGroupProperty { IdActionGroup = 7, ActionGroupValid = true, ActionType = (int)type, IdAction = id, Properties = properties };
+            _provider.Answers["GetVuemUserAssignedActionGroupsPropertiesList"] = () => new List<VUEMAssignedActionGroupProperty>
+            {
+                Property(VuemValues.ActionType.Apps, 1, "37"),
+                Property(VuemValues.ActionType.VirtualDrives, 1, "X:"),
+                Property(VuemValues.ActionType.VirtualDrives, 2, "Y:"),
+                Property(VuemValues.ActionType.UserDSNs, 1, ""),
+                Property(VuemValues.ActionType.UserDSNs, 2, ""),
+                new VUEMAssignedActionGroupProperty { IdActionGroup = 8, PropertyType = (int)VUEMEntityPropertyType.FilterRule, IdPropertyValue = 9 }
+            };
+            _provider.Answers["GetVuemVirtualDrivesList"] = () => new List<VUEMVirtualDrive> { new VUEMVirtualDrive { IdVirtualDrive = 1, State = 1 }, new VUEMVirtualDrive { IdVirtualDrive = 2, State = 1 } };
+            _provider.Answers["GetVuemUserDsNsList"] = () => new List<VUEMUserDSN> { new VUEMUserDSN { IdUserDSN = 1, State = 1 }, new VUEMUserDSN { IdUserDSN = 2, State = 1 } };
+            _provider.Answers["GetVuemFileAssocsList"] = () => new List<VUEMFileAssoc> { new VUEMFileAssoc { IdFileAssoc = 1, IdActionGroup = 9, State = 1 }, new VUEMFileAssoc { IdFileAssoc = 2, IdActionGroup = 9, State = 1 } };
+            _provider.Answers["GetVuemFileSystemOpsList"] = () => new List<VUEMFileSystemOp> { new VUEMFileSystemOp { IdFileSystemOp = 1, IdActionGroup = 9, State = 1 }, new VUEMFileSystemOp { IdFileSystemOp = 2, IdActionGroup = 9, State = 1 } };
+
+            Assert.Equal(new[] { "X:", "Y:" }, Assigned<VUEMUserAssignedVirtualDrive>(new VuemVirtualDriveController(_logger, _settings, _workingSet)).Select(d => d.DriveLetter));
+            Assert.Equal(new long[] { 1, 2 }, Assigned<VUEMUserAssignedUserDSN>(new VuemUserDsnController(_logger, _settings, _workingSet)).Select(d => d.IdUserDSN));
+            Assert.Equal(new long[] { 1, 2 }, Assigned<VUEMUserAssignedFileAssoc>(new VuemFileAssociationController(_logger, _settings, _workingSet)).Select(a => a.IdFileAssoc));
+            Assert.Equal(new long[] { 1, 2 }, Assigned<VUEMUserAssignedFileSystemOp>(new VuemFilesystemOperationController(_logger, _settings, _workingSet)).Select(o => o.IdFileSystemOp));
+        }
+
+        [Fact]
         public void SelfServiceList_KeepsTheFirstMatchingFilterLevelPerSiteAndSortsByFilter()
         {
             var helper = new ApplicationsSelfServiceHelper(_logger, _settings, _workingSet);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Dravenor.Agents.Configuration;
 using Dravenor.Utilities.Common;
 using Dravenor.Vuem.Agent.Monitoring.Controllers;
@@ -61,6 +62,20 @@ namespace Tests.Monitoring099
             new UploaderNow(logger, Agent.Settings(logger, provider)).Run();
             Assert.Contains("The Local Database upload timer is overdue.", logger.Events);
             Assert.Contains("Unable to create a client broker to upload local data changes", logger.Warnings);
+        }
+
+        [Fact]
+        public void LogEntriesTheBrokerRefusesAreWrittenBackToTheLocalStore()
+        {
+            var logger = new ListLogger();
+            var logs = new List<VUEMAgentLogItem> { new VUEMAgentLogItem(), new VUEMAgentLogItem() };
+            var provider = new FakeProvider(new Dictionary<string, Func<object[], object>> { ["TakeLocalAgentLogEntries"] = a => logs });
+            // The agent is not registered yet, so the broker update returns false without throwing.
+            var uploader = new LocalDataUploader(logger, Agent.Settings(logger, provider));
+
+            typeof(LocalDataUploader).GetMethod("UploadAgentLogs", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(uploader, null);
+
+            Assert.Equal(logs, Assert.Single(provider.CallsTo("CreateLocalAgentLogEntries"))[0]);
         }
 
         [Fact]

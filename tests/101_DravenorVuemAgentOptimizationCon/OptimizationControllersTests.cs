@@ -47,8 +47,9 @@ namespace Tests.Optimization101
             public Monitor(ILogger logger, IAgentServiceSettings settings) : base(logger, settings) { }
             public void IntelligentCpu(uint pid, string sid, string name) => ProcessIntelligentCpuOptimization(pid, sid, name);
             public readonly ConcurrentQueue<uint> WorkingSetFlags = new ConcurrentQueue<uint>();
+            public readonly ConcurrentQueue<int> WorkingSetMax = new ConcurrentQueue<int>();
             public void WorkingSetStartup(Process p) => processWorkingSetStartup(p);
-            protected override void SetProcessWorkingSet(string name, uint pid, int min, int max, uint mode) => WorkingSetFlags.Enqueue(mode);
+            protected override void SetProcessWorkingSet(string name, uint pid, int min, int max, uint mode) { WorkingSetFlags.Enqueue(mode); WorkingSetMax.Enqueue(max); }
         }
 
         private readonly ListLogger _logger = new ListLogger();
@@ -256,6 +257,19 @@ namespace Tests.Optimization101
             }).ToArray();
             // QUOTA_LIMITS_HARDWS_MAX_DISABLE (0x8) for soft, QUOTA_LIMITS_HARDWS_MAX_ENABLE (0x4) otherwise.
             Assert.Equal(new uint[] { 8, 4 }, flags);
+        }
+
+        [Fact]
+        public void WorkingSetLimit_OfTwoGigabytesOrMore_IsNotWrappedToANegativeOrZeroSize()
+        {
+            var child = Child();
+            var max = new[] { 2048, 4096 }.Select(mb =>
+            {
+                var monitor = new Monitor(_logger, Settings(S("MemLimitPerAppEnabled", "1"), S("ProcessWorkingSetList", $"sleep:{mb}:hard")));
+                monitor.WorkingSetStartup(child);
+                return Assert.Single(monitor.WorkingSetMax);
+            }).ToArray();
+            Assert.Equal(new[] { int.MaxValue, int.MaxValue }, max);
         }
 
         [Fact]

@@ -204,6 +204,19 @@ namespace Tests.Kiosk102
         }
 
         [Fact]
+        public void Obrotro_watcher_keeps_priority_over_remote_desktop_on_a_later_check()
+        {
+            EnableLauncher("/nonexistent/app.exe");
+            _settings.Kiosk.ProcessLauncher.EnableObrotroMode = true;
+            _settings.Kiosk.ProcessLauncher.EnableMicrosoftRdsMode = true;
+            _kiosk.EnsureKioskModeIsInCorrectState(AgentExecutionContext.Login);
+            _kiosk.EnsureKioskModeIsInCorrectState(AgentExecutionContext.Refresh);
+
+            Assert.True(IsRunning("_obrotroWatcher"));
+            Assert.False(IsRunning("_remoteDesktopWatcher"));
+        }
+
+        [Fact]
         public void Unlock_stops_every_watcher_and_offers_the_lock_key_then_lock_restarts_the_monitor()
         {
             EnableLauncher("/nonexistent/app.exe");
@@ -297,6 +310,15 @@ namespace Tests.Kiosk102
 
             // The client is not installed here: both of its programs are reported missing, once.
             Assert.Equal(2, _logger.Lines.Count(l => l.StartsWith("File not found in")));
+        }
+
+        [Fact]
+        public void Receiver_is_looked_for_in_the_program_files_folder_of_the_platform()
+        {
+            new ReceiverPreLauncher(_logger).Launch();
+
+            var folder = Environment.Is64BitOperatingSystem ? @"C:\Program Files (x86)\" : @"C:\Program Files\";
+            Assert.Contains(_logger.Lines, l => l == $@"File not found in {folder}Obrotro\ICA Client\SelfService\SelfService.exe.");
         }
 
         [Fact]
