@@ -7,7 +7,7 @@ using Dravenor.Utilities.Common;
 /// </summary>
 public abstract class DiagnosticLogger : BaseLogger
 {
-    public void WinEventLogWrapper2(string message, EventLogEntryType entryType)
+    public void WriteEventLogEntry(string message, EventLogEntryType entryType)
     {
         EventLog.WriteEntry(ConstantStrings.EventLogSource, message, entryType);
     }

@@ -69,12 +69,12 @@ public abstract partial class ElevationAgentBase
 
         // A missing or non-numeric setting falls back to 5; the parsed value is not range-checked,
         // so zero or negative values are kept.
-        bool b = int.TryParse(ConfigurationManager.AppSettings[ConstantStrings.Config_KEY_PROCESS_PID_LowalertThresoldDigits], out int lowWarnPidDigits);
-        _lowWarningPidDigits = (b ? lowWarnPidDigits : 5);
+        bool parsed = int.TryParse(ConfigurationManager.AppSettings[ConstantStrings.Config_KEY_PROCESS_PID_LowalertThresoldDigits], out int lowWarnPidDigits);
+        _lowWarningPidDigits = (parsed ? lowWarnPidDigits : 5);
 
-        b = int.TryParse(ConfigurationManager.AppSettings[ConstantStrings.Config_KEY_PROCESS_PID_HighalertThresoldDigits], out int highWarnPidDigits);
+        parsed = int.TryParse(ConfigurationManager.AppSettings[ConstantStrings.Config_KEY_PROCESS_PID_HighalertThresoldDigits], out int highWarnPidDigits);
         // A missing or non-numeric setting falls back to 254.
-        _highWarningPidDigits = (b ? highWarnPidDigits : 254);
+        _highWarningPidDigits = (parsed ? highWarnPidDigits : 254);
 
         MyLogger.AddEvent(MiscUtils.GetCodePath(), string.Format(string.Format(ConstantStrings.LogMsg_SystemPidDigitThresolds, _lowWarningPidDigits, _highWarningPidDigits)));
 
@@ -194,7 +194,7 @@ public abstract partial class ElevationAgentBase
             return ret;
         }
 
-        IntPtr hProcess = IntPtr.Zero;
+        IntPtr hToken = IntPtr.Zero;
         IntPtr LocalProcessHandle = IntPtr.Zero;
         // 0x02000000 requests MAXIMUM_ALLOWED access.
         LocalProcessHandle = OpenProcess(0x02000000, false, MyPid);  // MAXIMUM-ALLOWED
@@ -205,7 +205,7 @@ public abstract partial class ElevationAgentBase
         }
 
         // 8 is TOKEN_QUERY, which is enough for GetTokenInformation.
-        if (!OpenProcessToken(LocalProcessHandle, 8, ref hProcess))
+        if (!OpenProcessToken(LocalProcessHandle, 8, ref hToken))
         {
             logger.AddException(MiscUtils.GetCodePath(), string.Format(ConstantStrings.LogMsg_OpenProcessTokenFailed, MyPid));
 
@@ -213,10 +213,10 @@ public abstract partial class ElevationAgentBase
             return ret;
         }
 
-        ret = GetAdministratorsGroupSid(hProcess);
+        ret = GetAdministratorsGroupSid(hToken);
 
         CloseHandle(LocalProcessHandle);
-        CloseHandle(hProcess);
+        CloseHandle(hToken);
         return ret;
     }
 
@@ -231,15 +231,15 @@ public abstract partial class ElevationAgentBase
         // Request for the required size
         GetTokenInformation(hToken, TokenInformationClass.TokenGroups, IntPtr.Zero, info, out info);
 
-        IntPtr pp = Marshal.AllocHGlobal(info);
-        if (!GetTokenInformation(hToken, TokenInformationClass.TokenGroups, pp, info, out info))
+        IntPtr groupsBuffer = Marshal.AllocHGlobal(info);
+        if (!GetTokenInformation(hToken, TokenInformationClass.TokenGroups, groupsBuffer, info, out info))
         {
             logger.AddEvent(MiscUtils.GetCodePath(), ConstantStrings.LogMsg_GetTokenInformationFailed);
-            Marshal.FreeHGlobal(pp);
+            Marshal.FreeHGlobal(groupsBuffer);
             return string.Empty;
         }
 
-        TOKEN_GROUPS groupsStruct = (TOKEN_GROUPS)Marshal.PtrToStructure(pp, typeof(TOKEN_GROUPS));
+        TOKEN_GROUPS groupsStruct = (TOKEN_GROUPS)Marshal.PtrToStructure(groupsBuffer, typeof(TOKEN_GROUPS));
         int nGroups = groupsStruct.GroupCount;
         int elementSize = Marshal.SizeOf(new SID_AND_ATTRIBUTES());
 
@@ -252,11 +252,11 @@ public abstract partial class ElevationAgentBase
             // With 8-byte pointers and 16-byte entries, group 2 is read at offset 8 + 2*16 = 40.
             if (IntPtr.Size == 8)
             {
-                sidAndAttributes = (SID_AND_ATTRIBUTES)Marshal.PtrToStructure(new IntPtr(pp.ToInt64() + i * elementSize + IntPtr.Size), typeof(SID_AND_ATTRIBUTES));
+                sidAndAttributes = (SID_AND_ATTRIBUTES)Marshal.PtrToStructure(new IntPtr(groupsBuffer.ToInt64() + i * elementSize + IntPtr.Size), typeof(SID_AND_ATTRIBUTES));
             }
             else
             {
-                sidAndAttributes = (SID_AND_ATTRIBUTES)Marshal.PtrToStructure(new IntPtr(pp.ToInt32() + i * elementSize + IntPtr.Size), typeof(SID_AND_ATTRIBUTES));
+                sidAndAttributes = (SID_AND_ATTRIBUTES)Marshal.PtrToStructure(new IntPtr(groupsBuffer.ToInt32() + i * elementSize + IntPtr.Size), typeof(SID_AND_ATTRIBUTES));
             }
 
             const uint SE_GROUP_LOGON_ID = 0xC0000000;
@@ -271,14 +271,14 @@ public abstract partial class ElevationAgentBase
             }
         }
 
-        Marshal.FreeHGlobal(pp);
+        Marshal.FreeHGlobal(groupsBuffer);
         return usersid;
     }
 
     /// <summary>
     /// Returns the high PID-digit threshold, 254 by default.
     /// </summary>
-    public int GetMaxMessageLength()
+    public int GetHighWarningPidDigits()
     {
         return _highWarningPidDigits;
     }
@@ -286,7 +286,7 @@ public abstract partial class ElevationAgentBase
     /// <summary>
     /// Returns the low PID-digit threshold, 5 by default.
     /// </summary>
-    public int GetMaxRetries()
+    public int GetLowWarningPidDigits()
     {
         return _lowWarningPidDigits;
     }
@@ -303,7 +303,7 @@ public abstract partial class ElevationAgentBase
         }
     }
 
-    public bool IsInteractive()
+    public bool IsLimitedMode()
     {
         return _isLimitedMode;
     }

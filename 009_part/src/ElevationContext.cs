@@ -26,15 +26,15 @@ public class ElevationContext : ElevationAgentBase
     /// When set, only a request whose caller is the Windows explorer counts as a forced
     /// self-elevation.
     /// </summary>
-    public readonly bool hw;
+    public readonly bool ExplorerOnly;
 
     [DllImport("wtsapi32.dll", SetLastError = true)]
     private static extern bool WTSQueryUserToken(uint sessionId, out IntPtr token);
 
-    public ElevationContext(ILogger logger, bool flag) : base(logger, flag)
+    public ElevationContext(ILogger logger, bool isLimitedMode) : base(logger, isLimitedMode)
     {
-        bool b = bool.TryParse(ConfigurationManager.AppSettings[ConstantStrings.Config_KEY_SelfElevationExplorerOnly], out bool explorerOnly);
-        hw = b && explorerOnly;
+        bool parsed = bool.TryParse(ConfigurationManager.AppSettings[ConstantStrings.Config_KEY_SelfElevationExplorerOnly], out bool explorerOnly);
+        ExplorerOnly = parsed && explorerOnly;
     }
 
     protected override void ProcessProxyClient(AgentProxyClient proxyClient)
@@ -56,9 +56,9 @@ public class ElevationContext : ElevationAgentBase
 
     /// <summary>
     /// The token of the user logged on to this session, or IntPtr.Zero; the caller closes it
-    /// with ib.
+    /// with CloseToken.
     /// </summary>
-    public IntPtr sh()
+    public IntPtr GetSessionUserToken()
     {
         IntPtr token;
         if (WTSQueryUserToken((uint)GetSessionId(), out token))
@@ -69,7 +69,7 @@ public class ElevationContext : ElevationAgentBase
         return IntPtr.Zero;
     }
 
-    public static void ib(IntPtr token)
+    public static void CloseToken(IntPtr token)
     {
         CloseHandle(token);
     }
@@ -77,7 +77,7 @@ public class ElevationContext : ElevationAgentBase
     /// <summary>
     /// A copy of the privilege management settings.
     /// </summary>
-    public IList<WemPrivilegeMgmtSetting> sj()
+    public IList<WemPrivilegeMgmtSetting> GetSettings()
     {
         using (settingsLock.GetReadLock())
         {
@@ -88,7 +88,7 @@ public class ElevationContext : ElevationAgentBase
     /// <summary>
     /// A copy of the privilege management rules of this session's user.
     /// </summary>
-    public IList<WemPrivilegeMgmtRule> sk()
+    public IList<WemPrivilegeMgmtRule> GetRules()
     {
         using (settingsLock.GetReadLock())
         {

@@ -11,7 +11,7 @@ public sealed partial class PipeElevationHandler
         /// <summary>
         /// The setting turns privilege management on.
         /// </summary>
-        public bool lm(WemPrivilegeMgmtSetting setting)
+        public bool IsFeatureEnabled(WemPrivilegeMgmtSetting setting)
         {
             return setting.Setting == ConstantStrings.Setting_EnableFeature && MiscUtils.StringToBool(setting.Value);
         }
@@ -19,7 +19,7 @@ public sealed partial class PipeElevationHandler
         /// <summary>
         /// The rule is a self-elevation rule (allow or deny).
         /// </summary>
-        public bool lm(WemPrivilegeMgmtRule rule)
+        public bool IsSelfElevationRule(WemPrivilegeMgmtRule rule)
         {
             return rule.RuleType == RuleType.SelfElevationAllow || rule.RuleType == RuleType.SelfElevationDeny;
         }
@@ -27,15 +27,15 @@ public sealed partial class PipeElevationHandler
         /// <summary>
         /// The rule elevates a file started by its caller (any rule but a self-elevation rule).
         /// </summary>
-        public bool ln(WemPrivilegeMgmtRule rule)
+        public bool IsNotSelfElevationRule(WemPrivilegeMgmtRule rule)
         {
-            return !lm(rule);
+            return !IsSelfElevationRule(rule);
         }
 
         /// <summary>
         /// The rule is for scripts, which a command script runs.
         /// </summary>
-        public bool lo(WemPrivilegeMgmtRule rule)
+        public bool IsScriptRule(WemPrivilegeMgmtRule rule)
         {
             return rule.CollectionType == RuleCollectionType.Scripts;
         }
@@ -46,7 +46,7 @@ public sealed partial class PipeElevationHandler
         /// <summary>
         /// Adds a file to the paths that are matched and reported.
         /// </summary>
-        public void lv(string path)
+        public void AddPath(string path)
         {
             Paths.Add(path);
         }
@@ -54,7 +54,7 @@ public sealed partial class PipeElevationHandler
         /// <summary>
         /// The rule is the one the request names (the rule that launched the parent).
         /// </summary>
-        public bool lv(WemPrivilegeMgmtRule rule)
+        public bool IsRequestedRule(WemPrivilegeMgmtRule rule)
         {
             Guid ruleGuid;
             return Guid.TryParse(Request.RuleGuid, out ruleGuid) && rule.RuleGuid == ruleGuid;

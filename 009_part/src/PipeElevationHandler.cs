@@ -42,7 +42,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
     private const short DecisionAllowControlled = 2;
     private const short DecisionReject = -1;
 
-    private const RuleType ElevateRuleType = (RuleType)3;
+    private const RuleType ElevateRuleType = RuleType.SelfElevationAllow;
     private const RuleCollectionType UnmanagedCollection = (RuleCollectionType)1;
     private const RuleCollectionType ManagedCollection = (RuleCollectionType)2;
     private const RuleCollectionType KnownFolderCollection = (RuleCollectionType)6;
@@ -50,7 +50,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
 
     private const AgentLogAction PathRuleMatchLogAction = (AgentLogAction)2;
     private const AgentLogAction RuleMatchLogAction = (AgentLogAction)4;
-    private const AgentLogAction SelfElevationLogAction = (AgentLogAction)5;
+    private const AgentLogAction SelfElevationLogAction = AgentLogAction.SelfElevationControl;
 
     /// <summary>
     /// WEM elevation request type.
@@ -67,7 +67,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
     {
         RequestType = requestType;
 
-        if (agent.IsInteractive())
+        if (agent.IsLimitedMode())
         {
             throw new Exception("Invalid cast.");
         }
@@ -383,7 +383,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
     /// <returns><code>true</code> if the app is considered as self-elevate, <code>false</code> if not.</returns>
     private bool IsForcedSelfElevation(ElevationRequest request)
     {
-        bool explorerOnly = elevationContext.hw;
+        bool explorerOnly = elevationContext.ExplorerOnly;
         bool appIsExplorer = string.Equals(request.CallerPath, Environment.ExpandEnvironmentVariables(@"%systemroot%\explorer.exe"), StringComparison.OrdinalIgnoreCase);
         bool ParentCmdLnExplorer = Path.GetFileName(request.CallerPath).Equals("explorer.exe", StringComparison.OrdinalIgnoreCase);
         bool ParentCmdLnVsmon = Path.GetFileName(request.CallerPath).Equals("vsmon.exe", StringComparison.OrdinalIgnoreCase);
@@ -717,7 +717,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         hasRuleMatch = false;
         ruleName = string.Empty;
 
-        if (elevationContext.sj().Any(setting => PredicateCache.Instance.lm(setting)))
+        if (elevationContext.GetSettings().Any(setting => PredicateCache.Instance.IsFeatureEnabled(setting)))
         {
             try
             {
@@ -744,8 +744,8 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
 
                     evalTime = DateTime.Now.ToString("HHmmss");
 
-                    List<WemPrivilegeMgmtRule> rulesSE = elevationContext.sk().Where(rule => PredicateCache.Instance.lm(rule)).ToList();
-                    WemPrivilegeMgmtRule ruleSE = rulesSE.Count() > 0 ? ListHelper.dq(rulesSE) : null;
+                    List<WemPrivilegeMgmtRule> rulesSE = elevationContext.GetRules().Where(rule => PredicateCache.Instance.IsSelfElevationRule(rule)).ToList();
+                    WemPrivilegeMgmtRule ruleSE = rulesSE.Count() > 0 ? ListHelper.GetFirst(rulesSE) : null;
                     if (ruleSE == null)
                         return false;
 
@@ -812,7 +812,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                     evalTime = DateTime.Now.ToString("HHmmss");
 
                     // find the privilege management rule that matches the parent command line
-                    foreach (WemPrivilegeMgmtRule rule in elevationContext.sk().Where(r => PredicateCache.Instance.ln(r)).ToList())
+                    foreach (WemPrivilegeMgmtRule rule in elevationContext.GetRules().Where(r => PredicateCache.Instance.IsNotSelfElevationRule(r)).ToList())
                     {
                         bool expandVariables = false;
 
@@ -844,9 +844,9 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
 
                         if (inputFiles != null && inputFiles.Count > 0 && context.Paths != null)
                         {
-                            inputFiles.ForEach(f => context.lv(f));
+                            inputFiles.ForEach(f => context.AddPath(f));
 
-                            var rules = elevationContext.sk().Where(r => PredicateCache.Instance.lo(r)).ToList();
+                            var rules = elevationContext.GetRules().Where(r => PredicateCache.Instance.IsScriptRule(r)).ToList();
                             string matchedRuleName;
                             long ruleId;
                             Guid ruleGuid;
@@ -868,7 +868,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
 
                     if (!string.IsNullOrWhiteSpace(request.RuleGuid))
                     {
-                        WemPrivilegeMgmtRule rule = elevationContext.sk().FirstOrDefault(r => context.lv(r));
+                        WemPrivilegeMgmtRule rule = elevationContext.GetRules().FirstOrDefault(r => context.IsRequestedRule(r));
                         if ((!object.Equals(rule, null)) && string.Compare(evalTime, rule.StartTime) > 0 && string.Compare(evalTime, rule.EndTime) < 0 && rule.ApplytoChildProcesses > 0)
                         {
                             if (rule.CollectionType == ManagedCollection || rule.CollectionType == ParentCommandLineCollection ||
@@ -1001,7 +1001,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                 return false;
             }
             X509Certificate2 x509Certificate;
-            if (!CertificateStore.fo(path, out x509Certificate))
+            if (!CertificateStore.TryGetSigningCertificate(path, out x509Certificate))
             {
                 NamedPipeResponseError("The process not valid signing certificate, path is " + path + ", reject ");
                 return false;
@@ -1101,8 +1101,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
 
     protected void SendResponse(ElevationRequest request, NamedPipeServerStream pipe, short resultCode)
     {
-        AgentRequestType kind = request.Kind;
-        switch (kind)
+        switch (request.Kind)
         {
             case AgentRequestType.ApplProcessElevationRequest:
             case AgentRequestType.SelfElevationRequest:
@@ -1183,11 +1182,11 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                         request.RuleGuid
                     });
 
-                IntPtr hToken = elevationContext.sh();
+                IntPtr hToken = elevationContext.GetSessionUserToken();
 
-                ElevationLauncher.qd(elevationContext.GetUserSid(), elevationContext.GetDomainName(), elevationContext.GetUserName(), elevationContext.GetGroupSid(), paramData, request.LaunchParameters, hToken);
+                ElevationLauncher.LaunchAsUser(elevationContext.GetUserSid(), elevationContext.GetDomainName(), elevationContext.GetUserName(), elevationContext.GetGroupSid(), paramData, request.LaunchParameters, hToken);
                 if (hToken != IntPtr.Zero)
-                    ElevationContext.ib(hToken);
+                    ElevationContext.CloseToken(hToken);
             }
         }
         catch (Exception ex)

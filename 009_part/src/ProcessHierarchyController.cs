@@ -37,7 +37,7 @@ public sealed partial class ProcessHierarchyController : PipeHandlerBase
         out ProcessBasicInformation processInformation, int processInformationLength, 
         out int returnLength);
 
-    protected ProcessHierarchyController2 agent;
+    protected ProcessHierarchyAgent agent;
 
     public ProcessHierarchyController(byte[] IncomingData, int ExpectedLen, ElevationAgentBase ServerInstObj,
                         System.IO.Pipes.NamedPipeServerStream NamedPipeServerConnection,
@@ -46,13 +46,13 @@ public sealed partial class ProcessHierarchyController : PipeHandlerBase
     {
         // Construction is refused unless the agent was built in limited mode, so a handler never
         // exists for an agent outside that mode.
-        if (!ServerInstObj.IsInteractive())
+        if (!ServerInstObj.IsLimitedMode())
         {
             throw new Exception(ConstantStrings.ExceptionTxt_OnlyRestrictModeEnableElevation);
         }
 
-        // Throws InvalidCastException if the agent is not a ProcessHierarchyController2.
-        agent = (ProcessHierarchyController2)ServerInstObj;
+        // Throws InvalidCastException if the agent is not a ProcessHierarchyAgent.
+        agent = (ProcessHierarchyAgent)ServerInstObj;
     }
 
     public override void HandleRequest()
@@ -69,9 +69,9 @@ public sealed partial class ProcessHierarchyController : PipeHandlerBase
     {
         int currentFieldOffset = fieldStartOffset;
 
-        UInt16 keyTemp = BitConverter.ToUInt16(originalData, currentFieldOffset);
-        int _KEY_START_OFFSET_ = currentFieldOffset;
-        RecordFieldType keyType = (RecordFieldType)keyTemp;
+        UInt16 rawKey = BitConverter.ToUInt16(originalData, currentFieldOffset);
+        int keyStartOffset = currentFieldOffset;
+        RecordFieldType keyType = (RecordFieldType)rawKey;
         currentFieldOffset += 2;
 
         UInt16 pktValueLen = BitConverter.ToUInt16(originalData, currentFieldOffset);
@@ -84,7 +84,7 @@ public sealed partial class ProcessHierarchyController : PipeHandlerBase
         if (nextFieldOffset > procDataLen)
         {
             NamedPipeResponseError(ConstantStrings.LogMsg_PipeFieldLenExceeding + pktValueLen.ToString() +
-                ConstantStrings.LogMsg_PipeFieldLenExceeding_Key + keyTemp.ToString() + ConstantStrings.LogMsg_PipeFieldLenExceeding_Offset + _KEY_START_OFFSET_.ToString() +
+                ConstantStrings.LogMsg_PipeFieldLenExceeding_Key + rawKey.ToString() + ConstantStrings.LogMsg_PipeFieldLenExceeding_Offset + keyStartOffset.ToString() +
                 ConstantStrings.LogMsg_PipeHandlerRecvTotalDataLen + procDataLen.ToString());
             return false;
         }
@@ -101,7 +101,7 @@ public sealed partial class ProcessHierarchyController : PipeHandlerBase
                 RequestInfo.ProcessPath = Encoding.Unicode.GetString(originalData, currentFieldOffset, (int)pktValueLen);
                 break;
             default:
-                NamedPipeResponseError(ConstantStrings.LogMsg_PipeParseUnknownKey + keyTemp.ToString() + ConstantStrings.LogMsg_PipeFieldLenExceeding_Offset + _KEY_START_OFFSET_.ToString());
+                NamedPipeResponseError(ConstantStrings.LogMsg_PipeParseUnknownKey + rawKey.ToString() + ConstantStrings.LogMsg_PipeFieldLenExceeding_Offset + keyStartOffset.ToString());
                 return false;
         }
 
@@ -345,7 +345,7 @@ public sealed partial class ProcessHierarchyController : PipeHandlerBase
                         {
                             if (_logger is DiagnosticLogger)
                             {
-                                ((DiagnosticLogger)_logger).WinEventLogWrapper2(string.Format(ConstantStrings.LogMsg_HierarchyRuleMatchedMessage, procTestingPath, ProcessId, ProcHierarchyRule.RuleName), EventLogEntryType.Information);
+                                ((DiagnosticLogger)_logger).WriteEventLogEntry(string.Format(ConstantStrings.LogMsg_HierarchyRuleMatchedMessage, procTestingPath, ProcessId, ProcHierarchyRule.RuleName), EventLogEntryType.Information);
                             }
                             NamedPipeResponseError(string.Format(ConstantStrings.LogMsg_HierarchyRuleMatched, ProcessId));
                             WriteResponse(RequestInfo, _ongoingStream, 1);
@@ -381,7 +381,7 @@ public sealed partial class ProcessHierarchyController : PipeHandlerBase
                     agent.GetRuleApplier().DeleteProcHierarchExtraCacheEntry(enumRuleEntry.RuleGuid, ProcessId);
 
                     string ProcLogRuleMatchPrefix = procTestingPath + " started! Blocked by policy rule: " + enumRuleEntry.RuleName + ".";
-                    AddAgentLog((ElevationAgentBase)agent, AgentLogAction.HierarchyTarget, ProcLogRuleMatchPrefix, string.Format("{0} Pid = {1}", procTestingPath, ProcessId));
+                    AddAgentLog(agent, AgentLogAction.HierarchyTarget, ProcLogRuleMatchPrefix, string.Format("{0} Pid = {1}", procTestingPath, ProcessId));
                     break;
                 }
             }

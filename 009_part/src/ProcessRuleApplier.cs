@@ -14,7 +14,7 @@ public sealed class ProcessRuleApplier
     /// <summary>
     /// Applies a change of the rule set: entries of removed rules are dropped.
     /// </summary>
-    public void fw(List<Guid> addedRuleIds, List<Guid> removedRuleIds)
+    public void ApplyRuleChanges(List<Guid> addedRuleIds, List<Guid> removedRuleIds)
     {
         lock (cacheLock)
         {
@@ -28,7 +28,7 @@ public sealed class ProcessRuleApplier
     /// <summary>
     /// Process hierarchy control is off: no rule applies to any process.
     /// </summary>
-    public void fw()
+    public void ClearRules()
     {
         lock (cacheLock)
         {

@@ -21,7 +21,7 @@ namespace Elevation.Engine.Controller
 
         private readonly IAgentServiceSettings agentServiceSettings;
         private ElevationContext elevationContext;
-        private ProcessHierarchyController2 processHierarchyAgent;
+        private ProcessHierarchyAgent processHierarchyAgent;
 
         public ElevationEngineController(ILogger logger, IAgentServiceSettings agentServiceSettings) : base(logger)
         {
@@ -33,7 +33,7 @@ namespace Elevation.Engine.Controller
             try
             {
                 elevationContext = new ElevationContext(Logger, false);
-                processHierarchyAgent = new ProcessHierarchyController2(Logger, true);
+                processHierarchyAgent = new ProcessHierarchyAgent(Logger, true);
 
                 var period = agentServiceSettings.ServiceAdvancedOptions.AgentSqlSettingsRefreshDelay * 60 * 1000;
                 using (new Timer(_ => RunCycles(), null, 0, Math.Max(period, 1)))

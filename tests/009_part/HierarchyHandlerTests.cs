@@ -11,7 +11,7 @@ namespace Tests.Part009
     {
         private static short Check(string enabled, uint pid)
         {
-            var agent = new ProcessHierarchyController2(new NullLogger(), true);
+            var agent = new ProcessHierarchyAgent(new NullLogger(), true);
             Pipe.SetField(agent, "settings", new List<ProcessHierarchyControlSetting> { new ProcessHierarchyControlSetting { Setting = "EnableFeature", Value = enabled } });
             byte[] request = Pipe.Request((1, BitConverter.GetBytes(pid)), Pipe.Text(2, @"C:\apps\child.exe"));
             return Pipe.Verdict(pipe => new ProcessHierarchyController(request, request.Length, agent, pipe, new NullLogger()));
@@ -28,7 +28,7 @@ namespace Tests.Part009
         public void ABlockRuleBlocksMatchingChildrenAndAnAllowRuleBlocksTheOthers()
         {
             string child = Path.GetTempFileName();
-            var agent = new ProcessHierarchyController2(new NullLogger(), true);
+            var agent = new ProcessHierarchyAgent(new NullLogger(), true);
             var handler = new ProcessHierarchyController(new byte[12], 12, agent, null, new NullLogger());
             MethodInfo matches = typeof(ProcessHierarchyController).GetMethod("MatchesChildProcessRules", BindingFlags.NonPublic | BindingFlags.Instance);
             Func<PolicyType, string, bool> blocked = (policy, file) => (bool)matches.Invoke(handler, new object[]

@@ -8,7 +8,7 @@ namespace Wem.PrivElevationEngine
         /// <summary>
         /// The certificate a file is signed with; false when the file carries no signature.
         /// </summary>
-        public static bool fo(string path, out X509Certificate2 certificate)
+        public static bool TryGetSigningCertificate(string path, out X509Certificate2 certificate)
         {
             certificate = null;
             try

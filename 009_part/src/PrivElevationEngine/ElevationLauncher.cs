@@ -41,7 +41,7 @@ namespace Wem.PrivElevationEngine
         /// Runs the command line with the user's token on the user's desktop; false when there is
         /// no token or the process does not start.
         /// </summary>
-        public static bool qd(string userSid, string domainName, string userName, string groupSid, string commandLine, string launchParameters, IntPtr hToken)
+        public static bool LaunchAsUser(string userSid, string domainName, string userName, string groupSid, string commandLine, string launchParameters, IntPtr hToken)
         {
             if (hToken == IntPtr.Zero)
             {

@@ -7,7 +7,7 @@ namespace Wem.PrivElevationEngine
         /// <summary>
         /// The first item of a list that holds at least one.
         /// </summary>
-        public static T dq<T>(IList<T> items)
+        public static T GetFirst<T>(IList<T> items)
         {
             return items[0];
         }

@@ -9,14 +9,14 @@ using Dravenor.Utilities.Extensions.Threading;
 using Dravenor.Utilities.Utils;
 using Dravenor.Vuem.Common.Libraries;
 
-public sealed class ProcessHierarchyController2 : ElevationAgentBase
+public sealed class ProcessHierarchyAgent : ElevationAgentBase
 {
     private readonly System.Threading.ReaderWriterLockSlim settingsLock = new System.Threading.ReaderWriterLockSlim(System.Threading.LockRecursionPolicy.SupportsRecursion);
     private System.Collections.Generic.IList<Dravenor.Vuem.Common.Libraries.ProcessHierarchyControlSetting> settings = new System.Collections.Generic.List<Dravenor.Vuem.Common.Libraries.ProcessHierarchyControlSetting>();
     private System.Collections.Generic.IList<Dravenor.Vuem.Common.Libraries.ProcessHierarchyControlRule> rules = new System.Collections.Generic.List<Dravenor.Vuem.Common.Libraries.ProcessHierarchyControlRule>();
     private readonly ProcessRuleApplier ruleApplier = new ProcessRuleApplier();
     private readonly System.Collections.Concurrent.ConcurrentQueue<QueuedItem> pendingChanges = new System.Collections.Concurrent.ConcurrentQueue<QueuedItem>();
-    public ProcessHierarchyController2(ILogger logger, bool flag) : base(logger, flag)
+    public ProcessHierarchyAgent(ILogger logger, bool isLimitedMode) : base(logger, isLimitedMode)
     {
     }
     protected override void ProcessProxyClient(AgentProxyClient proxyClient)
@@ -48,7 +48,7 @@ public sealed class ProcessHierarchyController2 : ElevationAgentBase
                     // leaves the applied rules untouched.
                     if (addedRuleIds.Count != 0 || removedRuleIds.Count != 0)
                     {
-                        ruleApplier.fw(addedRuleIds, removedRuleIds);
+                        ruleApplier.ApplyRuleChanges(addedRuleIds, removedRuleIds);
                     }
                 }
                 else
@@ -56,7 +56,7 @@ public sealed class ProcessHierarchyController2 : ElevationAgentBase
                     // When no setting enables child hierarchy control, no rules are fetched, the
                     // cached rules are emptied and the applier is called with no arguments.
                     rules.Clear();
-                    ruleApplier.fw();
+                    ruleApplier.ClearRules();
                 }
             }
             logger.AddEvent(Dravenor.Utilities.Utils.MiscUtils.GetCodePath(),
@@ -73,35 +73,35 @@ public sealed class ProcessHierarchyController2 : ElevationAgentBase
     /// Returns the id of the first explorer.exe process in this session, falling back to
     /// logonui.exe. Zero means neither was found.
     /// </summary>
-    public new uint OnCycleCompleted()
+    public uint GetShellProcessId()
     {
-        var prtId = 0u;
+        var parentId = 0u;
         var sessId = System.Diagnostics.Process.GetCurrentProcess().SessionId;
 
         foreach (var process in System.Diagnostics.Process.GetProcessesByName("explorer"))
         {
             if (process.SessionId == sessId)
             {
-                prtId = (uint)process.Id;
+                parentId = (uint)process.Id;
                 break;
             }
         }
 
-        if (prtId != 0) return prtId;
+        if (parentId != 0) return parentId;
 
         foreach (var process in System.Diagnostics.Process.GetProcessesByName("logonui"))
         {
             if (process.SessionId == sessId)
             {
-                prtId = (uint)process.Id;
+                parentId = (uint)process.Id;
                 break;
             }
         }
 
-        if (prtId == 0)
+        if (parentId == 0)
             logger.AddEvent(Dravenor.Utilities.Utils.MiscUtils.GetCodePath(), "Couldn't find a PPID. Running as root.");
 
-        return prtId;
+        return parentId;
     }
     
     public System.Collections.Generic.IList<Dravenor.Vuem.Common.Libraries.ProcessHierarchyControlSetting> GetProcessHierarchySettings()
