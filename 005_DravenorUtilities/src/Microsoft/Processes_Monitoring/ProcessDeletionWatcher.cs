@@ -24,26 +24,26 @@ namespace Dravenor.Utilities.Microsoft.Processes_Monitoring
         }
         public event ProcessDeletionEventHandler ProcessDeleted {
             add {
-                ProcessDeletionEventHandler @new;
+                ProcessDeletionEventHandler combined;
                 ProcessDeletionEventHandler current;
-                var mode = _deletionWatcher;
+                var observed = _deletionWatcher;
                 // Lock-free subscribe: retry until no other thread swapped the delegate between
                 // the read and the CompareExchange, so concurrent adds are never lost.
                 do  {
-                    current = mode;
-                    @new = (ProcessDeletionEventHandler)Delegate.Combine(current, value);
-                    mode = Interlocked.CompareExchange(ref _deletionWatcher, @new, current);
-                } while (mode != current);
+                    current = observed;
+                    combined = (ProcessDeletionEventHandler)Delegate.Combine(current, value);
+                    observed = Interlocked.CompareExchange(ref _deletionWatcher, combined, current);
+                } while (observed != current);
             }
             remove {
-                ProcessDeletionEventHandler new1;
+                ProcessDeletionEventHandler reduced;
                 ProcessDeletionEventHandler current;
-                var mode = _deletionWatcher;
+                var observed = _deletionWatcher;
                 do {
-                    current = mode;
-                    new1 = (ProcessDeletionEventHandler)Delegate.Remove(current, value);
-                    mode = Interlocked.CompareExchange(ref _deletionWatcher, new1, current);
-                } while (mode != current);
+                    current = observed;
+                    reduced = (ProcessDeletionEventHandler)Delegate.Remove(current, value);
+                    observed = Interlocked.CompareExchange(ref _deletionWatcher, reduced, current);
+                } while (observed != current);
             }
         }
         private void BroadConfig(String processName) {

@@ -28,27 +28,27 @@ namespace Dravenor.Utilities.Microsoft.Processes_Monitoring
         }
         public event ProcessEventHandler ProcessCreated {
             add {
-                ProcessEventHandler @new;
+                ProcessEventHandler combined;
                 ProcessEventHandler current;
                 // Same compare-and-swap retry as the other accessors: a lost race rereads the
                 // field and recombines.
-                var mode = _createdWatcher;
+                var observed = _createdWatcher;
                 do {
-                    current = mode;
-                    @new = (ProcessEventHandler)Delegate.Combine(current, value);
-                    mode = Interlocked.CompareExchange(ref _createdWatcher, @new, current);
-                } while (mode != current);
+                    current = observed;
+                    combined = (ProcessEventHandler)Delegate.Combine(current, value);
+                    observed = Interlocked.CompareExchange(ref _createdWatcher, combined, current);
+                } while (observed != current);
             }
             remove
             {
-                ProcessEventHandler new1;
+                ProcessEventHandler reduced;
                 ProcessEventHandler current;
-                var mode = _createdWatcher;
+                var observed = _createdWatcher;
                 do {
-                    current = mode;
-                    new1 = (ProcessEventHandler)Delegate.Remove(current, value);
-                    mode = Interlocked.CompareExchange(ref _createdWatcher, new1, current);
-                } while (mode != current);
+                    current = observed;
+                    reduced = (ProcessEventHandler)Delegate.Remove(current, value);
+                    observed = Interlocked.CompareExchange(ref _createdWatcher, reduced, current);
+                } while (observed != current);
                 return; 
             }
         }
@@ -56,48 +56,48 @@ namespace Dravenor.Utilities.Microsoft.Processes_Monitoring
         public event ProcessEventHandler ProcessDeleted {
             add
             {
-                ProcessEventHandler @new;
+                ProcessEventHandler combined;
                 ProcessEventHandler current;
-                var mode = _deletedWatcher;
+                var observed = _deletedWatcher;
                 do {
-                    current = mode;
-                    @new = (ProcessEventHandler)Delegate.Combine(current, value);
-                    mode = Interlocked.CompareExchange(ref _deletedWatcher, @new, current);
-                } while (mode != current);
+                    current = observed;
+                    combined = (ProcessEventHandler)Delegate.Combine(current, value);
+                    observed = Interlocked.CompareExchange(ref _deletedWatcher, combined, current);
+                } while (observed != current);
             }
             remove
             {
-                ProcessEventHandler new1;
+                ProcessEventHandler reduced;
                 ProcessEventHandler current;
-                var mode = _deletedWatcher;
+                var observed = _deletedWatcher;
                 do {
-                    current = mode;
-                    new1 = (ProcessEventHandler)Delegate.Remove(current, value);
-                    mode = Interlocked.CompareExchange(ref _deletedWatcher, new1, current);
-                } while (mode != current);
+                    current = observed;
+                    reduced = (ProcessEventHandler)Delegate.Remove(current, value);
+                    observed = Interlocked.CompareExchange(ref _deletedWatcher, reduced, current);
+                } while (observed != current);
             }
         }
 
         public event ProcessEventHandler ProcessModified {
             add {
-                ProcessEventHandler @new;
+                ProcessEventHandler combined;
                 ProcessEventHandler current;
-                var mode = _modifiedWatcher;
+                var observed = _modifiedWatcher;
                 do {
-                    current = mode;
-                    @new = (ProcessEventHandler)Delegate.Combine(current, value);
-                    mode = Interlocked.CompareExchange(ref _modifiedWatcher, @new, current);
-                } while (mode != current);
+                    current = observed;
+                    combined = (ProcessEventHandler)Delegate.Combine(current, value);
+                    observed = Interlocked.CompareExchange(ref _modifiedWatcher, combined, current);
+                } while (observed != current);
             }
             remove {
-                ProcessEventHandler new1;
+                ProcessEventHandler reduced;
                 ProcessEventHandler current;
-                var mode = _modifiedWatcher;
+                var observed = _modifiedWatcher;
                 do {
-                    current = mode;
-                    new1 = (ProcessEventHandler)Delegate.Remove(current, value);
-                    mode = Interlocked.CompareExchange(ref _modifiedWatcher, new1, current);
-                } while (mode != current);
+                    current = observed;
+                    reduced = (ProcessEventHandler)Delegate.Remove(current, value);
+                    observed = Interlocked.CompareExchange(ref _modifiedWatcher, reduced, current);
+                } while (observed != current);
             }
         }
 

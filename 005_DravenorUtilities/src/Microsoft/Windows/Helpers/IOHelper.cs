@@ -743,12 +743,12 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             }
             // The entries are read here, once, so the returned sequence does not list the folder
             // again.
-            var list = fileInfoList as FileInfo[] ?? fileInfoList.ToArray();
-            var count = list.Count();
+            var files = fileInfoList as FileInfo[] ?? fileInfoList.ToArray();
+            var count = files.Count();
             // Paths containing ":\Config.Msi\" are dropped; the match is case-sensitive and
             // requires the folder at a drive root. Example: C:\Config.Msi\a.rbf is dropped, while
             // C:\Config.Msi itself, C:\CONFIG.MSI\a.rbf and D:\x\Config.Msi\a.rbf are kept.
-            return Enumerable.Range(0, count).Select(busyFileIndex => list[busyFileIndex].FullName).Where(file => !file.Contains(":\\Config.Msi\\"));
+            return Enumerable.Range(0, count).Select(index => files[index].FullName).Where(file => !file.Contains(":\\Config.Msi\\"));
         }
 
         /// <summary>
@@ -796,11 +796,11 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             {
                 return null;
             }
-            var list = dirInfoList as DirectoryInfo[] ?? dirInfoList.ToArray();
-            var count = list.Count();
+            var folders = dirInfoList as DirectoryInfo[] ?? dirInfoList.ToArray();
+            var count = folders.Count();
             // Same null and Config.Msi rules as GetDirectoryFiles. A drive-root Config.Msi folder
             // is itself kept because its path has no trailing backslash.
-            return Enumerable.Range(0, count).Select(busyFileIndex => list[busyFileIndex].FullName).Where(folder => !folder.Contains(":\\Config.Msi\\"));
+            return Enumerable.Range(0, count).Select(index => folders[index].FullName).Where(folder => !folder.Contains(":\\Config.Msi\\"));
         }
     }
 }

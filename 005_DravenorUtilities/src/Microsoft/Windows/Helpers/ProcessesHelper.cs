@@ -69,8 +69,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 p.Start();
                 StreamWriter writer = p.StandardInput;
                 StreamReader reader = p.StandardOutput;
-                StreamReader reader2 = p.StandardError;
-                var errorRead = reader2.ReadToEndAsync();
+                StreamReader errorReader = p.StandardError;
+                var errorRead = errorReader.ReadToEndAsync();
                 // The trailing newline lets programs that read a whole line get the answer. Stdin
                 // is closed after this write.
                 writer.Write(Input + Environment.NewLine);
@@ -83,8 +83,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             }
             catch (Exception ex)
             {
-                string Output = String.Empty;
-                return Output;
+                return String.Empty;
             }
         }
         
@@ -115,8 +114,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 }
                 p.Start();
                 StreamReader reader = p.StandardOutput;
-                StreamReader reader2 = p.StandardError;
-                var errorRead = reader2.ReadToEndAsync();
+                StreamReader errorReader = p.StandardError;
+                var errorRead = errorReader.ReadToEndAsync();
                 string Output = reader.ReadToEnd();
                 p.WaitForExit();
                 p.Close();
@@ -125,8 +124,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             }
             catch (Exception ex)
             {
-                string Output = String.Empty;
-                return Output;
+                return String.Empty;
             }
         }
         

@@ -17,7 +17,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers.Misc_Helpers
 
         private PRINTER_DEFAULTS pDefaults;
         // holds extended printer information
-        private NativeStartupInfo mInfo2;
+        private PRINTER_INFO_2 mInfo2;
 
 
         // driver settings of the printer
@@ -86,11 +86,11 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers.Misc_Helpers
             // The edited DEVMODE goes back into the buffer the driver filled, and the printer info
             // is pointed at it so SetPrinter applies it.
             Marshal.StructureToPtr<DEVMODE>(pDevMode, pData, true);
-            mInfo2.ReservedPointer = pData;
-            mInfo2.ReservedPointerTwo = IntPtr.Zero;
+            mInfo2.pDevMode = pData;
+            mInfo2.pSecurityDescriptor = IntPtr.Zero;
             // The info structure goes back into the buffer GetPrinter filled, so its other fields
             // keep the values read.
-            Marshal.StructureToPtr<NativeStartupInfo>(mInfo2, phPrinter, true);
+            Marshal.StructureToPtr<PRINTER_INFO_2>(mInfo2, phPrinter, true);
             iLastError = Marshal.GetLastWin32Error();
             iSuccess = Convert.ToInt16(SetPrinter(mHPrinter, 2, phPrinter, 0));
             if (iSuccess == 0L)
@@ -138,11 +138,11 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers.Misc_Helpers
                 iLastError = Marshal.GetLastWin32Error();
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             }
-            mInfo2 = (NativeStartupInfo)Marshal.PtrToStructure(phPrinter, typeof(NativeStartupInfo));
+            mInfo2 = (PRINTER_INFO_2)Marshal.PtrToStructure(phPrinter, typeof(PRINTER_INFO_2));
             var ptrZero = new IntPtr();
             // If the info holds no DEVMODE pointer, one is read from the driver and stored, so the
             // structure written back is complete.
-            if (mInfo2.ReservedPointer == IntPtr.Zero)
+            if (mInfo2.pDevMode == IntPtr.Zero)
             {
                 var devModeInput = IntPtr.Zero;
                 // With no output buffer the call returns the byte count needed, which sizes the
@@ -154,7 +154,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers.Misc_Helpers
                 {
                     throw new Exception("Cannot allocate memory");
                 }
-                mInfo2.ReservedPointer = hDevModeData;
+                mInfo2.pDevMode = hDevModeData;
             }
             dwReturned = DocumentProperties(IntPtr.Zero, mHPrinter, printerName, IntPtr.Zero, ref ptrZero, 0);
             pData = Marshal.AllocHGlobal(dwReturned);

@@ -4,11 +4,10 @@ using System.Runtime.InteropServices;
 namespace Dravenor.Utilities.Microsoft.Windows.Helpers.Misc_Helpers
 {
     /// <summary>
-    /// Level-2 printer information as GetPrinterA returns it. ReservedPointer is the printer's
-    /// DEVMODE and ReservedPointerTwo its security descriptor.
+    /// Level-2 printer information as GetPrinterA returns it.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
-    public struct NativeStartupInfo
+    public struct PRINTER_INFO_2
     {
         public string pServerName;
         public string pPrinterName;
@@ -17,12 +16,12 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers.Misc_Helpers
         public string pDriverName;
         public string pComment;
         public string pLocation;
-        public IntPtr ReservedPointer;
+        public IntPtr pDevMode;
         public string pSepFile;
         public string pPrintProcessor;
         public string pDatatype;
         public string pParameters;
-        public IntPtr ReservedPointerTwo;
+        public IntPtr pSecurityDescriptor;
         public int Attributes;
         public int Priority;
         public int DefaultPriority;
