@@ -8,12 +8,12 @@ using System.Threading;
 /// Hands out items in chunks that grow per partition, each item keyed by its position in the
 /// source.
 /// </summary>
-internal sealed class ChunkPartitioner<T0> : OrderablePartitioner<T0>
+internal sealed class ChunkPartitioner<TSource> : OrderablePartitioner<TSource>
 {
-  private readonly IEnumerable<T0> source;
+  private readonly IEnumerable<TSource> source;
   private readonly Func<int, int> nextChunkSize;
 
-  public ChunkPartitioner(IEnumerable<T0> source, Func<int, int> nextChunkSize)
+  public ChunkPartitioner(IEnumerable<TSource> source, Func<int, int> nextChunkSize)
     : base(true, true, true)
   {
     if (source == null)
@@ -30,13 +30,13 @@ internal sealed class ChunkPartitioner<T0> : OrderablePartitioner<T0>
     this.nextChunkSize = nextChunkSize;
   }
 
-  public ChunkPartitioner(IEnumerable<T0> source, int chunkSize)
+  public ChunkPartitioner(IEnumerable<TSource> source, int chunkSize)
     : this(source, chunkSize, chunkSize)
   {
   }
 
-  public ChunkPartitioner(IEnumerable<T0> source, int minChunkSize, int maxChunkSize)
-    : this(source, ChunkPartitioner<T0>.CreateChunkSizeFunction(minChunkSize, maxChunkSize))
+  public ChunkPartitioner(IEnumerable<TSource> source, int minChunkSize, int maxChunkSize)
+    : this(source, ChunkPartitioner<TSource>.CreateChunkSizeFunction(minChunkSize, maxChunkSize))
   {
     // This check runs only after the chained constructor has completed, so a null source is
     // reported before a bad range.
@@ -49,24 +49,24 @@ internal sealed class ChunkPartitioner<T0> : OrderablePartitioner<T0>
 
   private static Func<int, int> CreateChunkSizeFunction(int minChunkSize, int maxChunkSize)
   {
-    return new Func<int, int>(new ChunkPartitioner<T0>.ChunkSizeBounds()
+    return new Func<int, int>(new ChunkPartitioner<TSource>.ChunkSizeBounds()
     {
       minChunkSize = minChunkSize,
       maxChunkSize = maxChunkSize
     }.ComputeChunkSize);
   }
 
-  public override IList<IEnumerator<KeyValuePair<long, T0>>> GetOrderablePartitions(int partitionCount)
+  public override IList<IEnumerator<KeyValuePair<long, TSource>>> GetOrderablePartitions(int partitionCount)
   {
     if (partitionCount <= 0)
     {
         var exststr4 = ResourceStringDecoder.DecodeString(-325518643);
       throw new ArgumentOutOfRangeException(exststr4);
     }
-    IEnumerator<KeyValuePair<long, T0>>[] enumeratorArray = new IEnumerator<KeyValuePair<long, T0>>[partitionCount];
+    IEnumerator<KeyValuePair<long, TSource>>[] enumeratorArray = new IEnumerator<KeyValuePair<long, TSource>>[partitionCount];
     // Static partitions share one reference-counted source, so the source enumerator is disposed
     // when the last partition is disposed.
-    IEnumerable<KeyValuePair<long, T0>> partitionsInternal = this.CreateDynamicPartitions(true);
+    IEnumerable<KeyValuePair<long, TSource>> partitionsInternal = this.CreateDynamicPartitions(true);
     for (int index = 0; index < partitionCount; ++index)
       enumeratorArray[index] = partitionsInternal.GetEnumerator();
     return enumeratorArray;
@@ -80,16 +80,16 @@ internal sealed class ChunkPartitioner<T0> : OrderablePartitioner<T0>
     }
   }
 
-  public override IEnumerable<KeyValuePair<long, T0>> GetOrderableDynamicPartitions()
+  public override IEnumerable<KeyValuePair<long, TSource>> GetOrderableDynamicPartitions()
   {
     // Dynamic partitions are not reference-counted; the source enumerator is released only when
     // this enumerable itself is disposed.
-    return new ChunkPartitioner<T0>.DynamicPartitionEnumerable(this, false);
+    return new ChunkPartitioner<TSource>.DynamicPartitionEnumerable(this, false);
   }
 
-  private IEnumerable<KeyValuePair<long, T0>> CreateDynamicPartitions(bool referenceCounted)
+  private IEnumerable<KeyValuePair<long, TSource>> CreateDynamicPartitions(bool referenceCounted)
   {
-    return new ChunkPartitioner<T0>.DynamicPartitionEnumerable(this, referenceCounted);
+    return new ChunkPartitioner<TSource>.DynamicPartitionEnumerable(this, referenceCounted);
   }
 
   private sealed class ValueHolder
@@ -126,18 +126,18 @@ internal sealed class ChunkPartitioner<T0> : OrderablePartitioner<T0>
     }
   }
 
-  private sealed class DynamicPartitionEnumerable : IEnumerable<KeyValuePair<long, T0>>, System.Collections.IEnumerable, IDisposable
+  private sealed class DynamicPartitionEnumerable : IEnumerable<KeyValuePair<long, TSource>>, System.Collections.IEnumerable, IDisposable
   {
     private readonly object syncRoot = new object();
-    private readonly ChunkPartitioner<T0> owner;
-    private readonly IEnumerator<T0> sharedEnumerator;
+    private readonly ChunkPartitioner<TSource> owner;
+    private readonly IEnumerator<TSource> sharedEnumerator;
     private long lastIndex;
     private int activeCount;
     private bool exhausted;
     private bool disposed;
     private bool referenceCounted;
 
-    public DynamicPartitionEnumerable(ChunkPartitioner<T0> owner, bool referenceCounted)
+    public DynamicPartitionEnumerable(ChunkPartitioner<TSource> owner, bool referenceCounted)
     {
       if (owner == null)
       {
@@ -155,14 +155,14 @@ internal sealed class ChunkPartitioner<T0> : OrderablePartitioner<T0>
       return this.GetEnumerator();
     }
 
-    public IEnumerator<KeyValuePair<long, T0>> GetEnumerator()
+    public IEnumerator<KeyValuePair<long, TSource>> GetEnumerator()
     {
       if (this.referenceCounted)
         Interlocked.Increment(ref this.activeCount);
-      return new ChunkPartitioner<T0>.DynamicPartitionEnumerable.PartitionEnumerator(this);
+      return new ChunkPartitioner<TSource>.DynamicPartitionEnumerable.PartitionEnumerator(this);
     }
 
-    private void UnregisterEnumerator(ChunkPartitioner<T0>.DynamicPartitionEnumerable.PartitionEnumerator enumerator)
+    private void UnregisterEnumerator(ChunkPartitioner<TSource>.DynamicPartitionEnumerable.PartitionEnumerator enumerator)
     {
       if (!this.referenceCounted || Interlocked.Decrement(ref this.activeCount) != 0)
         return;
@@ -178,15 +178,15 @@ internal sealed class ChunkPartitioner<T0> : OrderablePartitioner<T0>
       this.disposed = true;
     }
 
-    internal sealed class PartitionEnumerator : IEnumerator<KeyValuePair<long, T0>>, System.Collections.IEnumerator, IDisposable
+    internal sealed class PartitionEnumerator : IEnumerator<KeyValuePair<long, TSource>>, System.Collections.IEnumerator, IDisposable
     {
-      private List<KeyValuePair<long, T0>> buffer = new List<KeyValuePair<long, T0>>();
-      private ChunkPartitioner<T0>.DynamicPartitionEnumerable owner;
+      private List<KeyValuePair<long, TSource>> buffer = new List<KeyValuePair<long, TSource>>();
+      private ChunkPartitioner<TSource>.DynamicPartitionEnumerable owner;
       private int position;
       private int lastChunkSize;
       private bool disposed;
 
-      public PartitionEnumerator(ChunkPartitioner<T0>.DynamicPartitionEnumerable owner)
+      public PartitionEnumerator(ChunkPartitioner<TSource>.DynamicPartitionEnumerable owner)
       {
         if (owner == null)
         {
@@ -200,8 +200,7 @@ internal sealed class ChunkPartitioner<T0> : OrderablePartitioner<T0>
       {
           if (this.disposed)
           {
-              var exststr7 = this.GetType().Name;
-              throw new ObjectDisposedException(exststr7);
+              throw new ObjectDisposedException(this.GetType().Name);
           }
         // Items already buffered are served without taking the shared lock; the lock is needed
         // only to refill the buffer.
@@ -237,13 +236,13 @@ internal sealed class ChunkPartitioner<T0> : OrderablePartitioner<T0>
               return this.buffer.Count > 0;
             }
             this.owner.lastIndex = this.owner.lastIndex + 1L;
-            this.buffer.Add(new KeyValuePair<long, T0>(this.owner.lastIndex, this.owner.sharedEnumerator.Current));
+            this.buffer.Add(new KeyValuePair<long, TSource>(this.owner.lastIndex, this.owner.sharedEnumerator.Current));
           }
         }
         return true;
       }
 
-      public KeyValuePair<long, T0> Current
+      public KeyValuePair<long, TSource> Current
       {
         get
         {
