@@ -18,52 +18,52 @@ internal sealed class AesFileCipher : CipherBase, IFileCipher
 
 	public void AddProgress(ProgressHandler value)
 	{
-		ProgressHandler progressChangedEventHandler = progressHandler;
-		ProgressHandler progressChangedEventHandler2;
+		ProgressHandler currentHandler = progressHandler;
+		ProgressHandler expectedHandler;
 		do
 		{
-			progressChangedEventHandler2 = progressChangedEventHandler;
-			ProgressHandler value2 = (ProgressHandler)Delegate.Combine(progressChangedEventHandler2, value);
-			progressChangedEventHandler = Interlocked.CompareExchange(ref progressHandler, value2, progressChangedEventHandler2);
+			expectedHandler = currentHandler;
+			ProgressHandler updatedHandler = (ProgressHandler)Delegate.Combine(expectedHandler, value);
+			currentHandler = Interlocked.CompareExchange(ref progressHandler, updatedHandler, expectedHandler);
 		}
-		while (progressChangedEventHandler != progressChangedEventHandler2);
+		while (currentHandler != expectedHandler);
 	}
 
 	public void RemoveProgress(ProgressHandler value)
 	{
-		ProgressHandler progressChangedEventHandler = progressHandler;
-		ProgressHandler progressChangedEventHandler2;
+		ProgressHandler currentHandler = progressHandler;
+		ProgressHandler expectedHandler;
 		do
 		{
-			progressChangedEventHandler2 = progressChangedEventHandler;
-			ProgressHandler value2 = (ProgressHandler)Delegate.Remove(progressChangedEventHandler2, value);
-			progressChangedEventHandler = Interlocked.CompareExchange(ref progressHandler, value2, progressChangedEventHandler2);
+			expectedHandler = currentHandler;
+			ProgressHandler updatedHandler = (ProgressHandler)Delegate.Remove(expectedHandler, value);
+			currentHandler = Interlocked.CompareExchange(ref progressHandler, updatedHandler, expectedHandler);
 		}
-		while (progressChangedEventHandler != progressChangedEventHandler2);
+		while (currentHandler != expectedHandler);
 	}
 
 	public void EncryptFile(string inputFile, string outputFile, string key)
 	{
-		FileStream fileStream = null;
-		FileStream fileStream2 = null;
+		FileStream inputStream = null;
+		FileStream outputStream = null;
 		try
 		{
-			fileStream = new FileStream(inputFile, FileMode.Open);
-			fileStream2 = new FileStream(outputFile, FileMode.Create);
-			byte[] array = new byte[fileStream.Length];
-			fileStream.Read(array, 0, array.Length);
-			byte[] array2 = Encrypt(array, key);
-			fileStream2.Write(array2, 0, array2.Length);
+			inputStream = new FileStream(inputFile, FileMode.Open);
+			outputStream = new FileStream(outputFile, FileMode.Create);
+			byte[] inputBytes = new byte[inputStream.Length];
+			inputStream.Read(inputBytes, 0, inputBytes.Length);
+			byte[] encryptedBytes = Encrypt(inputBytes, key);
+			outputStream.Write(encryptedBytes, 0, encryptedBytes.Length);
 		}
 		finally
 		{
-			if (fileStream != null)
+			if (inputStream != null)
 			{
-				fileStream.Close();
+				inputStream.Close();
 			}
-			if (fileStream2 != null)
+			if (outputStream != null)
 			{
-				fileStream2.Close();
+				outputStream.Close();
 			}
 			if (progressArgs.Cancel)
 			{
@@ -74,26 +74,26 @@ internal sealed class AesFileCipher : CipherBase, IFileCipher
 
 	public void DecryptFile(string inputFile, string outputFile, string key)
 	{
-		FileStream fileStream = null;
-		FileStream fileStream2 = null;
+		FileStream inputStream = null;
+		FileStream outputStream = null;
 		try
 		{
-			fileStream = new FileStream(inputFile, FileMode.Open);
-			fileStream2 = new FileStream(outputFile, FileMode.Create);
-			byte[] array = new byte[fileStream.Length];
-			fileStream.Read(array, 0, array.Length);
-			byte[] array2 = Decrypt(array, key);
-			fileStream2.Write(array2, 0, array2.Length);
+			inputStream = new FileStream(inputFile, FileMode.Open);
+			outputStream = new FileStream(outputFile, FileMode.Create);
+			byte[] inputBytes = new byte[inputStream.Length];
+			inputStream.Read(inputBytes, 0, inputBytes.Length);
+			byte[] decryptedBytes = Decrypt(inputBytes, key);
+			outputStream.Write(decryptedBytes, 0, decryptedBytes.Length);
 		}
 		finally
 		{
-			if (fileStream != null)
+			if (inputStream != null)
 			{
-				fileStream.Close();
+				inputStream.Close();
 			}
-			if (fileStream2 != null)
+			if (outputStream != null)
 			{
-				fileStream2.Close();
+				outputStream.Close();
 			}
 			if (progressArgs.Cancel)
 			{
@@ -113,17 +113,17 @@ internal sealed class AesFileCipher : CipherBase, IFileCipher
 			bm(encryptionKey);
 		}
 		progressArgs.Cancel = false;
-		byte[] array = new byte[16];
-		byte[] array2 = new byte[bytesToEncrypt.Length + ((bytesToEncrypt.Length % 16 != 0) ? (16 - bytesToEncrypt.Length % 16) : 0)];
-		int num = bytesToEncrypt.Length / 16;
-		for (int i = 0; i < num; i++)
+		byte[] block = new byte[16];
+		byte[] output = new byte[bytesToEncrypt.Length + ((bytesToEncrypt.Length % 16 != 0) ? (16 - bytesToEncrypt.Length % 16) : 0)];
+		int blockCount = bytesToEncrypt.Length / 16;
+		for (int i = 0; i < blockCount; i++)
 		{
-			Array.Copy(bytesToEncrypt, i * 16, array, 0, 16);
-			Array.Copy(bm(array), 0, array2, i * 16, 16);
-			int num2 = i * 100 / num;
-			if (progressArgs.Percent != num2 && progressHandler != null)
+			Array.Copy(bytesToEncrypt, i * 16, block, 0, 16);
+			Array.Copy(bm(block), 0, output, i * 16, 16);
+			int percent = i * 100 / blockCount;
+			if (progressArgs.Percent != percent && progressHandler != null)
 			{
-				progressArgs.Percent = num2;
+				progressArgs.Percent = percent;
 				progressHandler(this, progressArgs);
 				if (progressArgs.Cancel)
 				{
@@ -131,19 +131,19 @@ internal sealed class AesFileCipher : CipherBase, IFileCipher
 				}
 			}
 		}
-		int num3 = bytesToEncrypt.Length % 16;
-		if (num3 > 0)
+		int remainder = bytesToEncrypt.Length % 16;
+		if (remainder > 0)
 		{
-			array = new byte[16];
-			Array.Copy(bytesToEncrypt, bytesToEncrypt.Length - num3, array, 0, num3);
-			Array.Copy(bm(array), 0, array2, array2.Length - 16, 16);
+			block = new byte[16];
+			Array.Copy(bytesToEncrypt, bytesToEncrypt.Length - remainder, block, 0, remainder);
+			Array.Copy(bm(block), 0, output, output.Length - 16, 16);
 		}
 		progressArgs.Percent = 100;
 		if (progressHandler != null)
 		{
 			progressHandler(this, progressArgs);
 		}
-		return array2;
+		return output;
 	}
 
 	public byte[] Decrypt(byte[] bytesToDecrypt, string encryptionKey)
@@ -157,17 +157,17 @@ internal sealed class AesFileCipher : CipherBase, IFileCipher
 			bm(encryptionKey);
 		}
 		progressArgs.Cancel = false;
-		byte[] array = new byte[16];
-		byte[] array2 = new byte[bytesToDecrypt.Length + ((bytesToDecrypt.Length % 16 != 0) ? (16 - bytesToDecrypt.Length % 16) : 0)];
-		int num = bytesToDecrypt.Length / 16;
-		for (int i = 0; i < num; i++)
+		byte[] block = new byte[16];
+		byte[] output = new byte[bytesToDecrypt.Length + ((bytesToDecrypt.Length % 16 != 0) ? (16 - bytesToDecrypt.Length % 16) : 0)];
+		int blockCount = bytesToDecrypt.Length / 16;
+		for (int i = 0; i < blockCount; i++)
 		{
-			Array.Copy(bytesToDecrypt, i * 16, array, 0, 16);
-			Array.Copy(bn(array), 0, array2, i * 16, 16);
-			int num2 = i * 100 / num;
-			if (progressArgs.Percent != num2 && progressHandler != null)
+			Array.Copy(bytesToDecrypt, i * 16, block, 0, 16);
+			Array.Copy(bn(block), 0, output, i * 16, 16);
+			int percent = i * 100 / blockCount;
+			if (progressArgs.Percent != percent && progressHandler != null)
 			{
-				progressArgs.Percent = num2;
+				progressArgs.Percent = percent;
 				progressHandler(this, progressArgs);
 				if (progressArgs.Cancel)
 				{
@@ -175,18 +175,18 @@ internal sealed class AesFileCipher : CipherBase, IFileCipher
 				}
 			}
 		}
-		int num3 = bytesToDecrypt.Length % 16;
-		if (num3 > 0)
+		int remainder = bytesToDecrypt.Length % 16;
+		if (remainder > 0)
 		{
-			array = new byte[16];
-			Array.Copy(bytesToDecrypt, bytesToDecrypt.Length - num3, array, 0, num3);
-			Array.Copy(bn(array), 0, array2, array2.Length - 16, 16);
+			block = new byte[16];
+			Array.Copy(bytesToDecrypt, bytesToDecrypt.Length - remainder, block, 0, remainder);
+			Array.Copy(bn(block), 0, output, output.Length - 16, 16);
 		}
 		progressArgs.Percent = 100;
 		if (progressHandler != null)
 		{
 			progressHandler(this, progressArgs);
 		}
-		return array2;
+		return output;
 	}
 }

@@ -8,40 +8,40 @@ namespace Dravenor.Security.Microsoft.CRC
 
 		public Crc32Calculator()
 		{
-			uint num = 3988292384u;
+			uint polynomial = 3988292384u;
 			table = new uint[256];
-			for (uint num2 = 0u; num2 < 256; num2++)
+			for (uint index = 0u; index < 256; index++)
 			{
-				uint num3 = num2;
-				for (uint num4 = 8u; num4 > 0; num4--)
+				uint crc = index;
+				for (uint bit = 8u; bit > 0; bit--)
 				{
-					if ((num3 & 1) == 1)
+					if ((crc & 1) == 1)
 					{
-						num3 = (num3 >> 1) ^ num;
+						crc = (crc >> 1) ^ polynomial;
 					}
 					else
 					{
-						num3 >>= 1;
+						crc >>= 1;
 					}
 				}
-				table[num2] = num3;
+				table[index] = crc;
 			}
 		}
 
 		public uint GetCrc32(Stream stream)
 		{
-			uint num = uint.MaxValue;
-			byte[] array = new byte[1024];
-			int num2;
-			int num3 = 1024;
-			for (num2 = stream.Read(array, 0, num3); num2 > 0; num2 = stream.Read(array, 0, num3))
+			uint crc = uint.MaxValue;
+			byte[] buffer = new byte[1024];
+			int bytesRead;
+			int bufferSize = 1024;
+			for (bytesRead = stream.Read(buffer, 0, bufferSize); bytesRead > 0; bytesRead = stream.Read(buffer, 0, bufferSize))
 			{
-				for (int i = 0; i < num2; i++)
+				for (int i = 0; i < bytesRead; i++)
 				{
-					num = (num >> 8) ^ table[(array[i] ^ num) & 0xFF];
+					crc = (crc >> 8) ^ table[(buffer[i] ^ crc) & 0xFF];
 				}
 			}
-			return ~num;
+			return ~crc;
 		}
 	}
 }

@@ -9,12 +9,12 @@ namespace Dravenor.Security.Microsoft.Cipher
 			string result = string.Empty;
 			try
 			{
-				char[] array = new char[plainText.Length];
+				char[] chars = new char[plainText.Length];
 				for (int i = 0; i < plainText.Length; i++)
 				{
-					array[i] = Convert.ToChar(Convert.ToInt32(Convert.ToChar(plainText[i])) + shiftCount);
+					chars[i] = Convert.ToChar(Convert.ToInt32(Convert.ToChar(plainText[i])) + shiftCount);
 				}
-				result = new string(array);
+				result = new string(chars);
 			}
 			catch (Exception)
 			{
@@ -27,12 +27,12 @@ namespace Dravenor.Security.Microsoft.Cipher
 			string result = string.Empty;
 			try
 			{
-				char[] array = new char[cipherText.Length];
+				char[] chars = new char[cipherText.Length];
 				for (int i = 0; i < cipherText.Length; i++)
 				{
-					array[i] = Convert.ToChar(Convert.ToInt32(Convert.ToChar(cipherText[i])) - shiftCount);
+					chars[i] = Convert.ToChar(Convert.ToInt32(Convert.ToChar(cipherText[i])) - shiftCount);
 				}
-				result = new string(array);
+				result = new string(chars);
 			}
 			catch (Exception)
 			{
