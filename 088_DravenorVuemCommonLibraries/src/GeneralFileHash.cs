@@ -221,9 +221,9 @@ namespace Dravenor.Vuem.Common.Libraries
             }
 
             // Any other hash type passes with any length.
-            if ((type == GeneralFileHashType.SHA256 && hash.Length != 32)
-                || (type == GeneralFileHashType.SHA256Flat && hash.Length != 32)
-                || (type == GeneralFileHashType.SHA1 && hash.Length != 20))
+            if ((type == GeneralFileHashType.SHA256 && hash.Length != SHA256DataLength)
+                || (type == GeneralFileHashType.SHA256Flat && hash.Length != SHA256FlatDataLength)
+                || (type == GeneralFileHashType.SHA1 && hash.Length != SHA1DataLength))
             {
                 throw new InvalidPolicyElementException("Hash data is invalid");
             }

@@ -26,17 +26,17 @@ namespace Dravenor.Vuem.Common.Libraries
                     // 32 random bytes give a 44-character Base64 string.
                     var buffer = new byte[32];
                     rng.GetBytes(buffer);
-                    var str = Convert.ToBase64String(buffer);
+                    var token = Convert.ToBase64String(buffer);
 
                     lock (syncHelper)
                     {
-                        if (tokenSet.Contains(str))
+                        if (tokenSet.Contains(token))
                         {
                             continue;
                         }
-                        tokenSet.Add(str);
+                        tokenSet.Add(token);
                     }
-                    return str;
+                    return token;
                 }
                 
             }

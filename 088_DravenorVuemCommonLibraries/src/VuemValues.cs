@@ -961,16 +961,16 @@ namespace Dravenor.Vuem.Common.Libraries
 
                         // The "as" cast gives null for any value that is not a multi-string, so a
                         // value of another registry type counts as no list.
-                        var array = key.GetValue(RegValues.ConnectorList) as string[];
+                        var connectorNames = key.GetValue(RegValues.ConnectorList) as string[];
 
-                        if (array == null)
+                        if (connectorNames == null)
                             return connectorList;
 
                         // Names are trimmed and blank entries removed. Duplicates are then dropped
                         // without regard to case, keeping the first spelling seen, and the rest
                         // sorted with the default string comparer. Example: { " b ", "A", "a", ""
                         // } gives { "A", "b" }.
-                        connectorList = array.Select(s => s.Trim()).Where(ddc => !string.IsNullOrWhiteSpace(ddc)).Distinct(StringComparer.InvariantCultureIgnoreCase).OrderBy(s => s).ToList();
+                        connectorList = connectorNames.Select(s => s.Trim()).Where(ddc => !string.IsNullOrWhiteSpace(ddc)).Distinct(StringComparer.InvariantCultureIgnoreCase).OrderBy(s => s).ToList();
                     }
                 }
                 catch (Exception)
@@ -1303,7 +1303,7 @@ namespace Dravenor.Vuem.Common.Libraries
                     // give null, so the result is 0, the same as for a missing key or text that
                     // does not parse.
                     return uint.TryParse(key?.GetValue(VuemServer.UploadFolderCleanIntervalVal) as string, out var value)
-                        ? (uint)value
+                        ? value
                         : 0;
                 }
             }
@@ -1322,7 +1322,7 @@ namespace Dravenor.Vuem.Common.Libraries
                     // Same rule as UploadFolderCleanInterval: only a string value that parses as a
                     // uint counts, and everything else gives 0.
                     return uint.TryParse(key?.GetValue(VuemServer.KeepFilesInUploadFolderVal) as string, out var value)
-                        ? (uint)value
+                        ? value
                         : 0;
                 }
             }

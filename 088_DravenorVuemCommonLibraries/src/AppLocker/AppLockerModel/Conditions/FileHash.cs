@@ -279,7 +279,7 @@ namespace Dravenor.Vuem.Common.Libraries.AppLocker.AppLockerModel.Conditions
         /// </summary>
         private static string HashDataToString(ICollection<byte> data)
         {
-            var hashString = new StringBuilder("0x");
+            var hashString = new StringBuilder(HexadecimalPrefix);
 
             foreach (var dataByte in data)
             {

@@ -47,7 +47,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
         {
             // Any non-zero value counts as true, matching the int columns in the bulk table, e.g.
             // 1 or -1 both give true, 0 gives false.
-            SetWildcardMatchingPath((bool)(v == 0 ? false : true));
+            SetWildcardMatchingPath(v == 0 ? false : true);
         }
 		/// <summary>
 		/// External getter for WildcardMatchingPath
@@ -84,7 +84,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
         public void SetExtSync_bool_CaseSensitiveMatchingPath(int v)
         {
             // Same int-to-bool rule as the wildcard setter: 0 is false, anything else is true.
-            SetCaseSensitiveMatchingPath((bool)(v == 0 ? false : true));
+            SetCaseSensitiveMatchingPath(v == 0 ? false : true);
         }
 		/// <summary>
 		/// External getter for CaseSensitiveMatchingPath

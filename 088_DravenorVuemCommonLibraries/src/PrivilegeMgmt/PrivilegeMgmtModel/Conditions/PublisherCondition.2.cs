@@ -46,7 +46,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
         {
             // 0 gives false, any other value true, matching the int storage of this flag in the
             // bulk table.
-            SetAppliesToFileVersionAsExtGreaterThan((bool)(v == 0 ? false : true));
+            SetAppliesToFileVersionAsExtGreaterThan(v == 0 ? false : true);
         }
         /// <summary>
         /// External getter for AppliesToFileVersionAsExtGreaterThan
@@ -83,7 +83,7 @@ namespace Dravenor.Vuem.Common.Libraries.PrivilegeMgmt.PrivilegeMgmtModel.Condit
         public void SetExtSync_bool_AppliesToFileVersionAsExtLessThan(int v)
         {
             // Same int-to-bool rule: 0 is false, anything else is true.
-            SetAppliesToFileVersionAsExtLessThan((bool)(v == 0 ? false : true));
+            SetAppliesToFileVersionAsExtLessThan(v == 0 ? false : true);
         }
         /// <summary>
         /// External getter for AppliesToFileVersionAsExtLessThan
