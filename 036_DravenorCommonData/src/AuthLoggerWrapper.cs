@@ -38,24 +38,24 @@ namespace Dravenor.Common.Data
                         }
                     case AuthLogLevel.Warning:
                         {
-                            ILogger logger2 = this.logger;
-                            if (logger2 == null)
+                            ILogger logger = this.logger;
+                            if (logger == null)
                             {
                                 return;
                             }
-                            logger2.AddWarning("Authentication", message);
+                            logger.AddWarning("Authentication", message);
                             return;
                         }
                     case AuthLogLevel.Error:
                         {
-                            ILogger logger3 = this.logger;
-                            if (logger3 == null)
+                            ILogger logger = this.logger;
+                            if (logger == null)
                             {
                                 return;
                             }
                             // Error messages go to AddException with only the message text, since
                             // no exception object is available.
-                            logger3.AddException("Authentication", message);
+                            logger.AddException("Authentication", message);
                             return;
                         }
                     default:

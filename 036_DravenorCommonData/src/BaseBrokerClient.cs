@@ -436,12 +436,12 @@ namespace Dravenor.Common.Data
                         // offline.
                         this.Logger.AddException(MiscUtils.GetCodePath(), exception.ToString());
                     }
-                    catch (Exception exception2)
+                    catch (Exception exception)
                     {
                         // Any other failure, including the invalid-token case, marks the connector
                         // offline before moving on.
                         ConnectorHelper.SetOffline(address);
-                        this.Logger.AddException(MiscUtils.GetCodePath(), exception2.ToString());
+                        this.Logger.AddException(MiscUtils.GetCodePath(), exception.ToString());
                     }
                     index++;
                     continue;

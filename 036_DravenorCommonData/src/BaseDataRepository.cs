@@ -611,13 +611,13 @@ namespace Dravenor.Common.Data
             // caller indefinitely.
             Task<Tuple<bool, string>> task = Task<Tuple<bool, string>>.Factory.StartNew((ado) =>
                 {
-                    var tmp = ado as ActiveDirectoryObject;
-                    if (tmp == null)
+                    var directoryObject = ado as ActiveDirectoryObject;
+                    if (directoryObject == null)
                         return new Tuple<bool, string>(false, string.Empty);
                     var result = string.Empty;
                     try
                     {
-                        result = tmp.Name;
+                        result = directoryObject.Name;
                     }
                     catch
                     {
