@@ -1072,20 +1072,14 @@ namespace Dravenor.Vuem.Agent.Monitoring.Controllers
             // year/day pair that never occurred simply yields empty hours, and those are skipped.
             foreach (var iYear in year)
             {
-                var year1 = iYear;
-
                 foreach (var iDay in day)
                 {
-                    var day1 = iDay;
-
-                    for (var hour1 = 0; hour1 < 24; hour1++)
+                    for (var hour = 0; hour < 24; hour++)
                     {
-                        var hour = hour1;
-
                         // Every hour rescans the whole cache, so the cost grows with years × days
                         // × 24 × entries.
-                        var hourList = uploadedData.Where(entry => GetSampleTime(entry).Year == year1
-                                                                   && GetSampleTime(entry).DayOfYear == day1
+                        var hourList = uploadedData.Where(entry => GetSampleTime(entry).Year == iYear
+                                                                   && GetSampleTime(entry).DayOfYear == iDay
                                                                    && GetSampleTime(entry).Hour == hour).ToList();
 
                         if (hourList.Count == 0)
@@ -1796,7 +1790,7 @@ namespace Dravenor.Vuem.Agent.Monitoring.Controllers
                     // replacing it.
                     var existingReport = uploadList.Where(report => report.AggregationGuid == aggregatedSessionGuid).FirstOrDefault();
 
-                    if ((object)existingReport != null)
+                    if (existingReport != null)
                     {
                         if (agentSettings.ServiceAdvancedOptions.AgentServiceDebugMode)
                         {

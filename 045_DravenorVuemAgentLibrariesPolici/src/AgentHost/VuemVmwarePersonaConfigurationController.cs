@@ -748,7 +748,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
         private void SetRedirectionDownloadDestination(RegistryKey w)
         {
             string downloadDestinationValue = CurrentSettings.FirstOrDefault(x => x.Name.ToLower() == "redirectiondownloaddestinationvalue").Value;
-            w.SetValue("RedirectionDownloadDestination", (uint)uint.Parse(downloadDestinationValue), RegistryValueKind.DWord);
+            w.SetValue("RedirectionDownloadDestination", uint.Parse(downloadDestinationValue), RegistryValueKind.DWord);
         }
 
         /// <summary>
@@ -795,7 +795,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Policies.Controllers.AgentHost
             if (MiscUtils.IntToBool(int.Parse(userStoreUserTitle)))
             {
                 w.SetValue("UserStoreUserTitle", userStoreHomeFolder, RegistryValueKind.String);
-                w.SetValue("UserStoreHomeDrive", (uint)uint.Parse(userStoreMSVC), RegistryValueKind.DWord);
+                w.SetValue("UserStoreHomeDrive", uint.Parse(userStoreMSVC), RegistryValueKind.DWord);
             }
             else
             {
