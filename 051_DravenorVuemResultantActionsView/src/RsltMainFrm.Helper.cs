@@ -30,7 +30,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
       var extTasks = _agentSettings.DataRepository.GetVuemExtTasksList().ToList();
       var agpList = _agentSettings.DataRepository
         .GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name)
-        .Where(t => t.ActionType == 8).ToList();
+        .Where(t => t.ActionType == (int)VuemValues.ActionType.ExtTasks).ToList();
       var ioaglst = new List<VUEMAssignedActionGroupProperty>();
       // Keeps only the first property for each IdAction, so an action listed several times for
       // this item yields one node. A later duplicate's other fields are discarded.
@@ -180,7 +180,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
       var fileSystemOps = _agentSettings.DataRepository.GetVuemFileSystemOpsList().ToList();
       var agpList = _agentSettings.DataRepository
         .GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name)
-        .Where(t => t.ActionType == 9).ToList();
+        .Where(t => t.ActionType == (int)VuemValues.ActionType.FileSystemOps).ToList();
       var ioaglst = new List<VUEMAssignedActionGroupProperty>();
       // Keeps only the first property for each IdAction, so an operation listed several times
       // yields one node.
@@ -321,7 +321,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
       var userDsns = _agentSettings.DataRepository.GetVuemUserDsNsList().ToList();
       var agpList = _agentSettings.DataRepository
         .GetVuemUserAssignedActionGroupsPropertiesList(item.Key.Name)
-        .Where(t => t.ActionType == 10).ToList();
+        .Where(t => t.ActionType == (int)VuemValues.ActionType.UserDSNs).ToList();
       var ioaglst = new List<VUEMAssignedActionGroupProperty>();
       // Keeps only the first property for each IdAction, so a DSN listed several times yields one
       // node.

@@ -249,16 +249,16 @@ namespace Dravenor.Vuem.ResultantActionsViewer
             }
             //sort list
             apList.Sort((s1, s2) => string.Compare(s1.Name, s2.Name, StringComparison.Ordinal));
-            foreach (var item1 in apList)
+            foreach (var application in apList)
             {
                 // Parent icon: 249 for Maintenance, 250 for Disabled, otherwise 248.
                 TreeNode parentNode = new TreeNode
                 {
-                    Name = item1.Name,
-                    Text = item1.Name,
-                    Tag = item1.IdApplication,
-                    ImageIndex = item1.State == (int)VUEMItemState.Maintenance ? 249 : ((item1.State == (int)VUEMItemState.Disabled) ? 250 : 248),
-                    SelectedImageIndex = item1.State == (int)VUEMItemState.Maintenance ? 249 : ((item1.State == (int)VUEMItemState.Disabled) ? 250 : 248)
+                    Name = application.Name,
+                    Text = application.Name,
+                    Tag = application.IdApplication,
+                    ImageIndex = application.State == (int)VUEMItemState.Maintenance ? 249 : ((application.State == (int)VUEMItemState.Disabled) ? 250 : 248),
+                    SelectedImageIndex = application.State == (int)VUEMItemState.Maintenance ? 249 : ((application.State == (int)VUEMItemState.Disabled) ? 250 : 248)
                 };
 
                 TreeNode itemNode = new TreeNode();
@@ -285,15 +285,15 @@ namespace Dravenor.Vuem.ResultantActionsViewer
 
                 childNodeC.ImageIndex = 211;
                 childNodeC.SelectedImageIndex = 211;
-                childNodeC.Tag = "AppType" + item1.AppType;
-                childNodeC.Text = "App Type : " + item1.AppType;
+                childNodeC.Tag = "AppType" + application.AppType;
+                childNodeC.Text = "App Type : " + application.AppType;
                 font = new Font("Microsoft Sans Serif", 8, FontStyle.Italic);
                 childNodeC.NodeFont = font;
 
                 childNodeD.ImageIndex = 211;
                 childNodeD.SelectedImageIndex = 211;
-                childNodeD.Tag = "ActionType" + item1.ActionType;
-                childNodeD.Text = "Action Type : " + item1.ActionType;
+                childNodeD.Tag = "ActionType" + application.ActionType;
+                childNodeD.Text = "Action Type : " + application.ActionType;
                 font = new Font("Microsoft Sans Serif", 8, FontStyle.Italic);
                 childNodeD.NodeFont = font;
 
@@ -301,13 +301,13 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                 // Tag 0 when it is not. The two checks are complementary, so exactly one branch
                 // runs.
                 childNodeE.Text = "Create Desktop";
-                if (item1.isDesktop == 0)
+                if (application.isDesktop == 0)
                 {
                     childNodeE.ImageIndex = 215;
                     childNodeE.SelectedImageIndex = 215;
                     childNodeE.Tag = 0;
                 }
-                if (item1.isDesktop != 0)
+                if (application.isDesktop != 0)
                 {
                     childNodeE.ImageIndex = 244;
                     childNodeE.SelectedImageIndex = 244;
@@ -315,13 +315,13 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                 }
 
                 childNodeF.Text = "Create Quick Launch";
-                if (item1.isQuickLaunch == 0)
+                if (application.isQuickLaunch == 0)
                 {
                     childNodeF.ImageIndex = 215;
                     childNodeF.SelectedImageIndex = 215;
                     childNodeF.Tag = 0;
                 }
-                if (item1.isQuickLaunch != 0)
+                if (application.isQuickLaunch != 0)
                 {
                     childNodeF.ImageIndex = 244;
                     childNodeF.SelectedImageIndex = 244;
@@ -329,13 +329,13 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                 }
 
                 childNodeH.Text = "Create Start Menu";
-                if (item1.isStartMenu == 0)
+                if (application.isStartMenu == 0)
                 {
                     childNodeH.ImageIndex = 215;
                     childNodeH.SelectedImageIndex = 215;
                     childNodeH.Tag = 0;
                 }
-                if (item1.isStartMenu != 0)
+                if (application.isStartMenu != 0)
                 {
                     childNodeH.ImageIndex = 244;
                     childNodeH.SelectedImageIndex = 244;
@@ -343,13 +343,13 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                 }
 
                 childNodeJ.Text = "Pin To TaskBar";
-                if (item1.isPinToTaskBar == 0)
+                if (application.isPinToTaskBar == 0)
                 {
                     childNodeJ.ImageIndex = 215;
                     childNodeJ.SelectedImageIndex = 215;
                     childNodeJ.Tag = 0;
                 }
-                if (item1.isPinToTaskBar != 0)
+                if (application.isPinToTaskBar != 0)
                 {
                     childNodeJ.ImageIndex = 244;
                     childNodeJ.SelectedImageIndex = 244;
@@ -357,13 +357,13 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                 }
 
                 childNodeK.Text = "Pin To Start Menu";
-                if (item1.isPinToStartMenu == 0)
+                if (application.isPinToStartMenu == 0)
                 {
                     childNodeK.ImageIndex = 215;
                     childNodeK.SelectedImageIndex = 215;
                     childNodeK.Tag = 0;
                 }
-                if (item1.isPinToStartMenu != 0)
+                if (application.isPinToStartMenu != 0)
                 {
                     childNodeK.ImageIndex = 244;
                     childNodeK.SelectedImageIndex = 244;
@@ -372,7 +372,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                 // This must come after the Pin To TaskBar and Pin To Start Menu nodes are set. For
                 // Metro apps and URLs it overrides them with image 202 and Tag 0 whatever the
                 // stored flags say, and it removes their context menus.
-                if (item1.AppType == (int)VUEMApplication.AppTypeEnum.MetroApp || item1.AppType == (int)VUEMApplication.AppTypeEnum.Url)
+                if (application.AppType == (int)VUEMApplication.AppTypeEnum.MetroApp || application.AppType == (int)VUEMApplication.AppTypeEnum.Url)
                 {
                     childNodeJ.ImageIndex = 202;
                     childNodeJ.SelectedImageIndex = 202;
@@ -385,13 +385,13 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                 }
 
                 childNodeI.Text = "Auto Start";
-                if (item1.isAutoStart == 0)
+                if (application.isAutoStart == 0)
                 {
                     childNodeI.ImageIndex = 215;
                     childNodeI.SelectedImageIndex = 215;
                     childNodeI.Tag = 0;
                 }
-                if (item1.isAutoStart != 0)
+                if (application.isAutoStart != 0)
                 {
                     childNodeI.ImageIndex = 244;
                     childNodeI.SelectedImageIndex = 244;
@@ -443,7 +443,7 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                     newList.Add(temp);
                 }
             }
-            List<VUEMUserAssignedPrinter> apList = new List<VUEMUserAssignedPrinter>();
+            List<VUEMUserAssignedPrinter> printerList = new List<VUEMUserAssignedPrinter>();
             foreach (var agProperty in newList)
             {
                 // First throws InvalidOperationException if no printer has the action id, which
@@ -470,22 +470,22 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                     RevisionId = actionGroupItem.RevisionId
                 };
                 // This keeps one entry per IdPrinter.
-                if (!apList.Any(t => t.IdPrinter == newAddedAction.IdPrinter))
+                if (!printerList.Any(t => t.IdPrinter == newAddedAction.IdPrinter))
                 {
-                    apList.Add(newAddedAction);
+                    printerList.Add(newAddedAction);
                 }
             }
             //sort list
-            apList.Sort((s1, s2) => string.Compare(s1.Name, s2.Name, StringComparison.Ordinal));
+            printerList.Sort((s1, s2) => string.Compare(s1.Name, s2.Name, StringComparison.Ordinal));
 
-            foreach (var item1 in apList)
+            foreach (var printer in printerList)
             {
                 TreeNode parentNode = new TreeNode
                 {
                     ImageIndex = 59,
                     SelectedImageIndex = 59,
-                    Tag = item1.IdPrinter,
-                    Text = item1.Name
+                    Tag = printer.IdPrinter,
+                    Text = printer.Name
                 };
 
                 TreeNode itemNode = new TreeNode();
@@ -502,8 +502,8 @@ namespace Dravenor.Vuem.ResultantActionsViewer
 
                 childNodeC.ImageIndex = 211;
                 childNodeC.SelectedImageIndex = 211;
-                childNodeC.Tag = "ActionType" + item1.ActionType;
-                childNodeC.Text = "Action Type : " + item1.ActionType;
+                childNodeC.Tag = "ActionType" + printer.ActionType;
+                childNodeC.Text = "Action Type : " + printer.ActionType;
                 font = new Font("Microsoft Sans Serif", 8, FontStyle.Italic);
                 childNodeC.NodeFont = font;
 
@@ -511,13 +511,13 @@ namespace Dravenor.Vuem.ResultantActionsViewer
                 // isDefault is compared to PrinterDefaultType values rather than to zero. If the
                 // masked value equals neither False nor True, both branches are skipped and the
                 // node keeps its default image and a null Tag.
-                if (item1.isDefault == (int)VUEMPrinter.PrinterDefaultType.False)
+                if (printer.isDefault == (int)VUEMPrinter.PrinterDefaultType.False)
                 {
                     childNodeD.ImageIndex = 215;
                     childNodeD.SelectedImageIndex = 215;
                     childNodeD.Tag = (int)VUEMPrinter.PrinterDefaultType.False;
                 }
-                if (item1.isDefault == (int)VUEMPrinter.PrinterDefaultType.True)
+                if (printer.isDefault == (int)VUEMPrinter.PrinterDefaultType.True)
                 {
                     childNodeD.ImageIndex = 244;
                     childNodeD.SelectedImageIndex = 244;
