@@ -215,7 +215,7 @@ namespace GfxStatusIndicator
             screen = Screen.PrimaryScreen;
             // The midpoint value is discarded because pivot is overwritten by the snapped mouse Y
             // below.
-            pivot = (int)(this.splitOrientation) == (int)Orientation.Horizontal ? (splittedVirtualDisplay.LayoutRect.Top + splittedVirtualDisplay.LayoutRect.Bottom) / 2 : (splittedVirtualDisplay.LayoutRect.Left + splittedVirtualDisplay.LayoutRect.Right) / 2; 
+            pivot = this.splitOrientation == Orientation.Horizontal ? (splittedVirtualDisplay.LayoutRect.Top + splittedVirtualDisplay.LayoutRect.Bottom) / 2 : (splittedVirtualDisplay.LayoutRect.Left + splittedVirtualDisplay.LayoutRect.Right) / 2; 
 
             /* Snapping is required to avoid pixel level glitches, snapping location(mouseMove),
                splittingFraction could avoid it.

@@ -146,7 +146,7 @@ namespace GfxStatusIndicator
                     sa.nLength = (uint)Marshal.SizeOf(sa);
 
                     // SecurityIdentification = 1, TokenPrimary = 1
-                    retVal = DuplicateTokenEx(token, TOKEN_QUERY | TOKEN_DUPLICATE | TOKEN_ASSIGN_PRIMARY, ref sa, (int)1, (int)1, ref primaryToken);
+                    retVal = DuplicateTokenEx(token, TOKEN_QUERY | TOKEN_DUPLICATE | TOKEN_ASSIGN_PRIMARY, ref sa, 1, 1, ref primaryToken);
 
                     // Close original token handle
                     CloseHandle(token);

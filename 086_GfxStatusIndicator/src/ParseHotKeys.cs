@@ -51,22 +51,22 @@ namespace GfxStatusIndicator
                 // gives 1|4 = 5. A value other than "1" leaves the bit clear and is not an error.
                 if (keys[0].ToUpperInvariant() == "A" && keys[1] == "1")
                 {
-                    iHotKeyModifier |= (uint)(1);
+                    iHotKeyModifier |= (uint)KeyModifiers.Alt;
                 }
 
                 if (keys[0].ToUpperInvariant() == "C" && keys[1] == "1")
                 {
-                    iHotKeyModifier |= (uint)(2);
+                    iHotKeyModifier |= (uint)KeyModifiers.Control;
                 }
 
                 if (keys[0].ToUpperInvariant() == "S" && keys[1] == "1")
                 {
-                    iHotKeyModifier |= (uint)(4);
+                    iHotKeyModifier |= (uint)KeyModifiers.Shift;
                 }
 
                 if (keys[0].ToUpperInvariant() == "W" && keys[1] == "1")
                 {
-                    iHotKeyModifier |= (uint)(8);
+                    iHotKeyModifier |= (uint)KeyModifiers.Windows;
                 }
 
                 // Only the last K entry counts. If there is no K entry, key stays null and the

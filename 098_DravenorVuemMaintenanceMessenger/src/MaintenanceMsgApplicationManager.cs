@@ -49,7 +49,7 @@ namespace Dravenor.Vuem.MaintenanceMessenger
             DevExpressHelper.ApplyThemeFromRegistry();
 
             //-------MaintenanceMessengerItem settings------------
-            var agentSettings = new AgentSettings((ILogger)new Logger())
+            var agentSettings = new AgentSettings(new Logger())
             {
                 RuntimeValues = {ComponentsPath = AssemblyDirectory}
             };
