@@ -58,10 +58,10 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             // later WaitOne can re-arm the timer without seeing a finished state.
             lock (_finalizeLocker)
             {
-                IsEmpty(false);
+                SetEmpty(false);
                 //Don't set to AutoInstant because we wanna lock after change. 
                 //Instant = we continue before timer is done, no so accurate.
-                _waitLoopTimer = new Timer(IsEmpty, null, 0, Timeout.Infinite);
+                _waitLoopTimer = new Timer(SignalWaitLoop, null, 0, Timeout.Infinite);
             }
         }
 
@@ -77,7 +77,7 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             return (Interlocked.CompareExchange(ref _empty, 1, 1) == 1);
         }
 
-        private void IsEmpty(bool isEmpty)
+        private void SetEmpty(bool isEmpty)
         {
             Interlocked.Exchange(ref _empty, isEmpty ? 1 : 0);
         }
@@ -272,12 +272,12 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
                     // concurrent WaitOne cannot re-arm it afterwards.
                     _waitLoopTimer.Change(-1, -1);
                     _waitLoopTimer.Dispose();
-                    IsEmpty(true);
+                    SetEmpty(true);
                 }
             }
         }
       
-        private void IsEmpty(object e)
+        private void SignalWaitLoop(object e)
         {
             _waitLoop.Set();
         }
@@ -296,7 +296,7 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             // timer.
             lock (_finalizeLocker)
             {
-                //can be switched to False in IsEmpty(True)...
+                //can be switched to False in SetEmpty(True)...
                 if (!IsEmpty())
                     _waitLoopTimer.Change(100, Timeout.Infinite);
             }
@@ -431,12 +431,12 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
             var timeout = 0;
 
             //Get Ie4uinit access
-            var regKey1 =
+            var userRunOnceKey =
                 Registry.Users.OpenSubKey(_userSid.Value +
                                           @"\Software\Microsoft\Windows\CurrentVersion\Explorer\RunOnce");
             var valueStringBefore = string.Empty;
-            if (regKey1 != null)
-                valueStringBefore = (string)regKey1.GetValue("IE4_Nogrigri", string.Empty);
+            if (userRunOnceKey != null)
+                valueStringBefore = (string)userRunOnceKey.GetValue("IE4_Nogrigri", string.Empty);
 
             var valueStringAfter = string.Empty;
             using (var regKey = Registry.LocalMachine.OpenSubKey(

@@ -158,7 +158,7 @@ namespace Profile.Container.Controllers
                     DateTime UploadTime = DateTime.UtcNow;
 
                     //get only non-agged current entries.
-                    List<ProfileContainerMonitoringStatisticInternal> userEntries = _profileContainerStats.Where(e => activeSession.Contains(e.Value.Agid) && e.Value.Agid != 0).Select(e => e.Value).ToList();
+                    List<ProfileContainerMonitoringStatisticInternal> userEntries = _profileContainerStats.Where(e => activeSession.Contains(e.Value.SessionId) && e.Value.SessionId != 0).Select(e => e.Value).ToList();
                     if (userEntries.Count() > 0)
                     {
                         try
@@ -251,9 +251,9 @@ namespace Profile.Container.Controllers
                     {
                         DateTime UploadTime = DateTime.UtcNow;
                         // Removes entries whose session id no longer appears in the WTS
-                        // enumeration, so the cache follows logoffs. Entries with Agid 0 are never
+                        // enumeration, so the cache follows logoffs. Entries with SessionId 0 are never
                         // removed here.
-                        foreach (string session in _profileContainerStats.Where(e => !activeSession.Contains(e.Value.Agid) && e.Value.Agid != 0).Select(e => e.Key).ToList())
+                        foreach (string session in _profileContainerStats.Where(e => !activeSession.Contains(e.Value.SessionId) && e.Value.SessionId != 0).Select(e => e.Key).ToList())
                         {
                             _profileContainerStats.Remove(session);
                         }

@@ -4,14 +4,14 @@ using Dravenor.Vuem.Common.Libraries;
 namespace Profile.Container.Controllers
 {
     /// <summary>
-    /// One logon in the ProfileContainerController cache: the user, the session id (Agid), the
+    /// One logon in the ProfileContainerController cache: the user, the session id (SessionId), the
     /// measured volumes, the aggregation guid of the logon's reports (agid) and the last upload.
     /// </summary>
     internal struct ProfileContainerMonitoringStatisticInternal
     {
         public string userSid;
         public string userName;
-        public uint Agid;
+        public uint SessionId;
         public NewProfileContainerMonitoringStatistic profileContainerMonitoringStatistic;
         public Guid agid;
         public DateTime LastUpdateTime;
@@ -20,7 +20,7 @@ namespace Profile.Container.Controllers
         {
             userSid = usersid;
             userName = username;
-            Agid = session;
+            SessionId = session;
             profileContainerMonitoringStatistic = stats;
             agid = aggregationGuid;
             LastUpdateTime = time;
