@@ -348,7 +348,7 @@ namespace Obrotro.Wem.DBSync.Client.Agent
                     string fileName = changes.GenerateNewFileName(changes.BatchIndex.ToString());
 
                     // more secure to use the batchinfo.GetDirectoryFullPath() has the tmp directory can
-                    // be different from configuration (c.f issue #87)
+                    // be different from configuration
                     string fullPath = Path.Combine(changes.GetDirectoryFullPath(), fileName);
 
                     // BPI contains either DmSet or BatchFileName

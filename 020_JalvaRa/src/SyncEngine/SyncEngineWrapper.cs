@@ -67,7 +67,7 @@ namespace JalvaRa.SyncEngine
         SfError_ZoneLogonFailure,
         SfError_NotAllowed,
         SfError_NetworkUnavailable,
-        SFError_FailedToGetDistributedNotification,  //bug #163289
+        SFError_FailedToGetDistributedNotification,
         SfError_CICOConflict,
         SfError_RemoteWipeInitiated,
         SfError_FileTooLarge,

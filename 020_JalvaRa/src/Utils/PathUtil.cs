@@ -16,10 +16,9 @@ namespace JalvaRa.Utils
             // new Uri(path) needs an absolute path or file URI and throws on a relative one.
             // Trailing separators are trimmed and the result is lowercased. Example: "C:\Data\"
             // gives "c:\data". A drive root such as "C:\" loses its backslash and becomes "c:".
-            string path2 = Path.GetFullPath(new Uri(path).LocalPath)
+            return Path.GetFullPath(new Uri(path).LocalPath)
                 .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
                 .ToLowerInvariant();
-            return path2;
         }
     }
    

@@ -52,7 +52,7 @@ namespace JalvaRa.FileSystem.Mono
             // the UTC epoch.
             unixEpoch = new DateTime(1970,1,1);
             unixEpochInTicks = unixEpoch.Ticks;
-            ticksPerSecond = (long)System.TimeSpan.TicksPerSecond;
+            ticksPerSecond = System.TimeSpan.TicksPerSecond;
         }
 
         /// <summary>

@@ -789,17 +789,17 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
         /// </summary>
         public void UpdateIsolationGroups()
         {
-            var powerShellHelper = new IsolationGroupHelper(RunScript);
-            var connectionGroupsFromClient = powerShellHelper.GetExistingConnectionGroupsOnMachine();
+            var isolationGroupHelper = new IsolationGroupHelper(RunScript);
+            var connectionGroupsFromClient = isolationGroupHelper.GetExistingConnectionGroupsOnMachine();
             var connectionGroupsFromRegistry = IsolationGroupHelper.GetIsolationGroupsFromRegistry();
             // Client groups not present in the registry set are removed first, then each registry
             // group is synced. The list passed by ref is updated as groups change.
-            powerShellHelper.RemoveRedundantIsolationGroupsOnVda(connectionGroupsFromClient, connectionGroupsFromRegistry);
+            isolationGroupHelper.RemoveRedundantIsolationGroupsOnVda(connectionGroupsFromClient, connectionGroupsFromRegistry);
             foreach (var connectionGroupFromRegistry in connectionGroupsFromRegistry)
             {
                 // First() throws on a registry group with no packages.
                 var package = connectionGroupFromRegistry.Packages.First();
-                powerShellHelper.SyncIsolationGroup(connectionGroupFromRegistry, package, ref connectionGroupsFromClient);
+                isolationGroupHelper.SyncIsolationGroup(connectionGroupFromRegistry, package, ref connectionGroupsFromClient);
             }
         }
         #endregion
@@ -909,11 +909,11 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                 // trigger a cleanup of the legacy cache paths first, this needs to be done only once per VDA version uprade (MCS or PVS image)
 
                 var legacyAppvCachePath = Path.Combine(SingleAdminHelper.GetTempPath, @"ObrotroAppVPkgCache");
-                var powerShellHelper = new IsolationGroupHelper(RunScript);
-                var powerShellHelper1 = new PowerShellHelper(RunScript);
+                var isolationGroupHelper = new IsolationGroupHelper(RunScript);
+                var powerShellHelper = new PowerShellHelper(RunScript);
 
                 // Get the existing isolation groups
-                var connectionGroupsFromClient = powerShellHelper.GetExistingConnectionGroupsOnMachine();
+                var connectionGroupsFromClient = isolationGroupHelper.GetExistingConnectionGroupsOnMachine();
                 var messagesEventLogs = PowerShellHelper.GetRegistryBinaryObjectStrings(BlobType.ApplicationStartDetails);
 
                 Logger.LogMessage(string.Format(CultureInfo.InvariantCulture, "Checking for legacy cache folder: {0}", legacyAppvCachePath));
@@ -1020,7 +1020,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                 // Cleanup stops whenever any dual-admin entry exists or a publishing server is
                 // configured. In those setups packages may have been added outside the
                 // single-admin list, and removing them could remove something still wanted.
-                if (PowerShellHelper.GetRegistryBinaryObjectStrings(BlobType.AppVServers).Any() || powerShellHelper1.HasAppVPublishingServerConfigured())
+                if (PowerShellHelper.GetRegistryBinaryObjectStrings(BlobType.AppVServers).Any() || powerShellHelper.HasAppVPublishingServerConfigured())
                 {
                     Logger.LogMessage(string.Format(CultureInfo.InvariantCulture, "Cannot determine if packages are added by dual or single admin, aborting cleanup...")); 
                     return;
@@ -1030,9 +1030,9 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                 // cleanup candidates. Except relies on AppVApplication equality, so whatever that
                 // type compares decides which packages count as matching.
                 var communicatedPackages = messagesEventLogs.Select(o => new AppVApplication(o));
-                foreach (var appVApplication in powerShellHelper1.ExistingPackages.Except(communicatedPackages))
+                foreach (var appVApplication in powerShellHelper.ExistingPackages.Except(communicatedPackages))
                 {
-                    // XD-4261 - Need to check if the package is being used first.
+                    // Need to check if the package is being used first.
                     if (SingleAdminHelper.IsPackageBeingUsedByXD(new Collection<string>(messagesEventLogs), appVApplication, new Collection<IsolationGroup>(connectionGroupsFromClient)))
                     {
                         Logger.LogMessage(
@@ -1193,7 +1193,6 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                 var stillReferenced = IsolationGroupHelper.IsApplicationInIsolationGroups(packageGuid, versionGuid, existingIsolationGroups);
                 if (applicationStartDetails.Any())
                 {
-                    // XD-4040
                     inUseByCAG = applicationStartDetails.FirstOrDefault(asd =>
                     {
                         var app = new AppVApplication(asd);
@@ -1270,7 +1269,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
                 }
                 Logger.LogMessage(string.Format(CultureInfo.InvariantCulture, @" Calling Pipeline Invoke for script: {0}", script));
                 
-                // Ref bug #1067128 - Need to import the appv module, since all dependecies will be loaded by now.
+                // Need to import the appv module, since all dependecies will be loaded by now.
                 // XA/XD 7.15 - Import-Module snapin is not required since the global state has the assembly import & startup:s disabled. Invoke default rather than snapin
                 var state = InitialSessionState.CreateDefault();
 
