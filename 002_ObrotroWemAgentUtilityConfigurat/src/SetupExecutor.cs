@@ -64,10 +64,9 @@ namespace Obrotro.Wem.AgentUtility.Configuration {
                 {
                     Logger.LogException("Cannot determine WEM agent deployment type from registry. Error: " + e.Message, "Run");
                     Logger.LogException("No previous WEM agent installation found. Must specify WEM agent deployment type.", "Run");
-                    string e2 = "No previous WEM agent installation found. Must specify WEM agent deployment type.";
 
                     Console.WriteLine();
-                    Console.WriteLine(e2);
+                    Console.WriteLine("No previous WEM agent installation found. Must specify WEM agent deployment type.");
                     rv = (int)ExitCodes.ERROR_INVALID_PARAMETER;
                     return rv;
                 }
@@ -241,7 +240,7 @@ namespace Obrotro.Wem.AgentUtility.Configuration {
                     // so the agent falls back to its built-in default. Any other port is stored as
                     // a string, not a DWORD. For example, 8286 removes BrokerSvcPort, while 9000
                     // writes "9000".
-                    rv = options.AgentServicePort != 8286 ? CommonTasks.SetRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "BrokerSvcPort", options.AgentServicePort.ToString(), RegistryValueKind.String) : CommonTasks.DeleteRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "BrokerSvcPort");
+                    rv = options.AgentServicePort != CommonTasks.DefaultAgentServicePort ? CommonTasks.SetRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "BrokerSvcPort", options.AgentServicePort.ToString(), RegistryValueKind.String) : CommonTasks.DeleteRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "BrokerSvcPort");
                     if (rv != 0)
                     {
                         Console.WriteLine("ERROR: Failed to set agent service port.");
@@ -255,7 +254,7 @@ namespace Obrotro.Wem.AgentUtility.Configuration {
                     Console.WriteLine(msg);
                     // The same rule applies with default 8285: that value deletes
                     // BrokerSvcSyncPort.
-                    rv = options.CacheSyncPort != 8285 ? CommonTasks.SetRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "BrokerSvcSyncPort", options.CacheSyncPort.ToString(), RegistryValueKind.String) : CommonTasks.DeleteRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "BrokerSvcSyncPort");
+                    rv = options.CacheSyncPort != CommonTasks.DefaultAgentCacheSyncPort ? CommonTasks.SetRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "BrokerSvcSyncPort", options.CacheSyncPort.ToString(), RegistryValueKind.String) : CommonTasks.DeleteRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "BrokerSvcSyncPort");
                     if (rv != 0)
                     {
                         Console.WriteLine("ERROR: Failed to set agent synchronization port.");
@@ -269,7 +268,7 @@ namespace Obrotro.Wem.AgentUtility.Configuration {
                     Console.WriteLine(msg);
                     // The same rule applies with default 8288: that value deletes
                     // CachedDataSyncPort.
-                    rv = options.CachedDataSyncPort != 8288 ? CommonTasks.SetRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "CachedDataSyncPort", options.CachedDataSyncPort.ToString(), RegistryValueKind.String) : CommonTasks.DeleteRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "CachedDataSyncPort");
+                    rv = options.CachedDataSyncPort != CommonTasks.DefaultCachedDataSyncPort ? CommonTasks.SetRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "CachedDataSyncPort", options.CachedDataSyncPort.ToString(), RegistryValueKind.String) : CommonTasks.DeleteRegValue("SOFTWARE\\Policies\\Dravenor\\Agent Host", "CachedDataSyncPort");
                     if (rv != 0)
                     {
                         Console.WriteLine("ERROR: Failed to set agent cached data synchronization port.");
@@ -335,7 +334,7 @@ namespace Obrotro.Wem.AgentUtility.Configuration {
                             }
                         } catch (Exception)
                         {
-                            Logger.LogInfo(string.Format("Using default agent service port {0} for firewall rule.", 8286), "Run");
+                            Logger.LogInfo(string.Format("Using default agent service port {0} for firewall rule.", CommonTasks.DefaultAgentServicePort), "Run");
                         }
                     }
                     // Same fallback for the cached data sync port, with default 8288. The sync
@@ -366,10 +365,10 @@ namespace Obrotro.Wem.AgentUtility.Configuration {
                             }
                         } catch (Exception)
                         {
-                            Logger.LogInfo(string.Format("Using default cached data sync port {0} for firewall rule.", 8288), "Run");
+                            Logger.LogInfo(string.Format("Using default cached data sync port {0} for firewall rule.", CommonTasks.DefaultCachedDataSyncPort), "Run");
                         }
                     }
-                    rv = CommonTasks.AddOutboundFirewallRule(options.AgentServicePort ?? 8286, options.CachedDataSyncPort ?? 8288);
+                    rv = CommonTasks.AddOutboundFirewallRule(options.AgentServicePort ?? CommonTasks.DefaultAgentServicePort, options.CachedDataSyncPort ?? CommonTasks.DefaultCachedDataSyncPort);
                     {
                         string msg = string.Format("Finished adding outbound firewall rule. Result: {0}", rv);
                         Logger.LogInfo(msg, "Run");

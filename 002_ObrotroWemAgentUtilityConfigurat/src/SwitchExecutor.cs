@@ -305,7 +305,7 @@ namespace Obrotro.Wem.AgentUtility.Configuration
                 Console.WriteLine(configFirewall);
                 // When no port was configured the firewall rule uses 8286 for the agent service
                 // and 8288 for cached data sync.
-                int firewallResult = CommonTasks.AddOutboundFirewallRule(options.AgentServicePort ?? 8286, options.CachedDataSyncPort ?? 8288);
+                int firewallResult = CommonTasks.AddOutboundFirewallRule(options.AgentServicePort ?? CommonTasks.DefaultAgentServicePort, options.CachedDataSyncPort ?? CommonTasks.DefaultCachedDataSyncPort);
                 string firewallMsg = string.Format("Finished adding outbound firewall rule. Result: {0}", firewallResult);
                 Logger.LogInfo(firewallMsg, nameof(Run));
                 Console.WriteLine(firewallMsg);

@@ -364,7 +364,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
             if (CurrentAction.isStartMenu == 1 && !CurrentAction.StartMenuTarget.IsPartialPathNameSafe())
                 return false;
 
-            if (CurrentAction.AppType == 0)
+            if (CurrentAction.AppType == (int)VuemApplicationType.NativeWindowsApplication)
             {
                 var target = CurrentAction.TargetPath;
 
@@ -390,7 +390,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                     return false;
             }
 
-            if (CurrentAction.AppType == 1)
+            if (CurrentAction.AppType == (int)VuemApplicationType.WinStore)
             {
                 var target = CurrentAction.TargetPath;
 
@@ -413,7 +413,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                     return false;
             }
 
-            if (CurrentAction.AppType == 4)
+            if (CurrentAction.AppType == (int)VuemApplicationType.URL)
             {
                 // For URL types, environment variables are always expanded, whatever the agent
                 // feature says.
@@ -427,7 +427,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                     return false;
             }
 
-            if (CurrentAction.AppType == 5)
+            if (CurrentAction.AppType == (int)VuemApplicationType.RecieverApplication)
             {
                 var target = CurrentAction.TargetPath;
                 target = DynamicTokensController.ExpandEnvironmentVariables(target);

@@ -837,9 +837,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                         }
                     }
                     catch (SecurityException) { }
-                    catch (Exception exc2)
+                    catch (Exception ex)
                     {
-                        Logger.AddException(MiscUtils.GetCodePath(), $@"{CurrentAction.Name}{@" ("}{CurrentAction.IdFileAssoc}{@") : RegKey Read access is not allowed for path "}{chkPath}{@" - "}{exc2.Message}");
+                        Logger.AddException(MiscUtils.GetCodePath(), $@"{CurrentAction.Name}{@" ("}{CurrentAction.IdFileAssoc}{@") : RegKey Read access is not allowed for path "}{chkPath}{@" - "}{ex.Message}");
                     }
                 }
             }
@@ -872,19 +872,19 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                 string[] targetExts = IsUrlAssoc ? urlExts : extsToCheck;
                 foreach (string targetExt in targetExts)
                 {
-                    using (RegistryKey Key2 = Registry.ClassesRoot.OpenSubKey(targetExt))
+                    using (RegistryKey extensionKey = Registry.ClassesRoot.OpenSubKey(targetExt))
                     {
-                        if (Key2 == null)
+                        if (extensionKey == null)
                         {
                             continue;
                         }
-                        foreach (string valueName in Key2.GetSubKeyNames())
+                        foreach (string valueName in extensionKey.GetSubKeyNames())
                         {
                             if (string.Equals(valueName, "OpenWithProgids", StringComparison.OrdinalIgnoreCase))
                             {
-                                using (RegistryKey Key3 = Key2.OpenSubKey(valueName))
+                                using (RegistryKey openWithProgidsKey = extensionKey.OpenSubKey(valueName))
                                 {
-                                    foreach (string progId in Key3.GetSubKeyNames())
+                                    foreach (string progId in openWithProgidsKey.GetSubKeyNames())
                                     {
                                         // Only OpenWithProgids subkeys whose name contains this
                                         // marker, matched case-insensitively, are collected.
@@ -900,11 +900,11 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                             }
                             if (string.Equals(valueName, "OpenWithList", StringComparison.OrdinalIgnoreCase))
                             {
-                                using (RegistryKey Key4 = Key2.OpenSubKey(valueName))
+                                using (RegistryKey openWithListKey = extensionKey.OpenSubKey(valueName))
                                 {
-                                    foreach (string ValueNameName in Key4.GetSubKeyNames())
+                                    foreach (string applicationName in openWithListKey.GetSubKeyNames())
                                     {
-                                        output.Add(ValueNameName + "," + targetExt);
+                                        output.Add(applicationName + "," + targetExt);
                                     }
                                 }
                             }
@@ -925,14 +925,14 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
                     GetFileAssocCapabilityRecursion(currUser, IsUrlAssoc, ref targetFileExts, ref excludedItems, ref output);
                 }
 
-                foreach (string str2 in output.ToArray())
+                foreach (string entry in output.ToArray())
                 {
                     // The comma-joined text is used as the value name itself, under the FileExts
                     // key.
-                    Key.SetValue(str2, 0, RegistryValueKind.DWord);
+                    Key.SetValue(entry, 0, RegistryValueKind.DWord);
                     if (AgentSettings.AgentLogs.AgentDebugMode)
                     {
-                        Logger.AddEvent(MiscUtils.GetCodePath(), $@"{CurrentAction.Name}{@" ("}{CurrentAction.IdFileAssoc}{@") : SuppressCPL"}{str2}");
+                        Logger.AddEvent(MiscUtils.GetCodePath(), $@"{CurrentAction.Name}{@" ("}{CurrentAction.IdFileAssoc}{@") : SuppressCPL"}{entry}");
                     }
                 }
             }
