@@ -555,7 +555,7 @@ namespace Obrotro.Cds.CdsUtilities
 
         public override bool Equals(object obj)
         {
-            if ((object)this == obj)
+            if (this == obj)
                 return true;
 
             Win32RegistryKey rhs = obj as Win32RegistryKey;

@@ -77,13 +77,13 @@ namespace Obrotro.Authentication.VirtualSmartcard.Agent
                         break;
 
                     case NamedPipeMessage.NamedPipeMessageId.GetSmartcardCertificate:
-                        var getReceived = (GetSmartcardCertificateMessage)_message;
+                        var getRequest = (GetSmartcardCertificateMessage)_message;
                         // An unknown handle throws KeyNotFoundException; the catch below logs
                         // it and no reply is written.
-                        var getContext = CspContexts[getReceived.ProcessSecret];
+                        var getContext = CspContexts[getRequest.ProcessSecret];
                         byte[] certificate;
                         getContext.GetCertificate(_callingProcessId, out certificate);
-                        getReceived.Certificate = certificate;
+                        getRequest.Certificate = certificate;
                         break;
 
                     case NamedPipeMessage.NamedPipeMessageId.PerformSmartcardDecrypt:

@@ -21,9 +21,7 @@ namespace Obrotro.ICA
         /// </summary>
         public static void Initialize(bool preload)
         {
-            bool result = Settings != null;
-
-            if (result)
+            if (Settings != null)
             {
                 throw new InvalidOperationException("SeamlessAccessors.Initialize called repeatedly");
             }

@@ -50,9 +50,9 @@ namespace Dravenor.Agent.Host.Controllers
             this.serviceSettings = serviceSettings;
             // CodeBase is a URI; LocalPath turns it into a file path so the tool is found next to
             // the assembly even when it is shadow-copied.
-            var path1 = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
+            var assemblyDirectory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 
-            this.agentToolPath = Path.Combine(path1, "VUEMAgentTool.exe");
+            this.agentToolPath = Path.Combine(assemblyDirectory, "VUEMAgentTool.exe");
         }
 
         /// <summary>
@@ -238,10 +238,9 @@ namespace Dravenor.Agent.Host.Controllers
 
                 try
                 {
-                    string url = host;
                     // A host counts as reachable when the client can be constructed; it is
                     // disposed straight away.
-                    using (new ConnectorAuthClient(url))
+                    using (new ConnectorAuthClient(host))
                     {
                         this.logger.AddEvent(MiscUtils.GetCodePath(), "Connection opened");
                         return true;

@@ -235,9 +235,7 @@ namespace Dravenor.Common.Data.Agent
         /// </summary>
         private static long GetKeyFromEntry<T>(T entry) where T : struct
         {
-            object typedEntry = entry;
-
-            switch (typedEntry)
+            switch (entry)
             {
                 case LocalSystemMonitoringEntry item:
                     return item.SampleId;

@@ -597,14 +597,14 @@ namespace Dravenor.Common.Data.Agent.Proxy
             return true;
         }
 
-        protected bool ProcessDisableCmd(RegistryKey pKey2)
+        protected bool ProcessDisableCmd(RegistryKey pKey)
         {
             // Both the command and script settings must be present in CurrentSettings, or the
             // lookup throws and the caller returns false.
             var disableCMD = CurrentSettings.FirstOrDefault(item => item.Name == VUEMEnvironmentalSetting.KEYNAME_DISABLE_CMD).Value;
             var disableScript = CurrentSettings.FirstOrDefault(item => item.Name == VUEMEnvironmentalSetting.KEYNAME_DISABLE_SCRIPT).Value;
-            CreateRegistrySubKeyIfNotExists(pKey2, VUEMEnvironmentalSetting.SUBKEY_WINDOWS_SYSTEM);
-            RegistryKey key = pKey2.OpenSubKey(VUEMEnvironmentalSetting.SUBKEY_WINDOWS_SYSTEM, true);
+            CreateRegistrySubKeyIfNotExists(pKey, VUEMEnvironmentalSetting.SUBKEY_WINDOWS_SYSTEM);
+            RegistryKey key = pKey.OpenSubKey(VUEMEnvironmentalSetting.SUBKEY_WINDOWS_SYSTEM, true);
 
             if (key == null)
             {

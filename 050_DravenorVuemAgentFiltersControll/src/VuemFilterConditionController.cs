@@ -349,10 +349,10 @@ namespace Dravenor.Vuem.Agent.Filters.Controllers
                 if (_myAgentSettings.AgentLogs.AgentDebugMode)
                     _myLogger.AddEvent(MiscUtils.GetCodePath(), string.Format(Resources.ipAddregss_notWithinRange, testedAddr, rangeStartAddr, rangeEndAddr));
             }
-            catch (ArgumentOutOfRangeException ex2)
+            catch (ArgumentOutOfRangeException ex)
             {
                 if (_myAgentSettings.AgentLogs.AgentDebugMode)
-                    _myLogger.AddWarning(MiscUtils.GetCodePath(), ex2.Message);
+                    _myLogger.AddWarning(MiscUtils.GetCodePath(), ex.Message);
             }
             catch (Exception ex)
             {

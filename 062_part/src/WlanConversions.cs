@@ -7,15 +7,15 @@ internal static class WlanConversions
 {
   internal static WlanConnectionNotificationData? GetConnectionNotification(ref WlanNotificationData notifyData)
   {
-    int num = Marshal.SizeOf(typeof (WlanConnectionNotificationData));
+    int structSize = Marshal.SizeOf(typeof (WlanConnectionNotificationData));
     // A payload smaller than the struct returns null instead of reading beyond the native buffer.
-    if (notifyData.dataSize < num)
+    if (notifyData.dataSize < structSize)
       return new WlanConnectionNotificationData?();
     WlanConnectionNotificationData structure = (WlanConnectionNotificationData) Marshal.PtrToStructure(notifyData.dataPtr, typeof (WlanConnectionNotificationData));
     // The profile text is read only on success, as a null-terminated UTF-16 string starting at the
     // field's offset.
     if (structure.wlanReasonCode == WlanReasonCode.Success)
-      structure.profileXml = Marshal.PtrToStringUni(new IntPtr(((IntPtr) notifyData.dataPtr).ToInt64() + Marshal.OffsetOf(typeof (WlanConnectionNotificationData), "profileXml").ToInt64()));
+      structure.profileXml = Marshal.PtrToStringUni(new IntPtr(notifyData.dataPtr.ToInt64() + Marshal.OffsetOf(typeof (WlanConnectionNotificationData), "profileXml").ToInt64()));
     return new WlanConnectionNotificationData?(structure);
   }
 

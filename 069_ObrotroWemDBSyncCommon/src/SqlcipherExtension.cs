@@ -15,7 +15,7 @@ public static class SqlcipherExtension
     public static void SetDatabaseKey(this DbConnection connection, string key)
     {
         connection.Open();
-        string base64key;
+        string quotedKey;
         // An encrypted file refuses every statement before its key is set, so the key is quoted on
         // a separate in-memory connection of the same provider.
         using (DbConnection memory = OpenInMemory(connection))
@@ -27,14 +27,14 @@ public static class SqlcipherExtension
             parameter.Value = key;
             parameter.DbType = System.Data.DbType.String;
             command.Parameters.Add(parameter);
-            base64key = (string) command.ExecuteScalar();
+            quotedKey = (string) command.ExecuteScalar();
         }
 
         using (DbCommand command = connection.CreateCommand())
         {
             // The quoted literal from above is spliced in here; passing the raw key instead would
             // break on quotes in it.
-            command.CommandText = "PRAGMA key = " + base64key;
+            command.CommandText = "PRAGMA key = " + quotedKey;
             command.ExecuteNonQuery();
         }
     }

@@ -26,24 +26,24 @@ namespace Obrotro.Wem.DBSync.Contract
             }
         }
 
-        static byte[] BinarySerialize<T>(T obj)
+        static byte[] BinarySerialize<T>(T message)
         {
             using (var ms = new MemoryStream())
             {
                 var serializer = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter
                 { TypeFormat = FormatterTypeStyle.TypesAlways };
-                serializer.Serialize(ms, obj);
+                serializer.Serialize(ms, message);
                 return ms.ToArray();
             }
         }
 
-        static byte[] JsonSerialize<T>(T obj)
+        static byte[] JsonSerialize<T>(T message)
         {
             using (var ms = new MemoryStream())
             {
                 using (var sw = new StreamWriter(ms))
                 {
-                    var json = JsonConvert.SerializeObject(obj);
+                    var json = JsonConvert.SerializeObject(message);
                     sw.Write(json);
                 }
                 return ms.ToArray();
@@ -90,8 +90,7 @@ namespace Obrotro.Wem.DBSync.Contract
                 using (var sr = new StreamReader(ms))
                 {
                     var json = sr.ReadToEnd();
-                    var obj = JsonConvert.DeserializeObject<T>(json);
-                    return obj;
+                    return JsonConvert.DeserializeObject<T>(json);
                 }
             }
         }

@@ -311,17 +311,17 @@ namespace Dravenor.Vuem.Agent.Controllers
 				}
 				// The event payload is passed to handlers as a dynamic object; it must have a CallbackName
 				// member or the binder throws and the event is not raised.
-				dynamic val = JsonHelper.DeserializeExpandoObject(userProcessEvent);
-				if (val == null)
+				dynamic eventData = JsonHelper.DeserializeExpandoObject(userProcessEvent);
+				if (eventData == null)
 				{
 					throw new ArgumentNullException(StringTable.GetString(-1811739863));
 				}
-				string text = val.CallbackName;
+				string callbackName = eventData.CallbackName;
 				if (settings.AgentLogs.AgentDebugMode)
 				{
-					logger.AddEvent(MiscUtils.GetCodePath(), StringTable.GetString(-1811739786) + text);
+					logger.AddEvent(MiscUtils.GetCodePath(), StringTable.GetString(-1811739786) + callbackName);
 				}
-				UserProcessEventReceived?.Invoke(val);
+				UserProcessEventReceived?.Invoke(eventData);
 			}
 			catch (Exception ex)
 			{

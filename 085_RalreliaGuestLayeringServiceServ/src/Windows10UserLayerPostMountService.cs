@@ -920,12 +920,12 @@ namespace Ralrelia.Guest.LayeringService.Services
                         return true;
                     }
 
-                    var le = _nativeMethods.GetLastWin32Error();
+                    var lastError = _nativeMethods.GetLastWin32Error();
                     // A missing file is the normal "no flag" case. Any other Win32 error is logged
                     // and also treated as no flag.
-                    if (le != errorFileNotFound)
+                    if (lastError != errorFileNotFound)
                     {
-                        var e = new Win32Exception(le);
+                        var e = new Win32Exception(lastError);
                         Log.ErrorFormat("Exception while checking for manual moved files db processing flag. Details: {0}", e);
                     }
                     return false;

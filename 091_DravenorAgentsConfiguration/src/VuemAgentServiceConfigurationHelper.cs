@@ -908,7 +908,7 @@ namespace Dravenor.Agents.Configuration
                 {
                     // With Wake on LAN on, the interface address replaces the address of the
                     // connecting route. An empty lookup keeps the original address.
-                    var interfaceIpAddress = (string)SystemHelper.GetNetworkInterfaceByInterfaceId(callbackRelayPoint.FriendlyInterfaceGuid);
+                    var interfaceIpAddress = SystemHelper.GetNetworkInterfaceByInterfaceId(callbackRelayPoint.FriendlyInterfaceGuid);
                     if (!string.IsNullOrEmpty(interfaceIpAddress))
                     {
                         callbackRelayPoint.LocalAddress = interfaceIpAddress;

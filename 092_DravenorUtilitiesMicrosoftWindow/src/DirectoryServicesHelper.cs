@@ -302,8 +302,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                                 string smTAccountName = GrpEntry.Path.Replace("WinNT://", string.Empty).Replace('/', '\\');
                                 ArrayList groupPath = new ArrayList();
 
-                                foreach (string str in (from smT_Ac_entry in smTAccountName .Split('\\') select smT_Ac_entry))
-                                    groupPath.Add(str);
+                                foreach (string segment in (from part in smTAccountName .Split('\\') select part))
+                                    groupPath.Add(segment);
 
                                 string GroupName = string.Empty;
                                 string DUserDomain = string.Empty;
@@ -361,8 +361,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 
                                 ArrayList groupPath = new ArrayList();
 
-                                foreach (string str in (from smT_Ac_entry in smTAccountName.Split('\\') select smT_Ac_entry)) 
-                                    groupPath.Add(str);
+                                foreach (string segment in (from part in smTAccountName.Split('\\') select part)) 
+                                    groupPath.Add(segment);
 
                                 string Name = string.Empty, accountDomain = string.Empty; ;
 
@@ -434,8 +434,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                             {
                                 string SMtAccountName = objchild.Path.Replace("WinNT://", string.Empty).Replace('/', '\\');
                                 ArrayList mp = new ArrayList();
-                                foreach (string str in (from sMt_Ac_Entry in SMtAccountName.Split('\\') select sMt_Ac_Entry))
-                                    mp.Add(str);
+                                foreach (string segment in (from part in SMtAccountName.Split('\\') select part))
+                                    mp.Add(segment);
 
                                 string ChildName = string.Empty;
                                 string ChildDomain = string.Empty;
@@ -1030,7 +1030,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 
         public static string GetSamAccountNamefromObjPath(string objFullPath)
         {
-            string str = string.Empty;
+            string pathWithoutScheme = string.Empty;
             string Account = string.Empty;
             string Domain = string.Empty;
             int count;
@@ -1038,13 +1038,13 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 
             if (objFullPath.StartsWith("LDAP://", StringComparison.Ordinal))
             {
-                str = objFullPath.Substring(7);
+                pathWithoutScheme = objFullPath.Substring(7);
                 IsLDAPObject = true;
             }
 
             if (objFullPath.StartsWith("WinNT://", StringComparison.Ordinal))
             {
-                str = objFullPath.Substring(8);
+                pathWithoutScheme = objFullPath.Substring(8);
             }
 
             if (IsLDAPObject)
@@ -1055,12 +1055,12 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 {
                     Account = (System.String)de.Properties["cn"][count];
                 }
-                if(str.Split('/')[0] != null)
+                if(pathWithoutScheme.Split('/')[0] != null)
                 {
                     // The host part of an LDAP path is assumed to be a DNS domain name and is
                     // mapped to its NetBIOS name. A server or naming context written there instead
                     // yields an empty domain.
-                    Domain = GetADNetbiosDomainNamefromdnsName(str.Split('/')[0]);
+                    Domain = GetADNetbiosDomainNamefromdnsName(pathWithoutScheme.Split('/')[0]);
                 }
                 return String.Format(@"{0}\{1}", Domain, Account); 
             }
@@ -1070,15 +1070,15 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
                 // form domain/machine/account is assumed, and the machine segment is used as
                 // the domain. This is a substring test, so a domain or account containing the
                 // machine name also matches.
-                if (str.ToUpper().IndexOf(Environment.MachineName.ToUpper(), StringComparison.Ordinal) >= 0 && str.Split('/').Length > 2)
+                if (pathWithoutScheme.ToUpper().IndexOf(Environment.MachineName.ToUpper(), StringComparison.Ordinal) >= 0 && pathWithoutScheme.Split('/').Length > 2)
                 {
-                    Domain = str.Split('/')[1];
-                    Account = str.Split('/')[2];
+                    Domain = pathWithoutScheme.Split('/')[1];
+                    Account = pathWithoutScheme.Split('/')[2];
                 }
                 else
                 {
-                    Domain = str.Split('/')[0];
-                    Account = str.Split('/')[1];
+                    Domain = pathWithoutScheme.Split('/')[0];
+                    Account = pathWithoutScheme.Split('/')[1];
                 }
                 return String.Format(@"{0}\{1}", Domain, Account);
             }
@@ -1086,7 +1086,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 
         public static string GetSidfromObjPath(string objFullPath)
         {
-            string str = string.Empty;
+            string pathWithoutScheme = string.Empty;
 
             // ReSharper disable once NotAccessedVariable
             int count;
@@ -1097,13 +1097,13 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 
             if (objFullPath.StartsWith("LDAP://", StringComparison.Ordinal))
             {
-                str = objFullPath.Substring(7);
+                pathWithoutScheme = objFullPath.Substring(7);
                 IsLDAPObject = true;
             }
 
             if (objFullPath.StartsWith("WinNT://", StringComparison.Ordinal))
             {
-                str = objFullPath.Substring(8);
+                pathWithoutScheme = objFullPath.Substring(8);
             }
 
             if (IsLDAPObject)
@@ -1118,15 +1118,15 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
 
             // This uses the same substring test on the machine name as
             // GetSamAccountNamefromObjPath.
-            if (str.ToUpper().IndexOf(Environment.MachineName.ToUpper(), StringComparison.Ordinal) >= 0 && str.Split('/').Length > 2)
+            if (pathWithoutScheme.ToUpper().IndexOf(Environment.MachineName.ToUpper(), StringComparison.Ordinal) >= 0 && pathWithoutScheme.Split('/').Length > 2)
             {
-                Domain = str.Split('/')[1];
-                Account = str.Split('/')[2];
+                Domain = pathWithoutScheme.Split('/')[1];
+                Account = pathWithoutScheme.Split('/')[2];
             }
             else
             {
-                Domain = str.Split('/')[0];
-                Account = str.Split('/')[1];
+                Domain = pathWithoutScheme.Split('/')[0];
+                Account = pathWithoutScheme.Split('/')[1];
             }
             return UserSidHelper.GetSidFromStringNtAccount(String.Format(@"{0}\{1}", Domain, Account));
 

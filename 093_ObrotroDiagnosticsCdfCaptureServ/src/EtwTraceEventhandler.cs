@@ -656,9 +656,9 @@ namespace Obrotro.Diagnostics.CdfCaptureService
                           .Add(@"Opcode", traceEvent.Opcode.ToString())
                           .Add(@"OpcodeName", traceEvent.OpcodeName)
                           .Add(@"Keywords", traceEvent.Keywords.ToString())
-                          .Add(@"ProcessID", traceEvent.ProcessID.ToString((IFormatProvider) CultureInfo.InvariantCulture))
-                          .Add(@"ThreadID", traceEvent.ThreadID.ToString((IFormatProvider) CultureInfo.InvariantCulture))
-                          .Add(@"ProcessorNumber", traceEvent.ProcessorNumber.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+                          .Add(@"ProcessID", traceEvent.ProcessID.ToString(CultureInfo.InvariantCulture))
+                          .Add(@"ThreadID", traceEvent.ThreadID.ToString(CultureInfo.InvariantCulture))
+                          .Add(@"ProcessorNumber", traceEvent.ProcessorNumber.ToString(CultureInfo.InvariantCulture));
 
                         var splunkTraceRecord = new SplunkTrace(traceEvent.TimeStamp, traceEvent.ProviderName, tc, traceEvent.FormattedMessage) { SourceType = @"XaXd:CdfCapture.ETW" };
 

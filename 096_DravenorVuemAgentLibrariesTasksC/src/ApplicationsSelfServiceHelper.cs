@@ -130,7 +130,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                     // First throws if no application with State 1 matches the IdSite. That aborts
                     // the whole entity and sends it to the catch below.
                     var application = applicationsList.First(curApp => curApp.IdSite == curActProp.IdSite
-                        && curApp.State == 1);
+                        && curApp.State == (int)VUEMActionState.Enabled);
                     // The shortcut flags are bits of the Properties integer, and each field keeps
                     // the masked value rather than 0/1. For example, Properties "37" gives
                     // isAutoStart 32, isStartMenu 4, isDesktop 1 and the other flags 0. int.Parse

@@ -65,8 +65,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
             {
                 AssociatedItem = item
             };
-            IVuemTaskExecutor iAction = executor;
-            return ProcessEntityTaskExecution(iAction);
+            return ProcessEntityTaskExecution(executor);
         }
 
         /// <summary>
@@ -83,8 +82,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
             {
                 AssociatedItem = item
             };
-            IVuemTaskExecutor iAction = executor;
-            return ProcessEntityRevertTaskExecution(iAction);
+            return ProcessEntityRevertTaskExecution(executor);
         }
 
         /// <summary>

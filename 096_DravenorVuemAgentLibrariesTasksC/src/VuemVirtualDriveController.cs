@@ -64,8 +64,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
             {
                 AssociatedItem = item
             };
-            IVuemTaskExecutor iAction = executor;
-            return ProcessEntityTaskExecution(iAction);
+            return ProcessEntityTaskExecution(executor);
         }
 
         /// <summary>
@@ -82,8 +81,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
             {
                 AssociatedItem = item
             };
-            IVuemTaskExecutor iAction = executor;
-            return ProcessEntityRevertTaskExecution(iAction);
+            return ProcessEntityRevertTaskExecution(executor);
         }
 
         /// <summary>

@@ -765,7 +765,7 @@ namespace Dravenor.Vuem.Agent.Optimization.Controllers {
                         $"Modifying working set of * {normalizedName} ({processId}) * to [ {maxWorkingSetSizeInMb} Mb, {_dravenorAgentServiceSettings.MemoryManagement.ProcessWorkingSetList[normalizedName].Value} ]");
 
                     SetProcessWorkingSet(normalizedName, processId, minWorkingSetSize,
-                        maxWorkingSetSize, (uint)(priority | mode));
+                        maxWorkingSetSize, priority | mode);
                 }
             }
             else {
@@ -776,13 +776,13 @@ namespace Dravenor.Vuem.Agent.Optimization.Controllers {
 
                 // The low two bits of the current value are kept and the configured mode is added,
                 // e.g. a current value of 0x6 with mode 8 gives 0x2 | 0x8 = 0xA.
-                var newPriority = (uint)(priority & 0x3 | mode);
+                var newPriority = priority & 0x3 | mode;
 
                 Logger.AddEvent(MiscUtils.GetCodePath(),
                     $"Enforcing working set of * {normalizedName} ({processId}) * to [ {maxWorkingSetSizeInMb} Mb, {_dravenorAgentServiceSettings.MemoryManagement.ProcessWorkingSetList[normalizedName].Value} ]");
 
                 SetProcessWorkingSet(normalizedName, processId, minWorkingSetSize,
-                    maxWorkingSetSize, (uint)newPriority);
+                    maxWorkingSetSize, newPriority);
 
             }
         }

@@ -7,7 +7,7 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller {
         [DllImport("user32.dll")]
         public static extern int DeleteMenu(IntPtr hMenu, int nPosition, int wFlags);
         [DllImport("user32.dll")]
-        private static extern IntPtr GetSystemMenu(IntPtr p0, bool p1);
+        private static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
         public static void RemoveCloseMenuItem(IntPtr hWnd) {
             // Passing false reads the window's current system menu; flags 0 deletes by command
             // identifier, not by position.

@@ -123,7 +123,7 @@ namespace Obrotro.Monitor.Common.Extensions
                 return 0.0;
             }
 
-            return ((TimeSpan)(date2.Value - date1.Value)).TotalMilliseconds;
+            return (date2.Value - date1.Value).TotalMilliseconds;
         }
     }
 }

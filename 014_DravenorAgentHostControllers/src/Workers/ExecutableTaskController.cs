@@ -768,26 +768,26 @@ namespace Dravenor.Agent.Host.Controllers.Workers
 
                 Logger.AddEvent(MiscUtils.GetCodePath(), $"Trying to match Expresion, includes: {item.Setting.ToString()}");
 
-                RegexOptions regexObj = RegexOptions.Compiled;
+                RegexOptions regexOptions = RegexOptions.Compiled;
                 if (expression.ignoreCase)
                 {
-                    regexObj = regexObj | RegexOptions.IgnoreCase;
+                    regexOptions = regexOptions | RegexOptions.IgnoreCase;
                 }
 
                 if (expression.multiline)
                 {
-                    regexObj = regexObj | RegexOptions.Multiline;
+                    regexOptions = regexOptions | RegexOptions.Multiline;
                 }
 
                 if (expression.explicitCapture)
                 {
-                    regexObj = regexObj | RegexOptions.ExplicitCapture;
+                    regexOptions = regexOptions | RegexOptions.ExplicitCapture;
                 }
 
                 // The match timeout bounds pathological patterns on large output. A
                 // RegexMatchTimeoutException lands in the catch below and leaves ete null, so the
                 // report is sent without regex results.
-                Regex compiledRegex = new Regex(expression.value, regexObj, TimeSpan.FromSeconds(ExecutableTaskConstants.EXPRESSION_MATCH_TIMEOUT));
+                Regex compiledRegex = new Regex(expression.value, regexOptions, TimeSpan.FromSeconds(ExecutableTaskConstants.EXPRESSION_MATCH_TIMEOUT));
 
                 // Console output and the report file are searched separately with the same
                 // compiled regex. Their contexts are kept apart by the origin tag.
@@ -1101,7 +1101,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
         /// </summary>
         public static string GetTaskRunnerCommandLine(string workFolder, string checkSum, string scriptType, bool verifySignature)
         {
-            List<string> queryToken2 = new List<string>
+            List<string> argumentTokens = new List<string>
             {
                 "--checkSum",
                 checkSum,
@@ -1112,8 +1112,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
                 "--signature",
                 (verifySignature ? 1 : 0).ToString(),
             };
-            string commandLine = string.Join(" ", queryToken2);
-            return commandLine;
+            return string.Join(" ", argumentTokens);
         }
 
         private int StartProcessAs(

@@ -19,9 +19,7 @@ namespace ExecutableTaskUtility
 
                     TaskRunner taskRunner = new TaskRunner();
                     taskRunner.CommandOptions = opt;
-                    int rval = taskRunner.Run();
-
-                    return rval;
+                    return taskRunner.Run();
                 },
                 (IEnumerable<Error> err) =>
                 {

@@ -197,13 +197,13 @@ namespace ObdaVik.Services
             var logFolderPath = Path.Combine(loggerSettings.LogFolder, @"UpdateLogs");
 
             StringBuilder sb = new StringBuilder(500);
-            int num = NativeMethods.GetShortPathName(logFolderPath, sb, 500);
-            if (num > 500)
+            int shortPathLength = NativeMethods.GetShortPathName(logFolderPath, sb, 500);
+            if (shortPathLength > 500)
             {
-                sb.EnsureCapacity(num);
-                num = NativeMethods.GetShortPathName(logFolderPath, sb, 500);
+                sb.EnsureCapacity(shortPathLength);
+                shortPathLength = NativeMethods.GetShortPathName(logFolderPath, sb, 500);
             }
-            if (num > 0)
+            if (shortPathLength > 0)
             {
                 logFolderPath = sb.ToString();
             }

@@ -177,7 +177,7 @@ namespace Obrotro.Dmc.Vda.Wmi.Provider
             // current triple is complete, so it is folded into a new left-hand child and chaining
             // continues to the right. "A = 1 AND B = 2" becomes ((A = 1) AND (B = 2)) only after
             // the right child parses the remainder.
-            WhereConditionToken token2 = null;
+            WhereConditionToken rightToken = null;
             if (_left == null)
             {
                 _left = token;
@@ -196,9 +196,9 @@ namespace Obrotro.Dmc.Vda.Wmi.Provider
                 // c" group from the left, with no operator precedence.
                 _left = new WhereConditionToken(_left, _operation, _right);
                 AcceptOperation(token);
-                _right = token2 = new WhereConditionToken();
+                _right = rightToken = new WhereConditionToken();
             }
-            return token2;
+            return rightToken;
         }
 
         //Accept token and insert it in condition

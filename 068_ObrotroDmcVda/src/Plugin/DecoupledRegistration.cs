@@ -55,7 +55,7 @@ namespace Obrotro.Dmc.Vda.Plugin
         /// <summary>
         /// Unregister the command plugin. 
         /// </summary>
-        public static void UNRegistrar()
+        public static void Unregister()
         {
             // An exception from the first unregistration stops the method, leaving the actions
             // provider registered.

@@ -29,11 +29,11 @@ namespace Obrotro.Dmc.Vda.Plugin
         {
             // The second argument makes a CLSID unknown to COM throw here instead of returning
             // null.
-            Type t = Type.GetTypeFromCLSID(new Guid(ClsId), true);
-            object o = Activator.CreateInstance(t);
+            Type providerType = Type.GetTypeFromCLSID(new Guid(ClsId), true);
+            object provider = Activator.CreateInstance(providerType);
             // The null arguments and flags of 0 pass no context, user or locale; the object
             // created above is handed over as the provider instance.
-            return registrar.Register(0, null, null, null, clsNamespace, ProviderName, o);
+            return registrar.Register(0, null, null, null, clsNamespace, ProviderName, provider);
         }
 
         /// <summary>

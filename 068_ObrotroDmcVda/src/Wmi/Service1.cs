@@ -25,7 +25,7 @@ namespace Obrotro.Dmc.Vda.Wmi
         protected override void OnStop()
         {
             Log.TraceMsg("Unregistering the decoupled WMI providers");
-            DecoupledRegistration.UNRegistrar();
+            DecoupledRegistration.Unregister();
         }
     }
 }

@@ -240,13 +240,13 @@ namespace Obrotro.VirtApp.Vda.Common
 
         public static bool IsPackageBeingUsedByXD(Collection<string> applicationStartDetails,  AppVApplication package, Collection<IsolationGroup> existingIsolationGroups)
         {
-            bool packageIsInStartApps = applicationStartDetails.Any();
-            bool packageIsInStartApps1 = false;
+            bool hasStartDetails = applicationStartDetails.Any();
+            bool packageIsInStartApps = false;
 
             // There are two ways a package could be enabled in XD/CVAD. The first is that the package is in the application start details policy of CVAD. 
             bool packageIsEnabledInXd = IsolationGroupHelper.IsApplicationInIsolationGroups(package.PackageGuid, package.VersionGuid, existingIsolationGroups.ToList());
 
-            if (packageIsInStartApps)
+            if (hasStartDetails)
             {
                 string appEnabledInXd = applicationStartDetails.FirstOrDefault(asd =>
                 {
@@ -255,10 +255,10 @@ namespace Obrotro.VirtApp.Vda.Common
                            && tmpVirtualApplication.VersionGuid.Equals(package.VersionGuid, StringComparison.CurrentCultureIgnoreCase);
                 });
 
-                packageIsInStartApps1 = appEnabledInXd != null;
+                packageIsInStartApps = appEnabledInXd != null;
             }
 
-            return packageIsInStartApps1 || packageIsEnabledInXd;
+            return packageIsInStartApps || packageIsEnabledInXd;
         }
         #endregion Misc. Static Methods
 

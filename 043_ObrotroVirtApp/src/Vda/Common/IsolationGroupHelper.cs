@@ -50,12 +50,12 @@ namespace Obrotro.VirtApp.Vda.Common
                 Collection<PSObject> connectionGroups = null;
                 try
                 {
-                    List<string> text;
+                    List<string> errorsEncountered;
                     // Only groups whose name starts with IsolationGroup.Prefix are read, so
                     // connection groups made by other tools are never listed, synced or removed by
                     // this class. The prefix goes into the query unescaped.
                     string scriptQuery = string.Format(CultureInfo.InvariantCulture, "Get-AppvClientConnectionGroup -all | where Name -Like \"{0}*\"", IsolationGroup.Prefix);
-                    connectionGroups = this.RunScript.Invoke(scriptQuery, out text);
+                    connectionGroups = this.RunScript.Invoke(scriptQuery, out errorsEncountered);
                 }
                 catch (Exception ex)
                 {
@@ -204,8 +204,8 @@ namespace Obrotro.VirtApp.Vda.Common
                     Collection<PSObject> response;
                     try
                     {
-                        List<string> text;
-                        response = this.RunScript.Invoke(format, out text);
+                        List<string> errorsEncountered;
+                        response = this.RunScript.Invoke(format, out errorsEncountered);
                     }
                     catch (Exception)
                     {
@@ -642,10 +642,10 @@ namespace Obrotro.VirtApp.Vda.Common
             // This uses the current culture while the other commands use the invariant culture;
             // both arguments are plain strings here.
             string enableQuery = string.Format(CultureInfo.CurrentCulture, "Enable-AppvClientConnectionGroup -GroupId \"{0}\" -VersionId \"{1}\"", EscapePowerShellString(groupId), EscapePowerShellString(versionId));
-            List<string> text;
-            response = this.RunScript.Invoke(enableQuery, out text);
+            List<string> errorsEncountered;
+            response = this.RunScript.Invoke(enableQuery, out errorsEncountered);
 
-            // Success is judged only by whether the cmdlet returned an object; pipe errors in text
+            // Success is judged only by whether the cmdlet returned an object; pipe errors in errorsEncountered
             // are not checked. An exception from Invoke reaches the caller even though the method
             // is named Try.
             if (response.Count > 0)

@@ -785,8 +785,8 @@ While(-Not $task.IsCompleted)
                     // The expansion buffer holds 256 characters. A longer profile path would not
                     // fit.
                     var expandedVal = new StringBuilder(256);
-                    var var = new StringBuilder(userPackageCatalogLocation);
-                    NativeMethods.ExpandEnvironmentStringsForSpecificUser(userWindowsIdentity.Token, var, expandedVal,
+                    var unexpandedVal = new StringBuilder(userPackageCatalogLocation);
+                    NativeMethods.ExpandEnvironmentStringsForSpecificUser(userWindowsIdentity.Token, unexpandedVal, expandedVal,
                         expandedVal.Capacity);
                     userPackageCatalogLocation = expandedVal.ToString();
                     // Catalog folders wrap both GUIDs in braces: {packageGuid}\{versionGuid} under

@@ -188,9 +188,9 @@ namespace Obrotro.Wem.AgentUtility.ExecutableTask
                     }
                     else
                     {
-                        var tmp = new List<string>();
-                        results.ToList().ForEach(e => tmp.Add(e.ToString()));
-                        Results = new JObject(new JProperty(ExecutableTaskConstants.TASK_RUNNER_RESULT_ATTR, JArray.FromObject(tmp)));
+                        var outputLines = new List<string>();
+                        results.ToList().ForEach(e => outputLines.Add(e.ToString()));
+                        Results = new JObject(new JProperty(ExecutableTaskConstants.TASK_RUNNER_RESULT_ATTR, JArray.FromObject(outputLines)));
                     }
 
                     Results.Add(ExecutableTaskConstants.TASK_RUNNER_EXIT_CODE_ATTR, getExitCode(runspaceInvoke));

@@ -406,7 +406,7 @@ namespace Obrotro.VirtApp.Vda.Launcher
                         // A shortcut matches when the escaped file name of its target equals the
                         // identifier the broker sent. If nothing matches, Shortcut stays null and
                         // the library-launch branch is taken.
-                        launchingDetails.Shortcut = shortcuts.FirstOrDefault(shortcuts1 => SingleAdminHelper.EscapeBrokerAppName(Path.GetFileName(shortcuts1.File))
+                        launchingDetails.Shortcut = shortcuts.FirstOrDefault(shortcut => SingleAdminHelper.EscapeBrokerAppName(Path.GetFileName(shortcut.File))
                             .Equals(launchingDetails.ApplicationWrapper.ApplicationIdentifier, StringComparison.InvariantCultureIgnoreCase));
 
 
@@ -794,7 +794,7 @@ namespace Obrotro.VirtApp.Vda.Launcher
                 Thread.Sleep(1000 * attempt);
             }
 
-            var logState1 = new Dictionary<string, object>
+            var timeoutLogState = new Dictionary<string, object>
                                 {
                                     {"PackageGuid", appVApplication.PackageGuid},
                                     {"VersionGuid", appVApplication.VersionGuid},
@@ -805,7 +805,7 @@ namespace Obrotro.VirtApp.Vda.Launcher
             Logger.LogMessage(
                 string.Format(CultureInfo.InvariantCulture, @"The Package has not been added to the client machine in a timely fashion."),
                 true,
-                logState1);
+                timeoutLogState);
             return false;
         }
 
@@ -1905,88 +1905,88 @@ namespace Obrotro.VirtApp.Vda.Launcher
                         if (match.Groups[2].Value.Equals(@"Programs", StringComparison.OrdinalIgnoreCase)
                             || match.Groups[2].Value.Equals(@"Common Programs", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(2));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_PROGRAMS));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"Start Menu", StringComparison.OrdinalIgnoreCase)
                                 || match.Groups[2].Value.Equals(@"Common Start Menu", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(11));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_STARTMENU));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"Startup", StringComparison.OrdinalIgnoreCase)
                                 || match.Groups[2].Value.Equals(@"Common Startup", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(7));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_STARTUP));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"ThisPCDesktopFolder", StringComparison.OrdinalIgnoreCase)
                                 || match.Groups[2].Value.Equals(@"Common Desktop", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(16));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_DESKTOPDIRECTORY));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"Desktop", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(0));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_DESKTOP));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"SendTo", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(9));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_SENDTO));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"User Pinned", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(26) + @"\Microsoft\Internet Explorer\Quick Launch\User Pinned");
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_APPDATA) + @"\Microsoft\Internet Explorer\Quick Launch\User Pinned");
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"Quick Launch", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(26) + @"\Microsoft\Internet Explorer\Quick Launch\User Pinned\TaskBar");
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_APPDATA) + @"\Microsoft\Internet Explorer\Quick Launch\User Pinned\TaskBar");
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"Links", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(40) + @"\Links");
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_PROFILE) + @"\Links");
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"AppData", StringComparison.OrdinalIgnoreCase)
                                 || match.Groups[2].Value.Equals(@"Local AppData", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(26));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_APPDATA));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"ProgramFilesX86", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(42));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_PROGRAM_FILESX86));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"ProgramFiles", StringComparison.OrdinalIgnoreCase)
                                 || match.Groups[2].Value.Equals(@"ProgramFilesX64", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(38));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_PROGRAM_FILES));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"System", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(37));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_SYSTEM));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"SystemX86", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(41));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_SYSTEMX86));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"ProgramFilesCommon", StringComparison.OrdinalIgnoreCase)
                                 || match.Groups[2].Value.Equals(@"ProgramFilesCommonX64", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(43));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_PROGRAM_FILES_COMMON));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"ProgramFilesCommonX86", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath(44));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_PROGRAM_FILES_COMMONX86));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                     }

@@ -340,19 +340,19 @@ namespace Dravenor.Vuem.Agent.DynamicTokens.Controller
             // The first number is read from the group that split operations use for their
             // selector. The second is read from the count group. Both go through int.Parse and
             // throw on non-numeric or overflowing input.
-            int intCount1 = int.Parse(evalMatcher.Groups[DynamicTokensConstants.SPLIT_OPERATIONS_SELECTOR_SECTION].Value);
-            int intCount2 = int.Parse(evalMatcher.Groups[DynamicTokensConstants.STRING_OPERATIONS_COUNT_SECTION].Value);
+            int intStart = int.Parse(evalMatcher.Groups[DynamicTokensConstants.SPLIT_OPERATIONS_SELECTOR_SECTION].Value);
+            int intLength = int.Parse(evalMatcher.Groups[DynamicTokensConstants.STRING_OPERATIONS_COUNT_SECTION].Value);
             string strToken = evalMatcher.Groups[DynamicTokensConstants.STRING_PARENTHESES].Value;
             // Both numbers are put back in the order they were captured. TOKEN_SUBSTRING_VARIABLE
             // has to follow that order for the Replace to find the token.
-            string strTokenToReplace = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_SUBSTRING_VARIABLE, strTokenType, strToken, intCount1, intCount2);
+            string strTokenToReplace = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_SUBSTRING_VARIABLE, strTokenType, strToken, intStart, intLength);
 
             ////If agent debug mode is enabled in settings, detailed logs will be logged in agent event viewer logs.
             if (_agentSettings.AgentLogs.AgentDebugMode)
             {
                 _logger.AddEvent(
                     MiscUtils.GetCodePath(),
-                    string.Format(CultureInfo.CurrentCulture, Dravenor.Vuem.Agent.Libraries.Strings.AgentMessages.MSG_PROCESS_SUBSTRING_OPERATIONS_DETECTED, strTokenType, strToken, intCount1, intCount2));
+                    string.Format(CultureInfo.CurrentCulture, Dravenor.Vuem.Agent.Libraries.Strings.AgentMessages.MSG_PROCESS_SUBSTRING_OPERATIONS_DETECTED, strTokenType, strToken, intStart, intLength));
             }
 
             string strTokenSubstring;
@@ -363,11 +363,11 @@ namespace Dravenor.Vuem.Agent.DynamicTokens.Controller
                     // String.Substring takes a zero-based start and a length. "ABCDEF" with 1 and
                     // 3 gives "BCD". A start plus length past the end throws
                     // ArgumentOutOfRangeException.
-                    strTokenSubstring = strToken.Substring(intCount1, intCount2);
+                    strTokenSubstring = strToken.Substring(intStart, intLength);
                     _stringValue = _stringValue.Replace(strTokenToReplace, strTokenSubstring, StringComparison.InvariantCultureIgnoreCase);
                     break;
                 case DynamicTokensConstants.STRING_MID_TYPE:
-                    strTokenSubstring = MiscUtils.Mid(strToken, intCount1, intCount2);
+                    strTokenSubstring = MiscUtils.Mid(strToken, intStart, intLength);
                     _stringValue = _stringValue.Replace(strTokenToReplace, strTokenSubstring, StringComparison.InvariantCultureIgnoreCase);
                     break;
                 default:
@@ -465,21 +465,21 @@ namespace Dravenor.Vuem.Agent.DynamicTokens.Controller
             }
 
             // Environment variables in the first group are expanded before the directory lookup.
-            string strParentheses1 = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses1"].Value);
-            string strParentheses2 = evalMatcher.Groups[DynamicTokensConstants.STRING_PARENTHESES].Value;
-            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_PRINTER_VARIABLE, evalMatcher.Groups["Parentheses1"].Value, strParentheses2);
+            string strPrinterName = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses1"].Value);
+            string strPrinterAttribute = evalMatcher.Groups[DynamicTokensConstants.STRING_PARENTHESES].Value;
+            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_PRINTER_VARIABLE, evalMatcher.Groups["Parentheses1"].Value, strPrinterAttribute);
 
             ////If agent debug mode is enabled in settings, detailed logs will be logged in agent event viewer logs.
             if (_agentSettings.AgentLogs.AgentDebugMode)
             {
                 _logger.AddEvent(
                     MiscUtils.GetCodePath(),
-                    string.Format(CultureInfo.CurrentCulture, Dravenor.Vuem.Agent.Libraries.Strings.AgentMessages.MSG_PROCESS_DYNAMIC_PRINTER_ATTRIBUTE_TOKEN, strParentheses2));
+                    string.Format(CultureInfo.CurrentCulture, Dravenor.Vuem.Agent.Libraries.Strings.AgentMessages.MSG_PROCESS_DYNAMIC_PRINTER_ATTRIBUTE_TOKEN, strPrinterAttribute));
             }
 
             // Only the printer name comes from the token. The domain is always the current user's
             // domain.
-            string strTokenValue = DirectoryServicesHelper.GetActiveDirectoryPrinterAttribute(strParentheses1, Environment.UserDomainName, strParentheses2);
+            string strTokenValue = DirectoryServicesHelper.GetActiveDirectoryPrinterAttribute(strPrinterName, Environment.UserDomainName, strPrinterAttribute);
             _stringValue = _stringValue.Replace(strTokenToEvaluate, strTokenValue, StringComparison.InvariantCultureIgnoreCase);
 
             ////If agent debug mode is enabled in settings, detailed logs will be logged in agent event viewer logs.
@@ -616,27 +616,27 @@ namespace Dravenor.Vuem.Agent.DynamicTokens.Controller
 
             // Environment variables in the file path are expanded before the file is checked or
             // loaded.
-            string strParentheses1 = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses1"].Value);
-            string strParentheses2 = evalMatcher.Groups[DynamicTokensConstants.STRING_PARENTHESES].Value;
-            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_XMLENTRY_VARIABLE, evalMatcher.Groups["Parentheses1"].Value, strParentheses2);
+            string strXmlFilePath = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses1"].Value);
+            string strValueName = evalMatcher.Groups[DynamicTokensConstants.STRING_PARENTHESES].Value;
+            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_XMLENTRY_VARIABLE, evalMatcher.Groups["Parentheses1"].Value, strValueName);
 
             ////If agent debug mode is enabled in settings, detailed logs will be logged in agent event viewer logs.
             if (_agentSettings.AgentLogs.AgentDebugMode)
             {
                 _logger.AddEvent(
                     MiscUtils.GetCodePath(),
-                    string.Format(CultureInfo.CurrentCulture, Dravenor.Vuem.Agent.Libraries.Strings.AgentMessages.MSG_PROCESS_DYNAMIC_XML_ENTRY_TOKEN, strParentheses2, strParentheses1));
+                    string.Format(CultureInfo.CurrentCulture, Dravenor.Vuem.Agent.Libraries.Strings.AgentMessages.MSG_PROCESS_DYNAMIC_XML_ENTRY_TOKEN, strValueName, strXmlFilePath));
             }
 
             var helper = new VuemAgentHelper(_logger, _agentSettings);
             // A missing file returns early, which leaves the token in the text.
-            if (!helper.TestXmlFileExistence(strParentheses1))
+            if (!helper.TestXmlFileExistence(strXmlFilePath))
             {
                 return;
             }
 
-            XmlDocument xmlDocument = helper.LoadXmlFile(strParentheses1);
-            var xmlValuePairsCollection = helper.GetValuePairsByName(xmlDocument, strParentheses2);
+            XmlDocument xmlDocument = helper.LoadXmlFile(strXmlFilePath);
+            var xmlValuePairsCollection = helper.GetValuePairsByName(xmlDocument, strValueName);
 
             // If no value pairs are found, the token stays in place. The warning is written only
             // in debug mode.
@@ -689,27 +689,27 @@ namespace Dravenor.Vuem.Agent.DynamicTokens.Controller
 
             // Environment variables are expanded in the file path and in the second group. The
             // key, the third group, is used as written.
-            string strParentheses1 = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses1"].Value);
-            string strParentheses2 = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses2"].Value);
-            string strParentheses3 = evalMatcher.Groups[DynamicTokensConstants.STRING_PARENTHESES].Value;
-            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_INIENTRY_VARIABLE, evalMatcher.Groups["Parentheses1"].Value, evalMatcher.Groups["Parentheses2"].Value, strParentheses3);
+            string strIniFilePath = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses1"].Value);
+            string strIniSection = ExpandEnvironmentVariables(evalMatcher.Groups["Parentheses2"].Value);
+            string strIniKey = evalMatcher.Groups[DynamicTokensConstants.STRING_PARENTHESES].Value;
+            string strTokenToEvaluate = string.Format(CultureInfo.CurrentCulture, DynamicTokensConstants.TOKEN_INIENTRY_VARIABLE, evalMatcher.Groups["Parentheses1"].Value, evalMatcher.Groups["Parentheses2"].Value, strIniKey);
 
             ////If agent debug mode is enabled in settings, detailed logs will be logged in agent event viewer logs.
             if (_agentSettings.AgentLogs.AgentDebugMode)
             {
                 _logger.AddEvent(
                     MiscUtils.GetCodePath(),
-                    string.Format(CultureInfo.CurrentCulture, Dravenor.Vuem.Agent.Libraries.Strings.AgentMessages.MSG_PROCESS_DYNAMIC_INI_ENTRY_TOKEN, strParentheses3, strParentheses1, strParentheses2));
+                    string.Format(CultureInfo.CurrentCulture, Dravenor.Vuem.Agent.Libraries.Strings.AgentMessages.MSG_PROCESS_DYNAMIC_INI_ENTRY_TOKEN, strIniKey, strIniFilePath, strIniSection));
             }
 
             var helper = new VuemAgentHelper(_logger, _agentSettings);
             // A missing INI file returns early, which leaves the token in the text.
-            if (!helper.TestIniFileExistence(strParentheses1))
+            if (!helper.TestIniFileExistence(strIniFilePath))
             {
                 return;
             }
 
-            string strTokenValue = helper.GetValueFromIniFile(strParentheses1, strParentheses2, strParentheses3);
+            string strTokenValue = helper.GetValueFromIniFile(strIniFilePath, strIniSection, strIniKey);
             _stringValue = _stringValue.Replace(strTokenToEvaluate, strTokenValue, StringComparison.InvariantCultureIgnoreCase);
 
             ////If agent debug mode is enabled in settings, detailed logs will be logged in agent event viewer logs.
