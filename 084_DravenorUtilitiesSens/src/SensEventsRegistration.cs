@@ -16,13 +16,13 @@ namespace Dravenor.Utilities.Sens
     {
       if (eventSystem == null)
       {
-        eventSystem = new ab() as IEventSystem;
+        eventSystem = new CEventSystem() as IEventSystem;
       }
       return eventSystem;
     }
     public static void SubscribeToEvents(string description, string subscriptionName, string subscriptionId, object subscribingObject, Type subscribingType)
     {
-      IEventSubscription subscription = new aa() as IEventSubscription;
+      IEventSubscription subscription = new CEventSubscription() as IEventSubscription;
       subscription.Description = description;
       subscription.SubscriptionName = subscriptionName;
       subscription.SubscriptionID = subscriptionId;

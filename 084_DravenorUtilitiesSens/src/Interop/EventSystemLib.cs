@@ -47,18 +47,18 @@ namespace EventSystemLib
   }
 
   /// <summary>
-  /// The event subscription coclass (CLSID_CEventSubscription), under the name its callers use.
+  /// The event subscription coclass (CLSID_CEventSubscription).
   /// </summary>
   [ComImport, Guid("7542E960-79C7-11D1-88F9-0080C7D771BF")]
-  internal class aa
+  internal class CEventSubscription
   {
   }
 
   /// <summary>
-  /// The event system coclass (CLSID_CEventSystem), under the name its callers use.
+  /// The event system coclass (CLSID_CEventSystem).
   /// </summary>
   [ComImport, Guid("4E14FBA2-2E22-11D1-9964-00C04FBBB345")]
-  internal class ab
+  internal class CEventSystem
   {
   }
 }
