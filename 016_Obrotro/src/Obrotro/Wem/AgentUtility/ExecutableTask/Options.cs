@@ -28,7 +28,7 @@ namespace Obrotro.Wem.AgentUtility.ExecutableTask
         public string Type { get; set; }
 
         /// <summary>
-        /// Only 1 enables the signature check; under LocalSystem 0 is raised to 1.
+        /// Only 1 enables the signature check; under LocalSystem any other value is raised to 1.
         /// </summary>
         [Option('s', "signature", Required = true,
           HelpText = "If applicable, verify the signature of the executable file.")]

@@ -108,10 +108,10 @@ namespace Obrotro.Wem.AgentUtility.ExecutableTask
                 {
                     folderNameWithPermission = ExecutableTaskConstants.SCRIPT_FOLDER_LOCAL_SYSTEM;
 
-                    if(CommandOptions.VerifySignature == 0)
+                    if(CommandOptions.VerifySignature != 1)
                     {
-                        // LocalSystem always gets the signature check unless the caller passed a
-                        // value other than 0 or 1.
+                        // LocalSystem always gets the signature check, whatever value the caller
+                        // passed.
                         CommandOptions.VerifySignature = 1;
                     }     
                 }
