@@ -154,6 +154,8 @@ namespace Obrotro.Networking.WebSocket.Rpc
 		public event EventHandler<RpcBytesReceivedEventArgs> BytesReceived;
 		public event AsyncEventHandler<EventArgs> RestartedAsync;
 		public event AsyncEventHandler<EventArgs> StoppedAsync;
+		// Lets a derived RestartAsync save and restore the RestartedAsync subscribers that a stop clears.
+		protected AsyncEventHandler<EventArgs> RestartedAsyncHandlers { get { return RestartedAsync; } set { RestartedAsync = value; } }
 
 		private object m_tag;
 		public object Tag

@@ -296,7 +296,7 @@ namespace Obrotro.Networking.WebSocket.Rpc
                         {
                             using (Rpc.TraceEntryExit(new TC(), "RpcFileStreamer.OnBeforeSendStreamsAsync - SourceStream=\"{0}\"", rpcStreamingTarget.Key))
                             {
-                                var filePath = Path.Combine(rpcFileStreamerSendStreamsProperties.SourcePath, rpcStreamingTarget.Key);
+                                var filePath = GetPathInside(GetPathInside(Directory.GetCurrentDirectory(), rpcFileStreamerSendStreamsProperties.SourcePath), rpcStreamingTarget.Key);
                                 Stream fileStream;
                                 try { fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, BufferSize, FileOptions.SequentialScan); }
                                 catch { fileStream = new MemoryStream(Array.Empty<byte>()); } // If file doesn't exist return empty stream
@@ -332,7 +332,7 @@ namespace Obrotro.Networking.WebSocket.Rpc
 
         static IEnumerable<RpcStreamingSource> GetStreamingSources(RpcFileStreamerCriteria rpcFileStreamerCriteria)
         {
-            var sourcePath = Path.GetFullPath(rpcFileStreamerCriteria.SourcePath);
+            var sourcePath = GetPathInside(Directory.GetCurrentDirectory(), rpcFileStreamerCriteria.SourcePath);
 
             var fileInfos = Directory.EnumerateFiles(sourcePath, rpcFileStreamerCriteria.SearchPattern ?? "*", rpcFileStreamerCriteria.SearchOption)
                 .Select(f => new FileInfo(f));
@@ -361,6 +361,17 @@ namespace Obrotro.Networking.WebSocket.Rpc
             }
 
             return sources;
+        }
+
+        // A path a peer sends is taken relative to the folder (the served folder is the server's
+        // current folder, against which relative source paths resolve) and must stay inside it.
+        private static string GetPathInside(string folder, string path)
+        {
+            folder = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            var fullPath = Path.GetFullPath(Path.Combine(folder, path));
+            if (!(fullPath + Path.DirectorySeparatorChar).StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+                throw new UnauthorizedAccessException($"Invalid source: \"{path}\". Path outside the served folder not allowed.");
+            return fullPath;
         }
 
         private static RpcFileStreamerFileInfo GetFileInfoProperties(FileInfo fileInfo)

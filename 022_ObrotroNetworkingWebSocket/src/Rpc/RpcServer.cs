@@ -87,6 +87,8 @@ namespace Obrotro.Networking.WebSocket.Rpc
 			// Prefixes are copied before stopping, since stopping clears the listener reference;
 			// this throws if no listener was started.
 			String[] prefixes = m_webSocketListener.Prefixes.CollectionToVector();
+			// The stop below clears RestartedAsync; the subscribers are restored before OnRestartedAsync.
+			var restartedAsync = RestartedAsyncHandlers;
 
 			try { await StopAsync().ConfigureAwait(false); }
 			catch { }
@@ -99,6 +101,7 @@ namespace Obrotro.Networking.WebSocket.Rpc
 			StaticDeferredDisposer.Instance.Resume();
 
 			await StartServerAsync(prefixes).ConfigureAwait(false);
+			RestartedAsyncHandlers = restartedAsync;
 			await OnRestartedAsync().ConfigureAwait(false);
 		}
 
