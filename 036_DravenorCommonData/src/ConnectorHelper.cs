@@ -21,6 +21,9 @@ namespace Dravenor.Common.Data
 
         private static readonly Random Rnd = new Random();
 
+        // How long, in milliseconds, a connector marked offline is skipped (5 minutes).
+        private const ulong OfflineRetryDelay = 5 * 60 * 1000;
+
         /// <summary>
         /// Brings States in line with the configured list. Removed connectors are dropped, kept
         /// ones retain their state, and new ones start online. The caller must hold _lockObj.
@@ -67,9 +70,9 @@ namespace Dravenor.Common.Data
                     AmendStates();
                     if (States.Count == 0)
                         throw new ArgumentNullException();
-                    // Every connector marked offline is reset to online here, so an offline mark
-                    // only affects the time between SetOffline and the next call to this method.
-                    foreach (ConnectorStateInfo state in States.Where(state => state.TimeOfflineFrom > 0))
+                    // A connector marked offline is reset to online only once OfflineRetryDelay
+                    // milliseconds have passed since SetOffline; until then it is left out.
+                    foreach (ConnectorStateInfo state in States.Where(state => state.TimeOfflineFrom > 0 && GetTickCount64() - state.TimeOfflineFrom >= OfflineRetryDelay))
                     {
                         state.IsOnline = true;
                         state.TimeOfflineFrom = 0;
