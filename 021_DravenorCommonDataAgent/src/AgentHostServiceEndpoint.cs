@@ -8,13 +8,15 @@ using Obrotro.Wem.Common.Data.Shared;
 namespace Dravenor.Common.Data.Agent {
     public static class AgentHostServiceEndpoint {
         public const int DefaultPortForAgentWcfService = 49752;
+        // The host only reads requests (an int or two dates), so WCF's default quotas hold them;
+        // the large JSON replies are written, not read, on this side.
         private static XmlDictionaryReaderQuotas GetReaderQuotas() {
             var quotas = new XmlDictionaryReaderQuotas();
-            quotas.MaxStringContentLength = Int32.MaxValue;
-            quotas.MaxArrayLength = Int32.MaxValue;
-            quotas.MaxBytesPerRead = Int32.MaxValue;
-            quotas.MaxDepth = Int32.MaxValue;
-            quotas.MaxNameTableCharCount = Int32.MaxValue;
+            quotas.MaxStringContentLength = 8192;
+            quotas.MaxArrayLength = 16384;
+            quotas.MaxBytesPerRead = 4096;
+            quotas.MaxDepth = 32;
+            quotas.MaxNameTableCharCount = 16384;
             return quotas;
         }
 
@@ -36,9 +38,9 @@ namespace Dravenor.Common.Data.Agent {
                 CloseTimeout = TimeSpan.FromMinutes(2),
                 SendTimeout = TimeSpan.FromMinutes(10),
                 ReceiveTimeout = TimeSpan.FromMinutes(10),
-                MaxReceivedMessageSize = Int32.MaxValue,
+                MaxReceivedMessageSize = 65536,
                 MaxBufferPoolSize = Int32.MaxValue,
-                MaxBufferSize = Int32.MaxValue,
+                MaxBufferSize = 65536,
                 ReaderQuotas = GetReaderQuotas()
             };
         }
