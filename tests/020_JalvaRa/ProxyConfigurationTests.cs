@@ -84,5 +84,22 @@ namespace Tests.JalvaRa
                 Registry.LocalMachine.DeleteSubKeyTree("t020reg", false);
             }
         }
+
+        [Fact]
+        public void GetString64_OnTheUserHive_ReadsTheUserHive()
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey("t020reg")) key.SetValue("v", "user");
+            using (var key = Registry.LocalMachine.CreateSubKey("t020reg")) { key.SetValue("v", "machine"); key.SetValue("m", "machine"); }
+            try
+            {
+                Assert.Equal("user", RegistryHelper.GetString64(Registry.CurrentUser, "t020reg", "v"));
+                Assert.Null(RegistryHelper.GetStringFromRegistry(Registry.CurrentUser, "t020reg", "m"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree("t020reg", false);
+                Registry.LocalMachine.DeleteSubKeyTree("t020reg", false);
+            }
+        }
     }
 }

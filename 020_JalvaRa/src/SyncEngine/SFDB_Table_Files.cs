@@ -57,7 +57,6 @@ namespace JalvaRa.SyncEngine
                     // The rewrites below move the old checkout markers out of FileAction into the
                     // new CheckedOut column and reset FileAction to None, so the two states are no
                     // longer mixed in one field.
-                    CreateIndex();
                     SqlDb.ExecuteNonQuery("update " + FileTableName + " set CheckedOut = " + (int)SFCheckedOutState.ServerCheckedOut +
                                             ", FileAction = " + (int)FileActions.None + " where FileAction = " + (int)FileActions.ServerCheckedOut);
                     SqlDb.ExecuteNonQuery("update " + FileTableName + " set CheckedOut = " + (int)SFCheckedOutState.CheckedoutBySelf +
@@ -78,6 +77,8 @@ namespace JalvaRa.SyncEngine
 
                     var createErrorCodeIndex = "CREATE INDEX IF NOT EXISTS ErrorCode_Index ON " + FileTableName + " (ErrorCode DESC)";
                     SqlDb.ExecuteNonQuery(createErrorCodeIndex);
+                    // The full index set needs the ErrorCode column added just above.
+                    CreateIndex();
                     // Older rows had no error code, so all of them are marked as synced without
                     // error, which keeps them in the recent list.
                     SqlDb.ExecuteNonQuery("update Files set ErrorCode = " + (int)FileErrorCode.NoError);

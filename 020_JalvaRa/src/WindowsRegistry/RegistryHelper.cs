@@ -96,9 +96,7 @@ namespace JalvaRa.WindowsRegistry
         /// <returns>Object stored in the registry</returns>
         public static object GetObject64(RegistryKey baseKey, string registryKey, string valueName, bool bImpersonated = false)
         {
-            // baseKey is used only for its name in the impersonation test. The lookup itself
-            // always goes to HKEY_LOCAL_MACHINE in the 64-bit view, whatever hive baseKey refers
-            // to.
+            // The lookup goes to the hive baseKey refers to, seen through the 64-bit view.
             if (null == baseKey) return null;
 
             object o = null;
@@ -112,8 +110,17 @@ namespace JalvaRa.WindowsRegistry
                 {
                     return GetHKCUObjectUserImpersonated(registryKey, valueName);
                 }
-                // The base key opened here is never closed; only the subkey opened from it is.
-                cuKeyop64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                // The 64-bit view shares baseKey's handle and is never closed; only the subkey
+                // opened from it is.
+                try
+                {
+                    cuKeyop64 = RegistryKey.FromHandle(baseKey.Handle, RegistryView.Registry64);
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono has no key handles and a single view, which baseKey already is.
+                    cuKeyop64 = baseKey;
+                }
                 if (cuKeyop64 == null)
                     return null;
 
@@ -989,7 +996,7 @@ namespace JalvaRa.WindowsRegistry
             
             try
             {
-                // Unlike GetObject64, this works on baseKey itself, seen through the 64-bit view.
+                // Like GetObject64, this works on baseKey itself, seen through the 64-bit view.
                 orkey64 = RegistryKey.FromHandle(baseKey.Handle, RegistryView.Registry64);
             }
             catch (NotImplementedException)
@@ -1071,7 +1078,7 @@ namespace JalvaRa.WindowsRegistry
             if (null == baseKey) return null;
 
             // A 32-bit or default-view miss, including an empty or non-string value, falls back to
-            // the 64-bit HKLM lookup.
+            // the 64-bit view of the same hive.
             string str = GetString(baseKey, registryKey, valueName);
             if (null != str)
                 return str;
