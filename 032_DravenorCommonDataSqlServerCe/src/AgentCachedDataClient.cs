@@ -2675,16 +2675,16 @@ namespace Dravenor.Common.Data.SqlServerCe
         }
 
         /// <summary>
-        /// Returns the file hashes whose IdRuleEffective equals the id passed in. The hash bytes
+        /// Returns the file hashes whose IdCondition equals the id passed in. The hash bytes
         /// are given as stored.
         /// </summary>
         private List<Conditions.FileHash> GetAppLockerHashRuleItems(long idCondition)
         {
             var hashes = new List<Conditions.FileHash>();
-            using (SqlCeCommand sqlCommand = new SqlCeCommand("SELECT * FROM AppLockerHash WHERE IdRuleEffective=@idRule", DbConn))
+            using (SqlCeCommand sqlCommand = new SqlCeCommand("SELECT * FROM AppLockerHash WHERE IdCondition=@idCondition", DbConn))
             {
                 sqlCommand.CommandTimeout = 0;
-                sqlCommand.Parameters.Add(new SqlCeParameter("@idRule", SqlDbType.BigInt) { Value = GetDataValue(idCondition), SqlDbType = SqlDbType.BigInt, Direction = ParameterDirection.Input });
+                sqlCommand.Parameters.Add(new SqlCeParameter("@idCondition", SqlDbType.BigInt) { Value = GetDataValue(idCondition), SqlDbType = SqlDbType.BigInt, Direction = ParameterDirection.Input });
                 using (SqlCeDataReader result = sqlCommand.ExecuteReader())
                 {
                     while (result.Read())

@@ -76,5 +76,28 @@ namespace Tests.DravenorCommonDataSqlServerCe032
             Assert.Equal(2, groups.Count);
             client.Close();
         }
+
+        [Fact]
+        public void HashConditionsCarryTheirOwnHashes()
+        {
+            using (var conn = new SqliteConnection("Data Source=" + _file))
+            {
+                conn.Open();
+                var cmd = conn.CreateCommand();
+                cmd.CommandText =
+                    "CREATE TABLE AppLockerFileHashCondition(IdCondition BIGINT, IdRuleEffective BIGINT, isException BIT, RevisionId BIGINT, Reserved01 NTEXT);" +
+                    "CREATE TABLE AppLockerHash(IdHash BIGINT, IdCondition BIGINT, IdRuleEffective BIGINT, FileHashType INT, Data VARBINARY, FileName NVARCHAR(255), SourceFileLength BIGINT);" +
+                    "INSERT INTO AppLockerFileHashCondition VALUES (7, 5, 0, 1, NULL), (8, 5, 1, 1, NULL);" +
+                    "INSERT INTO AppLockerHash VALUES (1, 7, 5, 0, zeroblob(32), 'a.exe', 10), (2, 8, 5, 0, zeroblob(32), 'b.exe', 20);";
+                cmd.ExecuteNonQuery();
+            }
+            var client = new AgentCachedDataClient { ConnectionString = "Data Source=" + _file };
+            client.Open();
+
+            var conditions = client.GetAppLockerHashRuleItemsConditions(5, false);
+
+            Assert.Equal("a.exe", Assert.Single(Assert.Single(conditions).Hashes).SourceFileName);
+            client.Close();
+        }
     }
 }
