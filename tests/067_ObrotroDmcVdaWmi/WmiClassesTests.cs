@@ -36,8 +36,8 @@ namespace Tests.ObrotroDmcVdaWmi
             Assert.True(app.Status);
             Assert.Equal(((ApplicationType)1).ToString(), app.ApplicationType);
 
-            // A session whose data is missing gives a single empty item.
-            Assert.Equal(new object[] { null }, Map<ApplicationData>(typeof(Obrotro_Application), "3", null));
+            // A session whose data is missing gives no item.
+            Assert.Empty(Map<ApplicationData>(typeof(Obrotro_Application), "3", null));
         }
 
         [Fact]
@@ -58,6 +58,7 @@ namespace Tests.ObrotroDmcVdaWmi
             Assert.Equal(0, processes[0].CpuUsagePercent);
             // Session 0 is published without a session id.
             Assert.Null(processes[1].SessionId);
+            Assert.Empty(Map<ProcessData>(typeof(Obrotro_Process), "5", null));
         }
 
         [Fact]

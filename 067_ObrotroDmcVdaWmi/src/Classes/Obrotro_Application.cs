@@ -141,8 +141,7 @@ namespace Obrotro.Dmc.Vda.Wmi.Classes
         }
         
         /// <summary>
-        /// Deferred iterator. A session whose data is null yields a single null item instead of
-        /// being skipped, so callers must tolerate nulls.
+        /// Deferred iterator. A session whose data is null yields no item.
         /// </summary>
         static IEnumerable GetTaskEnumerator(Dictionary<string, ApplicationData[]> sessionDict)
         {
@@ -151,7 +150,6 @@ namespace Obrotro.Dmc.Vda.Wmi.Classes
                 ApplicationData[] data = sessionDict[sessionId];
                 if (data == null)
                 {
-                    yield return null;
                     continue;
                 }
                 foreach (ApplicationData app in data)
