@@ -232,8 +232,8 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Executors
         try
         {
 
-          var startRegx = new Regex("(?:^)(.*?)(?:$)", RegexOptions.IgnoreCase);
-          var endRegx = new Regex(@"(?:^)(.*?)(?:$)", RegexOptions.IgnoreCase);
+          var startRegx = new Regex("(?:^)(?<OutputFragment>.*?)(?:$)", RegexOptions.IgnoreCase);
+          var endRegx = new Regex(@"(?:^)(?<OutputFragment>.*?)(?:$)", RegexOptions.IgnoreCase);
 
           var startRegxm = startRegx.Match(dftPrnName);
           var endRegxm = endRegx.Match(dftPrnName);
