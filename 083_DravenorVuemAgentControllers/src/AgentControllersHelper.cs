@@ -273,10 +273,10 @@ namespace Dravenor.Vuem.Agent.Controllers
         {
             // Sorting compares Priority with CompareTo, so lower priority values compare first.
             if (_agentSettings.AgentLogs.AgentDebugMode) _logger.AddEvent(MiscUtils.GetCodePath(), @"Sorting Refresh Set by Item Priority...");
-            workingSet.OrderBy((s1, s2) => s1.Key.Priority.CompareTo(s2.Key.Priority));
+            var sortedSet = workingSet.OrderBy((s1, s2) => s1.Key.Priority.CompareTo(s2.Key.Priority));
 
             _logger.AddEvent(MiscUtils.GetCodePath(), @"Finished Sorting Refresh Set by Priority. VUEM items will be applied in the following order:");
-            foreach (var item in workingSet)
+            foreach (var item in sortedSet)
                 _logger.AddEvent(MiscUtils.GetCodePath(), @"<" + item.Value + @"> " + item.Key.Name);
         }
     }

@@ -26,8 +26,9 @@ namespace Tests.AgentControllers083
         private sealed class Logger : ILogger
         {
             public int InitLogs;
+            public readonly List<string> Events = new List<string>();
             public void AddException(string codePath, string message) { }
-            public void AddEvent(string codePath, string message) { }
+            public void AddEvent(string codePath, string message) { Events.Add(message); }
             public void AddWarning(string codePath, string message) { }
             public void InitLog() { InitLogs++; }
         }
@@ -150,6 +151,18 @@ namespace Tests.AgentControllers083
             helper.SortWorkingSetAccordingToConfiguredPriorities();
 
             Assert.Equal(new long[] { 1, 2, 3 }, _settings.WorkingSet.Keys.Select(k => k.IdItem).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void WorkingSet_IsListedInPriorityOrder()
+        {
+            var workingSet = new ConcurrentDictionary<VUEMItem, string>();
+            foreach (var id in new long[] { 1, 2, 3, 4 })
+                workingSet.TryAdd(new VUEMItem { IdItem = id, IdSite = 1, Priority = new[] { 2, 4, 1, 3 }[id - 1], State = 1, Name = "S-" + id }, "user" + id);
+
+            new AgentControllersHelper(_logger, _settings).SortWorkingSetAccordingToConfiguredPriorities(workingSet);
+
+            Assert.Equal(new[] { "<user3> S-3", "<user1> S-1", "<user4> S-4", "<user2> S-2" }, _logger.Events.Skip(_logger.Events.Count - 4));
         }
 
         [Fact]
