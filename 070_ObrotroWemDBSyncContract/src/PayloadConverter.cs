@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
+using Dotmim.Sync;
 using Dotmim.Sync.Enumerations;
 using Dotmim.Sync.Messages;
 using Newtonsoft.Json;
@@ -76,7 +80,7 @@ namespace Obrotro.Wem.DBSync.Contract
             using (var ms = new MemoryStream(data))
             {
                 var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter
-                { TypeFormat = FormatterTypeStyle.TypesAlways };
+                { TypeFormat = FormatterTypeStyle.TypesAlways, Binder = new MessageTypeBinder() };
 
                 return (T)formatter.Deserialize(ms);
             }
@@ -92,6 +96,43 @@ namespace Obrotro.Wem.DBSync.Contract
                     var json = sr.ReadToEnd();
                     return JsonConvert.DeserializeObject<T>(json);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Binds only the types sync messages are made of: those of this contract and of the sync
+        /// framework, and the lists, arrays and column values they hold. Any other type is refused.
+        /// </summary>
+        sealed class MessageTypeBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, true);
+
+                if (!IsMessageType(type))
+                {
+                    throw new SerializationException($"Type not allowed in a sync message: {type}");
+                }
+
+                return type;
+            }
+
+            static bool IsMessageType(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsMessageType(type.GetElementType());
+                }
+
+                if (type.IsGenericType)
+                {
+                    var definition = type.GetGenericTypeDefinition();
+                    return (definition == typeof(List<>) || definition == typeof(Nullable<>)) && type.GetGenericArguments().All(IsMessageType);
+                }
+
+                return type.Assembly == typeof(PayloadConverter).Assembly || type.Assembly == typeof(SyncContext).Assembly
+                    || type.IsPrimitive || type == typeof(string) || type == typeof(object) || type == typeof(decimal)
+                    || type == typeof(Guid) || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan);
             }
         }
 
