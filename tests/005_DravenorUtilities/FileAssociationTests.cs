@@ -47,5 +47,27 @@ namespace Tests.DravenorUtilities
                 AssocShared.AssocsType = previous;
             }
         }
+
+        [Fact]
+        public void ApplicationCreateWithVerbsWritesTheVerbs()
+        {
+            var app = "t005" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".exe";
+            var previous = AssocShared.AssocsType;
+            Registry.CurrentUser.CreateSubKey(@"Software\Classes").Close();
+            AssocShared.AssocsType = AssocShared.AssocsTypes.User;
+            try
+            {
+                var info = new ApplicationAssociationInfo(app);
+                info.Create(new ApplicationVerb("open", @"C:\tools\viewer.exe %1"));
+                var verb = info.Verbs.Single();
+                Assert.Equal("open", verb.Name);
+                Assert.Equal(@"C:\tools\viewer.exe %1", verb.Command);
+                info.Delete();
+            }
+            finally
+            {
+                AssocShared.AssocsType = previous;
+            }
+        }
     }
 }

@@ -21,10 +21,10 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// <param name="DatabaseName">Database Name on the SQL Server to connect to</param>
         public static bool AddUserDSN(string DSName, string DSNDESC, string DriverName, string ServerName, string DatabaseName)
         {
-            string attributes = "SERVER=" + ServerName + "|";
-            attributes = attributes + "DESCRIPTION=" + DSNDESC + "|";
-            attributes = attributes + "DSN=" + DSName + "|";
-            attributes = attributes + "DATABASE=" + DatabaseName + "|";
+            string attributes = "SERVER=" + ServerName + "\0";
+            attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
+            attributes = attributes + "DSN=" + DSName + "\0";
+            attributes = attributes + "DATABASE=" + DatabaseName + "\0";
             // The final attribute ends with a null character, which terminates the attribute list
             // passed to the API.
             attributes = attributes + "APP=Framework FSLogix\0";
@@ -40,10 +40,10 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// <param name="DatabaseName">Database Name on the SQL Server to connect to</param>
         public static bool AddUserDSN(string DSName, string DSNDESC, string DriverName, string ServerName, string DatabaseName, string Uid, string Pwd)
         {
-            string attributes = "SERVER=" + ServerName + "|";
-            attributes = attributes + "DESCRIPTION=" + DSNDESC + "|";
-            attributes = attributes + "DSN=" + DSName + "|";
-            attributes = attributes + "DATABASE=" + DatabaseName + "|";
+            string attributes = "SERVER=" + ServerName + "\0";
+            attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
+            attributes = attributes + "DSN=" + DSName + "\0";
+            attributes = attributes + "DATABASE=" + DatabaseName + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.AddDsn, DriverName, attributes);
         }
@@ -57,10 +57,10 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// <param name="DatabaseName">Database Name on the SQL Server to connect to</param>
         public static bool EditUserDSN(string DSName, string DSNDESC, string DriverName, string ServerName, string DatabaseName)
         {
-            string attributes = "SERVER=" + ServerName + "|";
-            attributes = attributes + "DESCRIPTION=" + DSNDESC + "|";
-            attributes = attributes + "DSN=" + DSName + "|";
-            attributes = attributes + "DATABASE=" + DatabaseName + "|";
+            string attributes = "SERVER=" + ServerName + "\0";
+            attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
+            attributes = attributes + "DSN=" + DSName + "\0";
+            attributes = attributes + "DATABASE=" + DatabaseName + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.ConfigDsn, DriverName, attributes);
 
@@ -75,10 +75,10 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// <param name="DatabaseName">Database Name on the SQL Server to connect to</param>
         public static bool EditUserDSN(string DSName, string DSNDESC, string DriverName, string ServerName, string DatabaseName, string Uid, string Pwd)
         {
-            string attributes = "SERVER=" + ServerName + "|";
-            attributes = attributes + "DESCRIPTION=" + DSNDESC + "|";
-            attributes = attributes + "DSN=" + DSName + "|";
-            attributes = attributes + "DATABASE=" + DatabaseName + "|";
+            string attributes = "SERVER=" + ServerName + "\0";
+            attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
+            attributes = attributes + "DSN=" + DSName + "\0";
+            attributes = attributes + "DATABASE=" + DatabaseName + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.ConfigDsn, DriverName, attributes);
         }
@@ -107,10 +107,10 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// <param name="DatabaseName">Database Name on the SQL Server to connect to</param>
         public static bool AddSystemDSN(string DSName, string DSNDESC, string DriverName, string ServerName, string DatabaseName)
         {
-            string attributes = "SERVER=" + ServerName + "|";
-            attributes = attributes + "DESCRIPTION=" + DSNDESC + "|";
-            attributes = attributes + "DSN=" + DSName + "|";
-            attributes = attributes + "DATABASE=" + DatabaseName + "|";
+            string attributes = "SERVER=" + ServerName + "\0";
+            attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
+            attributes = attributes + "DSN=" + DSName + "\0";
+            attributes = attributes + "DATABASE=" + DatabaseName + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.AddSystemDsn, DriverName, attributes);
         }
@@ -124,10 +124,10 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// <param name="DatabaseName">Database Name on the SQL Server to connect to</param>
         public static bool AddSystemDSN(string DSName, string DSNDESC, string DriverName, string ServerName, string DatabaseName, string Uid, string Pwd)
         {
-            string attributes = "SERVER=" + ServerName + "|";
-            attributes = attributes + "DESCRIPTION=" + DSNDESC + "|";
-            attributes = attributes + "DSN=" + DSName + "|";
-            attributes = attributes + "DATABASE=" + DatabaseName + "|";
+            string attributes = "SERVER=" + ServerName + "\0";
+            attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
+            attributes = attributes + "DSN=" + DSName + "\0";
+            attributes = attributes + "DATABASE=" + DatabaseName + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.AddSystemDsn, DriverName, attributes);
         }
@@ -141,10 +141,10 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// <param name="DatabaseName">Database Name on the SQL Server to connect to</param>
         public static bool EditSystemDSN(string DSName, string DSNDESC, string DriverName, string ServerName, string DatabaseName)
         {
-            string attributes = "SERVER=" + ServerName + "|";
-            attributes = attributes + "DESCRIPTION=" + DSNDESC + "|";
-            attributes = attributes + "DSN=" + DSName + "|";
-            attributes = attributes + "DATABASE=" + DatabaseName + "|";
+            string attributes = "SERVER=" + ServerName + "\0";
+            attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
+            attributes = attributes + "DSN=" + DSName + "\0";
+            attributes = attributes + "DATABASE=" + DatabaseName + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.ConfigSystemDsn, DriverName, attributes);
         }
@@ -158,10 +158,10 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// <param name="DatabaseName">Database Name on the SQL Server to connect to</param>
         public static bool EditSystemDSN(string DSName, string DSNDESC, string DriverName, string ServerName, string DatabaseName, string Uid, string Pwd)
         {
-            string attributes = "SERVER=" + ServerName + "|";
-            attributes = attributes + "DESCRIPTION=" + DSNDESC + "|";
-            attributes = attributes + "DSN=" + DSName + "|";
-            attributes = attributes + "DATABASE=" + DatabaseName + "|";
+            string attributes = "SERVER=" + ServerName + "\0";
+            attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
+            attributes = attributes + "DSN=" + DSName + "\0";
+            attributes = attributes + "DATABASE=" + DatabaseName + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.ConfigSystemDsn, DriverName, attributes);
         }
@@ -172,7 +172,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         /// <param name="DSName">Name of the DSN entry to be Removed</param>
         public static bool RemoveSystemDSN(string DSName, string DriverName)
         {
-            string attributes = "DSN=" + DSName + "|";
+            string attributes = "DSN=" + DSName + "\0";
             // SaveFile is given with an empty value, and the null character terminates the list.
             attributes += "SaveFile=\0";
             return SQLConfigDataSource(0, DsnRequest.RemoveSystemDsn, DriverName, attributes);

@@ -163,7 +163,9 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers.FileAssociation
         /// <returns>A <see cref="ProgramAssociationInfo">ProgramAssociationInfo</see> object for this application.</returns>
         public ProgramAssociationInfo Create(string apptarget, ApplicationVerb[] verbs)
         {
-            return Create(apptarget, verbs);
+            Create();
+            Verbs = verbs;
+            return new ProgramAssociationInfo(apptarget);
         }
 
         /// <summary>
