@@ -77,26 +77,26 @@ namespace Dravenor.Vuem.Common.Ui
         }
 
         /// <summary>
-        /// Removes only the first "A" from the caller's own list, so the caller sees the change and
-        /// the A button stays enabled. A null list throws here.
+        /// Adds "A" to the caller's own list when missing, so the caller sees the change and the A
+        /// button is disabled. A null list throws here.
         /// </summary>
         private void ExcludeFloppyDriveLetter()
         {
-            if (_excludedDrvletters.Contains("A"))
+            if (!_excludedDrvletters.Contains("A"))
             {
-                _excludedDrvletters.Remove("A");
+                _excludedDrvletters.Add("A");
             }
         }
 
         /// <summary>
-        /// Like the floppy step, this removes one "D" from the caller's list. If "D" appears twice,
-        /// one copy remains and D-tagged buttons stay disabled.
+        /// Like the floppy step, this adds "D" to the caller's list when missing, so the D-tagged
+        /// button is disabled and never preselected.
         /// </summary>
         private void ExcludeCDDriveLetter()
         {
-            if (_excludedDrvletters.Contains("D"))
+            if (!_excludedDrvletters.Contains("D"))
             {
-                _excludedDrvletters.Remove("D");
+                _excludedDrvletters.Add("D");
             }
         }
 

@@ -60,6 +60,24 @@ namespace Tests.CommonUi019
         }
 
         [Fact]
+        public void NoFilterDriveLetterInputBox_keeps_in_use_A_and_D_excluded()
+        {
+            string drive = null;
+            var excluded = new List<string> { "A", "D" };
+            var enabled = new List<bool>();
+            DialogDriver.OnNextDialog(f =>
+            {
+                var radios = DialogDriver.All<RadioButton>(f).ToList();
+                enabled.Add(radios.Single(r => (string)r.Tag == "A").Enabled);
+                enabled.Add(radios.Single(r => (string)r.Tag == "D").Enabled);
+                DialogDriver.Press(f, DialogResult.Cancel);
+            });
+            VuemDialogBoxes.NoFilterDriveLetterInputBox("t", "p", excluded, ref drive);
+            Assert.Equal(new[] { false, false }, enabled);
+            Assert.Equal(new[] { "A", "D" }, excluded);
+        }
+
+        [Fact]
         public void NoFilterDriveLetterInputBox_returns_T_for_the_preselected_T_drive_button()
         {
             string drive = null;
