@@ -44,6 +44,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
             attributes = attributes + "DSN=" + DSName + "\0";
             attributes = attributes + "DATABASE=" + DatabaseName + "\0";
+            attributes = attributes + "UID=" + Uid + "\0";
+            attributes = attributes + "PWD=" + Pwd + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.AddDsn, DriverName, attributes);
         }
@@ -79,6 +81,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
             attributes = attributes + "DSN=" + DSName + "\0";
             attributes = attributes + "DATABASE=" + DatabaseName + "\0";
+            attributes = attributes + "UID=" + Uid + "\0";
+            attributes = attributes + "PWD=" + Pwd + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.ConfigDsn, DriverName, attributes);
         }
@@ -128,6 +132,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
             attributes = attributes + "DSN=" + DSName + "\0";
             attributes = attributes + "DATABASE=" + DatabaseName + "\0";
+            attributes = attributes + "UID=" + Uid + "\0";
+            attributes = attributes + "PWD=" + Pwd + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.AddSystemDsn, DriverName, attributes);
         }
@@ -162,6 +168,8 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
             attributes = attributes + "DESCRIPTION=" + DSNDESC + "\0";
             attributes = attributes + "DSN=" + DSName + "\0";
             attributes = attributes + "DATABASE=" + DatabaseName + "\0";
+            attributes = attributes + "UID=" + Uid + "\0";
+            attributes = attributes + "PWD=" + Pwd + "\0";
             attributes += "APP=Framework FSLogix\0";
             return SQLConfigDataSource(0, DsnRequest.ConfigSystemDsn, DriverName, attributes);
         }
