@@ -52,7 +52,7 @@ namespace Dravenor.Vuem.Agent.Upgrade.Controllers
         private readonly static string s_AppDataFolderPath = Path.Combine(Path.GetTempPath(), "VuemAgentUpgrade");
         private readonly string m_ExtractFolderPath = Path.Combine(s_AppDataFolderPath, "VuemAgentUpgradeFiles");
         private readonly string m_UpdateInstallerFilePath = Path.Combine(s_AppDataFolderPath, "VuemAgentUpgrade.zip");
-        private readonly string m_VuemAgentUpgradeOutputPath = Path.Combine(s_AppDataFolderPath, "VuemAgentUpgradingOutputFile.txt");
+        private readonly string m_VuemAgentUpgradeOutputPath = Path.Combine(s_AppDataFolderPath, "VuemAgentUpgradingOutputFile.cmd");
         /// <summary>
         /// This unnamed Mutex only serialises upgrade tasks within this process.
         /// ProcessAgentUpgradeTask releases it in the same method that acquired it, so it is always
@@ -411,7 +411,7 @@ namespace Dravenor.Vuem.Agent.Upgrade.Controllers
             StringBuilder m_AgentUpgradeCmdBuilder = new StringBuilder("█░▀█▀░█▀█░▀█▀░▀█▀░▀█▀░█▀█░█░░░░░█▀▀░█▀█░█▄█░█▄█░█▀█░█▀█░█▀▄░█▀▀\r\n█░░█░░█░█░░█░░░█░░░█░░█▀█░█░░░░░█░░░█░█░█░█░█░█░█▀█░█░█░█░█░█▀▄░▀▀█\r\n▀░░▀░░▀░▀░░▀░░▀▀▀░░▀░░▀░▀░▀▀▀░░░▀▀▀░▀▀▀░▀░▀░▀░▀░▀░▀░▀▀▀░▀░▀░▀▀░░▀▀▀\r\n");
             m_AgentUpgradeCmdBuilder.AppendLine();
 
-            m_AgentUpgradeCmdBuilder.AppendLine(string.Format("set SilentMSIPath = \"{0}\"", setupFilePath));
+            m_AgentUpgradeCmdBuilder.AppendLine(string.Format("set SilentMSIPath=\"{0}\"", setupFilePath));
 
             if (isRevert)
             {
@@ -437,12 +437,14 @@ namespace Dravenor.Vuem.Agent.Upgrade.Controllers
             }
 
 
-            m_AgentUpgradeCmdBuilder.AppendLine(string.Format("msiexec /i %SilentMSIPath% /L*v \"{0}\" /qn", setupFilePath));
+            m_AgentUpgradeCmdBuilder.AppendLine(string.Format("msiexec /i %SilentMSIPath% /L*v \"{0}\" /qn", Path.ChangeExtension(setupFilePath, ".log")));
+            m_AgentUpgradeCmdBuilder.AppendLine("set MsiExitCode=%ERRORLEVEL%");
             m_AgentUpgradeCmdBuilder.AppendLine("SET NIRLAYOUT= {}");
             m_AgentUpgradeCmdBuilder.AppendLine("if EXIST %SilentMSIPath% msiinfo export %SilentMSIPath% Property");
             m_AgentUpgradeCmdBuilder.AppendLine("FOR /F \"tokens=2 delims#=\" %%G IN ('powershell ^(msiinfo.exe export %SilentMSIPath% Property\\ ^^^|Select-String  -Pattern ProductCode^).Line') DO SET NIRLAYOUT=%%G");
             m_AgentUpgradeCmdBuilder.AppendLine("echo %NIRLAYOUT%");
             m_AgentUpgradeCmdBuilder.AppendLine("REG ADD HKLM\\SOFTWARE\\Dravenor\\Vuem\\Agent Service /v CurrentSetupProductCode /t REG_SZ /d \"%NIRLAYOUT%\" /f");
+            m_AgentUpgradeCmdBuilder.AppendLine("exit /b %MsiExitCode%");
 
             // The script must be fully written and closed before it is started; otherwise the file
             // could be locked or incomplete.
