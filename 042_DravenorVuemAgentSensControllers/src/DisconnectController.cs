@@ -80,19 +80,19 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
                     remoteUsrToken = default(IntPtr);
                     // The session's user token is needed both for the group exclusion check and
                     // for the SID that keys the optimization list. Without it nothing is
-                    // scheduled. Returning here leaves the method early, so the triggered external
-                    // task at the end does not run.
+                    // scheduled. The exception is logged by the catch below, and the triggered
+                    // external task at the end still runs.
                     if (!ProcessUtilities.GetRemoteUserToken(_userDisconnect.SessionId, ref remoteUsrToken))
                     {
-                        Logger.AddException(MiscUtils.GetCodePath(), "Unable to get user token for user.");
-                        return;
+                        throw new InvalidOperationException("Unable to get user token for user.");
                     }
                     bool isUsrExcluded;
                     CheckUserAuthorizations(remoteUsrToken, out isUsrExcluded);
                     if (isUsrExcluded)
                     {
-                        Logger.AddWarning(MiscUtils.GetCodePath(), string.Format("{0} - The current user is part of the excluded rights list. the service will not be applied for user [{1}] with session id [{2}] .", Environment.NewLine, _userDisconnect.UserName, _userDisconnect.SessionId));
-                        return;
+                        // Logged as a warning by the catch below; the triggered external task
+                        // still runs.
+                        throw new OperationCanceledException(string.Format("{0} - The current user is part of the excluded rights list. the service will not be applied for user [{1}] with session id [{2}] .", Environment.NewLine, _userDisconnect.UserName, _userDisconnect.SessionId));
                     }
                     if (_agentServiceSettings.ServiceAdvancedOptions.AgentServiceDebugMode)
                     {
@@ -154,8 +154,8 @@ namespace Dravenor.Vuem.Agent.Sens.Controllers
                     ProcessUtilities.CloseHandle(remoteUsrToken);
                 }
             }
-            // Reached after a normal pass, a caught exception or an already-optimized user, but
-            // not after the early returns inside the try.
+            // Reached after a normal pass, a caught exception, a user without a token, an
+            // excluded user or an already-optimized user.
             _triggerExtTaskh.RunTriggeredExtTask();
         }
 

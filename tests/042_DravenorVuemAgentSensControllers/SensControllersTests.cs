@@ -149,6 +149,26 @@ namespace Tests.Sens042
 
             Assert.Equal(goesOn, logger.Exceptions.Any());
         }
+
+        [Fact]
+        public void DisconnectRunsItsTriggeredTaskAlsoWhenTheSessionIsNotOptimized()
+        {
+            var logger = new ListLogger();
+            var settings = Host.Settings(logger, ("MultiSessionOptimizationEnabled", "1"));
+            settings.MultiSessionOptimization.MultiSessionOptimizationFeatureToggleEnabled = true;
+            settings.RuntimeValues.AgentPath = string.Empty; // a task that runs fails to find the agent, and logs it
+            var data = new Dictionary<string, object>
+            {
+                ["get_GlobalParameters"] = new List<GlobalParameter> { new GlobalParameter { Setting = "Token", Value = "token" } },
+                ["get_EventTriggers"] = new List<EventTrigger> { new EventTrigger { TriggerId = 7, State = 1, ExtendableData = "{\"BuiltInTrigger\":" + (int)BuiltinTriggerType.SessionDisconnect + "}" } },
+                ["get_EventTriggerAssociations"] = new List<EventTriggerAssociation> { new EventTriggerAssociation { TriggerId = 7 } },
+            };
+
+            Host.Run(new DisconnectController(Host.User(2, 2), logger, new SettingsWithData(settings, data).Object));
+
+            // No session token can be had here: that failure, then the task's.
+            Assert.Equal(2, logger.Exceptions.Count);
+        }
     }
 
     public class ReconnectControllerTests
