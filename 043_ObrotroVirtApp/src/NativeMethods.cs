@@ -9,6 +9,7 @@ namespace Obrotro.VirtApp
         internal enum CSIDL
         {
             CSIDL_APPDATA = 0x001a,
+            CSIDL_LOCAL_APPDATA = 0x001c,
             CSIDL_SYSTEM = 0x0025,
             CSIDL_PROGRAM_FILES = 0x0026,
             CSIDL_SYSTEMX86 = 0x0029,

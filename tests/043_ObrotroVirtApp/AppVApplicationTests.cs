@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Obrotro.VirtApp.Studio.PowerShellManager;
 using Obrotro.VirtApp.Vda.Common;
 using Xunit;
@@ -42,6 +43,15 @@ namespace Tests.ObrotroVirtApp
         public void AppDataPathInThePackageMapsToTheVfs()
         {
             Assert.Equal("Root\\Vfs\\AppData\\App\\a.ico", XmlParser.ConvertToWindowsPath("[{AppData}]\\App\\a.ico", true));
+        }
+
+        [Fact]
+        public void ABrokerRequestFailsWhenTheServiceIsNotRunning()
+        {
+            var send = Task.Run(() => AppVService.SendBrokerAgentPipeMessage(new Request { RequestTask = RequestTask.CleanupCache }));
+
+            var failure = Assert.Throws<AggregateException>(() => send.Wait(30000));
+            Assert.IsType<TimeoutException>(failure.InnerException);
         }
     }
 }

@@ -285,7 +285,7 @@ namespace Obrotro.VirtApp.Studio.PowerShellManager
             || matchResults.Groups[2].Value.Equals("Local AppData", StringComparison.OrdinalIgnoreCase)) && !targetInPackage)
         {
           windowsPath.Length = 0;
-          windowsPath.Append(NativeMethods.GetSystemPath(NativeMethods.CSIDL.CSIDL_APPDATA));
+          windowsPath.Append(NativeMethods.GetSystemPath(matchResults.Groups[2].Value.Equals("Local AppData", StringComparison.OrdinalIgnoreCase) ? NativeMethods.CSIDL.CSIDL_LOCAL_APPDATA : NativeMethods.CSIDL.CSIDL_APPDATA));
           windowsPath.Append(matchResults.Groups[3].Value);
         }
         else if (!matchResults.Groups[2].Value.Equals("AppVPackageRoot", StringComparison.OrdinalIgnoreCase) & targetInPackage)

@@ -18,12 +18,18 @@ namespace Obrotro.VirtApp.Vda.Common
         private static readonly object BrokerAgentPipeThreadLock = new object();
         private static readonly object UserPipeThreadLock = new object();
 
+        /// <summary>
+        /// How long a request waits for the service to accept the pipe connection. Connect throws
+        /// TimeoutException when the service is stopped or its pipe does not exist.
+        /// </summary>
+        private const int ConnectTimeout = 5000;
+
         #region Public Methods and Operators
 
         public static Response SendBrokerAgentPipeMessage(Request request)
         {
-            // Holding the lock across connect and send means a blocked connect stalls every other
-            // broker message.
+            // Holding the lock across connect and send means other broker messages wait while
+            // one connects, at most ConnectTimeout, and sends.
             lock (BrokerAgentPipeThreadLock)
             {
                 Logger.LogMessage("Sending Broker Agent message to service...", "SendBrokerAgentPipeMessage");
@@ -37,9 +43,9 @@ namespace Obrotro.VirtApp.Vda.Common
                     TokenImpersonationLevel.Impersonation);             // allow service to do impersonation for our stuff
 
                 Logger.LogMessage("Waiting to connect to service...", "SendBrokerAgentPipeMessage");
-                // Connect has no timeout, so this waits until the service creates the pipe. The
-                // stream is never disposed here.
-                pipeStream.Connect();
+                // Connect gives up after ConnectTimeout if the service has not created the pipe.
+                // The stream is never disposed here.
+                pipeStream.Connect(ConnectTimeout);
                 Logger.LogMessage("Connected to service.", "SendBrokerAgentPipeMessage");
 
                 return ServiceBrokerProtocolHelper.SendRequest(request, pipeStream);
@@ -61,8 +67,8 @@ namespace Obrotro.VirtApp.Vda.Common
                     TokenImpersonationLevel.Impersonation);             // allow service to do impersonation for our stuff
 
                 Logger.LogMessage("Waiting to connect to service...", "SendUserPipeMessage");
-                // Same unbounded wait as the broker pipe, serialized under the user lock.
-                pipeStream.Connect();
+                // Same bounded wait as the broker pipe, serialized under the user lock.
+                pipeStream.Connect(ConnectTimeout);
                 Logger.LogMessage("Connected to service.", "SendUserPipeMessage");
 
                 return ServiceBrokerProtocolHelper.SendRequest(request, pipeStream);
