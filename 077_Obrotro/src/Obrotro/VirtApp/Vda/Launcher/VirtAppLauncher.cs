@@ -1954,7 +1954,7 @@ namespace Obrotro.VirtApp.Vda.Launcher
                         else if (match.Groups[2].Value.Equals(@"AppData", StringComparison.OrdinalIgnoreCase)
                                 || match.Groups[2].Value.Equals(@"Local AppData", StringComparison.OrdinalIgnoreCase))
                         {
-                            convertedPath.Append(NativeMethods.GetSystemPath((int)SpecialFolderCSIDL.CSIDL_APPDATA));
+                            convertedPath.Append(NativeMethods.GetSystemPath((int)(match.Groups[2].Value.Equals(@"Local AppData", StringComparison.OrdinalIgnoreCase) ? SpecialFolderCSIDL.CSIDL_LOCAL_APPDATA : SpecialFolderCSIDL.CSIDL_APPDATA)));
                             convertedPath.Append(match.Groups[3].Value);
                         }
                         else if (match.Groups[2].Value.Equals(@"ProgramFilesX86", StringComparison.OrdinalIgnoreCase))
