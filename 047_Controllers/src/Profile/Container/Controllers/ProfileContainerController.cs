@@ -157,8 +157,8 @@ namespace Profile.Container.Controllers
                 {
                     DateTime UploadTime = DateTime.UtcNow;
 
-                    //get only non-agged current entries.
-                    List<ProfileContainerMonitoringStatisticInternal> userEntries = _profileContainerStats.Where(e => activeSession.Contains(e.Value.SessionId) && e.Value.SessionId != 0).Select(e => e.Value).ToList();
+                    //get only non-agged current entries of the given user.
+                    List<ProfileContainerMonitoringStatisticInternal> userEntries = _profileContainerStats.Where(e => e.Key == usersid && activeSession.Contains(e.Value.SessionId) && e.Value.SessionId != 0).Select(e => e.Value).ToList();
                     if (userEntries.Count() > 0)
                     {
                         try
