@@ -229,14 +229,16 @@ namespace Dravenor.Vuem.Agent.History.Controllers
             // Retrieve the previous process entry
             var knownAdjustedProcess = !_agentServiceSettings.EnableUserCentricIntelligentOptimization
                 ? processList.SingleOrDefault(p => p.ProcessName == processName)
-                : processList.SingleOrDefault(p => p.ProcessName == processName
-                                                   && p.FileInformations.Company == processFileInformation.Company
-                                                   && p.FileInformations.Description == processFileInformation.Description
+                : processList.FirstOrDefault(p => p.ProcessName == processName
+                                                   && (p.FileInformations.Company == string.Empty || p.FileInformations.Company == processFileInformation.Company)
+                                                   && (p.FileInformations.Description == string.Empty || p.FileInformations.Description == processFileInformation.Description)
                                                    && p.FileInformations.FileName == processFileInformation.FileName
-                                                   && p.FileInformations.OriginalFileName == processFileInformation.OriginalFileName
-                                                   && p.FileInformations.ProductName == processFileInformation.ProductName);
+                                                   && (p.FileInformations.OriginalFileName == string.Empty || p.FileInformations.OriginalFileName == processFileInformation.OriginalFileName)
+                                                   && (p.FileInformations.ProductName == string.Empty || p.FileInformations.ProductName == processFileInformation.ProductName));
             // In user centric mode, a name match with different file details finds nothing.
             // Nothing is counted and no new entry is added, because the name already exists.
+            // Details that the database does not keep are empty in entries loaded from it, and
+            // match any value.
             if (knownAdjustedProcess != null)
             {
                 // Update the adjustment record count
