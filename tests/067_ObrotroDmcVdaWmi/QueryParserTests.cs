@@ -38,6 +38,32 @@ namespace Tests.ObrotroDmcVdaWmi
         }
 
         [Fact]
+        public void ThreeJoinedComparisons_GroupFromTheLeft()
+        {
+            ParseResult result = QueryParser.ParseWMQ("SELECT * FROM Obrotro_Process WHERE CpuUsagePercent > 50 AND CpuUsagePercent < 60 OR CpuUsagePercent = 10");
+
+            Assert.True(result.Evaluate(new Instance("CpuUsagePercent", 10)));
+            Assert.True(QueryParser.ParseWMQ("SELECT * FROM Obrotro_Process WHERE false AND true OR true").Evaluate(new Instance("CpuUsagePercent", 10)));
+        }
+
+        [Fact]
+        public void BracketedGroupThenAndComparison_EvaluatesBothComparisons()
+        {
+            ParseResult result = QueryParser.ParseWMQ("SELECT * FROM Obrotro_Process WHERE (CpuUsagePercent > 50) AND CpuUsagePercent < 60");
+
+            Assert.True(result.Evaluate(new Instance("CpuUsagePercent", 55)));
+            Assert.False(result.Evaluate(new Instance("CpuUsagePercent", 75)));
+        }
+
+        [Fact]
+        public void ComparisonThenAndBracketedGroup_EvaluatesTheGroup()
+        {
+            ParseResult result = QueryParser.ParseWMQ("SELECT * FROM Obrotro_Process WHERE CpuUsagePercent > 50 AND (CpuUsagePercent < 60 OR CpuUsagePercent = 90)");
+
+            Assert.True(result.Evaluate(new Instance("CpuUsagePercent", 55)));
+        }
+
+        [Fact]
         public void QueryWithoutClass_IsRejected()
         {
             Assert.Throws<QueryParseException>(() => QueryParser.ParseWMQ("SELECT *"));

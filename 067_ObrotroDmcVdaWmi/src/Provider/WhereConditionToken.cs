@@ -98,9 +98,8 @@ namespace Obrotro.Dmc.Vda.Wmi.Provider
                     if (newToken.Length != 0)
                     {
                         WhereConditionToken t = AcceptToken(newToken);
-                        // A non-null result means a fourth operand arrived and a fresh right-hand
-                        // child was created; the rest of the line is handed to that child and this
-                        // call stops.
+                        // A non-null result would hand the rest of the line to that token; AcceptToken
+                        // keeps the whole chain in this condition and returns null.
                         if (t != null && i < cnt - 1)
                         {
                             t.Parse(line.Substring(i));
@@ -175,8 +174,8 @@ namespace Obrotro.Dmc.Vda.Wmi.Provider
         {
             // Tokens fill left, operation and right in that order. A fourth token means the
             // current triple is complete, so it is folded into a new left-hand child and chaining
-            // continues to the right. "A = 1 AND B = 2" becomes ((A = 1) AND (B = 2)) only after
-            // the right child parses the remainder.
+            // continues to the right. The comparison after AND or OR is collected in a right child,
+            // so "A = 1 AND B = 2 OR C = 3" becomes (((A = 1) AND (B = 2)) OR (C = 3)).
             WhereConditionToken rightToken = null;
             if (_left == null)
             {
@@ -190,15 +189,34 @@ namespace Obrotro.Dmc.Vda.Wmi.Provider
             {
                 _right = token;
             }
+            else if (_right is WhereConditionToken && ((WhereConditionToken)_right)._operation != null && ((WhereConditionToken)_right)._right == null)
+            {
+                // The comparison after AND or OR is still being collected in the right child.
+                ((WhereConditionToken)_right).AcceptToken(token);
+            }
+            else if (_right is string && IsJoin(_operation) && !(token is string && IsJoin(new WhereOperation((string)token))))
+            {
+                // A bare operand after AND or OR followed by a comparison operator starts a
+                // comparison: "B" in "(A = 1) AND B = 2" becomes the left side of a right child,
+                // and this token its operation. A further AND or OR folds as below.
+                _right = new WhereConditionToken(_right, null, null);
+                ((WhereConditionToken)_right).AcceptOperation(token);
+            }
             else
             {
                 // Folding the existing triple into the left child makes a chain like "a AND b OR
                 // c" group from the left, with no operator precedence.
                 _left = new WhereConditionToken(_left, _operation, _right);
                 AcceptOperation(token);
-                _right = rightToken = new WhereConditionToken();
+                _right = null;
             }
             return rightToken;
+        }
+
+        static bool IsJoin(object operation)
+        {
+            var whereOperation = operation as WhereOperation;
+            return whereOperation != null && (whereOperation.OperationType == WhereOperationType.And || whereOperation.OperationType == WhereOperationType.Or);
         }
 
         //Accept token and insert it in condition
