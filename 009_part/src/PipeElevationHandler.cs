@@ -505,7 +505,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         return null;
     }
 
-    // method to find out if the path is a .cmd file
+    // method to find out if the path is the command processor that runs .cmd and .bat files
     private bool IsCommandScript(string path)
     {
         path = TrimQuotes(path);
@@ -514,7 +514,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
         {
             return false;
         }
-        return path.EndsWith(".cmd", StringComparison.OrdinalIgnoreCase) && IsMicrosoftFile(path, ".cmd");
+        return path.EndsWith("cmd.exe", StringComparison.OrdinalIgnoreCase) && IsMicrosoftFile(path, "cmd.exe");
     }
 
     /// <summary>
@@ -837,7 +837,7 @@ public sealed partial class PipeElevationHandler : PipeHandlerBase
                         }
                     }
 
-                    // if no rule matched and the process is a .cmd file, check the script files in its command line
+                    // if no rule matched and the process is the command processor, check the script files in its command line
                     if (resultCode == 0 && IsCommandScript(request.ExecutablePath))
                     {
                         List<string> inputFiles = GetScriptFiles(request.BaseDirectory, commandLine).ToList();
