@@ -99,5 +99,24 @@ namespace Tests.AgentHost014
                 }
             }
         }
+
+        // A check whose output holds both Success and Warning nodes reports a warning.
+        [Fact]
+        public void ProfileCheckWithWarningsIsNotReportedAsSuccess()
+        {
+            var logger = new RecordingLogger();
+            var controller = new UPMConfigurationStatusCheckController(logger, new AgentServiceSettings(logger));
+            var xmlFilePath = Path.GetTempPath() + "check_profile_output.xml";
+            File.WriteAllText(xmlFilePath, "<Results><Result><Success/></Result><Result><Warning/></Result></Results>");
+            try
+            {
+                var result = typeof(UPMConfigurationStatusCheckController).GetMethod("GetResultFromXML", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(controller, null);
+                Assert.Equal("warning", result);
+            }
+            finally
+            {
+                File.Delete(xmlFilePath);
+            }
+        }
     }
 }

@@ -259,7 +259,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
         }
 
         /// <summary>
-        /// Precedence is error over success over warning, so a single Error node wins even when
+        /// Precedence is error over warning over success, so a single Error node wins even when
         /// Success nodes are present. No nodes at all gives "notfound".
         /// </summary>
         private string GetResultFromXML()
@@ -291,7 +291,7 @@ namespace Dravenor.Agent.Host.Controllers.Workers
                 Logger.AddEvent(Dravenor.Utilities.Utils.MiscUtils.GetCodePath(), "An error has been detected in the UPM configuration check");
                 finalResult = "error";
             }
-            else if (successNodes.Count != 0)
+            else if (successNodes.Count != 0 && warningNodes.Count == 0)
             {
                 Logger.AddEvent(Dravenor.Utilities.Utils.MiscUtils.GetCodePath(), "All configurations checked with success");
                 finalResult = "success";
