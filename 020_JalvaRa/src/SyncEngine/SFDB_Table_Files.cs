@@ -149,8 +149,7 @@ namespace JalvaRa.SyncEngine
                 if (FileSystemCaseSensitive)
                 {
                     // ON CONFLICT REPLACE makes a plain insert with an existing path overwrite
-                    // that row, but the INSERT OR IGNORE statements below override this and keep
-                    // the old row.
+                    // that row, as the INSERT OR REPLACE statements below also do.
                     createTableString = "CREATE TABLE IF NOT EXISTS [" + FileTableName + "] (" +
                                                     "[FilePath] TEXT PRIMARY KEY ON CONFLICT REPLACE, " +
                                                     "[ID] TEXT, " +
@@ -324,14 +323,14 @@ namespace JalvaRa.SyncEngine
         /// </summary>
         private static string pruneQuery = "DELETE FROM Files WHERE FilePath NOT IN (SELECT FilePath FROM Files WHERE ErrorCode = " + (int)FileErrorCode.NoError + " ORDER BY ActionDateTicks DESC LIMIT 100) AND ErrorCode = " + (int)FileErrorCode.NoError;
         /// <summary>
-        /// OR IGNORE leaves an existing row for the same path as it is, so adding again updates
-        /// neither its time nor its error code.
+        /// OR REPLACE overwrites an existing row for the same path, so adding again updates both
+        /// its time and its error code.
         /// </summary>
-        private static string addSyncedFileQuery = "INSERT OR IGNORE INTO Files (FilePath, ActionDateTicks, Creator, CreatedBySelf, ErrorCode) VALUES ( @FILEPATH, @TICKS, @CREATOR, @CREATED_BY_SELF, " + ((int)FileErrorCode.NoError).ToString() + ")";
+        private static string addSyncedFileQuery = "INSERT OR REPLACE INTO Files (FilePath, ActionDateTicks, Creator, CreatedBySelf, ErrorCode) VALUES ( @FILEPATH, @TICKS, @CREATOR, @CREATED_BY_SELF, " + ((int)FileErrorCode.NoError).ToString() + ")";
         /// <summary>
         /// Failed rows get zero ticks and an empty creator, so they sort last by time.
         /// </summary>
-        private static string addErroredFileQuery = "INSERT OR IGNORE INTO Files (FilePath, ActionDateTicks, Creator, CreatedBySelf, ErrorCode) VALUES ( @FILEPATH, 0, '', 1, @CODE)";
+        private static string addErroredFileQuery = "INSERT OR REPLACE INTO Files (FilePath, ActionDateTicks, Creator, CreatedBySelf, ErrorCode) VALUES ( @FILEPATH, 0, '', 1, @CODE)";
         private static string removeSyncedFileQuery = "DELETE FROM Files WHERE FilePath = @FILEPATH AND ErrorCode = " + (int)FileErrorCode.NoError;
         private static string selectCICOQuery = "SELECT FilePath, COExpirationDateTicks, CheckedOut FROM Files";
         /// <summary>
