@@ -398,14 +398,15 @@ namespace Obrotro.Diagnostics.CdfCaptureService
         private void WaitForFileToBeUnlocked(string filePathName)
         {
             var attempts = 1;
-            while (true)
+            while (attempts <= 30)
             {
                 try
                 {
                     Thread.Sleep(1000);
 
                     // An exclusive open succeeds only when no other handle is open on the file.
-                    // Any failure, including a missing file, just leads to another try.
+                    // Any failure, including a missing file, just leads to another try, for at
+                    // most 30 tries, so an archive that is never written does not hang the command.
                     using (new FileStream(filePathName, FileMode.Open, FileAccess.Read, FileShare.None, 255, FileOptions.SequentialScan | FileOptions.WriteThrough))
                     {
                     }

@@ -57,6 +57,17 @@ namespace Tests.ObrotroDiagnosticsCdfCaptureServ
             Assert.Single(Directory.GetFiles(_folder, "MyCapture*.zip"));
         }
 
+        [Fact]
+        public void WaitingForAnArchiveThatIsNeverWrittenEnds()
+        {
+            var session = new CsvSession(null);
+            var wait = typeof(CsvSession).GetMethod("WaitForFileToBeUnlocked", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            var task = System.Threading.Tasks.Task.Run(() => wait.Invoke(session, new object[] { Path.Combine(_folder, "CdfCapture.zip") }));
+
+            Assert.True(task.Wait(TimeSpan.FromSeconds(60)));
+        }
+
         private static CdfTraceRecord Record(string message)
         {
             return new CdfTraceRecord(0, new DateTime(2024, 1, 2, 3, 4, 5), 1, 2, 3, 0, "Module", CdfClass.Error, 1, message, "M", "F.cs", 7, "\"Key\"=\"a,b\"");
