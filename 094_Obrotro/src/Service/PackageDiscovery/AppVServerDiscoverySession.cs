@@ -342,7 +342,10 @@ namespace Obrotro.Service.PackageDiscovery
                             }
                             else
                             {
-                                DiscoveredPackages.Enqueue(discoveredPackage);
+                                lock (queueLock)
+                                {
+                                    DiscoveredPackages.Enqueue(discoveredPackage);
+                                }
                             }
 
                         }
@@ -359,10 +362,13 @@ namespace Obrotro.Service.PackageDiscovery
 
 
                 //Set the state to finished.
-                if (DiscoveredPackages.Any() || OversizeDiscoveredPackages.Any())
-                    Status = DiscoveryStatus.FinishedWithDataWaiting;
-                else
-                    Status = DiscoveryStatus.Finished;
+                lock (queueLock)
+                {
+                    if (DiscoveredPackages.Any() || OversizeDiscoveredPackages.Any())
+                        Status = DiscoveryStatus.FinishedWithDataWaiting;
+                    else
+                        Status = DiscoveryStatus.Finished;
+                }
             }
             catch (Exception exception)
             {

@@ -38,6 +38,12 @@ namespace Obrotro.Service.PackageDiscovery
 		internal readonly Queue<DiscoveredPackage> OversizeDiscoveredPackages = new Queue<DiscoveredPackage>();
 
 		/// <summary>
+		/// Guards the queues and the finishing Status, which the background discovery writes while
+		/// progress calls read and drain them.
+		/// </summary>
+		protected readonly object queueLock = new object();
+
+		/// <summary>
 		/// Runs the discovery scripts; each session creates it on its own runspace when it starts.
 		/// </summary>
 		protected CommonAdminFunctions commonAdminFunctions;
@@ -67,61 +73,64 @@ namespace Obrotro.Service.PackageDiscovery
 					}
 				}
 
-				try
+				lock (queueLock)
 				{
-					// Packages are taken in discovery order while their sizes stay within
-					// the limit; the first one that would exceed it ends the batch and waits for
-					// the next call.
-					while (!(Status < DiscoveryStatus.Discovering) && DiscoveredPackages.Any())
+					try
 					{
-						var peeked =  DiscoveredPackages.Peek();
-						if (MaxProgressResultSize >= discoveryProgressResult.CompressedDataSize + peeked.CompressedDataSize)
+						// Packages are taken in discovery order while their sizes stay within
+						// the limit; the first one that would exceed it ends the batch and waits for
+						// the next call.
+						while (!(Status < DiscoveryStatus.Discovering) && DiscoveredPackages.Any())
 						{
-							var dequeued = DiscoveredPackages.Dequeue();
-							discoveryProgressResult.Packages.Add(dequeued);
-							discoveryProgressResult.CompressedDataSize += peeked.CompressedDataSize;
-							TotalReportedPackageCount++;
+							var peeked =  DiscoveredPackages.Peek();
+							if (MaxProgressResultSize >= discoveryProgressResult.CompressedDataSize + peeked.CompressedDataSize)
+							{
+								var dequeued = DiscoveredPackages.Dequeue();
+								discoveryProgressResult.Packages.Add(dequeued);
+								discoveryProgressResult.CompressedDataSize += peeked.CompressedDataSize;
+								TotalReportedPackageCount++;
+							}
+							else
+							{
+								break;
+							}
 						}
-						else
+						// Oversize parts are sent only once the normal queue is drained, and at most
+						// one part per batch, on its own.
+						if (Status == DiscoveryStatus.FinishedWithDataWaiting)
 						{
-							break;
-						}
-					}
-					// Oversize parts are sent only once the normal queue is drained, and at most
-					// one part per batch, on its own.
-					if (Status == DiscoveryStatus.FinishedWithDataWaiting)
-					{
-						if (DiscoveredPackages.Any())
-						{
-							return;
-						}
-						else if (discoveryProgressResult.Packages.Any())
-						{
+							if (DiscoveredPackages.Any())
+							{
+								return;
+							}
+							else if (discoveryProgressResult.Packages.Any())
+							{
+								if (!OversizeDiscoveredPackages.Any())
+								{
+									Status = DiscoveryStatus.Finished;
+								}
+								return;
+							}
+							var dequeuedOverize = OversizeDiscoveredPackages.Dequeue();
+							discoveryProgressResult.Packages.Add(dequeuedOverize);
+							// Only the last part of a split package, with More unset, counts as a
+							// reported package.
+							if (!dequeuedOverize.More)
+							{
+								TotalReportedPackageCount++;
+							}
 							if (!OversizeDiscoveredPackages.Any())
 							{
 								Status = DiscoveryStatus.Finished;
 							}
-							return;
-						}
-						var dequeuedOverize = OversizeDiscoveredPackages.Dequeue();
-						discoveryProgressResult.Packages.Add(dequeuedOverize);
-						// Only the last part of a split package, with More unset, counts as a
-						// reported package.
-						if (!dequeuedOverize.More)
-						{
-							TotalReportedPackageCount++;
-						}
-						if (!OversizeDiscoveredPackages.Any())
-						{
-							Status = DiscoveryStatus.Finished;
 						}
 					}
-				}
-				catch (Exception ex)
-				{
-					// The error goes into the session message and the status is left as it was, so
-					// later calls may still report.
-					Message = string.Format(CultureInfo.InvariantCulture, "The Discovery Session encountered an unexpected, but non-terminating error whilst reporting progress. Some packages may not have been reported correctly. See the VDA logs for more details. \n{0}", ex.Message);
+					catch (Exception ex)
+					{
+						// The error goes into the session message and the status is left as it was, so
+						// later calls may still report.
+						Message = string.Format(CultureInfo.InvariantCulture, "The Discovery Session encountered an unexpected, but non-terminating error whilst reporting progress. Some packages may not have been reported correctly. See the VDA logs for more details. \n{0}", ex.Message);
+					}
 				}
 			}
 		}

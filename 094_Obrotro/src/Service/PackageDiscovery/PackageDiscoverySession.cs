@@ -95,8 +95,8 @@ namespace Obrotro.Service.PackageDiscovery
 			{
 				await Task.Run(() =>
 				{
-					// Status is written from a worker thread and read by progress calls with no
-					// locking.
+					// Status is written from a worker thread and read by progress calls; the queue
+					// and the finishing Status are guarded by queueLock.
 					Status = DiscoveryStatus.Discovering;
 					foreach (var file in discoveredPackageFileInfos)
 					{
@@ -152,7 +152,10 @@ namespace Obrotro.Service.PackageDiscovery
 								}
 								else
 								{
-									DiscoveredPackages.Enqueue(discoveredPackage);
+									lock (queueLock)
+									{
+										DiscoveredPackages.Enqueue(discoveredPackage);
+									}
 								}
 							}
 							else
@@ -171,13 +174,16 @@ namespace Obrotro.Service.PackageDiscovery
 				});
 				// Waiting data keeps the status at FinishedWithDataWaiting so reporting can drain
 				// the queues and then set Finished.
-				if (DiscoveredPackages.Any() || OversizeDiscoveredPackages.Any())
+				lock (queueLock)
 				{
-					Status = DiscoveryStatus.FinishedWithDataWaiting;
-				}
-				else
-				{
-					Status = DiscoveryStatus.Finished;
+					if (DiscoveredPackages.Any() || OversizeDiscoveredPackages.Any())
+					{
+						Status = DiscoveryStatus.FinishedWithDataWaiting;
+					}
+					else
+					{
+						Status = DiscoveryStatus.Finished;
+					}
 				}
 			}
 			catch (Exception ex)
