@@ -68,7 +68,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                     Logger.AddEvent(MiscUtils.GetCodePath(), string.Format(Resources.GetValue(Vuem.Agent.Libraries.Properties.Strings.UserPortTaskPart1), item.IdSite, item.Name, assignedActions.Count));
 
                 // Retrieve action group properties
-                var assignedActionGroups = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Name).Where(_ => _.Properties.StartsWith("Port_", StringComparison.CurrentCultureIgnoreCase)).ToList();
+                var assignedActionGroups = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Name).Where(_ => _.ActionType == (int)VuemValues.ActionType.Ports).ToList();
 
                 // Logging
                 if (AgentSettings.AgentLogs.AgentDebugMode)
@@ -79,9 +79,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
 
                 foreach (var actionGroup in assignedActionGroups)
                 {
-                    // Only the first copy of each action group ID and property pair is kept, so a
+                    // Only the first copy of each action group ID and port ID pair is kept, so a
                     // group that lists several ports adds each of them.
-                    if (!resultAssignedActionGroups.Any(_ => _.IdActionGroup == actionGroup.IdActionGroup && string.Equals(_.Properties, actionGroup.Properties)))
+                    if (!resultAssignedActionGroups.Any(_ => _.IdActionGroup == actionGroup.IdActionGroup && _.IdAction == actionGroup.IdAction))
                     {
                         resultAssignedActionGroups.Add(actionGroup);
                     }
@@ -99,9 +99,8 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 // Add remaining ports from action groups to the list of assigned ports
                 foreach (var actionGroup in resultAssignedActionGroups)
                 {
-                    // The "Port_" prefix is five characters, so Substring(5) leaves the port ID;
-                    // the prefix test above is case-insensitive but the ID match here is exact.
-                    var port = ports.FirstOrDefault(_ => _.IdPort.Equals(actionGroup.Properties.Substring(5, actionGroup.Properties.Length - 5)));
+                    // The property's action ID is the port ID.
+                    var port = ports.FirstOrDefault(_ => _.IdPort == actionGroup.IdAction);
 
                     // VUEMPort is compared with its default value, so FirstOrDefault finding no
                     // port in this site yields the default and the group is skipped.

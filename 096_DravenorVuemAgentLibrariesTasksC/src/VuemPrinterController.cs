@@ -68,7 +68,7 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                     Logger.AddEvent(MiscUtils.GetCodePath(), string.Format(Resources.GetValue(Vuem.Agent.Libraries.Properties.Strings.UserPrinterTaskPart1), item.IdSite, item.Name, assignedActions.Count));
 
                 // Retrieve action group properties
-                var assignedActionGroups = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Name).Where(_ => _.Properties.StartsWith("Printer_", StringComparison.CurrentCultureIgnoreCase)).ToList();
+                var assignedActionGroups = AgentSettings.DataRepository.GetVuemUserAssignedActionGroupsPropertiesList(item.Name).Where(_ => _.ActionType == (int)VuemValues.ActionType.Printers).ToList();
 
                 // Logging
                 if (AgentSettings.AgentLogs.AgentDebugMode)
@@ -79,9 +79,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
 
                 foreach (var actionGroup in assignedActionGroups)
                 {
-                    // Only the first occurrence of each action group ID and property pair is kept,
+                    // Only the first occurrence of each action group ID and printer ID pair is kept,
                     // so a group that lists several printers adds each of them.
-                    if (!resultAssignedActionGroups.Any(_ => _.IdActionGroup == actionGroup.IdActionGroup && string.Equals(_.Properties, actionGroup.Properties, StringComparison.CurrentCultureIgnoreCase)))
+                    if (!resultAssignedActionGroups.Any(_ => _.IdActionGroup == actionGroup.IdActionGroup && _.IdAction == actionGroup.IdAction))
                     {
                         resultAssignedActionGroups.Add(actionGroup);
                     }
@@ -98,9 +98,9 @@ namespace Dravenor.Vuem.Agent.Libraries.Tasks.Controllers
                 // Add remaining Printers from action groups to the list of assigned Printers
                 foreach (var actionGroup in resultAssignedActionGroups)
                 {
-                    // The ID is taken after the eight characters of the "Printer_" prefix matched
-                    // by the filter above.
-                    var printer = printers.FirstOrDefault(_ => _.IdPrinter.Equals(actionGroup.Properties.Substring(8, actionGroup.Properties.Length - 8)));
+                    // The property's action ID is the printer ID; its Properties text holds the
+                    // printer flags, read for the default bit below.
+                    var printer = printers.FirstOrDefault(_ => _.IdPrinter == actionGroup.IdAction);
 
                     // VUEMPrinter is compared with its default, so no match in this site skips the
                     // group.

@@ -338,6 +338,32 @@ namespace Tests.TaskControllers096
             Assert.Equal(new long[] { 1, 2 }, Assigned<VUEMUserAssignedFileSystemOp>(new VuemFilesystemOperationController(_logger, _settings, _workingSet)).Select(o => o.IdFileSystemOp));
         }
 
+        // A group holding two printers, the first of them the default, and a port.
+        [Fact]
+        public void ActionGroupPrintersAndPorts_AreAssignedWithTheDefaultPrinterFlag()
+        {
+            VUEMAssignedActionGroupProperty Property(VuemValues.ActionType type, long id, string properties) =>
+                new VUEMAssignedActionGroupProperty { IdActionGroup = 7, ActionType = (int)type, IdAction = id, Properties = properties };
+            _provider.Answers["GetVuemUserAssignedActionGroupsPropertiesList"] = () => new List<VUEMAssignedActionGroupProperty>
+            {
+                Property(VuemValues.ActionType.Printers, 1, "1"),
+                Property(VuemValues.ActionType.Printers, 2, "0"),
+                Property(VuemValues.ActionType.Ports, 3, "")
+            };
+            _provider.Answers["GetVuemPrintersList"] = () => new List<VUEMPrinter> { new VUEMPrinter { IdPrinter = 1, IdSite = 1, State = 1 }, new VUEMPrinter { IdPrinter = 2, IdSite = 1, State = 1 } };
+            _provider.Answers["GetVuemPortsList"] = () => new List<VUEMPort> { new VUEMPort { IdPort = 3, IdSite = 1, State = 1 } };
+
+            var printers = new VuemPrinterController(_logger, _settings, _workingSet);
+            printers.RetrieveEntityActions();
+            var assigned = ((List<KeyValuePair<VUEMUserAssignedPrinter, VUEMItem>>)printers.GetType().GetProperty("ActionList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(printers, null)).Select(a => a.Key).ToList();
+            Assert.Equal(new long[] { 1, 2 }, assigned.Select(p => p.IdPrinter));
+            Assert.Equal(new[] { 1, 0 }, assigned.Select(p => p.isDefault));
+
+            var ports = new VuemPortController(_logger, _settings, _workingSet);
+            ports.RetrieveEntityActions();
+            Assert.Equal(3, ((List<KeyValuePair<VUEMUserAssignedPort, VUEMItem>>)ports.GetType().GetProperty("ActionList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ports, null)).Single().Key.IdPort);
+        }
+
         [Fact]
         public void SelfServiceList_KeepsTheFirstMatchingFilterLevelPerSiteAndSortsByFilter()
         {
