@@ -48,7 +48,7 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
             return null;
         }
 
-        private static string GetCommandLine(int processId)
+        internal static string GetCommandLine(int processId)
         {
             try
             {

@@ -55,12 +55,14 @@ namespace Dravenor.Vuem.Agent.Kiosk.Controller
 
                     // Matching is a case-insensitive substring test. For example, the setting
                     // "notepad.exe" matches "C:\Windows\notepad.exe". Blank arguments in the
-                    // settings skip the argument check.
+                    // settings skip the argument check. The process was found by search, so its
+                    // arguments are read from its command line, as the search does; where that
+                    // cannot be read, the path alone decides.
                     var settingsAppName = _kioskModeProcessLauncherSettings.Application.ToLower();
                     var settingsArgsName = _kioskModeProcessLauncherSettings.Args.ToLower();
 
                     if (!CurrentProcess.MainModule.FileName.ToLower().Contains(settingsAppName) ||
-                        (!string.IsNullOrWhiteSpace(settingsArgsName) && !CurrentProcess.StartInfo.Arguments.ToLower().Contains(settingsArgsName)))
+                        (!string.IsNullOrWhiteSpace(settingsArgsName) && !(ProcessExtensions.GetCommandLine(CurrentProcess.Id) ?? settingsArgsName).ToLower().Contains(settingsArgsName)))
                     {
                         OnProcessChange();
                         return;
