@@ -161,7 +161,7 @@ namespace Dravenor.Agents.Configuration
         {
             // A key that is missing or cannot be opened makes the hint lookup a no-op instead of
             // failing the constructor.
-            using (RegistryKey rootKey = OpenKeySafely(() => Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\AppCertDlls", false)))
+            using (RegistryKey rootKey = OpenKeySafely(() => Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services", false)))
             {
                 if (rootKey == null)
                     return;
@@ -177,7 +177,7 @@ namespace Dravenor.Agents.Configuration
 
                         try
                         {
-                            string path = currentKey.GetValue("ObjectName", string.Empty).ToString();
+                            string path = currentKey.GetValue("ImagePath", string.Empty).ToString();
 
                             if (string.IsNullOrEmpty(path))
                                 continue;

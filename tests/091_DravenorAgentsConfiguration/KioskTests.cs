@@ -78,5 +78,14 @@ namespace Tests.DravenorAgentsConfiguration
             Assert.False(tool.Start());
             Assert.Contains(logger.Events, e => e.Contains(tool.FilePath));
         }
+
+        [Fact]
+        public void ToolWithBracesInItsArgumentsIsStartedWithThem()
+        {
+            var logger = new ListLogger();
+            var tool = new ToolDescription(logger) { FilePath = "/nonexistent/dir/tool-" + Guid.NewGuid(), Args = "/id {6B29FC40-CA47-1067-B31D-00DD010662DA}" };
+            Assert.False(tool.Start());
+            Assert.Contains(logger.Events, e => e.Contains(tool.FilePath));
+        }
     }
 }

@@ -146,6 +146,20 @@ namespace Tests.DravenorAgentsConfiguration
         }
 
         [Fact]
+        public void ServiceImagePathsAreAddedToTheWellKnownProcessPaths()
+        {
+            var name = "testsvc" + Guid.NewGuid().ToString("N");
+            var serviceKey = @"SYSTEM\CurrentControlSet\Services\" + name;
+            using (var key = Registry.LocalMachine.CreateSubKey(serviceKey))
+                key.SetValue("ImagePath", "\"/opt/svc/" + name + ".exe\"");
+            try
+            {
+                Assert.Equal("/opt/svc/" + name + ".exe", new SystemMonitoringValues().WellKnownProcessesPath[name]);
+            }
+            finally { Registry.LocalMachine.DeleteSubKeyTree(serviceKey, false); }
+        }
+
+        [Fact]
         public void ProcessHierarchyControlIsEnabledByItsFeatureRow()
         {
             var data = new ProcessHierarchyControlData();

@@ -148,10 +148,8 @@ namespace Dravenor.Agents.Configuration.Kiosk
             {
                 startInfo.WindowStyle = ProcessWindowStyle.Maximized;
             }
-            // string.Format treats braces in Args as format items, and with no arguments supplied
-            // a brace such as "{0}" makes it throw a FormatException. That call sits outside the
-            // try, so it is neither caught nor logged.
-            startInfo.Arguments = string.Format(Args);
+            // Args is passed as it is, so braces in it reach the tool unchanged.
+            startInfo.Arguments = Args;
             try
             {
                 Process.Start(startInfo);
