@@ -13,8 +13,8 @@ namespace Dravenor.Vuem.Common.Libraries
 
         public int Compare(VUEMAssignedFileSystemOp x, VUEMAssignedFileSystemOp y)
         {
-            VUEMFileSystemOp xobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == x.UniqueKey);
-            VUEMFileSystemOp yobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == y.UniqueKey);
+            VUEMFileSystemOp xobject = _curLst.Find(vuemObject => vuemObject.IdFileSystemOp == x.IdFileSystemOp);
+            VUEMFileSystemOp yobject = _curLst.Find(vuemObject => vuemObject.IdFileSystemOp == y.IdFileSystemOp);
             return string.CompareOrdinal(xobject.Name, yobject.Name);
         }
     }

@@ -13,8 +13,8 @@ namespace Dravenor.Vuem.Common.Libraries
 
         public int Compare(VUEMAssignedIniFileOp x, VUEMAssignedIniFileOp y)
         {
-            VUEMIniFileOp xobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == x.UniqueKey);
-            VUEMIniFileOp yobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == y.UniqueKey);
+            VUEMIniFileOp xobject = _curLst.Find(vuemObject => vuemObject.IdIniFileOp == x.IdIniFileOp);
+            VUEMIniFileOp yobject = _curLst.Find(vuemObject => vuemObject.IdIniFileOp == y.IdIniFileOp);
             return string.CompareOrdinal(xobject.Name, yobject.Name);
         }
     }

@@ -13,8 +13,8 @@ namespace Dravenor.Vuem.Common.Libraries
 
         public int Compare(VUEMAssignedNetDrive x, VUEMAssignedNetDrive y)
         {
-            VUEMNetDrive xobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == x.UniqueKey);
-            VUEMNetDrive yobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == y.UniqueKey);
+            VUEMNetDrive xobject = _curLst.Find(vuemObject => vuemObject.IdNetDrive == x.IdNetDrive);
+            VUEMNetDrive yobject = _curLst.Find(vuemObject => vuemObject.IdNetDrive == y.IdNetDrive);
             return string.CompareOrdinal(xobject.Name, yobject.Name);
         }
     }

@@ -13,8 +13,8 @@ namespace Dravenor.Vuem.Common.Libraries
 
         public int Compare(VUEMAssignedPort x, VUEMAssignedPort y)
         {
-            VUEMPort xobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == x.UniqueKey);
-            VUEMPort yobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == y.UniqueKey);
+            VUEMPort xobject = _curLst.Find(vuemObject => vuemObject.IdPort == x.IdPort);
+            VUEMPort yobject = _curLst.Find(vuemObject => vuemObject.IdPort == y.IdPort);
             return string.CompareOrdinal(xobject.Name, yobject.Name);
         }
     }

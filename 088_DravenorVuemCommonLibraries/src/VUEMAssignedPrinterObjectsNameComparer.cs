@@ -13,8 +13,8 @@ namespace Dravenor.Vuem.Common.Libraries
 
         public int Compare(VUEMAssignedPrinter x, VUEMAssignedPrinter y)
         {
-            VUEMPrinter xobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == x.UniqueKey);
-            VUEMPrinter yobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == y.UniqueKey);
+            VUEMPrinter xobject = _curLst.Find(vuemObject => vuemObject.IdPrinter == x.IdPrinter);
+            VUEMPrinter yobject = _curLst.Find(vuemObject => vuemObject.IdPrinter == y.IdPrinter);
             return string.CompareOrdinal(xobject.Name, yobject.Name);
         }
     }

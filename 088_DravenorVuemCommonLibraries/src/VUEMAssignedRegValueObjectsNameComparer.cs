@@ -13,8 +13,8 @@ namespace Dravenor.Vuem.Common.Libraries
 
         public int Compare(VUEMAssignedRegValue x, VUEMAssignedRegValue y)
         {
-            VUEMRegValue xobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == x.UniqueKey);
-            VUEMRegValue yobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == y.UniqueKey);
+            VUEMRegValue xobject = _curLst.Find(vuemObject => vuemObject.IdRegValue == x.IdRegValue);
+            VUEMRegValue yobject = _curLst.Find(vuemObject => vuemObject.IdRegValue == y.IdRegValue);
             return string.CompareOrdinal(xobject.Name, yobject.Name);
         }
     }

@@ -13,8 +13,8 @@ namespace Dravenor.Vuem.Common.Libraries
 
         public int Compare(VUEMAssignedUserDSN x, VUEMAssignedUserDSN y)
         {
-            VUEMUserDSN xobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == x.UniqueKey);
-            VUEMUserDSN yobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == y.UniqueKey);
+            VUEMUserDSN xobject = _curLst.Find(vuemObject => vuemObject.IdUserDSN == x.IdUserDSN);
+            VUEMUserDSN yobject = _curLst.Find(vuemObject => vuemObject.IdUserDSN == y.IdUserDSN);
             return string.CompareOrdinal(xobject.Name, yobject.Name);
         }
     }

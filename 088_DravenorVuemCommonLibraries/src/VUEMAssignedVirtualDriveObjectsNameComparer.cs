@@ -13,8 +13,8 @@ namespace Dravenor.Vuem.Common.Libraries
 
         public int Compare(VUEMAssignedVirtualDrive x, VUEMAssignedVirtualDrive y)
         {
-            VUEMVirtualDrive xobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == x.UniqueKey);
-            VUEMVirtualDrive yobject = _curLst.Find(vuemObject => vuemObject.UniqueKey == y.UniqueKey);
+            VUEMVirtualDrive xobject = _curLst.Find(vuemObject => vuemObject.IdVirtualDrive == x.IdVirtualDrive);
+            VUEMVirtualDrive yobject = _curLst.Find(vuemObject => vuemObject.IdVirtualDrive == y.IdVirtualDrive);
             return string.CompareOrdinal(xobject.Name, yobject.Name);
         }
     }

@@ -74,7 +74,7 @@ namespace Dravenor.Vuem.Common.Libraries.GroupPolicy
         public string Reserved01 { get; set; }
 
         /// <summary>
-        /// Key is always required; value actions also need a Value name, and CreateValue
+        /// Key is always required; value actions also need a Value name, and SetValue
         /// additionally needs data.
         /// </summary>
         public bool IsValid

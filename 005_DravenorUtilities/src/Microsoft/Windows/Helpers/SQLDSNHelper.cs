@@ -94,7 +94,7 @@ namespace Dravenor.Utilities.Microsoft.Windows.Helpers
         public static bool RemoveUserDSN(string DSName, string DriverName)
         {
             // Removal needs only the DSN name for the given driver.
-            string attributes = "DSN=" + DSName;
+            string attributes = "DSN=" + DSName + "\0";
             return SQLConfigDataSource(0, DsnRequest.RemoveDsn, DriverName, attributes);
         }
 
