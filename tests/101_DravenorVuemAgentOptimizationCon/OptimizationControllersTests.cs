@@ -65,6 +65,8 @@ namespace Tests.Optimization101
         {
             var child = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
             _children.Add(child);
+            // Until the fork has run exec, the child still bears the test runner's name.
+            SpinWait.SpinUntil(() => Process.GetProcessById(child.Id).ProcessName == "sleep", 5000);
             return child;
         }
 

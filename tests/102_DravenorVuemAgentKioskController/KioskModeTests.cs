@@ -200,7 +200,7 @@ namespace Tests.Kiosk102
             var all = new[] { "_processLauncherMonitor", "_obrotroWatcher", "_remoteDesktopWatcher", "_vmWareViewProcessWatcher" };
             Assert.Equal(new[] { expected }, all.Where(IsRunning).ToArray());
             // A launch that fails is logged, not thrown.
-            Assert.Contains(_logger.Lines, l => l.StartsWith("Could not start process " + application));
+            lock (_logger.Lines) Assert.Contains(_logger.Lines, l => l.StartsWith("Could not start process " + application));
         }
 
         [Fact]
@@ -302,14 +302,14 @@ namespace Tests.Kiosk102
             _settings.Kiosk.ProcessLauncher.Enabled = true;
             _settings.Kiosk.ProcessLauncher.Application = "/nonexistent/app.exe";
             _kiosk.EnsureKioskModeIsInCorrectState(AgentExecutionContext.Login);
-            Assert.DoesNotContain(_logger.Lines, l => l.StartsWith("File not found in"));
+            lock (_logger.Lines) Assert.DoesNotContain(_logger.Lines, l => l.StartsWith("File not found in"));
 
             _settings.Kiosk.Administration.PreLaunchReceiver = true;
             _kiosk.EnsureKioskModeIsInCorrectState(AgentExecutionContext.Refresh);
             _kiosk.EnsureKioskModeIsInCorrectState(AgentExecutionContext.Refresh);
 
             // The client is not installed here: both of its programs are reported missing, once.
-            Assert.Equal(2, _logger.Lines.Count(l => l.StartsWith("File not found in")));
+            lock (_logger.Lines) Assert.Equal(2, _logger.Lines.Count(l => l.StartsWith("File not found in")));
         }
 
         [Fact]
